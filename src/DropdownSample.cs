@@ -1,0 +1,15 @@
+using UnityEngine;
+using TMPro;
+
+public class DropdownSample : MonoBehaviour
+{
+    [SerializeField] private TextMeshProUGUI text;
+    [SerializeField] private TMP_Dropdown dropdownWithoutPlaceholder;
+    [SerializeField] private TMP_Dropdown dropdownWithPlaceholder;
+    
+    public void OnButtonClick()
+    {
+        // Only the placeholder dropdown is checked; -1 means nothing is chosen there.
+        text.text = dropdownWithPlaceholder.value > -1 ? $"Selected values:\n{dropdownWithoutPlaceholder.value} - {dropdownWithPlaceholder.value}" : "Error: Please make a selection";
+    }
+}

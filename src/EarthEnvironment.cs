@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Brinetor
+{
+    public class EarthEnvironment : MonoBehaviour
+    {
+    }
+}

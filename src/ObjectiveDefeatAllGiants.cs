@@ -1,0 +1,22 @@
+namespace Brinetor
+{
+  public class ObjectiveDefeatAllGiants : TechObjective
+  {
+    /// <summary>
+    /// Points the view at the first living giant; complete only when none is alive.
+    /// </summary>
+    public override float Evaluate(bool onlyPeek)
+    {
+      foreach (Giant giant in SimManager.instance.sim.simData.giants)
+      {
+        if ((double) giant.Health() > 0.0)
+        {
+          this.viewPointX = giant.point.x;
+          this.viewPointZ = giant.point.y;
+          return 0.0f;
+        }
+      }
+      return 1f;
+    }
+  }
+}

@@ -1,0 +1,19 @@
+namespace Brinetor
+{
+  public class ObjectiveNumOfUnitsAroundPoint : TechObjective
+  {
+    /// <summary>
+    /// Units strictly closer than floatValue to the point, over intValue.
+    /// </summary>
+    public override float Evaluate(bool onlyPeek)
+    {
+      int num = 0;
+      for (int index = SimManager.instance.sim.safeListUnits.Count - 1; index >= 0; --index)
+      {
+        if ((double) Point.Distance(SimManager.instance.sim.safeListUnits[index].point, new Point(this.pointX, this.pointZ)) < (double) this.floatValue)
+          ++num;
+      }
+      return (float) num / (float) this.intValue;
+    }
+  }
+}
