@@ -118,7 +118,7 @@ namespace Brinetor
             {
                 // The scatter radius grows with the count in integer division. Fewer than 10 units
                 // gives radius 0, and 25 gives 2.
-                Point position = point + Point.RandomPoint(numOfUnits / 10);
+                Point position = point + SimRandom.RandomPoint(numOfUnits / 10);
                 AddUnit(position);
             }
             print(string.Format("Units: {0}", SimManager.instance.sim.simData.units.Count));
