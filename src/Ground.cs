@@ -6,6 +6,11 @@ namespace Brinetor
     {
         public static Ground instance;
 
+        /// <summary>
+        /// Index of each count in Area.StartingValues().
+        /// </summary>
+        public enum AreaType { awakened = 0, food = 1, recruitable = 2, gems = 3, rawMaterials = 4 }
+
         public GroundCamera groundCam;
 
         public Patch patch;

@@ -18,6 +18,17 @@ namespace Brinetor
     public AudioSource[] interfaceSounds;
     public AudioSource audioClipSource;
 
+    /// <summary>
+    /// Named indexes into interfaceSounds for PlayInterface.
+    /// </summary>
+    public static class InterfaceType
+    {
+      /// <summary>
+      /// A unit born in a house; index 8 is one that no other PlayInterface call uses.
+      /// </summary>
+      public const int newBorn = 8;
+    }
+
     public void Awake() => Sound.instance = this;
 
     /// <summary>
