@@ -49,7 +49,7 @@ namespace Brinetor
 			bool blankSite = true;			
 			// A site counts as blank (ready to build) only when every required material is
 			// delivered; repairs skip this check.
-			if (building.status == Building.Status.notBuild) {
+			if (building.status == Building.Status.construction) {
 				for (int i = 0; i < MatManager.NumOfMatTypes (); i++) {
 					if (building.constructionSite.delivered [i] < blueprint.ConstructionMaterials(building.point) [i]) {
 						blankSite = false;
@@ -98,7 +98,7 @@ namespace Brinetor
 				playingSound = true;
 
 				if (building.Health () >= blueprint.hitpoints) {
-					if (building.status == Building.Status.notBuild) {
+					if (building.status == Building.Status.construction) {
 						building.FinishConstruction ();
 					}
 					if (building.constructors != null && building.constructors.Count > 0) {
@@ -325,7 +325,7 @@ namespace Brinetor
 			}
 		}
 		public override string InfoText () {
-			if (building.status == Building.Status.notBuild) {
+			if (building.status == Building.Status.construction) {
 				return Localize.Translate ("construct") + " " + Localize.Translate (BuildingManager.instance.blueprints [(int)building.type].nameSingular);
 			} else {
 				return Localize.Translate ("repair") + " " + Localize.Translate (BuildingManager.instance.blueprints [(int)building.type].nameSingular);

@@ -28,7 +28,7 @@ namespace Brinetor
 			playingSound = false;
 			
 			if (unit.GetWorkplace() == null) {Complete (); return;}
-			if (building.status == Building.Status.underConstruction) {
+			if (building.status == Building.Status.construction) {
 				unit.actions.Insert(0, new ActionConstruct (unit, building));
 				return;	
 			}

@@ -43,7 +43,7 @@ namespace Brinetor
 			
 			// A building still under construction is built first, and gathering resumes
 			// afterwards.
-			if(building.status == Building.Status.inConstruction)
+			if(building.status == Building.Status.construction)
 			{
 				unit.actions.Insert(0, new ActionConstruct(unit, building));
 				return;

@@ -27,7 +27,7 @@ namespace Brinetor
                 Complete();
                 return;
             }
-            if (building.status == Building.Status.planned) {
+            if (building.status == Building.Status.construction) {
                 unit.actions.Insert(0, new ActionConstruct(unit, building));
                 return;
             }

@@ -663,7 +663,7 @@ namespace Brinetor
                 area.buildings = new List<Building>();
             }
             area.buildings.Add(building);
-            if(building.status == Building.Status.constructionSite)
+            if(building.status == Building.Status.construction)
             {                
                 if (area.constructionSites == null)
                 {
@@ -1155,7 +1155,7 @@ namespace Brinetor
                                             continue;
                                         }
                                     }
-                                    if (building.status == Building.Status.constructionSite)
+                                    if (building.status == Building.Status.construction)
                                     {
                                         if (Point.Distance(around, building.point) < maxRange)
                                         {
@@ -1286,7 +1286,7 @@ namespace Brinetor
                                     {
                                         if (!SimManager.instance.sim.horde.EnemyPresent(building.point))
                                         {
-                                            if (building.status == Building.Status.constructionSite)
+                                            if (building.status == Building.Status.construction)
                                             {
                                                 if (Point.Distance(around, building.point) < maxRange)
                                                 {                                                    
@@ -1343,7 +1343,7 @@ namespace Brinetor
                                     {
                                         if (!SimManager.instance.sim.horde.EnemyPresent(building.point))
                                         {
-                                            if (building.status == Building.Status.constructionSite)
+                                            if (building.status == Building.Status.construction)
                                             {
                                                 if (Point.Distance(around, building.point) < maxRange)
                                                 {
@@ -2112,7 +2112,7 @@ namespace Brinetor
         {
             List<Mats.Type> types = new List<Mats.Type>();
             BuildingBlueprint blueprint = building.GetBlueprint();                                    
-            if (building.status != Building.Status.constructionSite)
+            if (building.status != Building.Status.construction)
             {
                 return false;
             }
@@ -2186,7 +2186,7 @@ namespace Brinetor
             int[] counts = new int[MatManager.NumOfMatTypes()];
             List<Mats.Type> types = new List<Mats.Type>();
             BuildingBlueprint blueprint = building.GetBlueprint();
-            if (building.status != Building.Status.constructionSite)
+            if (building.status != Building.Status.construction)
             {
                 return counts;
             }
@@ -3089,7 +3089,7 @@ namespace Brinetor
                                                     continue;
                                                 }
                                             }
-                                        }else if(building.status == Building.Status.constructionSite)
+                                        }else if(building.status == Building.Status.construction)
                                         {
                                             if(unit.type != Unit.Type.housekeeper)
                                             {
@@ -3249,7 +3249,7 @@ namespace Brinetor
                                                 }
                                             }
                                         }
-                                        else if (forBuilding.status == Building.Status.constructionSite)
+                                        else if (forBuilding.status == Building.Status.construction)
                                         {
                                             if (unit.type != Unit.Type.housekeeper)
                                             {
@@ -3451,7 +3451,7 @@ namespace Brinetor
                             for (int u = area.buildings.Count - 1; u >= 0; u--)
                             {
                                 Building building = area.buildings[u];
-                                if(building.status != Building.Status.constructionSite)
+                                if(building.status != Building.Status.construction)
                                 {
                                     if (Point.Distance(building.point, aroundPoint) < minClearSpawnRange)
                                     {

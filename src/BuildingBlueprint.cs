@@ -56,7 +56,7 @@ namespace Brinetor
 		[Header("Logistics")]
 		public int storageCapacity = 500;
 		public int minLimit = 0;
-		public enum StorageType { onlyInside, onlyOutside, inAndOutside };
+		public enum StorageType { onlyInside, onlyOutside, inAndOutside, none };
 		public StorageType storageType = StorageType.inAndOutside;
 		public MatStorageValues[] storageDefaultValues;
 		public UnitBlueprint.MovementType rallyPointMove;
@@ -141,7 +141,7 @@ namespace Brinetor
 		[Header("Construction")]
 		public List<Biome.BiomeType> allowedTerrain = new List<Biome.BiomeType>();
 		public Construction.ConstructionCategory constructionCategory;
-		public Biome.BiomeType buildOnEdge = Biome.BiomeType.shore;
+		public Biome.BiomeType buildOnEdge = Biome.BiomeType.none;
 		public bool buildInRiver = false;
 		public bool constructInLine = false;
 		public Mesh constrMesh;

@@ -199,9 +199,9 @@ namespace Brinetor
                 }
             }
 
-            // Anything past the blueprint status counts as finished, so construction leftovers are
+            // Anything past the construction status counts as finished, so construction leftovers are
             // cleared and the working effects run.
-            if (building.status != Building.Status.blueprint)
+            if (building.status != Building.Status.construction)
             {
                 //Remove building materials
                 if (constrMatMaster.childCount > 0)
@@ -662,7 +662,7 @@ namespace Brinetor
             Biome b = Grid.instance.GetBiome(n);
             if (b != null)
             {
-                if (b.type == Biome.BiomeType.deepWater || b.type == Biome.BiomeType.shallowWater)
+                if (b.type == Biome.BiomeType.water || b.type == Biome.BiomeType.shallowWater)
                 {
                     transform.rotation = southAngle;
                 }

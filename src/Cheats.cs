@@ -378,8 +378,8 @@ namespace Brinetor
                         }
                     }
                 }
-                SimManager.instance.sim.simData.tech[(int)Tech.TechType.sensor] = true;
-                SimManager.instance.sim.simData.tech[(int)Tech.TechType.warehouse] = true;
+                SimManager.instance.sim.simData.tech[(int)Tech.TechType.radar] = true;
+                SimManager.instance.sim.simData.tech[(int)Tech.TechType.mediumStorage] = true;
                 SimManager.instance.sim.simData.allTechUnlocked = false;
             }
             else

@@ -720,15 +720,15 @@ namespace Brinetor
 						}
 						if (available[1])
 						{
-							availableString += "  " + MatManager.instance.blueprints[(int)Mats.Type.tree].TranslatedNamePlural();
+							availableString += "  " + MatManager.instance.blueprints[(int)Mats.Type.wood].TranslatedNamePlural();
 						}
 						if (available[2])
 						{
-							availableString += "  " + MatManager.instance.blueprints[(int)Mats.Type.greens].TranslatedNamePlural();
+							availableString += "  " + MatManager.instance.blueprints[(int)Mats.Type.food].TranslatedNamePlural();
 						}
 						if (available[3])
 						{
-							availableString += "  " + MatManager.instance.blueprints[(int)Mats.Type.smallFish].TranslatedNamePlural();
+							availableString += "  " + MatManager.instance.blueprints[(int)Mats.Type.food].TranslatedNamePlural();
 						}
 						strings.Add(availableString);
 
@@ -739,15 +739,15 @@ namespace Brinetor
 						}
 						if (!available[1])
 						{
-							missingString += "  " + MatManager.instance.blueprints[(int)Mats.Type.tree].TranslatedNamePlural();
+							missingString += "  " + MatManager.instance.blueprints[(int)Mats.Type.wood].TranslatedNamePlural();
 						}
 						if (!available[2])
 						{
-							missingString += "  " + MatManager.instance.blueprints[(int)Mats.Type.greens].TranslatedNamePlural();
+							missingString += "  " + MatManager.instance.blueprints[(int)Mats.Type.food].TranslatedNamePlural();
 						}
 						if (!available[3])
 						{
-							missingString += "  " + MatManager.instance.blueprints[(int)Mats.Type.smallFish].TranslatedNamePlural();
+							missingString += "  " + MatManager.instance.blueprints[(int)Mats.Type.food].TranslatedNamePlural();
 						}
 						strings.Add(missingString);
 

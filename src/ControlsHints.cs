@@ -47,7 +47,7 @@ namespace Brinetor {
 			}
 			content.SetActive(true);
 			// Rally mode overrides every other view-specific hint set.
-			if(RallyPoint.instance.rallyMode==RallyPoint.RallyMode.setRally){
+			if(RallyPoint.instance.rallyMode==RallyPoint.RallyMode.set){
 				foreach(GameObject item in all){
 					item.SetActive(setRally.Contains(item));
 				}

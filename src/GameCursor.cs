@@ -235,7 +235,7 @@ namespace Brinetor
                             // impassable-wall test, and hospitals come after it.
                             if (building.GetBlueprint().functionFitting)
                                 cursorType = CursorType.interact;
-                            else if (building.status == Building.Status.ruined)
+                            else if (building.status == Building.Status.destroyed)
                                 cursorType = CursorType.interact;
                             else if (building.GetBlueprint().functionWall && building.GetBlueprint().moveHendicap > 100000)
                                 cursorType = CursorType.noPassage;

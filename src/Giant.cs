@@ -5,7 +5,7 @@ using System.Linq;
 namespace Brinetor {
     [System.Serializable]
     public class Giant : ISavable {
-        public enum Type { stomper, floater, spider }
+        public enum Type { stomper, floater, spider, worm }
         public Type type;
         public Point point;
         public int ID;

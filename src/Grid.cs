@@ -265,7 +265,7 @@ namespace Brinetor
 
                     // The water mask is red only for deep water and fully transparent everywhere
                     // else.
-                    if (tiles[z * fromTexture.width + x] == (byte)Biome.BiomeType.deepWater)//deep water (mask alpha)
+                    if (tiles[z * fromTexture.width + x] == (byte)Biome.BiomeType.water)//deep water (mask alpha)
                     {
                         maskMapWater.SetPixel(x, z, Color.red);
                     }
@@ -915,7 +915,7 @@ namespace Brinetor
             int index = point.y * mapWidth + point.x;
             // The centre must be deep or surface water. An index of 0 or one out of range skips
             // this test.
-            if (index > 0 && index < tiles.Length && tiles[index] != (byte)Biome.BiomeType.deepWater && tiles[index] != (byte)Biome.BiomeType.surfaceWater) return false;
+            if (index > 0 && index < tiles.Length && tiles[index] != (byte)Biome.BiomeType.water && tiles[index] != (byte)Biome.BiomeType.shallowWater) return false;
             Point b = N_Point(point);
             if (b == null) return false;
             int bindex = b.y * mapWidth + b.x;
@@ -941,11 +941,11 @@ namespace Brinetor
 
             // A crossing is narrow when water runs north and south with walkable land to the east
             // and west, or the other way round.
-            if ((bb == (byte)Biome.BiomeType.deepWater || bb == (byte)Biome.BiomeType.surfaceWater) && (cb == (byte)Biome.BiomeType.deepWater || cb == (byte)Biome.BiomeType.surfaceWater))
+            if ((bb == (byte)Biome.BiomeType.water || bb == (byte)Biome.BiomeType.shallowWater) && (cb == (byte)Biome.BiomeType.water || cb == (byte)Biome.BiomeType.shallowWater))
             {
                 if (WalkableLand(db) && WalkableLand(eb)) return true;
             }
-            if ((db == (byte)Biome.BiomeType.deepWater || db == (byte)Biome.BiomeType.surfaceWater) && (eb == (byte)Biome.BiomeType.deepWater || eb == (byte)Biome.BiomeType.surfaceWater))
+            if ((db == (byte)Biome.BiomeType.water || db == (byte)Biome.BiomeType.shallowWater) && (eb == (byte)Biome.BiomeType.water || eb == (byte)Biome.BiomeType.shallowWater))
             {
                 if (WalkableLand(bb) && WalkableLand(cb)) return true;
             }
@@ -954,14 +954,14 @@ namespace Brinetor
 
         public static bool WalkableLand(byte biomIndex)
         {
-            // Water, semiarid and forest are not walkable land.
-            if(biomIndex == (byte)(Biome.BiomeType.pica) ||
-                biomIndex == (byte)(Biome.BiomeType.tundra) ||
+            // Water, hill and forest are not walkable land.
+            if(biomIndex == (byte)(Biome.BiomeType.desert) ||
+                biomIndex == (byte)(Biome.BiomeType.arid) ||
                 biomIndex == (byte)(Biome.BiomeType.grass) ||
                 biomIndex == (byte)(Biome.BiomeType.tree) ||
-                biomIndex == (byte)(Biome.BiomeType.barren) ||
-                biomIndex == (byte)(Biome.BiomeType.pica) ||
-                biomIndex == (byte)(Biome.BiomeType.badlands)){
+                biomIndex == (byte)(Biome.BiomeType.snow) ||
+                biomIndex == (byte)(Biome.BiomeType.desert) ||
+                biomIndex == (byte)(Biome.BiomeType.mountain)){
                 return true;
             }
             return false;

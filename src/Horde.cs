@@ -464,7 +464,7 @@ namespace Brinetor {
                     return true;
                 }
 
-                if (bp.functionBridge && building.status != Building.Status.flooded) {
+                if (bp.functionBridge && building.status != Building.Status.closed) {
                     return true;
                 }
 

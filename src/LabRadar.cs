@@ -11,7 +11,7 @@ public class labRadar : MonoBehaviour
     void Update()
     {
         // Hidden when off; rotation follows sim time, so it stops when sim time does.
-        if (buildingObject.building.status == Brinetor.Building.Status.off)
+        if (buildingObject.building.status == Brinetor.Building.Status.closed)
         {
             meshRenderer.enabled = false;
             return;

@@ -24,7 +24,7 @@ namespace Brinetor
 
         public void Click()
         {
-            if (type == Building.Type.master) return;
+            if (type == Building.Type.none) return;
             if (GameManager.instance.gameView != GameManager.GameView.ground) return;
 
             // Matching buildings are gathered in the spawner's dictionary order on every click, so

@@ -322,7 +322,7 @@ namespace Brinetor {
                 return;
             }
 
-            if (RallyPoint.instance.rallyMode == RallyPoint.RallyMode.none) {
+            if (RallyPoint.instance.rallyMode == RallyPoint.RallyMode.set) {
                 drawRect = false;
                 return;
             }

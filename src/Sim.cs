@@ -404,7 +404,7 @@ namespace Brinetor
         {
 			foreach (Building building in simData.buildings.Values)
 			{
-				if (building.status == Building.Status.underConstruction)
+				if (building.status == Building.Status.construction)
 				{
 					if (building.constructors != null)
                     {
@@ -453,7 +453,7 @@ namespace Brinetor
                         }
 						else
 						{
-							if (ac.building.status != Building.Status.underConstruction)
+							if (ac.building.status != Building.Status.construction)
 							{
 								ac.Complete();
 							}
@@ -523,7 +523,7 @@ namespace Brinetor
 			}
 			for (int i = tents.Length - 1; i >= 0; i--)
 			{
-				if (tents[i].status != Building.Status.underConstruction)
+				if (tents[i].status != Building.Status.construction)
 				{
 					bool found = false;
 					foreach (Unit unit in SimManager.instance.sim.safeListUnits)

@@ -264,8 +264,6 @@ namespace Brinetor
     {
       switch (GameManager.instance.gameView)
       {
-        case GameManager.GameView.pandaView:
-        case GameManager.GameView.bugView:
         case GameManager.GameView.orbital:
           return GameManager.instance.orbitalCamera.orbitCamera.transform.position;
         case GameManager.GameView.ground:
@@ -333,6 +331,7 @@ namespace Brinetor
       tentacleSting,
       rocketLaunch,
       spaceShuttleLaunch,
+      none,
     }
   }
 }

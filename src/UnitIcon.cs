@@ -120,11 +120,11 @@ namespace Brinetor
 			// not the name of the equipment.
 			if (unit.HasEquipment (Mats.Type.veteranArmor)) {
 				veteranArmor = Mathf.FloorToInt (EquipmentManager.instance.GetBlueprint (Mats.Type.veteranArmor).defense);
-				veteranArmorText = MatManager.instance.blueprints [(int)Mats.Type.armor].TranslatedNameSingular () + " " + veteranArmor.ToString ();
+				veteranArmorText = MatManager.instance.blueprints [(int)Mats.Type.veteranArmor].TranslatedNameSingular () + " " + veteranArmor.ToString ();
 			}
 			if (unit.HasEquipment (Mats.Type.eliteArmor)) {
 				veteranArmor = Mathf.FloorToInt (EquipmentManager.instance.GetBlueprint (Mats.Type.eliteArmor).defense);
-				veteranArmorText = MatManager.instance.blueprints [(int)Mats.Type.trinium].TranslatedNameSingular () + " " + veteranArmor.ToString ();
+				veteranArmorText = MatManager.instance.blueprints [(int)Mats.Type.eliteArmor].TranslatedNameSingular () + " " + veteranArmor.ToString ();
 			}
 
 			int equipmentArmor = 0;
@@ -309,10 +309,10 @@ namespace Brinetor
 			string equipmentArmorText = "";
 			if (equipment.Contains (Mats.Type.eliteArmor)) {
 				equipmentArmor = Mathf.FloorToInt (EquipmentManager.instance.GetBlueprint (Mats.Type.eliteArmor).defense);
-				equipmentArmorText = MatManager.instance.blueprints [(int)Mats.Type.trinium].TranslatedNameSingular () + " " + equipmentArmor.ToString ();
+				equipmentArmorText = MatManager.instance.blueprints [(int)Mats.Type.eliteArmor].TranslatedNameSingular () + " " + equipmentArmor.ToString ();
 			} else if (equipment.Contains (Mats.Type.veteranArmor)) {
 				equipmentArmor = Mathf.FloorToInt (EquipmentManager.instance.GetBlueprint (Mats.Type.veteranArmor).defense);
-				equipmentArmorText = MatManager.instance.blueprints [(int)Mats.Type.armor].TranslatedNameSingular () + " " + equipmentArmor.ToString ();
+				equipmentArmorText = MatManager.instance.blueprints [(int)Mats.Type.veteranArmor].TranslatedNameSingular () + " " + equipmentArmor.ToString ();
 			}
 			int bonusArmor = 0;
 			string bonusArmorText = "";

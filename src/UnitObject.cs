@@ -248,8 +248,8 @@ namespace Brinetor
             }
 
             Mats.Type melee = unit.MeleeWeapon();
-            // Mats.Type.blueprint is used here as the "no weapon" value.
-            if(melee != Mats.Type.blueprint)
+            // Mats.Type.none is used here as the "no weapon" value.
+            if(melee != Mats.Type.none)
             {
                 if (weaponMelee == null)
                 {
@@ -275,7 +275,7 @@ namespace Brinetor
 
             Mats.Type ranged = unit.RangedWeapon();
             // Only persons show a ranged weapon; other units return any that is attached.
-            if (ranged != Mats.Type.blueprint && unit.GetBlueprint().isPerson)
+            if (ranged != Mats.Type.none && unit.GetBlueprint().isPerson)
             {
                 if (weaponRanged == null)
                 {
@@ -416,7 +416,7 @@ namespace Brinetor
             // icon. A type with no entry keeps the icon it had.
             if (Overlays.instance.underline == Overlays.UnderlineStyle.spec)
             {
-                if(unit.MeleeWeapon() != Mats.Type.blueprint)
+                if(unit.MeleeWeapon() != Mats.Type.none)
                 {
                     if (unit.type == Unit.Type.housekeeper)
                     {
@@ -442,7 +442,7 @@ namespace Brinetor
                     }
                     return;
                 }
-                if (unit.RangedWeapon()!= Mats.Type.blueprint)
+                if (unit.RangedWeapon()!= Mats.Type.none)
                 {
                     if (unit.type == Unit.Type.housekeeper)
                     {

@@ -429,7 +429,7 @@ namespace Brinetor
             }
 
             //sidestep when close to an object
-            if (blueprint.movementType == UnitBlueprint.MovementType.land
+            if (blueprint.movementType == UnitBlueprint.MovementType.ground
                 && unitObject.unit.CurrentAction() != null
                 && (unitObject.unit.CurrentAction().type == Action.Type.moveTo
                     || unitObject.unit.CurrentAction().type == Action.Type.fightMelee)
@@ -829,7 +829,7 @@ namespace Brinetor
             }
 
             //pause on hidden animations, maybe could be self implemented on the animator
-            if (unitObject.showingMesh != UnitObject.ShowingMesh.full)
+            if (unitObject.showingMesh != UnitObject.ShowingMesh.animated)
             {
                 animator.speed = 0;
                 return;
