@@ -79,7 +79,7 @@ namespace Brinetor
                         enemiesInDanger += ad[a];
                         // With no spitters on the tile, enough enemies to move drops from 100 to
                         // 50.
-                        if (a == (int)EnemyManager.EnemyType.spitter && ad[a] == 0)
+                        if (a == (int)Horde.EnemyType.spitter && ad[a] == 0)
                             moveThreshold = 50;
                     }
                 }

@@ -244,10 +244,10 @@ namespace Brinetor
             }
 
             Vector3 spitTarget = Vector3.zero;
-            if (SimManager.instance.sim.simData.enemies.ContainsKey(point) && SimManager.instance.sim.simData.enemies[point][(int)EnemyManager.EnemyType.spitter] > 1)
+            if (SimManager.instance.sim.simData.enemies.ContainsKey(point) && SimManager.instance.sim.simData.enemies[point][(int)Horde.EnemyType.spitter] > 1)
             {
-                visualEffect.SetInt(EnemyManager.enemyVFXnames[(int)EnemyManager.EnemyType.spitter], Mathf.FloorToInt(SimManager.instance.sim.simData.enemies[point][(int)EnemyManager.EnemyType.spitter]));
-                int range = Mathf.FloorToInt(EnemyManager.instance.blueprints[(int)EnemyManager.EnemyType.spitter].fireRange);
+                visualEffect.SetInt(EnemyManager.enemyVFXnames[(int)Horde.EnemyType.spitter], Mathf.FloorToInt(SimManager.instance.sim.simData.enemies[point][(int)Horde.EnemyType.spitter]));
+                int range = Mathf.FloorToInt(EnemyManager.instance.blueprints[(int)Horde.EnemyType.spitter].fireRange);
                 Point[] targets = SimManager.instance.sim.areas.FindTargetsInRange(point, range);
                 if (targets.Length > 0)
                 {
@@ -266,7 +266,7 @@ namespace Brinetor
                     }
                 }
             }
-            visualEffect.SetVector3(EnemyManager.enemyVFXtargetNames[(int)EnemyManager.EnemyType.spitter], spitTarget);
+            visualEffect.SetVector3(EnemyManager.enemyVFXtargetNames[(int)Horde.EnemyType.spitter], spitTarget);
         }
 
         Point[] dirs = new Point[5];

@@ -21,7 +21,7 @@ namespace Brinetor
 			icon.sprite = blueprint.icon;
 
 			gameObject.SetActive(true);
-			if (blueprint.dependentTech != Tech.Type.none && !Tech.TechUnlocked(blueprint.dependentTech))
+			if (blueprint.dependentTech != Tech.TechType.none && !Tech.TechUnlocked(blueprint.dependentTech))
 			{
 				gameObject.SetActive(false);
 			}

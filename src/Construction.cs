@@ -693,7 +693,7 @@ namespace Brinetor
 					{
 						// Only materials the blueprint needs with none found within
 						// ActionConstruct.lookForMatRange are listed as missing.
-						if (blueprint.ConstructionMaterials(null)[m] > 0 && SimManager.instance.sim.areas.LookForMaterial(mp, ActionConstruct.lookForMatRange, (Mats.Type)m).findResult == Sim.LookForMatResult.noMaterial)
+						if (blueprint.ConstructionMaterials(null)[m] > 0 && SimManager.instance.sim.areas.LookForMaterial(mp, ActionConstruct.lookForMatRange, (Mats.Type)m).findResult == Areas.FindResult.notFound)
 						{
 							needMat.Add(m);
 						}

@@ -55,7 +55,7 @@ namespace Brinetor
 					// The category enum value is used directly as the index into categories,
 					// categoryIcons and newStars.
 					if ((int)blueprint.constructionCategory == t &&
-						blueprint.dependentTech != Tech.Type.none &&
+						blueprint.dependentTech != Tech.TechType.none &&
 						Tech.TechUnlocked(BuildingManager.instance.blueprints[f].dependentTech))
 					{								
 						newCategory = true;

@@ -243,7 +243,7 @@ namespace Brinetor
 
 
             // update visual effects for units
-            if (simManager.gameSpeed != SimManager.Speed.pause)
+            if (simManager.gameSpeed != SimManager.GameSpeed.pause)
             {
                 foreach (var pair in spawned)
                 {
@@ -532,7 +532,7 @@ namespace Brinetor
                     }
 
                     size = 0;
-                    if (simManager.gameSpeed == SimManager.Speed.pause)
+                    if (simManager.gameSpeed == SimManager.GameSpeed.pause)
                     {
                         foreach (var pair in spawned)
                         {

@@ -247,7 +247,7 @@ namespace Brinetor
         {
             var blueprint = GetBlueprint();
             if (!ProductionEnabled(lastProductionIndex)) return false;
-            Building.BuildingBlueprint.Cookbook cookbook = blueprint.production[lastProductionIndex];            
+            BuildingBlueprint.Cookbook cookbook = blueprint.production[lastProductionIndex];            
             bool result = true;
             // Input
             foreach (var item in cookbook.input)

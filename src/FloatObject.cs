@@ -14,7 +14,7 @@ namespace Brinetor
         public bool dying;
         void Update()
         {
-            if (SimManager.instance.gameSpeed == SimManager.Speed.pause) return;
+            if (SimManager.instance.gameSpeed == SimManager.GameSpeed.pause) return;
             if (dying)
             {
                 // While dying it moves along local Z until its local height reaches zero, faster

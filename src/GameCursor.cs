@@ -88,7 +88,7 @@ namespace Brinetor
                 case GameManager.GameView.ground:
                     // While placing or demolishing a building, the ground cursor is not touched
                     // here and stays as last set.
-                    if (Construction.instance.constructType == Construction.ConstructType.none && !Construction.instance.demolishing)
+                    if (Construction.instance.constructType == Building.Type.none && !Construction.instance.demolishing)
                         GroundCursor();
                     break;
             }

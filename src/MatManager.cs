@@ -39,7 +39,7 @@ namespace Brinetor{
 		}
 
 		public bool MatAllowedInTechTree(Mats.Type matType){
-			if(blueprints[(int)matType].dependsOnTech==Tech.Type.none){
+			if(blueprints[(int)matType].dependsOnTech==Tech.TechType.none){
 				return true;
 			}
 			if(Tech.TechUnlocked(blueprints[(int)matType].dependsOnTech)){

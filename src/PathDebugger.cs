@@ -95,7 +95,7 @@ namespace Brinetor {
 		void UnitPathGround() {
 			if (Select.instance.selectedUnits.Count > 0) {
 				if (Select.instance.selectedUnits[0].CurrentAction() != null) {
-					if (Select.instance.selectedUnits[0].CurrentAction().type == UnitAction.Type.move) {
+					if (Select.instance.selectedUnits[0].CurrentAction().type == Action.Type.moveTo) {
 						// The cast relies on every move-type action being an ActionMoveTo.
 						ActionMoveTo actionMoveTo = Select.instance.selectedUnits[0].CurrentAction() as ActionMoveTo;
 						if (actionMoveTo.path != null) {
@@ -121,7 +121,7 @@ namespace Brinetor {
 		void UnitPathOrbital() {
 			if (Select.instance.selectedUnits.Count > 0) {
 				if (Select.instance.selectedUnits[0].CurrentAction() != null) {
-					if (Select.instance.selectedUnits[0].CurrentAction().type == UnitAction.Type.move) {
+					if (Select.instance.selectedUnits[0].CurrentAction().type == Action.Type.moveTo) {
 						ActionMoveTo actionMoveTo = Select.instance.selectedUnits[0].CurrentAction() as ActionMoveTo;
 						if (actionMoveTo.longPath != null) {
 							for (int i = 0; i < actionMoveTo.longPath.Count; i++) {

@@ -317,7 +317,7 @@ namespace Brinetor {
                 return;
             }
 
-            if (construction.constructType != Construction.ConstructType.none || construction.demolishing) {
+            if (construction.constructType != Building.Type.none || construction.demolishing) {
                 drawRect = false;
                 return;
             }

@@ -384,7 +384,7 @@ public class SelectedUnitMenu : MonoBehaviour{
         Healthtext.text = Localize.Translate("Health {0}/{1}", Mathf.FloorToInt(unit.Health()), Mathf.FloorToInt(ubp.hitpoints));
         healthColor.color = new Color((1-health)*0.5f, health*0.5f, 0f);
 
-        if (ubp.gainXpTech == Tech.Type.none  ||  !Tech.TechUnlocked(ubp.gainXpTech)  ||  GameManager.instance.isDemo){
+        if (ubp.gainXpTech == Tech.TechType.none  ||  !Tech.TechUnlocked(ubp.gainXpTech)  ||  GameManager.instance.isDemo){
             XPpanel.gameObject.SetActive(false);
         }else{
             XPpanel.gameObject.SetActive(true);

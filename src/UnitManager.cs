@@ -1127,7 +1127,7 @@ namespace Brinetor {
                     LaunchPadBuilding launchPad = building as LaunchPadBuilding;
                     // A nuke is installed only when the pad has none. Only the closest carrier is
                     // sent, and the pad records that nuke as on its way.
-                    if (launchPad.NukeStatus() == LaunchPadBuilding.NukeStatuses.notPresent) {
+                    if (launchPad.NukeStatus() == LaunchPadBuilding.NukeInstalation.none) {
                         List<Unit> canarry = selUnits.Where(x => x.NukeInCargo() != null).OrderBy(x => Point.SquareDist(building.point, x.point)).ToList();
                         if (canarry.Count > 0) {
                             multiOptions++;
