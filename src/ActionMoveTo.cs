@@ -91,7 +91,7 @@ namespace Brinetor
 		}
 
 		public ActionMoveTo(Unit unit, Point goal, MovePriority priority, 
-			Action dependsOnIt)
+			Action dependsOnIt = null)
 		{
 			type = Action.Type.moveTo;
 			this.unit = unit;

@@ -771,7 +771,7 @@ namespace Brinetor
         /// registration. If the unit is missing from oldArea, only a log line is written and it is
         /// still added to the new cell.
         /// </summary>
-        public void RegisterUnit(Unit unit, AreaPoint oldArea)//old area is where it was BEFORE move
+        public void RegisterUnit(Unit unit, AreaPoint oldArea = null)//old area is where it was BEFORE move
         {
             if(oldArea != null)
             {
@@ -1815,7 +1815,7 @@ namespace Brinetor
         /// the stock), so well-stocked buildings are preferred. A gather tile replaces the storage
         /// choice only when it is strictly cheaper.
         /// </summary>
-        public MatFound LookForMaterial(Point aroundPoint, int maxRange, Mats.Type matType, Unit forUnit)//has priority
+        public MatFound LookForMaterial(Point aroundPoint, int maxRange, Mats.Type matType, Unit forUnit = null)//has priority
         {
             // Starting value for the cheapest cost so far. Any reachable candidate costs less.
             float minimumCost = 1000000f;

@@ -313,7 +313,7 @@ namespace Brinetor
 		/// Every other type returns the shared array itself, so a caller that writes into it
 		/// changes the blueprint.
 		/// </summary>
-		public int[] ConstructionMaterials(Point point)
+		public int[] ConstructionMaterials(Point point = null)
 		{
 			if (type == Building.Type.refugeeTent)
 			{

@@ -48,7 +48,7 @@ namespace Brinetor {
 			constrMats[0]=matPrefab.GetComponent<MatItemMenu>();
 		}
 
-		public void Fill(Building.Type type,Point point){
+		public void Fill(Building.Type type,Point point = null){
 			this.type=type;
 			if(type==Building.Type.none){
 				return;

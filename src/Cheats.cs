@@ -29,7 +29,7 @@ namespace Brinetor
         public Tech.TechType advanceTo;
         public GameObject testBug;
 
-        public Slider slider;
+        public UnityEngine.UI.Slider slider;
         public TextMeshProUGUI sliderText;
         public int numOfUnits;
 

@@ -19,7 +19,7 @@ namespace Brinetor
 		public MenuPopup popup;
 		Mats.Type matType;
 		StorageBuilding storageBuilding;
-		public Slider limit;
+		public UnityEngine.UI.Slider limit;
 		public TextMeshProUGUI limitText;
 		public GameObject limitPopup;
 		public RectTransform limitPanel;

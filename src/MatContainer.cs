@@ -136,12 +136,12 @@ namespace Brinetor
 		}
 
 		// Query amounts
-		public int NumOfMats(Mats.Type type, MatContainer.MatAmountParam param)
+		public int NumOfMats(Mats.Type type, MatContainer.MatAmountParam param = MatContainer.MatAmountParam.stored)
 		{
 			return NumOfMats((int)type, param);
 		}
 
-		public int NumOfMats(int index, MatContainer.MatAmountParam param)
+		public int NumOfMats(int index, MatContainer.MatAmountParam param = MatContainer.MatAmountParam.stored)
 		{
 			switch(param)
 			{

@@ -130,7 +130,7 @@ namespace Brinetor
 			// in nukeList until a marker is found for it.
 			for (int i = nukeList.Count - 1; i >= 0; i--)
 			{
-				if (UnitManager.instance.UnitsOnTile(nukeList[i]).Length == 0)
+				if (UnitManager.instance.UnitsOnTile(nukeList[i], true).Length == 0)
 				{
 					if (units.TryGetValue(nukeList[i], out SatUnit val))
 					{
@@ -405,10 +405,10 @@ namespace Brinetor
 			}
 
 			unitsToRemove.Clear();
-			// A marker stays while any unit remains on its tile, including a seated or dead one.
+			// A marker stays while any living unit remains on its tile, including a seated one.
 			foreach (SatUnit val in units.Values)
 			{
-				if (UnitManager.instance.UnitsOnTile(val.point).Length == 0)
+				if (UnitManager.instance.UnitsOnTile(val.point, true).Length == 0)
 				{
 					unitPool.Return(val.gameObject);
 					unitsToRemove.Add(val.point);
@@ -445,19 +445,19 @@ namespace Brinetor
 
 			buildingPool.ReturnAll(buildingMaster);
 			buildings.Clear();
-			buildingPool.transform.DeleteChildren();
+			Utils.DeleteChildren(buildingPool.transform);
 
 			unitPool.ReturnAll(unitMaster);
 			units.Clear();
-			unitPool.transform.DeleteChildren();
+			Utils.DeleteChildren(unitPool.transform);
 
 			enemyPool.ReturnAll(enemyMaster);
 			enemies.Clear();
-			enemyPool.transform.DeleteChildren();
+			Utils.DeleteChildren(enemyPool.transform);
 
 			bugAttackPool.ReturnAll(bugAttackMaster);
 			bugAttacks.Clear();
-			bugAttackPool.transform.DeleteChildren();
+			Utils.DeleteChildren(bugAttackPool.transform);
 
 			allDone = true;
 		}

@@ -975,7 +975,7 @@ namespace Brinetor {
                 }
             }
         }
-        public void Filter(Unit.UnitFilter[] filters, bool considerAmmo) {
+        public void Filter(Unit.UnitFilter[] filters, bool considerAmmo = false) {
             for (int i=selectedUnits.Count-1; i>=0; i--) {
                 if (!selectedUnits[i].Filter(filters, considerAmmo)) {
                     RemoveUnitFromSelection(selectedUnits[i]);
@@ -989,7 +989,7 @@ namespace Brinetor {
                 }
             }
         }
-        public void InverseFilter(Unit.UnitFilter[] filters, bool considerAmmo) {
+        public void InverseFilter(Unit.UnitFilter[] filters, bool considerAmmo = false) {
             for (int i=selectedUnits.Count-1; i>=0; i--) {
                 if (selectedUnits[i].Filter(filters, considerAmmo)) {
                     RemoveUnitFromSelection(selectedUnits[i]);

@@ -444,7 +444,7 @@ namespace Brinetor
 			}
 			return 1;
 		}
-		public List<TechItem> ActiveObjectives(bool includeHidden)
+		public List<TechItem> ActiveObjectives(bool includeHidden = false)
 		{
 			// Reuses one list, so a caller's earlier result is overwritten by the next call.
 			activeObjectives.Clear();

@@ -2308,7 +2308,7 @@ namespace Brinetor
         /// <summary>
         /// Lands on a random spot inside the tile, from point.x to point.x + 1.
         /// </summary>
-        public void MoveTo(Point point, ActionMoveTo.MovePriority priority, Action dependsOnIt, bool clearActions)
+        public void MoveTo(Point point, ActionMoveTo.MovePriority priority, Action dependsOnIt = null, bool clearActions = true)
         {
             MoveTo(point.x + SimRandom.Value01(), point.y + SimRandom.Value01(), priority, dependsOnIt, clearActions);
         }
@@ -2341,7 +2341,7 @@ namespace Brinetor
             }            
         }
 
-        public void InsertMoveTo(Point point, ActionMoveTo.MovePriority priority, Action dependsOnIt)
+        public void InsertMoveTo(Point point, ActionMoveTo.MovePriority priority, Action dependsOnIt = null)
         {
             bool submitAction = true;
             if (!GetBlueprint().isPerson)
@@ -2399,7 +2399,7 @@ namespace Brinetor
         /// <summary>
         /// Does nothing when no neighbouring tile is available.
         /// </summary>
-        public void StepOut(bool clearActions)
+        public void StepOut(bool clearActions = true)
         {
             Point around = Grid.Around8PointRandom(point, this.GetBlueprint().movementType);
             if (around != null)
@@ -2747,7 +2747,7 @@ namespace Brinetor
         /// of basicDamage. A unit with none of them sums its crew's ranged damage, so a vehicle's
         /// value is all its shooters together.
         /// </summary>
-        public float RangedDamage(bool considerAmmo)
+        public float RangedDamage(bool considerAmmo = false)
         {
             if (considerAmmo)
             {
@@ -3038,7 +3038,7 @@ namespace Brinetor
         /// considerAmmo only affects the melee and ranged filters. A melee fighter is a person with
         /// melee damage and no ranged damage, so a person with both counts as ranged.
         /// </summary>
-        public bool Filter(UnitFilter filter, bool considerAmmo)
+        public bool Filter(UnitFilter filter, bool considerAmmo = false)
         {
             float rangedDamage = RangedDamage(considerAmmo);
             float meleeDamage = MeleeDamage();

@@ -1621,7 +1621,7 @@ namespace Brinetor {
         /// Returns null when the unit cannot move over the tile. Otherwise the unit is queued in
         /// unitsToAdd and not added to the simulation here.
         /// </summary>
-        public Unit AddUnit(Unit.Type type, Point point, Point house) {
+        public Unit AddUnit(Unit.Type type, Point point, Point house = null) {
             if(!CanMoveOver(blueprints[(int)type].movementType, point)) {
                 return null;
             }
