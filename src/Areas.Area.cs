@@ -228,23 +228,23 @@ namespace Brinetor
                             // when several qualifying land biomes touch it. The neighbour test
                             // uses the point shifted by Grid.instance.offSet, while GetBiome above
                             // takes the point as is.
-                            if (Grid.instance.Surrounded4ByAny(point + Grid.instance.offSet, (short)Biome.BiomeType.city)) count[2]++;
-                            else if (Grid.instance.Surrounded4ByAny(point + Grid.instance.offSet, (short)Biome.BiomeType.grass)) count[2]++;
-                            else if (Grid.instance.Surrounded4ByAny(point + Grid.instance.offSet, (short)Biome.BiomeType.snow)) count[2]++;
-                            else if (Grid.instance.Surrounded4ByAny(point + Grid.instance.offSet, (short)Biome.BiomeType.arid)) count[2]++;
-                            else if (Grid.instance.Surrounded4ByAny(point + Grid.instance.offSet, (short)Biome.BiomeType.desert)) count[2]++;
+                            if (Grid.instance.Surrounded4ByAny(point + Grid.instance.offSet, (byte)Biome.BiomeType.city)) count[2]++;
+                            else if (Grid.instance.Surrounded4ByAny(point + Grid.instance.offSet, (byte)Biome.BiomeType.grass)) count[2]++;
+                            else if (Grid.instance.Surrounded4ByAny(point + Grid.instance.offSet, (byte)Biome.BiomeType.snow)) count[2]++;
+                            else if (Grid.instance.Surrounded4ByAny(point + Grid.instance.offSet, (byte)Biome.BiomeType.arid)) count[2]++;
+                            else if (Grid.instance.Surrounded4ByAny(point + Grid.instance.offSet, (byte)Biome.BiomeType.desert)) count[2]++;
                             break;
                         case Biome.BiomeType.grass:
                             // A grass cell next to water counts in both count[2] and count[3], so
                             // the five counts can add up to more than the 256 cells of a 16x16
                             // area.
-                            if (Grid.instance.Surrounded4ByAny(point + Grid.instance.offSet, (short)Biome.BiomeType.water)) count[2]++;
+                            if (Grid.instance.Surrounded4ByAny(point + Grid.instance.offSet, (byte)Biome.BiomeType.water)) count[2]++;
                             count[3]++;
                             break;
                         case Biome.BiomeType.arid:
                         case Biome.BiomeType.desert:
                         case Biome.BiomeType.snow:
-                            if (Grid.instance.Surrounded4ByAny(point + Grid.instance.offSet, (short)Biome.BiomeType.water)) count[2]++;
+                            if (Grid.instance.Surrounded4ByAny(point + Grid.instance.offSet, (byte)Biome.BiomeType.water)) count[2]++;
                             break;
                         case Biome.BiomeType.hill:
                             count[4]++;

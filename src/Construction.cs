@@ -1,4 +1,3 @@
-using Game.Localize;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

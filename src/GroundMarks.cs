@@ -402,22 +402,22 @@ namespace Brinetor {
             if(blueprint.functionMarketplace) {
                 ShowBiomes(point, blueprint.serviceReach, new List<Biome.BiomeType> {Biome.BiomeType.city}, true, blueColor);
 
-                List<Building> markets = BuildingManager.instance.FindBuildingsInRange(point, Area.areaSize*3, Building.Type.marketplace);
+                Building[] markets = BuildingManager.instance.FindBuildingsInRange(point, Area.areaSize*3, Building.Type.marketplace);
                 foreach(Building market in markets) {
                     ShowServiceCircle(market.GetBlueprint().serviceReach, market.point);
                 }
             } else if(blueprint.functionCannon) {
-                List<Building> towers = BuildingManager.instance.FindCannonsInRange(point, Area.areaSize*3);
+                Building[] towers = BuildingManager.instance.FindCannonsInRange(point, Area.areaSize*3);
                 foreach(Building tower in towers) {
                     ShowServiceCircle(tower.GetBlueprint().rangedRange, tower.point);
                 }
             } else if(blueprint.functionCityHall) {
-                List<Building> buildings = BuildingManager.instance.FindBuildingsInRange(point, Area.areaSize*5, Building.Type.cityHall);
+                Building[] buildings = BuildingManager.instance.FindBuildingsInRange(point, Area.areaSize*5, Building.Type.cityHall);
                 foreach(Building building in buildings) {
                     ShowServiceCircle(building.GetBlueprint().serviceReach, building.point);
                 }
             } else if(blueprint.functionRefugeeCamp) {
-                 List<Building> buildings = BuildingManager.instance.FindBuildingsInRange(point, Area.areaSize*5, Building.Type.refugeeCamp);
+                 Building[] buildings = BuildingManager.instance.FindBuildingsInRange(point, Area.areaSize*5, Building.Type.refugeeCamp);
                 foreach(Building building in buildings) {
                     ShowServiceCircle(building.GetBlueprint().serviceReach, building.point);
                 }
@@ -516,7 +516,7 @@ namespace Brinetor {
 
 
         public void ShowConstructionCircles(Point aroundPoint) {
-            List<Building> buildings = BuildingManager.instance.FindBuildingsInRange(aroundPoint, Area.areaSize*3, Building.Type.constructionCamp);
+            Building[] buildings = BuildingManager.instance.FindBuildingsInRange(aroundPoint, Area.areaSize*3, Building.Type.constructionCamp);
             foreach(Building building in buildings) {
                 ShowServiceCircle(building.GetBlueprint().serviceReach, building.point);
             }

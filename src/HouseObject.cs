@@ -1,10 +1,8 @@
 using System;
 using UnityEngine;
 using UnityEngine.Rendering;
-using static Brinetor.BuildingConstruction;
 using static Brinetor.Ground;
 using static Brinetor.HouseObject;
-using static Brinetor.Save;
 
 namespace Brinetor
 {

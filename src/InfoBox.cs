@@ -207,7 +207,7 @@ namespace Brinetor
                         }
                         else
                         {
-                            BuildingBlueprint workerBlueprint = building.workers[i].GetBlueprint();
+                            UnitBlueprint workerBlueprint = building.workers[i].GetBlueprint();
                             workers[i].sprite = workerBlueprint.Icon(building.workers[i]);
                             // Icon width is scaled by 0.375 at a fixed height of 24, e.g.
                             // iconWidth 64 gives a 24x24 icon.

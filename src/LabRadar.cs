@@ -1,3 +1,4 @@
+using Brinetor;
 using UnityEngine;
 
 public class labRadar : MonoBehaviour

@@ -1,5 +1,4 @@
 using UnityEngine;
-using static Brinetor.BuildingConstruction;
 using static Brinetor.Ground;
 using static Brinetor.Select;
 

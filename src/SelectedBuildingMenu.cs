@@ -1,4 +1,3 @@
-using NewResourcesModule;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
