@@ -65,7 +65,7 @@ namespace UnityEngine {
             return parent_ == null ? p : parent_.TransformPoint(p);
         }
 
-        Vector3 InverseTransformPoint(Vector3 point) {
+        internal Vector3 InverseTransformPoint(Vector3 point) {
             Vector3 p = parent_ == null ? point : parent_.InverseTransformPoint(point);
             return Scale(Inverted(localScale_), Quaternion.Inverse(localRotation_) * (p - localPosition_));
         }
@@ -272,6 +272,32 @@ namespace UnityEngine {
             fourCornersArray[1] = pos + rot * new Vector3(r.x * scale.x, r.yMax * scale.y, 0f);
             fourCornersArray[2] = pos + rot * new Vector3(r.xMax * scale.x, r.yMax * scale.y, 0f);
             fourCornersArray[3] = pos + rot * new Vector3(r.xMax * scale.x, r.y * scale.y, 0f);
+        }
+    }
+
+    /// <summary>
+    /// Screen points against UI rectangles. Without a camera (an overlay canvas) world space is screen
+    /// space; with one, the camera's ray meets the rectangle's plane.
+    /// </summary>
+    public static class RectTransformUtility {
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) {
+            return ScreenPointToLocalPointInRectangle(rect, screenPoint, null, out Vector2 local) && rect.rect.Contains(local);
+        }
+
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint) {
+            localPoint = Vector2.zero;
+            Vector3 world = screenPoint;
+            if (cam != null) {
+                Ray ray = cam.ScreenPointToRay(screenPoint);
+                var plane = new Plane(rect.rotation * Vector3.back, rect.position);
+                if (!plane.Raycast(ray, out float enter)) {
+                    return false;
+                }
+                world = ray.GetPoint(enter);
+            }
+            Vector3 local = rect.InverseTransformPoint(world);
+            localPoint = new Vector2(local.x, local.y);
+            return true;
         }
     }
 }
