@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's UI (UnityEngine.UI): the widgets keep the values set on them and draw nothing.
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public class Graphic : EventSystems.UIBehaviour
     {
         public Color color { get; set; } = Color.white;
@@ -22,6 +23,7 @@ namespace UnityEngine.UI
 
     public class Text : MaskableGraphic { }
 
+    [RequireComponent(typeof(RectTransform))]
     public class Mask : EventSystems.UIBehaviour { }
 
     public class Selectable : EventSystems.UIBehaviour { }
@@ -37,12 +39,14 @@ namespace UnityEngine.UI
         public bool isOn { get; set; }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : EventSystems.UIBehaviour
     {
         public RectTransform content { get; set; }
         public float verticalNormalizedPosition { get; set; }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class LayoutGroup : EventSystems.UIBehaviour { }
 
     public class GridLayoutGroup : LayoutGroup
@@ -50,6 +54,7 @@ namespace UnityEngine.UI
         public Vector2 cellSize { get; set; } = new Vector2(100, 100);
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : EventSystems.UIBehaviour
     {
         public float preferredHeight { get; set; } = -1;
