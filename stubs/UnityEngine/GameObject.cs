@@ -26,7 +26,6 @@ namespace UnityEngine {
             if (withTransform) {
                 var t = new Transform();
                 t.gameObject = this;
-                t.name = name;
                 transform_ = t;
                 components.Add(t);
                 Engine.Register(this);
@@ -83,7 +82,6 @@ namespace UnityEngine {
                     // The engine swaps a plain Transform for a RectTransform, keeping place and children.
                     var rt = new RectTransform();
                     rt.gameObject = this;
-                    rt.name = name;
                     rt.TakeOver(transform_);
                     components[components.IndexOf(transform_)] = rt;
                     transform_ = rt;
@@ -98,7 +96,6 @@ namespace UnityEngine {
             }
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
-            c.name = name;
             components.Add(c);
             if (c is MonoBehaviour mb) {
                 Engine.Register(mb);

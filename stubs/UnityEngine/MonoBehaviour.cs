@@ -22,7 +22,7 @@ namespace UnityEngine {
                 throw new NullReferenceException("routine is null");
             }
             if (destroyed || !gameObject.activeInHierarchy) {
-                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
                 return null;
             }
             var co = new Coroutine(this, routine);

@@ -7,7 +7,19 @@ using System.Reflection;
 
 namespace UnityEngine {
     public class Object {
-        public string name { get; set; }
+        string name_;
+
+        /// <summary>A component's name is its GameObject's, as in the engine.</summary>
+        public string name {
+            get { return this is Component c && c.gameObject != null ? c.gameObject.name_ : name_; }
+            set {
+                if (this is Component c && c.gameObject != null) {
+                    c.gameObject.name_ = value;
+                } else {
+                    name_ = value;
+                }
+            }
+        }
 
         // Set by Destroy (the object goes at the end of the frame) and once it is gone.
         [NonSerialized] internal bool destroyQueued;
@@ -59,9 +71,10 @@ namespace UnityEngine {
     /// <summary>
     /// The copy behind Instantiate. The project's scripts are copied as the engine's serializer would:
     /// a new instance (field initializers run) takes the serialized fields of the original (public or
-    /// [SerializeField], not [NonSerialized]); arrays, lists and [Serializable] classes are copied, and
-    /// references to objects of the copied hierarchy point to their copies. The stand-in's own component
-    /// types copy all their fields but the [NonSerialized] ones.
+    /// [SerializeField], not [NonSerialized], of a serializable type); arrays and lists are copied, and
+    /// references to objects of the copied hierarchy point to their copies. Other class instances are
+    /// shared, not deep-copied as the engine would. The stand-in's own component types copy all their
+    /// fields but the [NonSerialized] ones.
     /// </summary>
     static class Cloner {
         static readonly Assembly engineAssembly = typeof(Object).Assembly;
@@ -83,8 +96,7 @@ namespace UnityEngine {
                 copy.tag = go.tag;
                 foreach (Component c in go.components) {
                     var cc = (Component)map[c];
-                    CopyFields(c, cc, map, 0);
-                    cc.name = c.name;
+                    CopyFields(c, cc, map);
                     copy.components.Add(cc);
                 }
                 copy.transform = (Transform)map[go.transform];
@@ -139,16 +151,16 @@ namespace UnityEngine {
             if (typeof(Delegate).IsAssignableFrom(t) || t.IsAbstract || t.IsInterface) {
                 return false;
             }
-            return t.Assembly == engineAssembly ? t.IsValueType || t.IsSerializable : t.IsSerializable && !t.IsGenericType;
+            return t.Assembly == engineAssembly || t.IsSerializable && !t.IsGenericType;
         }
 
-        static void CopyFields(object from, object to, Dictionary<object, object> map, int depth) {
+        static void CopyFields(object from, object to, Dictionary<object, object> map) {
             foreach (FieldInfo f in Fields(from.GetType())) {
-                f.SetValue(to, CopyValue(f.GetValue(from), map, depth));
+                f.SetValue(to, CopyValue(f.GetValue(from), map));
             }
         }
 
-        static object CopyValue(object value, Dictionary<object, object> map, int depth) {
+        static object CopyValue(object value, Dictionary<object, object> map) {
             if (value == null) {
                 return null;
             }
@@ -156,13 +168,17 @@ namespace UnityEngine {
                 return map.TryGetValue(obj, out object copy) ? copy : obj;
             }
             Type t = value.GetType();
-            if (t.IsPrimitive || t.IsEnum || value is string || depth > 10) {
+            if (t.IsPrimitive || t.IsEnum || value is string) {
                 return value;
             }
             if (value is Array array) {
                 var copy = (Array)array.Clone();
+                Type element = t.GetElementType();
+                if (element.IsValueType || element == typeof(string)) {
+                    return copy;
+                }
                 for (int i = 0; i < copy.Length; i++) {
-                    copy.SetValue(CopyValue(array.GetValue(i), map, depth + 1), i);
+                    copy.SetValue(CopyValue(array.GetValue(i), map), i);
                 }
                 return copy;
             }
@@ -170,19 +186,11 @@ namespace UnityEngine {
                 var list = (IList)value;
                 var copy = (IList)Activator.CreateInstance(t, list.Count);
                 foreach (object item in list) {
-                    copy.Add(CopyValue(item, map, depth + 1));
+                    copy.Add(CopyValue(item, map));
                 }
-                return copy;
-            }
-            if (t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly) {
-                object copy = memberwiseClone(value);
-                CopyFields(value, copy, map, depth + 1);
                 return copy;
             }
             return value;
         }
-
-        static readonly Func<object, object> memberwiseClone = (Func<object, object>)Delegate.CreateDelegate(
-            typeof(Func<object, object>), typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic));
     }
 }
