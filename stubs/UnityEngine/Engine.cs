@@ -11,6 +11,9 @@ namespace UnityEngine {
         /// <summary>The fixed step of FixedUpdate, in scaled seconds.</summary>
         public const float fixedDeltaTime = 0.02f;
 
+        /// <summary>At most this much time is caught up in FixedUpdate steps in one frame, as in the engine.</summary>
+        public const float maximumDeltaTime = 1f / 3f;
+
         /// <summary>Frames run since the last Reset.</summary>
         public static int frameCount { get; private set; }
 
@@ -32,6 +35,7 @@ namespace UnityEngine {
             Time.timeSinceLevelLoadAsDouble = time;
 
             RunStarts();
+            fixedTime = Math.Max(fixedTime, time - maximumDeltaTime);
             while (fixedTime + fixedDeltaTime <= time) {
                 fixedTime += fixedDeltaTime;
                 Time.deltaTime = fixedDeltaTime;
