@@ -1,0 +1,463 @@
+using System;
+using System.Collections.Generic;
+using Brinetor;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Grid = Brinetor.Grid;
+using Environment = Brinetor.Environment;
+using Slider = Brinetor.Slider;
+using Text = TMPro.TextMeshProUGUI;
+
+namespace Example
+{
+    /// <summary>
+    /// The scene's objects: managers, the globe and the ground, and the UI with the menus and panels
+    /// that the scripts touch. Fields left unset here are filled with blanks by Wiring.
+    /// </summary>
+    public static partial class Scene
+    {
+        public static Grid grid;
+        public static Orbital orbital;
+        public static OrbitalCamera orbitalCamera;
+        public static Ground ground;
+        public static GameObject groundObject;
+        public static Cutscenes cutscenes;
+        public static Help help;
+        public static Construction construction;
+        public static SettingsMenu settingsMenu;
+        public static GameObject skipIntroSelection;
+        public static SceneButton newGameButton, skipIntroButton, replayIntroButton, freeGameButton, scenarioButton, startButton;
+        public static SceneButton[] difficultyButtons;
+        public static GameObject startGamePanel;
+
+        static void BuildSystems()
+        {
+            Transform sys = Go("Systems", root.transform).transform;
+            simManager = Add<SimManager>("SimManager", sys);
+            loadSave = On<LoadSave>(simManager.gameObject);
+            simManager.loadSave = loadSave;
+            loadSave.simManager = simManager;
+            // Free games unlock every tech but these objectives.
+            simManager.freeGameObjectives = new[] { Tech.TechType.killMother, Tech.TechType.destroyHive, Tech.TechType.detonateNuke };
+            simManager.maxStepTime = 1;
+            simManager.minStepTime = 0.3f;
+            On<Autosave>(simManager.gameObject).autoSaveTimes = new float[] { 0, 300, 600, 900, 1800 };
+
+            Sound sound = Add<Sound>("Sound", sys);
+            sound.mixer = new UnityEngine.Audio.AudioMixer();
+            GameObject effect = Prefab("SoundEffectPlayer", typeof(AudioSource));
+            sound.soundEffectPrefab = effect;
+            int sounds = Count<Sound.SoundType>();
+            sound.soundEffects = new SoundEffect[sounds];
+            for (int i = 0; i < sounds; i++)
+            {
+                SoundEffect se = One<SoundEffect>("Sound " + (Sound.SoundType)i, sound.transform);
+                se.soundType = (Sound.SoundType)i;
+                se.clips = new AudioClip[] { new AudioClip() };
+                se.numOfPlayers = 1;
+                sound.soundEffects[i] = se;
+            }
+            sound.interfaceSounds = Many<AudioSource>(Sound.InterfaceType.newBorn + 1, "InterfaceSound", sound.transform);
+            sound.audioClipSource = One<AudioSource>("AudioClipSource", sound.transform);
+
+            Music music = Add<Music>("Music", sys);
+            music.tracks = new[] { new AudioClip() };
+            music.slowTracks = new[] { new AudioClip() };
+            music.audioSource = On<AudioSource>(music.gameObject);
+            music.enemyTilesForHavoc = 100;
+
+            SFXManager sfx = Add<SFXManager>("SFXManager", sys);
+            sfx.arrows = Pool("Arrows", sfx.transform, Prefab("Arrow", typeof(PoolableObject), typeof(Arrow)));
+            sfx.bullets = Pool("Bullets", sfx.transform, Prefab("Bullet", typeof(PoolableObject), typeof(Bullet)));
+            sfx.bugmineJumps = Pool("BugmineJumps", sfx.transform, Prefab("BugmineJump", typeof(PoolableObject), typeof(BugmineJump)));
+
+            Add<SteamIntegration>("SteamIntegration", sys);
+            Add<Helpers>("Helpers", sys);
+            Add<GameCursor>("GameCursor", sys).cursors = new Texture2D[Count<GameCursor.CursorType>()];
+            GameCursor gc = wiring.Shared<GameCursor>();
+            for (int i = 0; i < gc.cursors.Length; i++) gc.cursors[i] = new Texture2D(1, 1);
+            Add<PopupManager>("PopupManager", sys);
+            Add<GameTime>("GameTime", sys).mainMenuTime = new Vector3(30, 0, 0);
+        }
+
+        static void BuildGrid()
+        {
+            grid = Add<Grid>("Grid", root.transform);
+            grid.biomesMaster = biomesMaster;
+            grid.earthMap = new Texture2D(MapMaker.Width, MapMaker.Height);
+            grid.gridTools = On<GridTools>(grid.gameObject);
+            grid.gridTools.grid = grid;
+        }
+
+        static void BuildOrbital()
+        {
+            orbital = Add<Orbital>("Orbital", root.transform);
+            Transform o = orbital.transform;
+            orbital.earthSphere = Go("EarthSphere", o).transform;
+            orbital.earthClouds = Add<EarthClouds>("EarthClouds", o);
+            Environment menuEnv = One<Environment>("MenuEnvironment", o);
+            GameObject menuCam = Go("MenuCamera", o);
+            orbital.menuCamera = menuCam;
+            MenuCamera mc = On<MenuCamera>(menuCam);
+            mc.earthSphere = orbital.earthSphere;
+            mc.environment = menuEnv;
+            On<Camera>(menuCam);
+
+            orbitalCamera = Add<OrbitalCamera>("OrbitalCamera", o, false);
+            orbital.orbitalCamera = orbitalCamera;
+            orbitalCamera.environment = One<Environment>("OrbitalEnvironment", orbitalCamera.transform);
+            orbitalCamera.camTarget = Go("CamTarget", orbitalCamera.transform).transform;
+            orbitalCamera.orbitCamera = One<Camera>("OrbitCamera", orbitalCamera.camTarget);
+            orbitalCamera.zoomLevels = new float[] { 2000, 4000, 8000, 12000, 16000 };
+            orbitalCamera.rotator = Go("Rotator", orbitalCamera.transform).transform;
+            orbitalCamera.rotatorResult = new Transform[3];
+            for (int i = 0; i < 3; i++)
+            {
+                Transform t = Go("RotatorResult" + i, orbitalCamera.rotator).transform;
+                t.localPosition = new Vector3(0, 0, -6378f * (1 + i * 0.1f));
+                orbitalCamera.rotatorResult[i] = t;
+            }
+            orbitalCamera.polarSqeez = 160;
+            orbitalCamera.polarSqeez2 = 160;
+            orbitalCamera.edgeScroll = One<EdgeScroll>("EdgeScroll", orbitalCamera.transform);
+            orbitalCamera.longArrows = Add<LongArrows>("LongArrows", o);
+            orbitalCamera.longArrows.pool = Pool("LongArrowPool", orbitalCamera.longArrows.transform, Prefab("LongArrow", typeof(PoolableObject), typeof(LongArrow)));
+            orbitalCamera.rallyPoint = Add<RallyPoint>("RallyPoint", o);
+            orbitalCamera.rallyPoint.orbitalCamera = orbitalCamera;
+            Add<RallyPoints>("RallyPoints", o).pool = Pool("RallyLinePool", o, Prefab("RallyLine", typeof(PoolableObject), typeof(RallyLine)));
+            Add<SatView>("SatView", o);
+            Add<StartGameIndicators>("StartGameIndicators", o).icons = Materials(8);
+            Add<Indicators>("Indicators", o);
+        }
+
+        static void BuildGround()
+        {
+            // Ground (the script) stays on; its view, with the cameras, the patch and the
+            // spawners, is off in the menu as the scene is saved, and the ground view turns it on.
+            ground = Add<Ground>("Ground", root.transform);
+            groundObject = Go("GroundView", ground.transform, false);
+            Transform g = groundObject.transform;
+            GroundCamera gcam = Add<GroundCamera>("GroundCamera", g);
+            ground.groundCam = gcam;
+            gcam.camTarget = Go("CamTarget", gcam.transform).transform;
+            gcam.cam = One<Camera>("Camera", gcam.camTarget);
+            gcam.reposDistance = 32;
+            gcam.zoomLevels = new float[] { 5, 10, 20, 40 };
+            gcam.camMinRoll = 20;
+            gcam.camMaxRoll = 80;
+            gcam.maxTurn = 360;
+
+            Patch patch = Add<Patch>("Patch", g);
+            ground.patch = patch;
+            patch.patchSize = 128;
+            patch.plane128MeshFilter = One<MeshFilter>("Plane128", patch.transform);
+            patch.plane128MeshFilter.mesh = new Mesh();
+            patch.environment = One<Environment>("GroundEnvironment", patch.transform);
+            patch.orbitalCamera = orbitalCamera;
+
+            Environs environs = Add<Environs>("Environs", g);
+            ground.environs = environs;
+            environs.environPatchPrefab = Prefab("EnvironPatch", typeof(EnvironPatch));
+            environs.patchesLeft = environs.patchesRight = environs.patchesUp = environs.patchesDown = 1;
+
+            ground.buildingSpawner = Add<BuildingSpawner>("BuildingSpawner", g);
+            ground.unitSpawner = Add<UnitSpawner>("UnitSpawner", g);
+            ground.unitSpawner.maxShowMeshBatchCount = 100;
+            EnemySpawner es = Add<EnemySpawner>("EnemySpawner", g);
+            ground.enemySpawner = es;
+            int kinds = Count<Horde.EnemyType>();
+            es.count = new int[kinds];
+            for (int i = 0; i < kinds; i++) es.count[i] = 100;
+            es.mesh = Meshes(kinds);
+            es.material = Materials(kinds);
+            es.bugScale = Vector3.one;
+            es.mother = Prefab("Mother", typeof(MotherObject));
+
+            Transform gs = ground.transform;
+            Add<GroundMarks>("GroundMarks", gs);
+            Add<Select>("Select", gs).selectors = Gos(4, "Selector", gs);
+            construction = Add<Construction>("Construction", gs);
+            construction.ghostMaster = Go("Ghosts", construction.transform).transform;
+            construction.greenMat = new Material();
+            construction.redMat = new Material();
+            Add<RoutePlanner>("RoutePlanner", gs);
+        }
+
+        static void BuildUI()
+        {
+            ui = Add<UI>("UI", root.transform);
+            ui.uiCanvas = On<Canvas>(ui.gameObject);
+            On<RectTransform>(ui.gameObject);
+            Transform u = ui.transform;
+
+            // Main menu: New game asks to skip the intro once the intro was played.
+            MainMenu mainMenu = Add<MainMenu>("MainMenu", u);
+            ui.mainMenu = mainMenu;
+            mainMenu.loadSave = loadSave;
+            newGameIntroSkip = On<NewGameIntroSkip>(mainMenu.gameObject);
+            skipIntroSelection = Go("SkipIntroSelection", mainMenu.transform, false);
+            newGameIntroSkip.skipIntroSelection = skipIntroSelection;
+            newGameButton = Button("NewGame", mainMenu.transform, newGameIntroSkip.NewGameClicked);
+            skipIntroButton = Button("SkipIntro", skipIntroSelection.transform, newGameIntroSkip.SkipIntroIntro);
+            replayIntroButton = Button("ReplayIntro", skipIntroSelection.transform, newGameIntroSkip.ReplayIntro);
+
+            // The new game panel: scenario or free game, difficulty, start.
+            startGamePanel = Go("StartGame", u, false);
+            ui.startGame = startGamePanel;
+            startGameSelection = On<StartGameSelection>(startGamePanel);
+            CitiesOverlayButton cities = Add<CitiesOverlayButton>("CitiesOverlayButton", u);
+            ui.citiesOverlayButton = cities;
+            startGameSelection.citiesOverlayButton = cities;
+            scenarioButton = Button("Scenario", startGamePanel.transform, () => startGameSelection.SetScenario((int)GameManager.GameStyle.scenario));
+            freeGameButton = Button("FreeGame", startGamePanel.transform, () => startGameSelection.SetScenario((int)GameManager.GameStyle.freeGame));
+            difficultyButtons = new SceneButton[3];
+            for (int i = 0; i < 3; i++)
+            {
+                int d = i;
+                difficultyButtons[i] = Button("Difficulty" + i, startGamePanel.transform, () => startGameSelection.SetDifficulty(d));
+            }
+
+            // Game UI, with the orbital and ground menus.
+            // On as saved: their scripts start (ListsMenu, ConstructionMenu set their instance)
+            // before GameManager's Start switches to the menu view, which hides them.
+            GameObject gameUI = Go("GameUI", u);
+            ui.gameUI = gameUI;
+            ui.orbitalMenu = Go("OrbitalMenu", gameUI.transform);
+            ui.groundMenu = Go("GroundMenu", gameUI.transform);
+
+            // The landing site picker lives in the orbital menu; the start button shows it.
+            startGameMenu = Add<StartGameMenu>("StartGameMenu", ui.orbitalMenu.transform, false);
+            ui.startGameMenu = startGameMenu;
+            startGameMenu.nums = Texts(5, "Num", startGameMenu.transform);
+            startGameMenu.imgs = Many<Image>(5, "Img", startGameMenu.transform);
+            startGameMenu.threshholds = new int[5];
+            startGameMenu.maxIdealValues = new float[] { 60, 30, 5, 60, 10 };
+            startGameMenu.minLandableValues = new float[] { 20, 1, 40, 5, 0 };
+            startGameMenu.citySearchSize = 20;
+            startGameMenu.minStartCitySize = 20;
+            startGameMenu.searchSize = 60;
+            startButton = Button("Start", startGamePanel.transform, () =>
+            {
+                startGameSelection.StartGame();
+                startGameMenu.gameObject.SetActive(true);
+                startGamePanel.SetActive(false);
+            });
+
+            timeMenu = Add<TimeMenu>("TimeMenu", gameUI.transform);
+            timeMenu.buttons = Many<Image>(3, "TimeButton", timeMenu.transform);
+            simManager.timeMenu = timeMenu;
+            Add<ListsMenu>("ListsMenu", gameUI.transform).orderInList = new List<Unit.Type>((Unit.Type[])Enum.GetValues(typeof(Unit.Type)));
+            ObjectivesList objectives = Add<ObjectivesList>("ObjectivesList", gameUI.transform);
+            objectives.lines = Many<ObjectiveListItem>(4, "ObjectiveLine", objectives.transform);
+            InfoBoxes infoBoxes = Add<InfoBoxes>("InfoBoxes", gameUI.transform);
+            infoBoxes.pool = Pool("InfoBoxPool", infoBoxes.transform, Prefab("InfoBox", typeof(InfoBox)));
+            Add<CursorInfo>("CursorInfo", gameUI.transform);
+            Add<ConstructionMenu>("ConstructionMenu", ui.groundMenu.transform);
+            construction.subCategories = Gos(5, "SubCategory", ui.groundMenu.transform);
+            construction.productionFilter = Go("ProductionFilter", ui.groundMenu.transform);
+            construction.constructItemPrefab = Prefab("ConstructItem", typeof(ConstructItem));
+            construction.productionFilterItemPrefab = Prefab("ConstrFilterMatItem", typeof(ConstrFilterMatItem));
+            construction.categories = Go("Categories", ui.groundMenu.transform);
+            SelectedUnitMenu unitMenu = Add<SelectedUnitMenu>("SelectedUnitMenu", ui.groundMenu.transform, false);
+            unitMenu.iconPrefab = Prefab("UnitIcon", typeof(UnitIcon));
+            Add<SelectedBuildingMenu>("SelectedBuildingMenu", ui.groundMenu.transform, false);
+            Add<SelectedResourceMenu>("SelectedResourceMenu", ui.groundMenu.transform, false);
+            Add<SelectedEnemyMenu>("SelectedEnemyMenu", ui.groundMenu.transform, false);
+            Add<MouseOverUI>("MouseOverUI", u).allUI = gameUI;
+
+            // Windows that pause the game while open.
+            ui.gameMenu = Go("GameMenu", u, false);
+            ui.debugInfo = Add<DebugInfo>("DebugInfo", u, false).gameObject;
+            ui.cheats = Add<Cheats>("Cheats", u, false).gameObject;
+            Cheats cheats = wiring.Shared<Cheats>();
+            cheats.instaBuild = One<Toggle>("InstaBuild", cheats.transform);
+            cheats.spawnAmounts = new float[Count<Horde.EnemyType>()];
+            menuLoadGame = Add<MenuLoadGame>("LoadMenu", u, false);
+            menuLoadGame.linePrefab = Prefab("SaveGameLine", typeof(SaveGameItem));
+            ui.loadMenu = menuLoadGame.gameObject;
+            menuSaveGame = Add<MenuSaveGame>("SaveMenu", u, false);
+            menuSaveGame.linePrefab = menuLoadGame.linePrefab;
+            menuSaveGame.inputField = One<TMP_InputField>("InputField", menuSaveGame.transform);
+            ui.saveMenu = menuSaveGame.gameObject;
+            settingsMenu = Add<SettingsMenu>("SettingsMenu", u, false);
+            settingsMenu.resolutions = One<ListSelection>("Resolutions", settingsMenu.transform);
+            settingsMenu.languages = One<ListSelection>("Languages", settingsMenu.transform);
+            settingsMenu.volume = One<UnityEngine.Rendering.Volume>("Volume", settingsMenu.transform);
+            settingsMenu.volume.sharedProfile = new UnityEngine.Rendering.VolumeProfile();
+            settingsMenu.volume.sharedProfile.Add<UnityEngine.Rendering.Universal.ColorAdjustments>();
+            ui.settingsMenu = settingsMenu.gameObject;
+            help = Add<Help>("HelpMenu", u, false);
+            ui.helpMenu = help.gameObject;
+            help.helpItemPrefab = Go("HelpItem", help.transform);
+            help.helpItemPrefab.AddComponent<HelpItem>();
+            help.helpEntries = new[]
+            {
+                new Help.HelpEntry { name = "start", header = "help_start", text1 = "help_start_1", text2 = "help_start_2" },
+                new Help.HelpEntry { name = "construction", header = "help_construction", text1 = "help_construction_1", text2 = "help_construction_2" },
+            };
+            ui.objectiveNotice = Go("ObjectiveNotice", u, false);
+            ui.objectiveNoticeText = Text("ObjectiveNoticeText", ui.objectiveNotice.transform);
+            ui.menusPausingGame = new[] { ui.gameMenu, ui.loadMenu, ui.saveMenu, ui.settingsMenu, ui.helpMenu };
+            ui.menusToClear = new[] { ui.gameMenu, ui.loadMenu, ui.saveMenu, ui.settingsMenu, ui.helpMenu, ui.objectiveNotice, ui.gameUI };
+
+            cutscenes = Add<Cutscenes>("Cutscenes", u);
+            cutscenes.enabled = false;
+            cutscenes.panel = Go("CutscenePanel", cutscenes.transform, false);
+            cutscenes.startGameMenu = startGameMenu;
+            cutscenes.cutscenes = new[]
+            {
+                Cutscene("cutscene0", Brinetor.Cutscenes.Cutscene.AfterAction.loadIntroMission, "cutscene0_text0", "cutscene0_text1"),
+                Cutscene("cutsceneIntroEnd", Brinetor.Cutscenes.Cutscene.AfterAction.startGame, "cutsceneIntroEnd_text0"),
+                Cutscene("cutsceneGameOver", Brinetor.Cutscenes.Cutscene.AfterAction.gameOver, "cutsceneGameOver_text0"),
+                Cutscene("cutsceneGameFinished", Brinetor.Cutscenes.Cutscene.AfterAction.gameFinished, "cutsceneGameFinished_text0"),
+            };
+
+            CityPlans plans = Add<CityPlans>("CityPlans", u);
+            plans.planLinePrefab = Go("PlanLine", plans.transform, false);
+            CityPlanLine line = plans.planLinePrefab.AddComponent<CityPlanLine>();
+            line.header = Text("Header", line.transform);
+            // One building of the plan: its icon, a name, four worker pips, the worker total.
+            line.imgPrefab = Go("Img", line.transform, false);
+            line.imgPrefab.AddComponent<Image>();
+            Text("Name", line.imgPrefab.transform);
+            for (int i = 1; i <= 4; i++) Go("Pip" + i, line.imgPrefab.transform);
+            Text("Workers", line.imgPrefab.transform);
+            line.selectedImg = Go("Selected", line.transform);
+            line.popup = One<RectTransform>("Popup", line.transform);
+            plans.plans = new[]
+            {
+                Plan(plans, "plan_basic", Building.Type.smallCamp, Building.Type.lumberCamp, Building.Type.well, Building.Type.marketplace),
+                Plan(plans, "plan_defence", Building.Type.smallCamp, Building.Type.palisadeTower, Building.Type.archery, Building.Type.fittingStation),
+            };
+        }
+
+        static Brinetor.Cutscenes.Cutscene Cutscene(string name, Brinetor.Cutscenes.Cutscene.AfterAction after, params string[] texts)
+        {
+            return new Brinetor.Cutscenes.Cutscene { name = name, afterAction = after, texts = texts, image = Sprite(), anotherCutsceneName = "", duration = 0 };
+        }
+
+        static CityPlan Plan(CityPlans plans, string name, params Building.Type[] order)
+        {
+            CityPlan plan = One<CityPlan>(name, plans.transform);
+            plan.planName = name;
+            plan.planOrder = order;
+            plan.planIndex = Array.IndexOf(new[] { "plan_basic", "plan_defence" }, name);
+            return plan;
+        }
+
+        public static SceneButton Button(string name, Transform parent, System.Action onClick)
+        {
+            SceneButton b = One<SceneButton>(name, parent);
+            b.onClick = onClick;
+            return b;
+        }
+
+        static void BuildTech()
+        {
+            Transform board = Go("TechBoard", ui.transform, true).transform;
+            ui.techBoard = board.gameObject;
+            GameObject maskGo = Go("TechMask", board);
+            maskGo.AddComponent<Mask>();
+            Transform mask = maskGo.transform;
+            Transform origin = Go("TechOrigin", mask).transform;
+            tech = Add<Tech>("Tech", root.transform);
+            tech.techOrigin = origin;
+            tech.simManager = simManager;
+            tech.fullGameLockedBehind = Tech.TechType.demoCompleted;
+            tech.techBoard = On<TechBoardMovement>(board.gameObject);
+            foreach (Tech.TechType type in Enum.GetValues(typeof(Tech.TechType)))
+            {
+                TechItem item = One<TechItem>("Tech " + type, origin);
+                item.type = type;
+                item.techName = type.ToString();
+                item.isIntro = type.ToString().StartsWith("intro");
+                item.nextTechs = new Tech.TechType[0];
+                item.plugMaster = One<RectTransform>("PlugMaster", item.transform);
+                item.plugPrefab = Go("Plug", item.plugMaster);
+                for (int p = 0; p < 3; p++)
+                {
+                    GameObject part = Go("PlugPart" + p, item.plugPrefab.transform);
+                    part.AddComponent<RectTransform>();
+                    part.AddComponent<Image>();
+                }
+                Objective(item);
+            }
+        }
+
+        /// <summary>Each tech that is an objective carries the objective script that scores it.</summary>
+        static void Objective(TechItem item)
+        {
+            GameObject go = item.gameObject;
+            switch (item.type)
+            {
+                case Tech.TechType.introWait0:
+                case Tech.TechType.introWaitForSecondAttack:
+                    go.AddComponent<ObjectiveWait>().floatValue = 60; break;
+                case Tech.TechType.population20:
+                    go.AddComponent<ObjectiveNumOfUnits>().intValue = 20; break;
+                case Tech.TechType.hireWorker:
+                    go.AddComponent<ObjectiveHireWorker>(); break;
+                case Tech.TechType.liberateHouse:
+                    go.AddComponent<ObjectiveLiberateHouses>().intValue = 1; break;
+                case Tech.TechType.destroyHive:
+                    go.AddComponent<ObjectiveDestroyHive>().intValue = 1; break;
+                case Tech.TechType.killMother:
+                    go.AddComponent<ObjectiveAttackMother>(); break;
+                case Tech.TechType.detonateNuke:
+                    go.AddComponent<ObjectiveDetonateNuke>(); break;
+                case Tech.TechType.gameOver:
+                    go.AddComponent<ObjectiveGameOver>().dontAutocomplete = true; break;
+                case Tech.TechType.spawnStomper:
+                    go.AddComponent<ObjectiveSpawnGiant>(); break;
+                case Tech.TechType.defeatStomper:
+                    go.AddComponent<ObjectiveDefeatAllGiants>(); break;
+                case Tech.TechType.thirdFloor:
+                    go.AddComponent<ObjectiveThirdFloor>(); break;
+                case Tech.TechType.rallyPoint:
+                    go.AddComponent<ObjectiveRallyPoints>().intValue = 1; break;
+                case Tech.TechType.longRoute:
+                    go.AddComponent<ObjectiveNumOfLongRoutes>().intValue = 1; break;
+            }
+        }
+
+        static void BuildGameManager()
+        {
+            gameManager = Add<GameManager>("GameManager", root.transform);
+            gameManager.version = "example";
+            gameManager.grid = grid;
+            gameManager.orbital = orbital;
+            gameManager.menuCamera = orbital.menuCamera.GetComponent<MenuCamera>();
+            gameManager.orbitalCamera = orbitalCamera;
+            gameManager.ground = ground;
+            gameManager.groundObject = groundObject;
+            gameManager.groundPatch = ground.patch;
+            gameManager.environs = ground.environs;
+            gameManager.groundCamera = ground.groundCam;
+            gameManager.construction = construction;
+            gameManager.settingsMenu = settingsMenu;
+            gameManager.selectedUnitMenu = wiring.Shared<SelectedUnitMenu>();
+            gameManager.tech = tech;
+            gameManager.cheats = wiring.Shared<Cheats>();
+            gameManager.help = help;
+            gameManager.cutscenes = cutscenes;
+            gameManager.infoBoxes = wiring.Shared<InfoBoxes>();
+            gameManager.gameTime = wiring.Shared<GameTime>();
+            gameManager.versionText = Text("Version", ui.transform);
+        }
+
+        static void BuildSettings()
+        {
+            settings = Add<Settings>("Settings", root.transform);
+            settings.settingsMenu = settingsMenu;
+            settingsMenu.settings = settings;
+            settings.graphicLevels = new UnityEngine.Rendering.RenderPipelineAsset[3];
+            for (int i = 0; i < 3; i++) settings.graphicLevels[i] = new UnityEngine.Rendering.RenderPipelineAsset();
+        }
+
+        /// <summary>Values that only make sense once every field holds something.</summary>
+        static void AfterWiring()
+        {
+        }
+    }
+}
