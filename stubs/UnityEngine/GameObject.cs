@@ -43,14 +43,18 @@ namespace UnityEngine {
 
         public bool activeSelf { get; internal set; } = true;
 
-        public bool activeInHierarchy {
-            get {
-                for (Transform t = transform_; t != null; t = t.parent_) {
-                    if (!t.gameObject.activeSelf) {
-                        return false;
-                    }
+        [NonSerialized] bool activeInHierarchy_ = true;
+
+        public bool activeInHierarchy => activeInHierarchy_;
+
+        /// <summary>Recomputes activeInHierarchy for this object and its descendants.</summary>
+        internal void RefreshActive() {
+            Transform parent = transform_?.parent_;
+            activeInHierarchy_ = activeSelf && (parent == null || parent.gameObject.activeInHierarchy_);
+            if (transform_ != null) {
+                foreach (Transform child in transform_.children) {
+                    child.gameObject.RefreshActive();
                 }
-                return true;
             }
         }
 
@@ -69,6 +73,7 @@ namespace UnityEngine {
                 before[i] = objects[i].activeInHierarchy;
             }
             activeSelf = value;
+            RefreshActive();
             Engine.ApplyActivation(objects, before);
         }
 

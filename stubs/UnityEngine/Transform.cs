@@ -161,9 +161,9 @@ namespace UnityEngine {
                     return;
                 }
             }
-            Vector3 pos = position;
-            Quaternion rot = rotation;
-            Vector3 scale = lossyScale;
+            Vector3 pos = worldPositionStays ? position : default;
+            Quaternion rot = worldPositionStays ? rotation : default;
+            Vector3 scale = worldPositionStays ? lossyScale : default;
             var objects = new List<GameObject>();
             gameObject.CollectHierarchy(objects);
             var before = new bool[objects.Count];
@@ -184,6 +184,7 @@ namespace UnityEngine {
             parent_?.children.Remove(this);
             parent_ = parent;
             parent?.children.Add(this);
+            gameObject.RefreshActive();
         }
 
         public void DetachChildren() {
