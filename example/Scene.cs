@@ -48,6 +48,13 @@ namespace Example
             Engine.Reset();
             frames = 0;
 
+            // The project's locales (Localization settings): English.
+            var locales = UnityEngine.Localization.Settings.LocalizationSettings.AvailableLocales.Locales;
+            if (locales.Count == 0)
+            {
+                locales.Add(new UnityEngine.Localization.Locale { Identifier = new UnityEngine.Localization.LocaleIdentifier("en"), LocaleName = "English" });
+            }
+
             GameObject prefabHolder = new GameObject("Prefabs");
             prefabHolder.SetActive(false);
             prefabs = prefabHolder.transform;
@@ -55,6 +62,8 @@ namespace Example
             root = new GameObject("Scene");
             root.SetActive(false);
             wiring = new Wiring(prefabs);
+            // Links the scripts make at run time: empty in the saved scene.
+            wiring.Leave(typeof(BuildingObject), "infoBox");
 
             // Creation order is the order Start runs in. Data and managers whose Start sets an
             // instance come before GameManager, whose Start runs DoInitiations; Settings after it,
@@ -83,9 +92,9 @@ namespace Example
         }
 
         /// <summary>One frame of the stand-in's loop.</summary>
-        public static void Frame()
+        public static void Frame(float deltaTime = 1f / 60f)
         {
-            Engine.Frame();
+            Engine.Frame(deltaTime);
             frames++;
         }
 
@@ -146,7 +155,13 @@ namespace Example
         public static GameObject Prefab(string name, params Type[] components)
         {
             GameObject go = Go(name, prefabs);
-            foreach (Type t in components) AddComponent(go, t);
+            bool poolable = Array.Exists(components, t => t != typeof(PoolableObject) && typeof(IPoolable).IsAssignableFrom(t));
+            foreach (Type t in components)
+            {
+                // A script that is poolable itself answers the pool; PoolableObject is for the rest.
+                if (t == typeof(PoolableObject) && poolable) continue;
+                AddComponent(go, t);
+            }
             return go;
         }
 

@@ -16,20 +16,30 @@ namespace Example
         /// </summary>
         public static void NewFreeGame(int difficulty = 1)
         {
+            // A player who has played the intro before (Settings.cfg says so) is asked whether to
+            // skip it; on a first run New game would play the intro instead (PlayIntro).
+            Settings.instance.gameSettings.introFinished = true;
             newGameButton.Click();
-            if (!skipIntroSelection.activeSelf)
-            {
-                // First run: New game plays the intro cutscene; the player skips it with Escape,
-                // which the stand-in has no key for, so the skip button of the intro choice is used.
-                Cutscenes.instance.enabled = false;
-                cutscenes.panel.SetActive(false);
-                SimManager.instance.gameSpeed = SimManager.GameSpeed.normal;
-            }
             skipIntroButton.Click();
             Frame();
             freeGameButton.Click();
             difficultyButtons[difficulty].Click();
             startButton.Click();
+            Frame();
+        }
+
+        /// <summary>
+        /// First run: New game plays the intro cutscene; at its end (its time runs out) the intro
+        /// mission loads from data/intro.sav.
+        /// </summary>
+        public static void PlayIntro(int maxFrames = 20000)
+        {
+            Settings.instance.gameSettings.introFinished = false;
+            newGameButton.Click();
+            for (int i = 0; i < maxFrames && cutscenes.enabled; i++)
+            {
+                Frame();
+            }
             Frame();
         }
 
@@ -41,23 +51,31 @@ namespace Example
 
         public static void Land(Point point)
         {
+            // The player looks over the globe for a moment; the sim steps meanwhile.
+            for (int i = 0; i < 600 && simManager.sim.stepCount == 0; i++)
+            {
+                Frame();
+                WaitForStep();
+            }
             startGameMenu.Land(point);
             Frame();
         }
 
         /// <summary>
-        /// Runs frames until the sim's date has moved on by the given in-game hours. The sim steps
+        /// Runs frames until the sim's date has moved on by the given in-game hours: at the fast
+        /// game speed (the time menu's fast button), in frames of a quarter second. The sim steps
         /// on a background task, so each frame waits for a running step to finish first.
         /// </summary>
         public static void RunHours(double hours, int maxFrames = 200000)
         {
-            DateTime start = simManager.sim.simData.dateTime;
-            DateTime until = start.AddHours(hours);
+            DateTime until = simManager.sim.simData.dateTime.AddHours(hours);
+            timeMenu.ClickTimeSpeed(3);
             for (int i = 0; i < maxFrames && simManager.sim.simData.dateTime < until; i++)
             {
-                Frame();
+                Frame(0.25f);
                 WaitForStep();
             }
+            timeMenu.ClickTimeSpeed(1);
         }
 
         public static void WaitForStep()

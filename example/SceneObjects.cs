@@ -133,8 +133,9 @@ namespace Example
 
         static void BuildGround()
         {
-            // Ground (the script) stays on; its view, with the cameras, the patch and the
-            // spawners, is off in the menu as the scene is saved, and the ground view turns it on.
+            // Ground (the script), the spawners and the scenery stay on; its view, with the
+            // camera and the ground patch, is off in the menu as the scene is saved, and the
+            // ground view turns it on.
             ground = Add<Ground>("Ground", root.transform);
             groundObject = Go("GroundView", ground.transform, false);
             Transform g = groundObject.transform;
@@ -152,19 +153,22 @@ namespace Example
             ground.patch = patch;
             patch.patchSize = 128;
             patch.plane128MeshFilter = One<MeshFilter>("Plane128", patch.transform);
+            // The ground plane: 128 by 128 vertices.
             patch.plane128MeshFilter.mesh = new Mesh();
+            patch.plane128MeshFilter.mesh.vertices = new Vector3[128 * 128];
             patch.environment = One<Environment>("GroundEnvironment", patch.transform);
             patch.orbitalCamera = orbitalCamera;
 
-            Environs environs = Add<Environs>("Environs", g);
+            Transform gs = ground.transform;
+            Environs environs = Add<Environs>("Environs", gs);
             ground.environs = environs;
             environs.environPatchPrefab = Prefab("EnvironPatch", typeof(EnvironPatch));
             environs.patchesLeft = environs.patchesRight = environs.patchesUp = environs.patchesDown = 1;
 
-            ground.buildingSpawner = Add<BuildingSpawner>("BuildingSpawner", g);
-            ground.unitSpawner = Add<UnitSpawner>("UnitSpawner", g);
+            ground.buildingSpawner = Add<BuildingSpawner>("BuildingSpawner", gs);
+            ground.unitSpawner = Add<UnitSpawner>("UnitSpawner", gs);
             ground.unitSpawner.maxShowMeshBatchCount = 100;
-            EnemySpawner es = Add<EnemySpawner>("EnemySpawner", g);
+            EnemySpawner es = Add<EnemySpawner>("EnemySpawner", gs);
             ground.enemySpawner = es;
             int kinds = Count<Horde.EnemyType>();
             es.count = new int[kinds];
@@ -174,7 +178,6 @@ namespace Example
             es.bugScale = Vector3.one;
             es.mother = Prefab("Mother", typeof(MotherObject));
 
-            Transform gs = ground.transform;
             Add<GroundMarks>("GroundMarks", gs);
             Add<Select>("Select", gs).selectors = Gos(4, "Selector", gs);
             construction = Add<Construction>("Construction", gs);
@@ -247,12 +250,15 @@ namespace Example
             timeMenu = Add<TimeMenu>("TimeMenu", gameUI.transform);
             timeMenu.buttons = Many<Image>(3, "TimeButton", timeMenu.transform);
             simManager.timeMenu = timeMenu;
-            Add<ListsMenu>("ListsMenu", gameUI.transform).orderInList = new List<Unit.Type>((Unit.Type[])Enum.GetValues(typeof(Unit.Type)));
+            BuildListsMenu(gameUI.transform);
             ObjectivesList objectives = Add<ObjectivesList>("ObjectivesList", gameUI.transform);
             objectives.lines = Many<ObjectiveListItem>(4, "ObjectiveLine", objectives.transform);
             InfoBoxes infoBoxes = Add<InfoBoxes>("InfoBoxes", gameUI.transform);
-            infoBoxes.pool = Pool("InfoBoxPool", infoBoxes.transform, Prefab("InfoBox", typeof(InfoBox)));
-            Add<CursorInfo>("CursorInfo", gameUI.transform);
+            infoBoxes.pool = Pool("InfoBoxPool", infoBoxes.transform, InfoBoxPrefab());
+            CursorInfo cursorInfo = Add<CursorInfo>("CursorInfo", gameUI.transform);
+            cursorInfo.matMaster = Go("Mats", cursorInfo.transform);
+            cursorInfo.matPrefab = Go("Mat", cursorInfo.matMaster.transform);
+            cursorInfo.matPrefab.AddComponent<Image>();
             Add<ConstructionMenu>("ConstructionMenu", ui.groundMenu.transform);
             construction.subCategories = Gos(5, "SubCategory", ui.groundMenu.transform);
             construction.productionFilter = Go("ProductionFilter", ui.groundMenu.transform);
@@ -330,6 +336,51 @@ namespace Example
                 Plan(plans, "plan_basic", Building.Type.smallCamp, Building.Type.lumberCamp, Building.Type.well, Building.Type.marketplace),
                 Plan(plans, "plan_defence", Building.Type.smallCamp, Building.Type.palisadeTower, Building.Type.archery, Building.Type.fittingStation),
             };
+        }
+
+        static void BuildListsMenu(Transform parent)
+        {
+            ListsMenu lists = Add<ListsMenu>("ListsMenu", parent);
+            lists.orderInList = new List<Unit.Type>((Unit.Type[])Enum.GetValues(typeof(Unit.Type)));
+            lists.scrollable = Go("Scrollable", lists.transform).transform;
+            // The list as laid out: a header per building category, then eight trailing rows.
+            lists.buildCategories = Gos(5, "BuildCategory", lists.scrollable);
+            lists.showCategories = new[] { true, true, true, true, true };
+            Gos(8, "Trailing", lists.scrollable);
+            lists.buildCategoryPlusMinus = Texts(5, "PlusMinus", lists.transform);
+            lists.groupImgs = Many<Image>(4, "GroupImg", lists.transform);
+            lists.groupNums = Texts(4, "GroupNum", lists.transform);
+            lists.groupPopups = Many<MenuPopup>(4, "GroupPopup", lists.transform);
+
+            // A unit row: total, on screen and idle counts, then the icon with its popup.
+            lists.unitItemPrefab = Prefab("UnitListItem", typeof(UnitListItem));
+            for (int i = 0; i < 3; i++) Text("Count" + i, lists.unitItemPrefab.transform);
+            GameObject icon = Go("Icon", lists.unitItemPrefab.transform);
+            icon.AddComponent<Image>();
+            icon.AddComponent<MenuPopup>();
+            // A building or material row: total and on screen counts, then the icon.
+            lists.itemPrefab = Prefab("ListItem", typeof(ListItem));
+            Text("Count", lists.itemPrefab.transform);
+            Text("OnScreen", lists.itemPrefab.transform).gameObject.AddComponent<MenuPopup>();
+            icon = Go("Icon", lists.itemPrefab.transform);
+            icon.AddComponent<Image>();
+            icon.AddComponent<MenuPopup>();
+        }
+
+        static GameObject InfoBoxPrefab()
+        {
+            GameObject go = Prefab("InfoBox", typeof(PoolableObject));
+            go.AddComponent<RectTransform>();
+            InfoBox box = go.AddComponent<InfoBox>();
+            box.rectTransform = go.GetComponent<RectTransform>();
+            box.matMaster = Go("Mats", go.transform);
+            box.matPrefab = Go("Mat", box.matMaster.transform);
+            box.matPrefab.AddComponent<Image>();
+            Text("Num", box.matPrefab.transform);
+            box.line = One<RectTransform>("Line", go.transform);
+            box.workers = Many<Image>(8, "Worker", go.transform);
+            box.bags = Gos(8, "Bag", go.transform);
+            return go;
         }
 
         static Brinetor.Cutscenes.Cutscene Cutscene(string name, Brinetor.Cutscenes.Cutscene.AfterAction after, params string[] texts)

@@ -21,6 +21,14 @@ namespace Example
         readonly Queue<Component> pending = new Queue<Component>();
         readonly Transform prefabs;
 
+        readonly HashSet<string> left = new HashSet<string>();
+
+        /// <summary>This field stays empty: the script sets it at run time.</summary>
+        public void Leave(Type type, string field)
+        {
+            left.Add(type.FullName + "." + field);
+        }
+
         public Wiring(Transform prefabs)
         {
             this.prefabs = prefabs;
@@ -79,6 +87,7 @@ namespace Example
             {
                 object value = f.GetValue(obj);
                 if (value != null && !(value is UnityEngine.Object uo && uo == null)) continue;
+                if (left.Contains(f.DeclaringType.FullName + "." + f.Name) || left.Contains(obj.GetType().FullName + "." + f.Name)) continue;
                 object blank = Blank(f.FieldType, f.Name, owner, depth);
                 if (blank != null) f.SetValue(obj, blank);
             }
