@@ -239,8 +239,8 @@ namespace Brinetor
 			{
 				if (!SimManager.instance.sim.simData.buildings.ContainsKey(satBuilding.point))
 				{
-					buildingPool.Return(satBuilding.gameObject);
 					buildingsToRemove.Add(satBuilding.point);
+					buildingPool.Return(satBuilding.gameObject);
 				}
 			}
 			foreach (Point p in buildingsToRemove)
@@ -410,8 +410,8 @@ namespace Brinetor
 			{
 				if (UnitManager.instance.UnitsOnTile(val.point, true).Length == 0)
 				{
-					unitPool.Return(val.gameObject);
 					unitsToRemove.Add(val.point);
+					unitPool.Return(val.gameObject);
 				}
 			}
 			foreach (Point p in unitsToRemove)
