@@ -64,6 +64,7 @@ namespace Example
             wiring = new Wiring(prefabs);
             // Links the scripts make at run time: empty in the saved scene.
             wiring.Leave(typeof(BuildingObject), "infoBox");
+            foreach (string f in new[] { "firstFloor", "secondFloor", "thirdFloor", "ruinedTent" }) wiring.Leave(typeof(HouseObject), f);
 
             // Creation order is the order Start runs in. Data and managers whose Start sets an
             // instance come before GameManager, whose Start runs DoInitiations; Settings after it,

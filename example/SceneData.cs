@@ -82,7 +82,11 @@ namespace Example
                 b.loadDataByte = (byte)type;
                 b.dataColor = new Color((byte)type / 16f, 0, 0, 1);
                 b.groundTextureMatRGB = new Material();
-                b.objectPools = new ObjectPool[] { Pool("EnvironPool " + type, b.transform) };
+                // Scenery: trees, forest and shallow water are resources to pick; city tiles are houses.
+                GameObject scenery = type == BiomeType.city ? Prefab("House", typeof(HouseObject))
+                    : type == BiomeType.tree || type == BiomeType.forest || type == BiomeType.shallowWater ? Prefab("Resource " + type, typeof(PoolableObject), typeof(ResourceObject))
+                    : PoolablePrefab("Scenery " + type);
+                b.objectPools = new ObjectPool[] { Pool("EnvironPool " + type, b.transform, scenery) };
                 b.poolProbabilities = new float[] { 1 };
                 b.minElevation = 0;
                 b.maxElevation = type == BiomeType.mountain ? 2 : type == BiomeType.hill ? 1 : 0;
@@ -489,8 +493,8 @@ namespace Example
             {
                 BugSpawnPoint t = new BugSpawnPoint();
                 t.spawnRates = new float[kinds];
-                t.spawnRates[0] = 0.2f * (i + 1);
-                if (i > 0) t.spawnRates[1] = 0.05f * i;
+                t.spawnRates[0] = 0.02f * (i + 1);
+                if (i > 0) t.spawnRates[1] = 0.005f * i;
                 t.duration = 60 * (i + 1);
                 enemyManager.spawnTemplates[i] = t;
             }
@@ -507,7 +511,7 @@ namespace Example
             enemyManager.bugPool = Pool("BugPool", enemyManager.transform, Prefab("Bug", typeof(PoolableObject), typeof(BugObject)));
             enemyManager.houseDamageModifiers = new[] { 0.5f, 1f, 1.5f };
             enemyManager.atenuationLow = new[] { 0.5f, 0.3f, 0.1f };
-            enemyManager.hiveSpawnRates = new[] { 0.1f, 0.2f, 0.3f };
+            enemyManager.hiveSpawnRates = new[] { 0.005f, 0.01f, 0.02f };
             enemyManager.maxHiveHealths = new[] { 500f, 1000f, 2000f };
         }
 
@@ -526,13 +530,14 @@ namespace Example
             bp.allowed = new List<BiomeType>(land) { BiomeType.mountain };
             if (giant && name == Giant.Type.floater.ToString()) bp.allowed.Add(BiomeType.water);
             bp.speed = giant ? 0.5f : 1;
-            bp.minMilitaryStrengthToSpawn = 0;
-            bp.maxEnemiesOnTile = 40;
-            bp.minSpawnRate = 0.1f;
-            bp.maxSpawnRate = 1;
-            bp.minInitSpawnCount = 5;
-            bp.maxInitSpawnCount = 20;
-            bp.maxInArea = new[] { 50f, 100f, 200f };
+            // Crawlers from the start, spitters and bugmines once the player has an army.
+            bp.minMilitaryStrengthToSpawn = giant ? 0 : 100 * index;
+            bp.maxEnemiesOnTile = 10;
+            bp.minSpawnRate = 0.002f;
+            bp.maxSpawnRate = 0.01f;
+            bp.minInitSpawnCount = 1;
+            bp.maxInitSpawnCount = 5;
+            bp.maxInArea = new[] { 10f, 20f, 40f };
             bp.pool = Pool("EnemyPool " + name, bp.transform, Prefab("Enemy " + name, typeof(PoolableObject), giant ? typeof(GiantObject) : typeof(BugObject)));
             bp.techUnlockAttacks = Tech.TechType.none;
             return bp;

@@ -126,7 +126,12 @@ namespace Example
             orbitalCamera.rallyPoint = Add<RallyPoint>("RallyPoint", o);
             orbitalCamera.rallyPoint.orbitalCamera = orbitalCamera;
             Add<RallyPoints>("RallyPoints", o).pool = Pool("RallyLinePool", o, Prefab("RallyLine", typeof(PoolableObject), typeof(RallyLine)));
-            Add<SatView>("SatView", o);
+            SatView sat = Add<SatView>("SatView", o);
+            sat.unitPool = Pool("SatUnits", sat.transform, Prefab("SatUnit", typeof(SatUnit)));
+            sat.buildingPool = Pool("SatBuildings", sat.transform, Prefab("SatBuilding", typeof(SatBuilding)));
+            sat.enemyPool = Pool("SatEnemies", sat.transform, Prefab("SatEnemy", typeof(PoolableObject), typeof(EnemySatObject)));
+            sat.bugAttackPool = Pool("SatBugAttacks", sat.transform, Prefab("SatBugAttack", typeof(PoolableObject), typeof(SatBugAttack)));
+            sat.unitScale = sat.nukeScale = sat.buildingScale = sat.iconScale = sat.wallScale = sat.roadScale = Vector3.one;
             Add<StartGameIndicators>("StartGameIndicators", o).icons = Materials(8);
             Add<Indicators>("Indicators", o);
         }
@@ -271,6 +276,7 @@ namespace Example
             Add<SelectedResourceMenu>("SelectedResourceMenu", ui.groundMenu.transform, false);
             Add<SelectedEnemyMenu>("SelectedEnemyMenu", ui.groundMenu.transform, false);
             Add<MouseOverUI>("MouseOverUI", u).allUI = gameUI;
+            Add<Overlays>("Overlays", u);
 
             // Windows that pause the game while open.
             ui.gameMenu = Go("GameMenu", u, false);
