@@ -11,7 +11,7 @@ namespace Example
     ///   dotnet run --project example                 (from the repository root)
     ///   dotnet run --project example -- --make-map   writes data/Earth.bytes
     ///   dotnet run --project example -- --make-intro writes data/intro.sav
-    ///   dotnet run --project example -- --hours N    in-game hours to run (default 6)
+    ///   dotnet run --project example -- --hours N    in-game hours to run (default 3)
     /// </summary>
     public static class Program
     {
@@ -25,7 +25,7 @@ namespace Example
                 MapMaker.Write(Path.Combine(repo, "data", "Earth.bytes"));
                 return 0;
             }
-            double hours = 6;
+            double hours = 3;
             int h = Array.IndexOf(args, "--hours");
             if (h >= 0 && h + 1 < args.Length) hours = double.Parse(args[h + 1], System.Globalization.CultureInfo.InvariantCulture);
 

@@ -511,7 +511,7 @@ namespace Example
             enemyManager.bugPool = Pool("BugPool", enemyManager.transform, Prefab("Bug", typeof(PoolableObject), typeof(BugObject)));
             enemyManager.houseDamageModifiers = new[] { 0.5f, 1f, 1.5f };
             enemyManager.atenuationLow = new[] { 0.5f, 0.3f, 0.1f };
-            enemyManager.hiveSpawnRates = new[] { 0.005f, 0.01f, 0.02f };
+            enemyManager.hiveSpawnRates = new[] { 0.001f, 0.002f, 0.004f };
             enemyManager.maxHiveHealths = new[] { 500f, 1000f, 2000f };
         }
 

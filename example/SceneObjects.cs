@@ -111,8 +111,8 @@ namespace Example
             orbitalCamera.orbitCamera = One<Camera>("OrbitCamera", orbitalCamera.camTarget);
             orbitalCamera.zoomLevels = new float[] { 2000, 4000, 8000, 12000, 16000 };
             orbitalCamera.rotator = Go("Rotator", orbitalCamera.transform).transform;
-            orbitalCamera.rotatorResult = new Transform[3];
-            for (int i = 0; i < 3; i++)
+            orbitalCamera.rotatorResult = new Transform[4];
+            for (int i = 0; i < orbitalCamera.rotatorResult.Length; i++)
             {
                 Transform t = Go("RotatorResult" + i, orbitalCamera.rotator).transform;
                 t.localPosition = new Vector3(0, 0, -6378f * (1 + i * 0.1f));
