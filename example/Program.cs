@@ -77,13 +77,17 @@ namespace Example
         /// </summary>
         static int MakeIntro(string repo)
         {
-            Scene.NewFreeGame();
-            Scene.simManager.sim.simData.allTechUnlocked = false;
-            for (int i = 0; i < Scene.simManager.sim.simData.tech.Length; i++)
-            {
-                Scene.simManager.sim.simData.tech[i] = i < 2;
-                Scene.simManager.sim.simData.techProgress[i] = i < 2 ? 1 : 0;
-            }
+            // A scenario game (techs locked, as StartSim leaves them) with the first intro objective
+            // open, landed on the city.
+            Settings.instance.gameSettings.introFinished = true;
+            Scene.newGameButton.Click();
+            Scene.skipIntroButton.Click();
+            Scene.Frame();
+            Scene.scenarioButton.Click();
+            Scene.difficultyButtons[1].Click();
+            Scene.startButton.Click();
+            Scene.Frame();
+            Scene.simManager.sim.simData.tech[(int)Tech.TechType.introGetToBase] = true;
             Scene.Land();
             Scene.RunHours(0.1);
             string path = Scene.Save("intro");
@@ -92,6 +96,13 @@ namespace Example
             File.Delete(path);
             Console.WriteLine(Scene.Report());
             Console.WriteLine("Wrote " + target);
+
+            // The intro as a first-time player gets it: New game plays the intro cutscene, then the
+            // intro mission loads.
+            Scene.Build();
+            Scene.PlayIntro();
+            Console.WriteLine("intro loaded: " + Scene.simManager.sim.simData.isIntro);
+            Console.WriteLine(Scene.Report());
             return 0;
         }
 

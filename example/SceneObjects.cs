@@ -423,6 +423,9 @@ namespace Example
             tech.simManager = simManager;
             tech.fullGameLockedBehind = Tech.TechType.demoCompleted;
             tech.techBoard = On<TechBoardMovement>(board.gameObject);
+            // The tech panel opens with its button; closed as saved.
+            tech.techPanel = Go("TechPanel", board, false);
+            orbitalCamera.techPanel = tech.techPanel;
             foreach (Tech.TechType type in Enum.GetValues(typeof(Tech.TechType)))
             {
                 TechItem item = One<TechItem>("Tech " + type, origin);
