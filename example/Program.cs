@@ -49,6 +49,11 @@ namespace Example
             Scene.RunHours(0.05);
             Console.WriteLine(Scene.Report());
 
+            Point campSite = MapMaker.City + new Point(8, 0);
+            Console.WriteLine("== Place a small camp at " + campSite);
+            Building camp = Scene.Build(Building.Type.smallCamp, campSite);
+            Console.WriteLine(camp == null ? "not placed" : "placed: " + camp.type + " " + camp.status);
+
             Console.WriteLine("== Run " + hours + " in-game hours");
             Scene.RunHours(hours);
             Console.WriteLine(Scene.Report());

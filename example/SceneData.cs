@@ -205,6 +205,8 @@ namespace Example
                     bp.functionLogistics = true; bp.functionStorage = true; bp.functionConstructionOffice = true;
                     bp.storageCapacity = 200; bp.workerCapacity = 4; bp.defaultDesiredworkers = 2; bp.rallyPointAllowed = true;
                     bp.allowedTerrain.Add(BiomeType.city);
+                    // The first camp needs no materials: there is no store to bring them from.
+                    bp.constructionMaterials[(int)MT.wood] = 0;
                     C = Construction.ConstructionCategory.storage; break;
                 case BT.mediumStorage:
                 case BT.largeStorage:

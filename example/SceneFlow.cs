@@ -86,6 +86,19 @@ namespace Example
             }
         }
 
+        /// <summary>
+        /// Places a building as the construction menu does once the player clicks the ground
+        /// (BuildingManager.AddBuilding); the sim adds it at its next step.
+        /// </summary>
+        public static Building Build(Building.Type type, Point point)
+        {
+            WaitForStep();
+            Building b = buildingManager.AddBuilding(point, type);
+            Frame();
+            WaitForStep();
+            return b;
+        }
+
         /// <summary>The save window: type a name, click Save.</summary>
         public static string Save(string name)
         {
