@@ -53,6 +53,10 @@ namespace Example
             Console.WriteLine("== Place a small camp at " + campSite);
             Building camp = Scene.Build(Building.Type.smallCamp, campSite);
             Console.WriteLine(camp == null ? "not placed" : "placed: " + camp.type + " " + camp.status);
+            Point lumberSite = new Point(122, 52);
+            Console.WriteLine("== Place a lumber camp by the woods at " + lumberSite);
+            Building lumber = Scene.Build(Building.Type.lumberCamp, lumberSite);
+            Console.WriteLine(lumber == null ? "not placed" : "placed: " + lumber.type + " " + lumber.status);
 
             Console.WriteLine("== Run " + hours + " in-game hours");
             Scene.RunHours(hours);

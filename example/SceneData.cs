@@ -250,7 +250,8 @@ namespace Example
                     C = Construction.ConstructionCategory.wall; break;
                 case BT.lumberCamp:
                     bp.functionLogistics = true; bp.functionResourceCollector = true; bp.gatherResource = MT.wood;
-                    bp.workerCapacity = 4; bp.defaultDesiredworkers = 2; bp.serviceReach = 10; break;
+                    bp.workerCapacity = 4; bp.defaultDesiredworkers = 2; bp.serviceReach = 10;
+                    bp.constructionMaterials[(int)MT.wood] = 0; break;
                 case BT.well:
                     bp.functionLogistics = true; bp.functionResourceCollector = true; bp.gatherResource = MT.water; bp.infiniteResources = true;
                     bp.workerCapacity = 2; bp.defaultDesiredworkers = 1; bp.serviceReach = 10; break;
