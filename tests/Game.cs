@@ -1,0 +1,33 @@
+using System.IO;
+using System.Runtime.CompilerServices;
+using Brinetor;
+using Example;
+
+namespace Brinetor.Tests
+{
+    /// <summary>Starts the game through the example's scene, from the repository's root.</summary>
+    public static class Game
+    {
+        public static void Boot()
+        {
+            Directory.SetCurrentDirectory(Root());
+            Scene.Build();
+            Scene.Frame();
+        }
+
+        /// <summary>Boots, starts a new free game, lands on the map's city and lets the sim take the landed units in.</summary>
+        public static Sim Landed()
+        {
+            Boot();
+            Scene.NewFreeGame();
+            Scene.Land();
+            Scene.RunHours(0.05);
+            return SimManager.instance.sim;
+        }
+
+        static string Root([CallerFilePath] string file = "")
+        {
+            return Path.GetDirectoryName(Path.GetDirectoryName(file));
+        }
+    }
+}
