@@ -368,7 +368,8 @@ namespace Example
                 bp.speed = 1;
                 bp.hitpoints = 100;
                 bp.basicDamage = 5;
-                bp.basicArmor = 0;
+                // Damage is divided by armour: 1 takes hits at their face value.
+                bp.basicArmor = 1;
                 bp.basicCapacity = 10;
                 bp.jobApplicationWeight = 1;
                 bp.gimmeSpace = 0.5f;
@@ -390,6 +391,8 @@ namespace Example
                         bp.readySupplies = new List<MT> { MT.quiver, MT.bandage };
                         bp.hitpoints = type == UT.recruit ? 100 : type == UT.veteran ? 150 : 200;
                         bp.nextXPlevel = type == UT.elite ? 0 : 10;
+                        // Experience counts once veterans (for recruits) or elites (for veterans) are known.
+                        bp.gainXpTech = type == UT.recruit ? Tech.TechType.vetrans : type == UT.veteran ? Tech.TechType.elites : Tech.TechType.none;
                         break;
                     case UT.housekeeper:
                         bp.isPerson = true; bp.isNonMilitary = true; bp.canWorkInStorage = true; bp.basicDamage = 1;

@@ -272,6 +272,7 @@ namespace Example
             construction.categories = Go("Categories", ui.groundMenu.transform);
             SelectedUnitMenu unitMenu = Add<SelectedUnitMenu>("SelectedUnitMenu", ui.groundMenu.transform, false);
             unitMenu.iconPrefab = Prefab("UnitIcon", typeof(UnitIcon));
+            BuildUnitPanel(unitMenu);
             Add<SelectedBuildingMenu>("SelectedBuildingMenu", ui.groundMenu.transform, false);
             Add<SelectedResourceMenu>("SelectedResourceMenu", ui.groundMenu.transform, false);
             Add<SelectedEnemyMenu>("SelectedEnemyMenu", ui.groundMenu.transform, false);

@@ -1121,10 +1121,9 @@ public class SelectedUnitMenu : MonoBehaviour{
                     }
                 }
                 if (crewNum > 1){
-                    // Holds crew entries 1 through Count-2, so the last crew entry is not stepped
-                    // out here. Example: crew of 4 (driver plus 3) gives an array of 2 holding
-                    // entries 1 and 2.
-                    Unit[] passengers = new Unit[unit.crew.Count - 2];
+                    // Holds every crew entry after the driver. Example: crew of 4 (driver plus
+                    // 3) gives an array of 3 holding entries 1 to 3.
+                    Unit[] passengers = new Unit[unit.crew.Count - 1];
                     for (int i = 0; i < passengers.Length; i++){
                         passengers[i] = unit.crew[i+1];
                     }
