@@ -118,7 +118,8 @@ namespace Example
                 BT type = (BT)i;
                 BuildingBlueprint bp = One<BuildingBlueprint>("Building " + type, buildingManager.transform);
                 bp.type = type;
-                bp.isInDemo = true;
+                // The demo stops short of the concrete age.
+                bp.isInDemo = type < BT.concreteWall;
                 bp.dependentTech = Tech.TechType.none;
                 bp.nameSingular = type.ToString();
                 bp.namePlural = type.ToString() + "s";

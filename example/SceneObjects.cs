@@ -146,12 +146,14 @@ namespace Example
             Transform g = groundObject.transform;
             GroundCamera gcam = Add<GroundCamera>("GroundCamera", g);
             ground.groundCam = gcam;
+            // The camera hangs from its target: turned (yaw), rolled (tilt by zoom), looking down.
             gcam.camTarget = Go("CamTarget", gcam.transform).transform;
-            gcam.cam = One<Camera>("Camera", gcam.camTarget);
+            gcam.turner = Go("Turner", gcam.camTarget).transform;
+            gcam.roller = Go("Roller", gcam.turner).transform;
+            gcam.cam = One<Camera>("Camera", gcam.roller);
+            gcam.cam.transform.localRotation = Quaternion.Euler(90, 0, 0);
             gcam.reposDistance = 32;
             gcam.zoomLevels = new float[] { 5, 10, 20, 40 };
-            gcam.camMinRoll = 20;
-            gcam.camMaxRoll = 80;
             gcam.maxTurn = 360;
 
             Patch patch = Add<Patch>("Patch", g);
@@ -258,6 +260,8 @@ namespace Example
             BuildListsMenu(gameUI.transform);
             ObjectivesList objectives = Add<ObjectivesList>("ObjectivesList", gameUI.transform);
             objectives.lines = Many<ObjectiveListItem>(4, "ObjectiveLine", objectives.transform);
+            objectives.isMainScreen = true;
+            objectives.startGame = startGamePanel;
             InfoBoxes infoBoxes = Add<InfoBoxes>("InfoBoxes", gameUI.transform);
             infoBoxes.pool = Pool("InfoBoxPool", infoBoxes.transform, InfoBoxPrefab());
             CursorInfo cursorInfo = Add<CursorInfo>("CursorInfo", gameUI.transform);
@@ -281,6 +285,8 @@ namespace Example
 
             // Windows that pause the game while open.
             ui.gameMenu = Go("GameMenu", u, false);
+            // The game menu's feedback box: a message, Send.
+            Add<Feedback>("Feedback", ui.gameMenu.transform);
             ui.debugInfo = Add<DebugInfo>("DebugInfo", u, false).gameObject;
             ui.cheats = Add<Cheats>("Cheats", u, false).gameObject;
             Cheats cheats = wiring.Shared<Cheats>();
@@ -321,10 +327,16 @@ namespace Example
             cutscenes.cutscenes = new[]
             {
                 Cutscene("cutscene0", Brinetor.Cutscenes.Cutscene.AfterAction.loadIntroMission, "cutscene0_text0", "cutscene0_text1"),
-                Cutscene("cutsceneIntroEnd", Brinetor.Cutscenes.Cutscene.AfterAction.startGame, "cutsceneIntroEnd_text0"),
-                Cutscene("cutsceneGameOver", Brinetor.Cutscenes.Cutscene.AfterAction.gameOver, "cutsceneGameOver_text0"),
-                Cutscene("cutsceneGameFinished", Brinetor.Cutscenes.Cutscene.AfterAction.gameFinished, "cutsceneGameFinished_text0"),
+                // Objectives play "cutscene" + their number (ObjectivePlayCutscene).
+                Cutscene("cutscene1", Brinetor.Cutscenes.Cutscene.AfterAction.startGame, "cutscene1_text0"),
+                Cutscene("cutscene2", Brinetor.Cutscenes.Cutscene.AfterAction.gameOver, "cutscene2_text0"),
+                Cutscene("cutscene3", Brinetor.Cutscenes.Cutscene.AfterAction.gameFinished, "cutscene3_text0"),
             };
+            // The game finished screen, with the stats, shown by the last cutscene.
+            cutscenes.gameFinished = Go("GameFinished", u, false);
+            Stats stats = Add<Stats>("Stats", cutscenes.gameFinished.transform);
+            stats.text = Text("StatsText", stats.transform);
+            stats.text2 = Text("StatsText2", stats.transform);
 
             CityPlans plans = Add<CityPlans>("CityPlans", u);
             plans.planLinePrefab = Go("PlanLine", plans.transform, false);
@@ -413,6 +425,7 @@ namespace Example
 
         static void BuildTech()
         {
+            Dictionary<Tech.TechType, TechItem> items = new Dictionary<Tech.TechType, TechItem>();
             Transform board = Go("TechBoard", ui.transform, true).transform;
             ui.techBoard = board.gameObject;
             GameObject maskGo = Go("TechMask", board);
@@ -422,7 +435,8 @@ namespace Example
             tech = Add<Tech>("Tech", root.transform);
             tech.techOrigin = origin;
             tech.simManager = simManager;
-            tech.fullGameLockedBehind = Tech.TechType.demoCompleted;
+            // The demo ends at demoCompleted; the full game goes on behind ironAge.
+            tech.fullGameLockedBehind = Tech.TechType.ironAge;
             tech.techBoard = On<TechBoardMovement>(board.gameObject);
             // The tech panel opens with its button; closed as saved.
             tech.techPanel = Go("TechPanel", board, false);
@@ -443,6 +457,42 @@ namespace Example
                     part.AddComponent<Image>();
                 }
                 Objective(item);
+                items[type] = item;
+            }
+            TechTree(items);
+        }
+
+        /// <summary>
+        /// A small tree. Scenario games: the tech tree opens the first objectives (the landed
+        /// people already make the population one); two lumber camps open the next one and the
+        /// hidden giant events. The intro runs its scripted events
+        /// one after another. Hidden items unlock by themselves and show in no list.
+        /// </summary>
+        static void TechTree(Dictionary<Tech.TechType, TechItem> items)
+        {
+            void Link(Tech.TechType from, params Tech.TechType[] to) { items[from].nextTechs = to; }
+            Link(Tech.TechType.techTree, Tech.TechType.population20, Tech.TechType.lumberCamp);
+            Link(Tech.TechType.lumberCamp, Tech.TechType.hireWorker, Tech.TechType.spawnStomper);
+            Link(Tech.TechType.spawnStomper, Tech.TechType.defeatStomper);
+            Link(Tech.TechType.hireWorker, Tech.TechType.demoCompleted, Tech.TechType.ironAge);
+            Link(Tech.TechType.killMother, Tech.TechType.cutsceneMotherDefeat);
+            Link(Tech.TechType.introGetToBase, Tech.TechType.introAttackCrawlers1, Tech.TechType.introDefeat);
+            Link(Tech.TechType.introAttackCrawlers1, Tech.TechType.introWait0);
+            Link(Tech.TechType.introWait0, Tech.TechType.introSpawnGiant);
+            Link(Tech.TechType.introSpawnGiant, Tech.TechType.introAmbushOnRoad);
+            Link(Tech.TechType.introAmbushOnRoad, Tech.TechType.introWin);
+            Link(Tech.TechType.introWin, Tech.TechType.introWinCutscene);
+            Link(Tech.TechType.introDefeat, Tech.TechType.introDefeatCutscene);
+            foreach (Tech.TechType t in new[] { Tech.TechType.spawnStomper, Tech.TechType.defeatStomper, Tech.TechType.cutsceneMotherDefeat,
+                Tech.TechType.introAttackCrawlers1, Tech.TechType.introSpawnGiant, Tech.TechType.introAmbushOnRoad, Tech.TechType.introDefeat,
+                Tech.TechType.introWinCutscene, Tech.TechType.introDefeatCutscene, Tech.TechType.gameOver })
+            {
+                items[t].hidden = true;
+            }
+            // The demo: the first objectives and its end.
+            foreach (Tech.TechType t in new[] { Tech.TechType.none, Tech.TechType.techTree, Tech.TechType.population20, Tech.TechType.lumberCamp, Tech.TechType.hireWorker, Tech.TechType.demoCompleted })
+            {
+                items[t].isDemo = true;
             }
         }
 
@@ -459,6 +509,12 @@ namespace Example
                     go.AddComponent<ObjectiveNumOfUnits>().intValue = 20; break;
                 case Tech.TechType.hireWorker:
                     go.AddComponent<ObjectiveHireWorker>(); break;
+                case Tech.TechType.lumberCamp:
+                    ObjectiveBuildBuildings camps = go.AddComponent<ObjectiveBuildBuildings>();
+                    camps.buildingType = Building.Type.lumberCamp;
+                    camps.intValue = 2;
+                    camps.statuses = new List<Building.Status> { Building.Status.construction, Building.Status.open };
+                    break;
                 case Tech.TechType.liberateHouse:
                     go.AddComponent<ObjectiveLiberateHouses>().intValue = 1; break;
                 case Tech.TechType.destroyHive:
@@ -470,7 +526,7 @@ namespace Example
                 case Tech.TechType.gameOver:
                     go.AddComponent<ObjectiveGameOver>().dontAutocomplete = true; break;
                 case Tech.TechType.spawnStomper:
-                    go.AddComponent<ObjectiveSpawnGiant>(); break;
+                    Objective<ObjectiveSpawnGiant>(go, (int)Giant.Type.stomper, 5, MapMaker.City + new Point(-24, 12)); break;
                 case Tech.TechType.defeatStomper:
                     go.AddComponent<ObjectiveDefeatAllGiants>(); break;
                 case Tech.TechType.thirdFloor:
@@ -479,7 +535,35 @@ namespace Example
                     go.AddComponent<ObjectiveRallyPoints>().intValue = 1; break;
                 case Tech.TechType.longRoute:
                     go.AddComponent<ObjectiveNumOfLongRoutes>().intValue = 1; break;
+                // The intro's scripted events, around the map's city.
+                case Tech.TechType.introGetToBase:
+                    Objective<ObjectiveNumOfUnitsAroundPoint>(go, 1, 4, MapMaker.City + new Point(16, 0)); break;
+                case Tech.TechType.introAttackCrawlers1:
+                    Objective<ObjectiveBugAttack>(go, 0, 0, MapMaker.City + new Point(12, 8)); break;
+                case Tech.TechType.introSpawnGiant:
+                    Objective<ObjectiveSpawnGiant>(go, (int)Giant.Type.stomper, 5, MapMaker.City + new Point(-14, 6)); break;
+                case Tech.TechType.introAmbushOnRoad:
+                    Objective<ObjectiveSpawnBugs>(go, (int)Horde.EnemyType.crawler, 10, MapMaker.City + new Point(10, -10)); break;
+                case Tech.TechType.introWin:
+                    go.AddComponent<ObjectiveDefeatAllGiants>(); break;
+                case Tech.TechType.introDefeat:
+                    go.AddComponent<ObjectiveGameOver>(); break;
+                case Tech.TechType.introWinCutscene:
+                    go.AddComponent<ObjectivePlayCutscene>().intValue = 1; break;
+                case Tech.TechType.introDefeatCutscene:
+                    go.AddComponent<ObjectivePlayCutscene>().intValue = 2; break;
+                case Tech.TechType.cutsceneMotherDefeat:
+                    go.AddComponent<ObjectivePlayCutscene>().intValue = 3; break;
             }
+        }
+
+        static void Objective<T>(GameObject go, int intValue, float floatValue, Point point) where T : TechObjective
+        {
+            T o = go.AddComponent<T>();
+            o.intValue = intValue;
+            o.floatValue = floatValue;
+            o.pointX = point.x;
+            o.pointZ = point.y;
         }
 
         static void BuildGameManager()

@@ -452,7 +452,7 @@ namespace Brinetor
                 unit.Hurt(1000000f);
 
             if (Select.instance.selectedBuilding != null)
-                Select.instance.selectedBuilding.Repair(10000f);
+                Select.instance.selectedBuilding.Damage(10000f);
         }
 
         public void Plus1Hour()

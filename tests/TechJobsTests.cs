@@ -1,0 +1,329 @@
+using System.Linq;
+using Brinetor;
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Brinetor.Tests
+{
+    /// <summary>Tech and objectives, scripted events, cheats, Steam, feedback, demo gates, map rebuild.</summary>
+    public class TechJobsTests
+    {
+        /// <summary>New game, scenario (techs locked), normal difficulty, landed on the city.</summary>
+        static Sim Scenario()
+        {
+            Game.Boot();
+            Settings.instance.gameSettings.introFinished = true;
+            Scene.newGameButton.Click();
+            Scene.skipIntroButton.Click();
+            Scene.Frame();
+            Scene.scenarioButton.Click();
+            Scene.difficultyButtons[1].Click();
+            Scene.startButton.Click();
+            Scene.Frame();
+            Scene.Land();
+            Scene.RunHours(0.05);
+            return SimManager.instance.sim;
+        }
+
+        /// <summary>Frames of a quarter second for the given real seconds, each after the sim's step.</summary>
+        static void Seconds(float seconds)
+        {
+            for (int i = 0; i < seconds * 4; i++)
+            {
+                Scene.WaitForStep();
+                Scene.Frame(0.25f);
+            }
+            Scene.WaitForStep();
+        }
+
+        static float Progress(Tech.TechType t) { return SimManager.instance.sim.simData.techProgress[(int)t]; }
+        static bool Unlocked(Tech.TechType t) { return SimManager.instance.sim.simData.tech[(int)t]; }
+
+        [Fact]
+        public void UnlockingAnObjectiveFromTheTreeOpensItAndClosesThePanel()
+        {
+            Scenario();
+            Seconds(2);
+            // The landed people already make the population objective: it unlocked itself when peeked.
+            Assert.True(Unlocked(Tech.TechType.population20));
+            Assert.True(Progress(Tech.TechType.population20) >= 1f);
+            Tech tech = Tech.instance;
+            TechItem camps = tech.GetTech(Tech.TechType.lumberCamp);
+            tech.techPanel.SetActive(true);
+            tech.Show();
+            Assert.True(camps.gameObject.activeSelf);
+            Assert.True(camps.unlockButton.activeSelf);
+            Assert.False(tech.GetTech(Tech.TechType.hireWorker).gameObject.activeSelf);
+
+            camps.Unlock();
+            Assert.True(Unlocked(Tech.TechType.lumberCamp));
+            Assert.Equal(0f, Progress(Tech.TechType.lumberCamp));
+            Assert.False(tech.techPanel.activeSelf);
+            Assert.Equal(new[] { camps }, tech.ActiveObjectives());
+            tech.Show();
+            Assert.False(camps.unlockButton.activeSelf);
+            Assert.Equal("tech_lumberCamp_ObjectiveShort - 0%", camps.objText1.text);
+
+            tech.FocusTech(Tech.TechType.lumberCamp);
+            Assert.True(tech.techPanel.activeSelf);
+            Assert.Equal(Vector3.zero, camps.transform.localPosition);
+            Assert.Empty(Debug.errors);
+        }
+
+        [Fact]
+        public void ObjectiveProgressRunsToCompletionAndOpensTheNextItems()
+        {
+            Sim sim = Scenario();
+            Tech tech = Tech.instance;
+            tech.GetTech(Tech.TechType.lumberCamp).Unlock();
+            Assert.NotNull(Scene.Build(Building.Type.lumberCamp, new Point(122, 52)));
+            Seconds(2);
+            Assert.Equal(0.5f, Progress(Tech.TechType.lumberCamp));
+            Assert.False(tech.GetTech(Tech.TechType.hireWorker).CanUnlock());
+
+            Assert.NotNull(Scene.Build(Building.Type.lumberCamp, new Point(122, 58)));
+            Seconds(2);
+            Assert.Equal(1f, Progress(Tech.TechType.lumberCamp));
+            // The hidden follow-up unlocked itself and spawned its giant; the visible one waits to be picked.
+            Assert.True(Unlocked(Tech.TechType.spawnStomper));
+            Assert.Equal(1f, Progress(Tech.TechType.spawnStomper));
+            Assert.Single(sim.simData.giants);
+            Assert.True(Unlocked(Tech.TechType.defeatStomper));
+            Assert.Equal(0f, Progress(Tech.TechType.defeatStomper));
+            Assert.False(Unlocked(Tech.TechType.hireWorker));
+            Assert.True(tech.GetTech(Tech.TechType.hireWorker).CanUnlock());
+            Assert.Empty(tech.ActiveObjectives());
+        }
+
+        [Fact]
+        public void TheIntroRunsItsScriptedEventsAndItsWinCutsceneOpensTheStartScreen()
+        {
+            Game.Boot();
+            Scene.PlayIntro();
+            Sim sim = SimManager.instance.sim;
+            Assert.True(sim.simData.isIntro);
+            int attacks = sim.simData.bugAttacks.Count;
+            // A recruit goes to the base point (a right click on the ground).
+            Point basePoint = MapMaker.City + new Point(16, 0);
+            Unit recruit = sim.simData.units.Values.First(u => u.type == Unit.Type.recruit);
+            Seconds(2);
+            recruit.MoveTo(basePoint, ActionMoveTo.MovePriority.high);
+            for (int i = 0; i < 40 && Progress(Tech.TechType.introGetToBase) < 1f; i++) Scene.RunHours(0.02);
+            Assert.Equal(1f, Progress(Tech.TechType.introGetToBase));
+            Seconds(2);
+            // In the intro every follow-up unlocks by itself: the attack, then the wait.
+            Assert.Equal(1f, Progress(Tech.TechType.introAttackCrawlers1));
+            Assert.Equal(attacks + 1, sim.simData.bugAttacks.Count);
+            Assert.True(sim.simData.bugAttacks.Last().timeToRelocate > 999000f);
+            Assert.True(Unlocked(Tech.TechType.introDefeat));
+            Assert.Equal(0f, Progress(Tech.TechType.introDefeat));
+            Assert.True(Unlocked(Tech.TechType.introWait0));
+            Assert.InRange(Progress(Tech.TechType.introWait0), 0.001f, 0.99f);
+            Assert.Contains(Tech.instance.GetTech(Tech.TechType.introWait0), Tech.instance.ActiveObjectives());
+
+            // The wait runs out (sooner at the fast speed); the giant and the ambush come.
+            float bugs = BugsAround(MapMaker.City + new Point(10, -10));
+            Scene.timeMenu.ClickTimeSpeed(3);
+            for (int i = 0; i < 80 && Progress(Tech.TechType.introAmbushOnRoad) < 1f; i++) Seconds(1);
+            Scene.timeMenu.ClickTimeSpeed(1);
+            Assert.Equal(1f, Progress(Tech.TechType.introSpawnGiant));
+            Giant giant = Assert.Single(sim.simData.giants);
+            Assert.True(BugsAround(MapMaker.City + new Point(10, -10)) > bugs + 5f);
+            Assert.True(Unlocked(Tech.TechType.introWin));
+            Assert.Equal(0f, Progress(Tech.TechType.introWin));
+
+            // The giant falls: the win cutscene plays and pauses the game, then the start screen.
+            Scene.WaitForStep();
+            giant.Hurt(giant.Health() + 1f);
+            Seconds(3);
+            Assert.Equal(1f, Progress(Tech.TechType.introWin));
+            Assert.True(Scene.cutscenes.enabled);
+            Assert.True(Scene.cutscenes.panel.activeSelf);
+            Assert.Equal(SimManager.GameSpeed.pause, SimManager.instance.gameSpeed);
+            Seconds(7);
+            Assert.False(Scene.cutscenes.enabled);
+            Assert.Null(SimManager.instance.sim);
+            Assert.Equal(GameManager.GameView.menu, GameManager.instance.gameView);
+            Assert.True(UI.instance.startGame.activeSelf);
+            Assert.Equal(SimManager.GameSpeed.normal, SimManager.instance.gameSpeed);
+        }
+
+        static float BugsAround(Point point)
+        {
+            return SimManager.instance.sim.simData.enemies.Where(e => Point.Distance(e.Key, point) < 6).Sum(e => e.Value.Sum());
+        }
+
+        [Fact]
+        public void WhenEveryoneIsDeadTheIntroEndsInTheGameOverCutsceneAndTheMenu()
+        {
+            Game.Boot();
+            Scene.PlayIntro();
+            Sim sim = SimManager.instance.sim;
+            GameManager.instance.enableCheats = true;
+            OpenCheats();
+            Seconds(2);
+            Assert.False(Unlocked(Tech.TechType.introDefeat));
+
+            // Everyone dies (the cheat on all people selected): the defeat, next in line, unlocks
+            // itself and its cutscene follows.
+            Scene.WaitForStep();
+            Select.instance.selectedUnits.AddRange(sim.simData.units.Values.Where(u => u.GetBlueprint().isPerson));
+            Cheats.instance.Kill();
+            Select.instance.selectedUnits.Clear();
+            UI.instance.cheats.SetActive(false);
+            for (int i = 0; i < 20 && !Scene.cutscenes.enabled; i++) Seconds(1);
+            Assert.Equal(1f, Progress(Tech.TechType.introDefeat));
+            Assert.True(Scene.cutscenes.enabled);
+            Seconds(7);
+            Assert.False(Scene.cutscenes.enabled);
+            Assert.Null(SimManager.instance.sim);
+            Assert.Equal(GameManager.GameView.menu, GameManager.instance.gameView);
+            Assert.True(UI.instance.mainMenu.gameObject.activeSelf);
+            Assert.Equal(SimManager.GameSpeed.pause, SimManager.instance.gameSpeed);
+        }
+
+        [Fact]
+        public void TheLastCutsceneShowsTheGameFinishedScreenWithTheStats()
+        {
+            Sim sim = Game.Landed();
+            Cutscenes.instance.PlayCutscene("cutscene3");
+            Assert.Equal(SimManager.GameSpeed.pause, SimManager.instance.gameSpeed);
+            Seconds(7);
+            Assert.False(Scene.cutscenes.enabled);
+            Assert.True(Scene.cutscenes.gameFinished.activeSelf);
+            Stats stats = Scene.cutscenes.gameFinished.GetComponentsInChildren<Stats>(true)[0];
+            Assert.Equal(Localize.Translate("TXT_stats2"), stats.text2.text);
+            Assert.Equal(SimManager.GameSpeed.normal, SimManager.instance.gameSpeed);
+
+            Cutscenes.instance.PlayCutscene("no such one");
+            Assert.Contains(Debug.errors, e => e.Contains("no such cutscene no such one"));
+            Assert.False(Scene.cutscenes.enabled);
+        }
+
+        static void OpenCheats()
+        {
+            Input.heldKeys.Add(KeyCode.P);
+            Scene.Frame();
+            Input.heldKeys.Remove(KeyCode.P);
+            Scene.Frame();
+        }
+
+        [Fact]
+        public void TheCheatsPanelOpensWithPOnlyWhenCheatsAreOnAndEachCheatActs()
+        {
+            Sim sim = Game.Landed();
+            GameManager.instance.enableCheats = false;
+            OpenCheats();
+            Assert.False(UI.instance.cheats.activeSelf);
+            GameManager.instance.enableCheats = true;
+            OpenCheats();
+            Assert.True(UI.instance.cheats.activeSelf);
+            Cheats cheats = Cheats.instance;
+            Assert.NotNull(cheats);
+            // The ground view over the city.
+            Ground.instance.JumpCamera(MapMaker.City);
+            Scene.Frame();
+            Scene.Frame();
+
+            Scene.WaitForStep();
+            int units = sim.simData.units.Count;
+            cheats.slider.value = 5.7f;
+            cheats.AddUnits();
+            Seconds(2);
+            Assert.Equal(units + 5, sim.simData.units.Count);
+
+            Point center = Ground.instance.groundCam.ScreenCenter();
+            float bugs = sim.horde.NumOfEnemies(center, Horde.EnemyType.crawler);
+            cheats.spawnAmounts[(int)Horde.EnemyType.crawler] = 30;
+            cheats.SpawnBugs();
+            Seconds(2);
+            Assert.True(sim.horde.NumOfEnemies(center, Horde.EnemyType.crawler) > bugs);
+
+            int attacks = sim.simData.bugAttacks.Count;
+            cheats.BugAttackStationary();
+            cheats.BugAttackMoving();
+            Assert.Equal(attacks + 2, sim.simData.bugAttacks.Count);
+
+            System.DateTime date = sim.simData.dateTime;
+            cheats.Plus1Hour();
+            Assert.Equal(date.AddHours(1), sim.simData.dateTime);
+
+            // Objectives: the open one is finished, a picked one and the ones before it unlocked.
+            Tech.instance.GetTech(Tech.TechType.destroyHive).Unlock();
+            cheats.advanceTo = Tech.TechType.cutsceneMotherDefeat;
+            cheats.CheatObjectives();
+            Assert.Equal(1f, Progress(Tech.TechType.destroyHive));
+            Assert.True(Unlocked(Tech.TechType.killMother));
+            Assert.Equal(1f, Progress(Tech.TechType.killMother));
+            Assert.False(Unlocked(Tech.TechType.detonateNuke));
+            cheats.UnlockAllTech();
+            Assert.True(Unlocked(Tech.TechType.detonateNuke));
+            Assert.True(sim.simData.allTechUnlocked);
+
+            cheats.intro.isOn = true;
+            cheats.Intro();
+            Assert.True(sim.simData.isIntro);
+            Assert.False(Unlocked(Tech.TechType.introGetToBase));
+            Assert.True(Unlocked(Tech.TechType.radar));
+            Assert.False(sim.simData.allTechUnlocked);
+            cheats.intro.isOn = false;
+            cheats.Intro();
+            Assert.False(sim.simData.isIntro);
+            Assert.True(sim.simData.allTechUnlocked);
+            Assert.DoesNotContain(Debug.errors, e => e.Contains("Cheats"));
+        }
+
+        [Fact]
+        public void KillHarmsTheSelectedUnitsAndBuildingAndFillStorageFillsTheSelectedStorage()
+        {
+            Sim sim = Game.Landed();
+            Building camp = Scene.Build(Building.Type.smallCamp, MapMaker.City + new Point(8, 0));
+            Scene.RunHours(1);
+            Assert.Equal(Building.Status.open, camp.status);
+            GameManager.instance.enableCheats = true;
+            OpenCheats();
+            Scene.WaitForStep();
+
+            Select.instance.selectedBuilding = camp;
+            Cheats.instance.FillStorage();
+            StorageBuilding storage = (StorageBuilding)camp;
+            for (int i = 1; i < MatManager.NumOfMatTypes(); i++)
+            {
+                if (storage.storage.enabled[i])
+                {
+                    Assert.Equal(0, storage.storage.NumOfMats(i, MatContainer.MatAmountParam.freeStorage));
+                }
+            }
+
+            Unit unit = sim.simData.units.Values.First(u => u.GetBlueprint().isPerson);
+            Select.instance.selectedUnits.Add(unit);
+            int destroyed = sim.simData.buildingsDestroyed;
+            Cheats.instance.Kill();
+            Assert.True(unit.Health() <= 0f);
+            Assert.Equal(0f, camp.Health());
+            Assert.Equal(Building.Status.construction, camp.status);
+            Assert.Equal(destroyed + 1, sim.simData.buildingsDestroyed);
+        }
+
+        [Fact]
+        public void WithoutSteamTheIntegrationTakesItsFailurePathAndDoesNothing()
+        {
+            Game.Landed();
+            SteamIntegration steam = SteamIntegration.instance;
+            Assert.Equal(Localize.Translate("noSteam"), steam.nameText.text);
+            Assert.False(Steamworks.SteamClient.IsValid);
+            steam.AddBugsKilled(2000);
+            Scene.RunHours(0.01);
+            Assert.True(steam.bugskilledAdd >= 2000);
+            Assert.False(steam.AchievementUnlocked("ACH_TEST"));
+            steam.UnlockAchievement("ACH_TEST");
+            steam.ClearAchievement("ACH_TEST");
+            steam.testAch = "ACH_TEST";
+            steam.Test();
+            steam.TestUnlock();
+            steam.TestClear();
+            Assert.False(steam.AchievementUnlocked("ACH_TEST"));
+        }
+    }
+}
