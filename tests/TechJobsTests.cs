@@ -1,4 +1,9 @@
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading.Tasks;
 using Brinetor;
 using Example;
 using UnityEngine;
@@ -324,6 +329,144 @@ namespace Brinetor.Tests
             steam.TestUnlock();
             steam.TestClear();
             Assert.False(steam.AchievementUnlocked("ACH_TEST"));
+        }
+
+        static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        /// <summary>Answers one request with the status; gives back method, content type and body.</summary>
+        static Task<string[]> Answer(HttpListener listener, int status)
+        {
+            return Task.Run(() =>
+            {
+                HttpListenerContext ctx = listener.GetContext();
+                string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+                string[] got = { ctx.Request.HttpMethod, ctx.Request.ContentType, body };
+                ctx.Response.StatusCode = status;
+                ctx.Response.Close();
+                return got;
+            });
+        }
+
+        [Fact]
+        public void FeedbackRefusesAnEmptyMessagePostsOneAndTellsWhenPostingFails()
+        {
+            Game.Boot();
+            UI.instance.gameMenu.SetActive(true);
+            Feedback feedback = UI.instance.gameMenu.GetComponentsInChildren<Feedback>(true)[0];
+            feedback.inputField.text = "";
+            feedback.SendFeedback();
+            Assert.Equal("Please write your message here. Thank you...", feedback.placeholder.text);
+
+            string url = "http://127.0.0.1:" + FreePort() + "/hook/";
+            typeof(Feedback).GetField("webhook_link", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(feedback, url);
+            using HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            Task<string[]> got = Answer(listener, 204);
+            feedback.inputField.text = "Bugs \"everywhere\"\nsend help";
+            feedback.SendFeedback();
+            Scene.Frame();
+            Assert.True(got.Wait(10000));
+            Assert.Equal(new[] { "POST", "application/json", "{\"content\":\"Bugs \\\"everywhere\\\"\\nsend help\"}" }, got.Result);
+            Assert.Equal("Feedback sent successfully. Thank you...", feedback.placeholder.text);
+            Assert.Equal("", feedback.inputField.text);
+
+            got = Answer(listener, 500);
+            feedback.inputField.text = "again";
+            feedback.SendFeedback();
+            Scene.Frame();
+            Assert.True(got.Wait(10000));
+            Assert.Equal("Failed to send message! Please try again or go to discord page...", feedback.placeholder.text);
+            Assert.Contains(Debug.errors, e => e.Contains("500"));
+            listener.Stop();
+
+            feedback.inputField.text = "nobody listens";
+            feedback.SendFeedback();
+            Scene.Frame();
+            Assert.Equal("Failed to send message! Please try again or go to discord page...", feedback.placeholder.text);
+            Assert.Equal("", feedback.inputField.text);
+        }
+
+        [Fact]
+        public void TheDemoGatesHoldTheFullGameBackAndDemoCompletedBelongsToTheDemoOnly()
+        {
+            Sim sim = Game.Landed();
+            Tech tech = Tech.instance;
+            Assert.False(GameManager.instance.isDemo);
+            // A free game has every tech; these two are taken back to try them.
+            sim.simData.tech[(int)Tech.TechType.demoCompleted] = false;
+            sim.simData.tech[(int)Tech.TechType.ironAge] = false;
+            tech.UnlockTech(Tech.TechType.demoCompleted);
+            Assert.False(Unlocked(Tech.TechType.demoCompleted));
+            tech.Show();
+            Assert.False(tech.GetTech(Tech.TechType.demoCompleted).gameObject.activeSelf);
+            Assert.True(tech.GetTech(Tech.TechType.wastePlant).gameObject.activeSelf);
+
+            GameManager.instance.isDemo = true;
+            tech.UnlockTech(Tech.TechType.ironAge);
+            Assert.False(Unlocked(Tech.TechType.ironAge));
+            tech.UnlockTech(Tech.TechType.demoCompleted);
+            Assert.True(Unlocked(Tech.TechType.demoCompleted));
+            tech.Show();
+            Assert.True(tech.GetTech(Tech.TechType.demoCompleted).gameObject.activeSelf);
+            Assert.True(tech.GetTech(Tech.TechType.lumberCamp).gameObject.activeSelf);
+            Assert.False(tech.GetTech(Tech.TechType.ironAge).gameObject.activeSelf);
+            Assert.False(tech.GetTech(Tech.TechType.wastePlant).gameObject.activeSelf);
+            GameManager.instance.isDemo = false;
+        }
+
+        [Fact]
+        public void ReloadingTheMapDataWritesEarthBytesAndTheMasksFromTheTexture()
+        {
+            Game.Boot();
+            string dir = Path.Combine(Path.GetTempPath(), "tech-map-" + System.Guid.NewGuid().ToString("N"));
+            string dataPath = Application.dataPath;
+            Application.dataPath = Path.Combine(dir, "Assets");
+            try
+            {
+                Grid grid = Grid.instance;
+                byte[] tiles = MapMaker.Tiles();
+                Texture2D map = new Texture2D(MapMaker.Width, MapMaker.Height) { filterMode = FilterMode.Point };
+                for (int z = 0; z < MapMaker.Height; z++)
+                {
+                    for (int x = 0; x < MapMaker.Width; x++)
+                    {
+                        // The painted map has trees where the data has forest: the reload finds the forests.
+                        byte b = tiles[z * MapMaker.Width + x];
+                        if (b == (byte)Biome.BiomeType.forest) b = (byte)Biome.BiomeType.tree;
+                        map.SetPixel(x, z, grid.biomes.First(bi => bi.loadDataByte == b).dataColor);
+                    }
+                }
+                grid.earthMap = map;
+                grid.reloadMapData = true;
+                grid.Init();
+                Seconds(2);
+                Assert.Equal(File.ReadAllBytes("data/Earth.bytes"), File.ReadAllBytes(Path.Combine(dir, "data", "Earth.bytes")));
+                foreach (string f in new[] { "maskRGB0", "maskRGB1", "maskRGB2", "maskWater" })
+                {
+                    Assert.True(new FileInfo(Path.Combine(dir, "TestImages", "Earth.bytes" + f + ".png")).Length > 0);
+                }
+
+                // A colour no biome has: the masks are written, the data file is not.
+                File.Delete(Path.Combine(dir, "data", "Earth.bytes"));
+                map.SetPixel(3, 3, new Color(0.3f, 0.7f, 0.1f));
+                grid.Init();
+                Seconds(2);
+                Assert.False(File.Exists(Path.Combine(dir, "data", "Earth.bytes")));
+                Assert.True(File.Exists(Path.Combine(dir, "TestImages", "Earth.bytesmaskWater.png")));
+            }
+            finally
+            {
+                Application.dataPath = dataPath;
+                Directory.Delete(dir, true);
+            }
         }
     }
 }
