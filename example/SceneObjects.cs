@@ -121,10 +121,13 @@ namespace Example
             orbitalCamera.polarSqeez = 160;
             orbitalCamera.polarSqeez2 = 160;
             orbitalCamera.edgeScroll = One<EdgeScroll>("EdgeScroll", orbitalCamera.transform);
-            orbitalCamera.longArrows = Add<LongArrows>("LongArrows", o);
+            // Route arrows show in both views, so they live outside the globe (off in the ground view).
+            orbitalCamera.longArrows = Add<LongArrows>("LongArrows", root.transform);
             orbitalCamera.longArrows.pool = Pool("LongArrowPool", orbitalCamera.longArrows.transform, Prefab("LongArrow", typeof(PoolableObject), typeof(LongArrow)));
             orbitalCamera.rallyPoint = Add<RallyPoint>("RallyPoint", o);
             orbitalCamera.rallyPoint.orbitalCamera = orbitalCamera;
+            // No rally point is being picked or shown as the scene is saved.
+            orbitalCamera.rallyPoint.rallyMode = RallyPoint.RallyMode.off;
             Add<RallyPoints>("RallyPoints", o).pool = Pool("RallyLinePool", o, Prefab("RallyLine", typeof(PoolableObject), typeof(RallyLine)));
             SatView sat = Add<SatView>("SatView", o);
             sat.unitPool = Pool("SatUnits", sat.transform, Prefab("SatUnit", typeof(SatUnit)));
@@ -282,6 +285,20 @@ namespace Example
             Add<SelectedEnemyMenu>("SelectedEnemyMenu", ui.groundMenu.transform, false);
             Add<MouseOverUI>("MouseOverUI", u).allUI = gameUI;
             Add<Overlays>("Overlays", u);
+            Add<RoutesOverlayButton>("RoutesOverlayButton", gameUI.transform);
+            // Danger skulls at the screen's edge point at bug attacks off screen.
+            Danger danger = Add<Danger>("Danger", ui.groundMenu.transform);
+            danger.mainCamera = ground.groundCam.cam;
+            danger.skulls = Many<RectTransform>(4, "Skull", danger.transform);
+            foreach (RectTransform skull in danger.skulls) skull.gameObject.AddComponent<Image>();
+            // Control hints for the view and what is selected.
+            ControlsHints hints = Add<ControlsHints>("ControlsHints", gameUI.transform);
+            hints.content = Go("Hints", hints.transform);
+            GameObject[] hint = Gos(4, "Hint", hints.content.transform);
+            hints.orbitals = new List<GameObject> { hint[0] };
+            hints.grounds = new List<GameObject> { hint[1] };
+            hints.groundsSelected = new List<GameObject> { hint[2] };
+            hints.construction = new List<GameObject> { hint[3] };
 
             // Windows that pause the game while open.
             ui.gameMenu = Go("GameMenu", u, false);
@@ -313,7 +330,7 @@ namespace Example
             help.helpEntries = new[]
             {
                 new Help.HelpEntry { name = "start", header = "help_start", text1 = "help_start_1", text2 = "help_start_2" },
-                new Help.HelpEntry { name = "construction", header = "help_construction", text1 = "help_construction_1", text2 = "help_construction_2" },
+                new Help.HelpEntry { name = "construction", header = "help_construction", text1 = "help_construction_1", text2 = "help_construction_2", videoClip = new UnityEngine.Video.VideoClip() },
             };
             ui.objectiveNotice = Go("ObjectiveNotice", u, false);
             ui.objectiveNoticeText = Text("ObjectiveNoticeText", ui.objectiveNotice.transform);

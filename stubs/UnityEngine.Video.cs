@@ -6,6 +6,8 @@ namespace UnityEngine.Video
     public class VideoPlayer : Behaviour
     {
         public VideoClip clip { get; set; }
-        public void Play() { }
+        public bool isPlaying { get; private set; }
+        public void Play() { isPlaying = clip != null; }
+        public void Stop() { isPlaying = false; }
     }
 }

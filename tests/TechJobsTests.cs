@@ -468,5 +468,84 @@ namespace Brinetor.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        static void Press(KeyCode key)
+        {
+            Input.heldKeys.Add(key);
+            Scene.Frame();
+            Input.heldKeys.Remove(key);
+            Scene.Frame();
+        }
+
+        [Fact]
+        public void TheGroundViewShowsItsHintsSkullsRoutesAndDebugInfo()
+        {
+            Sim sim = Game.Landed();
+            Ground.instance.JumpCamera(MapMaker.City);
+            Seconds(3);
+            Assert.Equal(GameManager.GameView.ground, GameManager.instance.gameView);
+
+            // Control hints: the ground's, then those for one selected unit.
+            ControlsHints hints = UI.instance.gameUI.GetComponentsInChildren<ControlsHints>(true)[0];
+            Assert.True(hints.content.activeSelf);
+            Assert.Equal(hints.grounds, hints.all.Where(h => h.activeSelf));
+            Select.instance.selectedUnits.Add(sim.simData.units.Values.First());
+            Seconds(1);
+            Assert.Equal(hints.groundsSelected, hints.all.Where(h => h.activeSelf));
+            Select.instance.selectedUnits.Clear();
+
+            // A bug attack far off screen, among many bugs, gets a skull at the screen's edge.
+            Danger danger = UI.instance.groundMenu.GetComponentsInChildren<Danger>(true)[0];
+            Point far = MapMaker.City + new Point(40, 4);
+            Scene.WaitForStep();
+            for (int i = 0; i < 8; i++) sim.horde.AddEnemy(far + new Point(i, i % 2), Horde.EnemyType.crawler, 5);
+            Seconds(2);
+            sim.horde.AttackStationary(far);
+            int index = sim.simData.bugAttacks.Count - 1;
+            Seconds(1);
+            Assert.True(danger.skulls[index].gameObject.activeSelf);
+            Assert.Equal(new Color(1, 0.44f, 0, danger.imgs[index].color.a), danger.imgs[index].color);
+            Assert.InRange(danger.imgs[index].color.a, 0.15f, 0.65f);
+
+            // The routes overlay: a plotted route gets an arrow; a refresh returns the arrows to the pool.
+            LongArrows arrows = LongArrows.instance;
+            arrows.PlotLongRoute(MapMaker.City, MapMaker.City + new Point(10, 0), new System.Collections.Generic.List<Mats.Type> { Mats.Type.wood }, null);
+            Scene.Frame();
+            Assert.Single(arrows.arrows);
+            Assert.Equal(1, arrows.master.childCount);
+            Overlays.instance.RefreshRoutesOverlay();
+            Assert.Empty(arrows.arrows);
+            Assert.Equal(0, arrows.master.childCount);
+            Scene.Frame();
+            Assert.Single(arrows.arrows);
+            byte routes = RoutesOverlayButton.isOn;
+            Press(Settings.instance.gameSettings.keyRoutes);
+            Assert.Equal((routes + 1) % 3, RoutesOverlayButton.isOn);
+
+            // Debug info: O shows it, with the frame rate and the sim's step time.
+            Press(KeyCode.O);
+            Assert.True(UI.instance.debugInfo.activeSelf);
+            Seconds(1.5f);
+            Assert.StartsWith("FPS:", DebugInfo.instance.textFPS.text);
+        }
+
+        [Fact]
+        public void HelpShowsTheChosenEntryWithItsVideo()
+        {
+            Game.Landed();
+            Help help = Help.instance;
+            help.ShowHelp("construction");
+            Assert.True(help.gameObject.activeSelf);
+            Assert.True(help.videoPlayer.gameObject.activeSelf);
+            Assert.True(help.videoPlayer.isPlaying);
+            Assert.Equal("help_construction_1", help.contentText1.text);
+            Assert.Equal(help.colorOn, help.helpItemLines[1].underBox.color);
+            Assert.Equal(help.colorOff, help.helpItemLines[0].underBox.color);
+            help.helpItemLines[0].Click();
+            Assert.False(help.videoPlayer.gameObject.activeSelf);
+            Assert.Equal("help_start_2", help.contentText2.text);
+            help.ShowHelp("nothing");
+            Assert.Contains(Debug.errors, e => e.Contains("missing help nothing"));
+        }
     }
 }
