@@ -406,6 +406,8 @@ namespace Example
                         bp.driverTypes = new List<UT> { UT.recruit, UT.housekeeper, UT.veteran, UT.elite };
                         bp.passangerTypes = new List<UT> { UT.recruit, UT.veteran, UT.elite };
                         bp.matType = type == UT.cart ? MT.cart : type == UT.truck ? MT.truck : MT.tank;
+                        // A truck carries a nuke from its silo to a launch pad.
+                        if (type == UT.truck) bp.passangerTypes.Add(UT.nuke);
                         bp.speed = type == UT.cart ? 1.2f : 2;
                         break;
                     case UT.raft:
@@ -426,6 +428,13 @@ namespace Example
                     case UT.rocket:
                     case UT.spaceShuttle:
                         bp.isVehicle = true; bp.isNonMilitary = true; bp.movementType = UnitBlueprint.MovementType.air; bp.speed = 5; bp.basicDamage = 1000;
+                        if (type == UT.spaceShuttle)
+                        {
+                            // The shuttle takes the people who boarded at its ramp.
+                            bp.crewCount = 50;
+                            bp.driverTypes = new List<UT> { UT.recruit, UT.housekeeper, UT.veteran, UT.elite };
+                            bp.passangerTypes = new List<UT> { UT.recruit, UT.housekeeper, UT.veteran, UT.elite };
+                        }
                         break;
                 }
                 unitManager.blueprints[i] = bp;
@@ -536,10 +545,15 @@ namespace Example
             bp.sprite = Sprite();
             bp.allowed = new List<BiomeType>(land) { BiomeType.mountain };
             if (giant && name == Giant.Type.floater.ToString()) bp.allowed.Add(BiomeType.water);
-            bp.speed = giant ? 0.5f : 1;
+            // A bug tile sends count * speed * step away each step (Horde.AdvanceEnemy), and sends
+            // nothing when that is its whole count: at a fast step of 3 a speed of 1 would hold every
+            // tile still.
+            bp.speed = giant ? 0.5f : 0.2f;
             // Crawlers from the start, spitters and bugmines once the player has an army.
             bp.minMilitaryStrengthToSpawn = giant ? 0 : 100 * index;
-            bp.maxEnemiesOnTile = 10;
+            // Groups of twenty or more follow a bug attack onto open ground (Horde.minEnemyMoveThreshold),
+            // so a tile holds more than that.
+            bp.maxEnemiesOnTile = 40;
             bp.minSpawnRate = 0.002f;
             bp.maxSpawnRate = 0.01f;
             bp.minInitSpawnCount = 1;

@@ -308,7 +308,8 @@ namespace Example
             ui.cheats = Add<Cheats>("Cheats", u, false).gameObject;
             Cheats cheats = wiring.Shared<Cheats>();
             cheats.instaBuild = One<Toggle>("InstaBuild", cheats.transform);
-            cheats.spawnAmounts = new float[Count<Horde.EnemyType>()];
+            // Spawn bugs adds these at the screen centre: crawlers, spitters, bugmines.
+            cheats.spawnAmounts = new float[] { 20, 5, 2 };
             menuLoadGame = Add<MenuLoadGame>("LoadMenu", u, false);
             menuLoadGame.linePrefab = Prefab("SaveGameLine", typeof(SaveGameItem));
             ui.loadMenu = menuLoadGame.gameObject;

@@ -134,6 +134,7 @@ namespace Brinetor
 				{
 					if (units.TryGetValue(nukeList[i], out SatUnit val))
 					{
+						units.Remove(nukeList[i]);
 						unitPool.Return(val.gameObject);
 						nukeList.RemoveAt(i);
 					}

@@ -181,5 +181,137 @@ namespace Brinetor.Tests
             Assert.Equal(0, other.GetXP());
             Assert.Empty(Debug.errors);
         }
+
+        [Fact]
+        public void SpawnedBugsMakeForABugAttackAndTheCheatsSpawnAndAttackWhereTheCameraLooks()
+        {
+            Sim sim = Game.Landed();
+            Scene.WaitForStep();
+            Ground.instance.JumpCamera(MapMaker.City + new Point(14, 0));
+            Scene.Frame();
+            Scene.WaitForStep();
+            Point centre = Ground.instance.groundCam.ScreenCenter();
+            Point target = Grid.Vec3ToPoint(Ground.instance.groundCam.camTarget.position);
+            Cheats cheats = GameManager.instance.cheats;
+            // Each click adds twenty crawlers, five spitters and two bugmines at the screen centre.
+            cheats.SpawnBugs();
+            cheats.SpawnBugs();
+            int attacks = sim.simData.bugAttacks.Count;
+            cheats.BugAttackStationary();
+            Assert.Equal(attacks + 1, sim.simData.bugAttacks.Count);
+            Assert.Equal(target, sim.simData.bugAttacks.Last().point);
+            Scene.RunHours(0.005);
+            float around = sim.simData.enemies.Where(e => Point.Distance(e.Key, centre) <= 3).Sum(e => e.Value.Sum());
+            output.WriteLine("centre " + centre + " target " + target + " bugs around " + around);
+            Assert.InRange(around, 53.9f, 54.1f);
+
+            // Beside a nest (a hive keeps an attack going): a swarm makes for the attack point.
+            Point nest = sim.hiveNestPoints[0];
+            Point goal = nest + new Point(0, -12);
+            Scene.WaitForStep();
+            sim.horde.AttackStationary(goal);
+            for (int x = 8; x < 11; x++) for (int y = -1; y < 2; y++) sim.horde.AddEnemy(goal + new Point(x, y), Horde.EnemyType.crawler, 30);
+            Scene.RunHours(0.01);
+            float start = Swarm(sim, goal);
+            Scene.RunHours(0.05);
+            float end = Swarm(sim, goal);
+            output.WriteLine("goal " + goal + " swarm distance " + start + " -> " + end + " attacks " + string.Join(",", sim.simData.bugAttacks.Select(x => x.point)));
+            Assert.Contains(sim.simData.bugAttacks, x => x.point == goal);
+            Assert.True(end < start - 2);
+        }
+
+        /// <summary>The bugs' mean distance from a point, hive tiles left out.</summary>
+        static float Swarm(Sim sim, Point goal)
+        {
+            var tiles = sim.simData.enemies.Where(e => Point.Distance(e.Key, goal) < 20 && !sim.simData.hive.ContainsKey(e.Key));
+            return tiles.Sum(e => e.Value.Sum() * Point.Distance(e.Key, goal)) / tiles.Sum(e => e.Value.Sum());
+        }
+
+        [Fact]
+        public void HivesGrowFromTheNestsLeftAfterTheNearestIsDroppedAndSpawnBugs()
+        {
+            Sim sim = Game.Landed();
+            // Of the three nests of the map the one nearest the landing is dropped.
+            Assert.Equal(2, sim.hiveNestPoints.Count);
+            Assert.DoesNotContain(MapMaker.Nests.OrderBy(n => Point.Distance(n, sim.simData.startPoint)).First(), sim.hiveNestPoints);
+            int tiles = sim.simData.hive.Count;
+            Scene.RunHours(0.5);
+            output.WriteLine(Scene.Report() + " hive " + tiles + " -> " + sim.simData.hive.Count + " mother " + sim.simData.motherPoint + " alive " + sim.hive.AliveHives());
+            Assert.True(sim.simData.hive.Count > tiles);
+            Assert.Contains(sim.simData.hive.Keys, p => sim.horde.NumOfEnemies(p) > 0);
+            // Two nests alive: no mother yet.
+            Assert.Equal(2, sim.hive.AliveHives());
+            Assert.Null(sim.simData.motherPoint);
+        }
+
+        [Fact]
+        public void ANukeClearsItsRadiusAndWithOneNestLeftTheMotherHiveRises()
+        {
+            Sim sim = Game.Landed();
+            Point nest = sim.hiveNestPoints[0];
+            Point other = sim.hiveNestPoints[1];
+            Scene.RunHours(0.2);
+            Assert.Contains(sim.simData.hive.Keys, p => Point.Distance(p, nest) < 10);
+            Assert.Contains(sim.simData.enemies.Keys, p => Point.Distance(p, nest) < 10);
+
+            // A nuke set down on the nest, selected, detonated from the unit panel.
+            Unit nuke = Spawn(Unit.Type.nuke, nest);
+            Scene.RunHours(0.005);
+            SelectUnits(nuke);
+            GameManager.instance.selectedUnitMenu.DetonateNuke();
+            Assert.Equal(nuke.point, NukeExplosion.nukePoint);
+            Scene.RunHours(0.005);
+            Assert.DoesNotContain(sim.simData.hive.Keys, p => Point.Distance(p, nest) < 10);
+            // Less than a bug left (the last hive spawns before the blast, still coming in).
+            Assert.True(sim.simData.enemies.Where(e => Point.Distance(e.Key, nest) < 10).Sum(e => e.Value.Sum()) < 1);
+            Assert.False(sim.simData.units.ContainsKey(nuke.ID));
+
+            // One nest alive: the mother hive rises on it, with a giant to guard her.
+            Scene.RunHours(0.1);
+            output.WriteLine(Scene.Report() + " mother " + sim.simData.motherPoint + " alive " + sim.hive.AliveHives());
+            Assert.Equal(1, sim.hive.AliveHives());
+            Assert.NotNull(sim.simData.motherPoint);
+            Assert.True(Point.Distance(sim.simData.motherPoint, other) < Area.areaSize * 2);
+            Assert.Contains(sim.simData.giants, g => Point.Distance(g.point, sim.simData.motherPoint) < Hive.giantGuardMotherDist);
+            // The sat view keeps refreshing after the nuke's marker is gone.
+            Assert.Empty(Debug.errors);
+        }
+
+        [Fact]
+        public void AGiantSpawnsWhereBugsSwarmWalksOnAndDies()
+        {
+            Sim sim = Game.Landed();
+            Scene.WaitForStep();
+            // A swarm of over a thousand bugs two areas east of the landed units.
+            Point swarm = MapMaker.City + new Point(2 * Area.areaSize, 0);
+            for (int x = 0; x < 4; x++) for (int y = 0; y < 4; y++) sim.horde.AddEnemy(swarm + new Point(x, y), Horde.EnemyType.crawler, 100);
+            Scene.RunHours(0.01);
+            Scene.WaitForStep();
+            for (int i = 0; i < 50 && sim.simData.giants.Count == 0; i++)
+            {
+                GameManager.instance.cheats.AddGiant();
+            }
+            output.WriteLine(Scene.Report());
+            Assert.NotEmpty(sim.simData.giants);
+            Giant giant = sim.simData.giants[0];
+            Point start = giant.point;
+            Scene.RunHours(0.1);
+            output.WriteLine("giant " + giant.type + " " + start + " -> " + giant.point + " health " + giant.Health());
+            Assert.NotEqual(start, giant.point);
+
+            // Twenty recruits with shock batons take it on, as the order on a clicked giant gives.
+            Scene.WaitForStep();
+            foreach (Unit u in Free(sim, Unit.Type.recruit, 20))
+            {
+                u.AddEquipment(Mats.Type.shockBaton);
+                u.ClearActions();
+                u.actions.Add(new ActionFollow(u, giant.ID));
+                u.actions.Add(new ActionFightGiant(u, giant.ID));
+            }
+            Scene.RunHours(0.3);
+            output.WriteLine("giant " + giant.point + " health " + giant.Health() + " killed " + sim.simData.giantsKilled[0]);
+            Assert.Equal(0, giant.Health());
+            Assert.Equal(1, sim.simData.giantsKilled[(int)Giant.Type.stomper]);
+        }
     }
 }
