@@ -323,6 +323,7 @@ namespace Example
             settingsMenu.volume = One<UnityEngine.Rendering.Volume>("Volume", settingsMenu.transform);
             settingsMenu.volume.sharedProfile = new UnityEngine.Rendering.VolumeProfile();
             settingsMenu.volume.sharedProfile.Add<UnityEngine.Rendering.Universal.ColorAdjustments>();
+            BuildSettingsMenu();
             ui.settingsMenu = settingsMenu.gameObject;
             help = Add<Help>("HelpMenu", u, false);
             ui.helpMenu = help.gameObject;
@@ -336,7 +337,7 @@ namespace Example
             ui.objectiveNotice = Go("ObjectiveNotice", u, false);
             ui.objectiveNoticeText = Text("ObjectiveNoticeText", ui.objectiveNotice.transform);
             ui.menusPausingGame = new[] { ui.gameMenu, ui.loadMenu, ui.saveMenu, ui.settingsMenu, ui.helpMenu };
-            ui.menusToClear = new[] { ui.gameMenu, ui.loadMenu, ui.saveMenu, ui.settingsMenu, ui.helpMenu, ui.objectiveNotice, ui.gameUI };
+            ui.menusToClear = new[] { ui.gameMenu, ui.loadMenu, ui.saveMenu, ui.settingsMenu, ui.helpMenu, ui.objectiveNotice };
 
             cutscenes = Add<Cutscenes>("Cutscenes", u);
             cutscenes.enabled = false;

@@ -102,7 +102,7 @@ namespace Brinetor
         float _health;
 
         /// <summary>
-        /// Not serialized. It comes back only through the field initializer or the constructor.
+        /// Not serialized; AfterLoad switches it on again.
         /// </summary>
         [NonSerialized] public bool autoEmploy = true;
         [NonSerialized] List<Unit> _workers = new List<Unit>();
@@ -368,6 +368,7 @@ namespace Brinetor
 
         public virtual void AfterLoad()
         {
+            autoEmploy = true;
             // Worker IDs whose unit no longer exists in the simulation are skipped without notice.
             this._workers = new List<Unit>();
             for (int w = 0; w < workerIDs.Length; w++)

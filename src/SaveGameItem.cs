@@ -17,8 +17,8 @@ namespace Brinetor
             set
             {
                 _fileInfo = value;
-                // Shows the file name up to its first dot; for "base.v2.sav" that is "base".
-                text.text = _fileInfo.Name.Split(".")[0];
+                // Shows the file name without its extension; for "base.v2.sav" that is "base.v2".
+                text.text = Path.GetFileNameWithoutExtension(_fileInfo.Name);
             }
         }
         public float scrollSpeed = 40f;

@@ -213,9 +213,9 @@ namespace Brinetor
         {
             for (int i = 0; i < menuButtonUnderLines.Length; i++)
             {
-                // Only the underline of the clicked button stays lit.
+                // Only the underline and the tab of the clicked button stay shown.
                 menuButtonUnderLines[i].SetActive(menuButtonUnderLines[i] == sender);
-                tabs[i].gameObject.SetActive(false);
+                tabs[i].gameObject.SetActive(menuButtonUnderLines[i] == sender);
             }
         }
     }

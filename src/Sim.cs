@@ -722,10 +722,7 @@ namespace Brinetor
 				simData.giantsKilled = new int [Enum.GetValues(typeof(Giant.Type)).Length];
 			}
 
-			if (simData.startSelection)
-            {
-				UI.instance.startGameMenu.gameObject.SetActive(true);
-            }
+			UI.instance.startGameMenu.gameObject.SetActive(simData.startSelection);
 
             Construction.instance.FillConstructionMenu();
             SimManager.instance.gameSpeed = SimManager.GameSpeed.normal;

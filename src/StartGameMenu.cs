@@ -399,7 +399,6 @@ namespace Brinetor
                 for(int i = 0; i < housekeepersCount; i++)
                 {
                     var unit = UnitManager.instance.AddUnit(Unit.Type.housekeeper, landPoint, new Point(-1, -1));
-                    SimManager.instance.sim.areas.RegisterUnit(unit);
                     // Spread radius is a tenth of the housekeeper count, clamped to 2..100.
                     // Example: 15 gives 1, raised to 2.
                     var randomPoint = SimRandom.RandomPointInCircle(Mathf.Clamp(housekeepersCount / 10, 2, 100));
@@ -416,7 +415,6 @@ namespace Brinetor
             for (int i = 0; i < number; i++)
             {
                 Unit unit = UnitManager.instance.AddUnit(Unit.Type.recruit, landPoint, new Point(-1, -1));
-                SimManager.instance.sim.areas.RegisterUnit(unit);
                 var randomPoint = SimRandom.RandomPointInCircle(Mathf.Clamp(housekeepersCount / 10, 2, 100));
                 unit.MoveTo(landPoint + randomPoint, ActionMoveTo.MovePriority.high);
             }

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's static services (Time, Application, Input, Physics, Screen, Cursor,
 // Debug, QualitySettings, RenderSettings): plain, runs the scripts, draws nothing. No devices: nothing is
-// pressed, the mouse rests at (0,0,0), and there are no colliders to hit.
+// pressed but the keys a host holds (Input.heldKeys), the mouse rests at (0,0,0), and there are no colliders to hit.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -90,13 +90,16 @@ namespace UnityEngine {
     }
 
     public static class Input {
-        public static bool anyKey => false;
+        /// <summary>Keys the host holds down (a test pressing one); none otherwise.</summary>
+        public static readonly HashSet<KeyCode> heldKeys = new HashSet<KeyCode>();
+
+        public static bool anyKey => heldKeys.Count > 0;
 
         public static Vector3 mousePosition => Vector3.zero;
 
         public static Vector2 mouseScrollDelta => Vector2.zero;
 
-        public static bool GetKey(KeyCode key) { return false; }
+        public static bool GetKey(KeyCode key) { return heldKeys.Contains(key); }
 
         public static bool GetKeyDown(KeyCode key) { return false; }
 
