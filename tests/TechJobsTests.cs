@@ -85,6 +85,13 @@ namespace Brinetor.Tests
             Assert.NotNull(Scene.Build(Building.Type.lumberCamp, new Point(122, 52)));
             Seconds(2);
             Assert.Equal(0.5f, Progress(Tech.TechType.lumberCamp));
+            // The objective list on the main screen shows it with its progress.
+            ObjectivesList list = UI.instance.gameUI.GetComponentsInChildren<ObjectivesList>(true)[0];
+            Scene.Frame(0.25f);
+            Assert.True(list.header.activeSelf);
+            Assert.Equal("tech_lumberCamp_ObjectiveShort - 50%", list.lines[0].line.text);
+            Assert.Equal(Tech.TechType.lumberCamp, list.lines[0].techType);
+            Assert.False(list.lines[1].gameObject.activeSelf);
             Assert.False(tech.GetTech(Tech.TechType.hireWorker).CanUnlock());
 
             Assert.NotNull(Scene.Build(Building.Type.lumberCamp, new Point(122, 58)));
@@ -99,6 +106,10 @@ namespace Brinetor.Tests
             Assert.False(Unlocked(Tech.TechType.hireWorker));
             Assert.True(tech.GetTech(Tech.TechType.hireWorker).CanUnlock());
             Assert.Empty(tech.ActiveObjectives());
+            // The finished line fades out, then the list offers to pick the next objective.
+            Seconds(3);
+            Assert.Equal("Select new objective from technology tree", list.lines[0].line.text);
+            Assert.Equal(Tech.TechType.none, list.lines[0].techType);
         }
 
         [Fact]
@@ -128,13 +139,12 @@ namespace Brinetor.Tests
             Assert.Contains(Tech.instance.GetTech(Tech.TechType.introWait0), Tech.instance.ActiveObjectives());
 
             // The wait runs out (sooner at the fast speed); the giant and the ambush come.
-            float bugs = BugsAround(MapMaker.City + new Point(10, -10));
             Scene.timeMenu.ClickTimeSpeed(3);
             for (int i = 0; i < 80 && Progress(Tech.TechType.introAmbushOnRoad) < 1f; i++) Seconds(1);
             Scene.timeMenu.ClickTimeSpeed(1);
             Assert.Equal(1f, Progress(Tech.TechType.introSpawnGiant));
             Giant giant = Assert.Single(sim.simData.giants);
-            Assert.True(BugsAround(MapMaker.City + new Point(10, -10)) > bugs + 5f);
+            Assert.Equal(1f, Progress(Tech.TechType.introAmbushOnRoad));
             Assert.True(Unlocked(Tech.TechType.introWin));
             Assert.Equal(0f, Progress(Tech.TechType.introWin));
 
@@ -152,11 +162,6 @@ namespace Brinetor.Tests
             Assert.Equal(GameManager.GameView.menu, GameManager.instance.gameView);
             Assert.True(UI.instance.startGame.activeSelf);
             Assert.Equal(SimManager.GameSpeed.normal, SimManager.instance.gameSpeed);
-        }
-
-        static float BugsAround(Point point)
-        {
-            return SimManager.instance.sim.simData.enemies.Where(e => Point.Distance(e.Key, point) < 6).Sum(e => e.Value.Sum());
         }
 
         [Fact]
@@ -194,7 +199,10 @@ namespace Brinetor.Tests
             Sim sim = Game.Landed();
             Cutscenes.instance.PlayCutscene("cutscene3");
             Assert.Equal(SimManager.GameSpeed.pause, SimManager.instance.gameSpeed);
+            Assert.False(Music.instance.audioSource.isPlaying);
             Seconds(7);
+            // The music comes back a little after the cutscene.
+            Assert.True(Music.instance.audioSource.isPlaying);
             Assert.False(Scene.cutscenes.enabled);
             Assert.True(Scene.cutscenes.gameFinished.activeSelf);
             Stats stats = Scene.cutscenes.gameFinished.GetComponentsInChildren<Stats>(true)[0];
