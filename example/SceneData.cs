@@ -255,7 +255,9 @@ namespace Example
                     bp.constructionMaterials[(int)MT.wood] = 0; break;
                 case BT.well:
                     bp.functionLogistics = true; bp.functionResourceCollector = true; bp.gatherResource = MT.water; bp.infiniteResources = true;
-                    bp.workerCapacity = 2; bp.defaultDesiredworkers = 1; bp.serviceReach = 10; break;
+                    bp.workerCapacity = 2; bp.defaultDesiredworkers = 1; bp.serviceReach = 10;
+                    // A collector of endless water pumps it by its one recipe.
+                    bp.production = new[] { Recipe(10, MT.none, 0, MT.water, 1) }; break;
                 case BT.mine:
                     bp.functionLogistics = true; bp.functionResourceCollector = true; bp.gatherResource = MT.stone;
                     bp.workerCapacity = 4; bp.serviceReach = 10; bp.allowedTerrain.Add(BiomeType.mountain); break;

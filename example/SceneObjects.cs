@@ -280,7 +280,7 @@ namespace Example
             SelectedUnitMenu unitMenu = Add<SelectedUnitMenu>("SelectedUnitMenu", ui.groundMenu.transform, false);
             unitMenu.iconPrefab = Prefab("UnitIcon", typeof(UnitIcon));
             BuildUnitPanel(unitMenu);
-            Add<SelectedBuildingMenu>("SelectedBuildingMenu", ui.groundMenu.transform, false);
+            BuildBuildingPanel(Add<SelectedBuildingMenu>("SelectedBuildingMenu", ui.groundMenu.transform, false));
             Add<SelectedResourceMenu>("SelectedResourceMenu", ui.groundMenu.transform, false);
             Add<SelectedEnemyMenu>("SelectedEnemyMenu", ui.groundMenu.transform, false);
             Add<MouseOverUI>("MouseOverUI", u).allUI = gameUI;
