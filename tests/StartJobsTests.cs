@@ -323,6 +323,11 @@ namespace Brinetor.Tests
             Sound.instance.mixer.GetFloat("MasterVolume", out float master);
             Assert.Equal(-10f, master);
             Assert.Same(Scene.settings.graphicLevels[2], QualitySettings.renderPipeline);
+            // One language (English): Right stays on it.
+            Scene.Click(Scene.SettingItem("language"), "Right");
+            Assert.Equal(0, Settings.instance.gameSettings.language);
+            Scene.settingsMenu.LanguageChanged();
+            Assert.Equal("en", UnityEngine.Localization.Settings.LocalizationSettings.SelectedLocale.Identifier.Code);
 
             // The controls tab; a key taken by another setting is refused, a free one is taken.
             Scene.settingsTabButtons[1].Click();
