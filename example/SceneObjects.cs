@@ -418,6 +418,9 @@ namespace Example
             box.line = One<RectTransform>("Line", go.transform);
             box.workers = Many<Image>(8, "Worker", go.transform);
             box.bags = Gos(8, "Bag", go.transform);
+            // Which worker icons and bags are shown, as the prefab is saved: all.
+            box.activeWorkers = new[] { true, true, true, true, true, true, true, true };
+            box.activeBags = new[] { true, true, true, true, true, true, true, true };
             return go;
         }
 

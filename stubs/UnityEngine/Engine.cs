@@ -53,6 +53,7 @@ namespace UnityEngine {
             CallAll(m => m.lateUpdate);
             CallAll(m => m.onGUI);
             DestroyPending();
+            Input.EndFrame();
         }
 
         /// <summary>Runs frames one after another.</summary>

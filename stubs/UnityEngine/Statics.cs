@@ -95,21 +95,32 @@ namespace UnityEngine {
 
         public static bool anyKey => heldKeys.Count > 0;
 
-        public static Vector3 mousePosition => Vector3.zero;
+        /// <summary>Where the host points the mouse, in screen pixels.</summary>
+        public static Vector3 mousePosition { get; set; }
 
         public static Vector2 mouseScrollDelta => Vector2.zero;
 
         public static bool GetKey(KeyCode key) { return heldKeys.Contains(key); }
 
-        public static bool GetKeyDown(KeyCode key) { return false; }
+        /// <summary>Keys held at the end of the last frame: a key is down in the frame it is first held.</summary>
+        static readonly HashSet<KeyCode> heldLastFrame = new HashSet<KeyCode>();
 
-        public static bool GetKeyUp(KeyCode key) { return false; }
+        internal static void EndFrame() { heldLastFrame.Clear(); heldLastFrame.UnionWith(heldKeys); }
 
-        public static bool GetMouseButton(int button) { return false; }
+        public static bool GetKeyDown(KeyCode key) { return heldKeys.Contains(key) && !heldLastFrame.Contains(key); }
 
-        public static bool GetMouseButtonDown(int button) { return false; }
+        public static bool GetKeyUp(KeyCode key) { return !heldKeys.Contains(key) && heldLastFrame.Contains(key); }
 
-        public static bool GetMouseButtonUp(int button) { return false; }
+        /// <summary>Mouse buttons the host holds down; and those it presses or releases in this frame (it clears them after the frame).</summary>
+        public static readonly HashSet<int> heldMouseButtons = new HashSet<int>();
+        public static readonly HashSet<int> mouseButtonsDown = new HashSet<int>();
+        public static readonly HashSet<int> mouseButtonsUp = new HashSet<int>();
+
+        public static bool GetMouseButton(int button) { return heldMouseButtons.Contains(button); }
+
+        public static bool GetMouseButtonDown(int button) { return mouseButtonsDown.Contains(button); }
+
+        public static bool GetMouseButtonUp(int button) { return mouseButtonsUp.Contains(button); }
     }
 
     // The engine's key numbers.
