@@ -351,6 +351,8 @@ namespace Example
                 Cutscene("cutscene2", Brinetor.Cutscenes.Cutscene.AfterAction.gameOver, "cutscene2_text0"),
                 Cutscene("cutscene3", Brinetor.Cutscenes.Cutscene.AfterAction.gameFinished, "cutscene3_text0"),
             };
+            // The intro's end is told with a voice over.
+            cutscenes.cutscenes[1].audio = new AudioClip();
             // The game finished screen, with the stats, shown by the last cutscene.
             cutscenes.gameFinished = Go("GameFinished", u, false);
             Stats stats = Add<Stats>("Stats", cutscenes.gameFinished.transform);

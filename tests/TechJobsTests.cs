@@ -156,8 +156,11 @@ namespace Brinetor.Tests
             Assert.True(Scene.cutscenes.enabled);
             Assert.True(Scene.cutscenes.panel.activeSelf);
             Assert.Equal(SimManager.GameSpeed.pause, SimManager.instance.gameSpeed);
+            Assert.True(Sound.instance.audioClipSource.isPlaying);
+            Assert.False(Music.instance.audioSource.isPlaying);
             Seconds(7);
             Assert.False(Scene.cutscenes.enabled);
+            Assert.False(Sound.instance.audioClipSource.isPlaying);
             Assert.Null(SimManager.instance.sim);
             Assert.Equal(GameManager.GameView.menu, GameManager.instance.gameView);
             Assert.True(UI.instance.startGame.activeSelf);
