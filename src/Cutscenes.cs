@@ -129,10 +129,12 @@ namespace Brinetor
                 image.rectTransform.localScale = new Vector3(scal, scal, scal);
             }
 
-            // EndCutscene sets selected to -1 but the rest of this frame still runs on the local
-            // cutscene reference, so the input checks below can still fire.
+            // EndCutscene sets selected to -1, so the input checks below must not run after it.
             if (timer >= cutscene.duration)
+            {
                 EndCutscene();
+                return;
+            }
 
             if (Input.GetKey(KeyCode.Escape)) // disable returning to menu after ESC
             {

@@ -212,6 +212,16 @@ namespace Brinetor.Tests
             Assert.Equal(Localize.Translate("TXT_stats2"), stats.text2.text);
             Assert.Equal(SimManager.GameSpeed.normal, SimManager.instance.gameSpeed);
 
+            // Escape held as a cutscene runs out ends it once.
+            int errors = Debug.errors.Count;
+            Cutscenes.instance.PlayCutscene("cutscene3");
+            Scene.Frame(5f);
+            Input.heldKeys.Add(KeyCode.Escape);
+            Scene.Frame(1.5f);
+            Input.heldKeys.Remove(KeyCode.Escape);
+            Assert.False(Scene.cutscenes.enabled);
+            Assert.Equal(errors, Debug.errors.Count);
+
             Cutscenes.instance.PlayCutscene("no such one");
             Assert.Contains(Debug.errors, e => e.Contains("no such cutscene no such one"));
             Assert.False(Scene.cutscenes.enabled);
