@@ -350,7 +350,10 @@ namespace Example
                 Cutscene("cutscene1", Brinetor.Cutscenes.Cutscene.AfterAction.startGame, "cutscene1_text0"),
                 Cutscene("cutscene2", Brinetor.Cutscenes.Cutscene.AfterAction.gameOver, "cutscene2_text0"),
                 Cutscene("cutscene3", Brinetor.Cutscenes.Cutscene.AfterAction.gameFinished, "cutscene3_text0"),
+                Cutscene("cutscene4", Brinetor.Cutscenes.Cutscene.AfterAction.anotherCutscene, "cutscene4_text0"),
             };
+            // The mother's end runs on into the game finished one.
+            cutscenes.cutscenes[4].anotherCutsceneName = "cutscene3";
             // The intro's end is told with a voice over.
             cutscenes.cutscenes[1].audio = new AudioClip();
             // The game finished screen, with the stats, shown by the last cutscene.
@@ -577,7 +580,7 @@ namespace Example
                 case Tech.TechType.introDefeatCutscene:
                     go.AddComponent<ObjectivePlayCutscene>().intValue = 2; break;
                 case Tech.TechType.cutsceneMotherDefeat:
-                    go.AddComponent<ObjectivePlayCutscene>().intValue = 3; break;
+                    go.AddComponent<ObjectivePlayCutscene>().intValue = 4; break;
             }
         }
 

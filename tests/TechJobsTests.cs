@@ -197,12 +197,17 @@ namespace Brinetor.Tests
         }
 
         [Fact]
-        public void TheLastCutsceneShowsTheGameFinishedScreenWithTheStats()
+        public void TheMothersEndCutsceneRunsIntoTheGameFinishedScreenWithTheStats()
         {
             Sim sim = Game.Landed();
-            Cutscenes.instance.PlayCutscene("cutscene3");
+            // The mother's end, then the game finished one.
+            Cutscenes.instance.PlayCutscene("cutscene4");
             Assert.Equal(SimManager.GameSpeed.pause, SimManager.instance.gameSpeed);
             Assert.False(Music.instance.audioSource.isPlaying);
+            Seconds(7);
+            Assert.True(Scene.cutscenes.enabled);
+            Assert.Equal("cutscene3_text0", Scene.cutscenes.text.text);
+            Assert.False(Scene.cutscenes.gameFinished.activeSelf);
             Seconds(7);
             // The music comes back a little after the cutscene.
             Assert.True(Music.instance.audioSource.isPlaying);
