@@ -445,7 +445,19 @@ namespace Brinetor.Tests
             Assert.True(tech.GetTech(Tech.TechType.lumberCamp).gameObject.activeSelf);
             Assert.False(tech.GetTech(Tech.TechType.ironAge).gameObject.activeSelf);
             Assert.False(tech.GetTech(Tech.TechType.wastePlant).gameObject.activeSelf);
+
+            // Routes from a depot only; Exit shows the demo's exit panel instead of quitting.
+            StorageBuilding camp = (StorageBuilding)Scene.Build(Building.Type.smallCamp, MapMaker.City + new Point(8, 0));
+            RoutePlanner.instance.StartRoutePlanning(camp, new System.Collections.Generic.List<Mats.Type> { Mats.Type.wood });
+            Assert.False(RoutePlanner.instance.enabled);
+            MainMenu menu = UI.instance.mainMenu;
+            menu.demoExit.SetActive(false);
+            menu.ExitGame();
+            Assert.True(menu.demoExit.activeSelf);
             GameManager.instance.isDemo = false;
+            RoutePlanner.instance.StartRoutePlanning(camp, new System.Collections.Generic.List<Mats.Type> { Mats.Type.wood });
+            Assert.True(RoutePlanner.instance.enabled);
+            RoutePlanner.instance.CancelRoutePlanning();
         }
 
         [Fact]
