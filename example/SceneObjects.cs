@@ -58,7 +58,8 @@ namespace Example
                 se.numOfPlayers = 1;
                 sound.soundEffects[i] = se;
             }
-            sound.interfaceSounds = Many<AudioSource>(Sound.InterfaceType.newBorn + 1, "InterfaceSound", sound.transform);
+            // The interface plays sounds 0 to 13 (PlayInterface).
+            sound.interfaceSounds = Many<AudioSource>(14, "InterfaceSound", sound.transform);
             sound.audioClipSource = One<AudioSource>("AudioClipSource", sound.transform);
 
             Music music = Add<Music>("Music", sys);
@@ -124,7 +125,8 @@ namespace Example
             // Route arrows show in both views, so they live outside the globe (off in the ground view).
             orbitalCamera.longArrows = Add<LongArrows>("LongArrows", root.transform);
             orbitalCamera.longArrows.pool = Pool("LongArrowPool", orbitalCamera.longArrows.transform, Prefab("LongArrow", typeof(PoolableObject), typeof(LongArrow)));
-            orbitalCamera.rallyPoint = Add<RallyPoint>("RallyPoint", o);
+            // The rally point is picked in both views, so it lives outside the globe too.
+            orbitalCamera.rallyPoint = Add<RallyPoint>("RallyPoint", root.transform);
             orbitalCamera.rallyPoint.orbitalCamera = orbitalCamera;
             // No rally point is being picked or shown as the scene is saved.
             orbitalCamera.rallyPoint.rallyMode = RallyPoint.RallyMode.off;
