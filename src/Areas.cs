@@ -284,15 +284,17 @@ namespace Brinetor
                     // Bridges, walls and depots change what ground is passable, so the cells
                     // around each one are queued for relinking. RelinkAreas will not process that
                     // queue until this task has finished.
-                    if(SimManager.instance.sim.safeListBuildings != null && SimManager.instance.sim.safeListBuildings.Count > 0)
+                    // These areas' own sim: a new sim is not yet SimManager's while its
+                    // constructor starts this task.
+                    if(sim.safeListBuildings != null && sim.safeListBuildings.Count > 0)
                     {
                         // Iterates backwards by index. Only AddRelinkArea is called in the loop,
                         // so the list itself is not changed.
-                        for (int b = SimManager.instance.sim.safeListBuildings.Count - 1; b >= 0; b--)
+                        for (int b = sim.safeListBuildings.Count - 1; b >= 0; b--)
                         {
-                            if(SimManager.instance.sim.safeListBuildings[b].GetBlueprint().functionBridge || SimManager.instance.sim.safeListBuildings[b].GetBlueprint().functionWall || SimManager.instance.sim.safeListBuildings[b].GetBlueprint().functionDepot)
+                            if(sim.safeListBuildings[b].GetBlueprint().functionBridge || sim.safeListBuildings[b].GetBlueprint().functionWall || sim.safeListBuildings[b].GetBlueprint().functionDepot)
                             {
-                                AddRelinkArea(SimManager.instance.sim.safeListBuildings[b].point);
+                                AddRelinkArea(sim.safeListBuildings[b].point);
                             }
                         }
                     }
