@@ -180,6 +180,9 @@ namespace Example
             GameObject go = Prefab("Building " + type, typeof(BuildingObject));
             BuildingObject bo = go.GetComponent<BuildingObject>();
             bo.meshRenderer = One<MeshRenderer>("Mesh", go.transform);
+            // A spot for each worker's tent, as many as a building holds.
+            bo.tentPositions = new Transform[8];
+            for (int i = 0; i < bo.tentPositions.Length; i++) bo.tentPositions[i] = Go("Tent" + i, go.transform).transform;
             go.AddComponent<BoxCollider>();
             return go;
         }
@@ -220,6 +223,8 @@ namespace Example
                 case BT.port:
                 case BT.airfield:
                     bp.functionLogistics = true; bp.functionStorage = true; bp.functionDepot = true; bp.workerCapacity = 2;
+                    // Staffed by people who board the vehicles the finished depot gives them.
+                    bp.defaultDesiredworkers = 2; bp.allowedWorkers.AddRange(new[] { UT.cart, UT.truck, UT.raft, UT.barge, UT.baloon, UT.zeppelin });
                     bp.depotPointMove = bp.type == BT.port ? UnitBlueprint.MovementType.water : bp.type == BT.airfield ? UnitBlueprint.MovementType.air : UnitBlueprint.MovementType.ground;
                     C = Construction.ConstructionCategory.storage; break;
                 case BT.road:

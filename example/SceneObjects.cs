@@ -279,6 +279,8 @@ namespace Example
             construction.constructItemPrefab = Prefab("ConstructItem", typeof(ConstructItem));
             construction.productionFilterItemPrefab = Prefab("ConstrFilterMatItem", typeof(ConstrFilterMatItem));
             construction.categories = Go("Categories", ui.groundMenu.transform);
+            // Nothing is built while the new game panel is open.
+            construction.startGame = startGamePanel;
             SelectedUnitMenu unitMenu = Add<SelectedUnitMenu>("SelectedUnitMenu", ui.groundMenu.transform, false);
             unitMenu.iconPrefab = Prefab("UnitIcon", typeof(UnitIcon));
             BuildUnitPanel(unitMenu);

@@ -48,17 +48,6 @@ namespace Brinetor
 		{
 			icon.sprite = MatManager.instance.blueprints[(int)type].icon;
 
-			// storageBuilding is still null when Init is called from LogisticsMenu.Start, so this
-			// check is false then and the "Click to disable" line is always added.
-			if(storageBuilding is ResourceCollectorBuilding)
-			{
-				popupStrs = new string[]{MatManager.instance.blueprints[(int)type].nameSingular, MatManager.instance.blueprints[(int)type].madeFrom};	
-			}
-			else
-			{
-				popupStrs = new string[]{MatManager.instance.blueprints[(int)type].nameSingular, MatManager.instance.blueprints[(int)type].madeFrom, "Click to disable"};	
-			}
-
 			matType = type;
 		}
 
@@ -140,6 +129,16 @@ namespace Brinetor
 				fill.sizeDelta = new Vector2(size, fill.sizeDelta.y);
 			}
 
+			// The rows are shared by all buildings, so the popup is chosen for the building shown:
+			// a resource collector's materials can't be disabled.
+			if(storageBuilding is ResourceCollectorBuilding)
+			{
+				popupStrs = new string[]{MatManager.instance.blueprints[(int)matType].nameSingular, MatManager.instance.blueprints[(int)matType].madeFrom};	
+			}
+			else
+			{
+				popupStrs = new string[]{MatManager.instance.blueprints[(int)matType].nameSingular, MatManager.instance.blueprints[(int)matType].madeFrom, "Click to disable"};	
+			}
 			popup.SetPopupText(popupStrs);
 
 			if (storageBuilding.GetBlueprint().functionFactory) 

@@ -412,10 +412,9 @@ namespace Brinetor
                         {
 							for (int i = building.constructors.Count - 1; i >= 0; i --)
                             {
-								// As written, constructors whose ID is still in simData.units are
-								// removed. The health and action checks apply only to IDs that are
-								// no longer registered.
-								if (simData.units.ContainsKey(building.constructors[i].ID))
+								// Constructors that are no longer registered are removed; the ones still
+								// registered are kept while alive and scheduled to construct.
+								if (!simData.units.ContainsKey(building.constructors[i].ID))
                                 {
 									building.constructors.RemoveAt(i);
                                 }

@@ -60,7 +60,7 @@ namespace Brinetor
             }
             foreach (Connection connection in inConnections)
             {
-                if (connection != null && connection.to != null && to.point == connection.to.point && connection.matType == matType)
+                if (connection != null && connection.building != null && to.point == connection.building.point && connection.matType == matType)
                     return;
             }
             Connection connectionNew = new Connection(this, to, matType);

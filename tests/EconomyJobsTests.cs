@@ -166,5 +166,128 @@ namespace Brinetor.Tests
             Assert.False(Scene.buildingMenu.rallyPoint.enabled);
             foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
+
+        /// <summary>Selects the building and lets its panel show it (FixedUpdate).</summary>
+        static void SelectBuilding(Building building)
+        {
+            Select.instance.selectedBuilding = building;
+            Scene.Frame(0.1f);
+            Scene.Frame(0.1f);
+        }
+
+        static int Row(Mats.Type type)
+        {
+            return Array.IndexOf(MatManager.instance.matOrder, type);
+        }
+
+        [Fact]
+        public void StorageLimitsAndEnabledMaterials()
+        {
+            Game.Landed();
+            StorageBuilding camp = (StorageBuilding)Scene.Build(Building.Type.smallCamp, Camp);
+            StorageBuilding lumber = (StorageBuilding)Scene.Build(Building.Type.lumberCamp, Woods);
+            Step();
+            ToGround(Camp);
+            SelectBuilding(camp);
+            LogisticItemMenu wood = Scene.buildingMenu.logistics.mats[Row(Mats.Type.wood)];
+
+            // The slider is a share of the capacity.
+            wood.limit.value = 25;
+            wood.SetLimit();
+            Assert.Equal(camp.storage.capacity / 4, camp.storage.GetLimit(Mats.Type.wood));
+            Assert.Contains("Click to disable", Scene.buildingMenu.logistics.mats[Row(Mats.Type.wood)].popup.moreLines);
+
+            wood.ClickDisable();
+            Assert.False(camp.storage.enabled[(int)Mats.Type.wood]);
+            Scene.Frame(0.1f);
+            LogisticsMenuDisabled disabled = Scene.buildingMenu.logistics.disabledMats[Row(Mats.Type.wood)];
+            Assert.True(disabled.gameObject.activeSelf);
+            disabled.ClickEnable();
+            Assert.True(camp.storage.enabled[(int)Mats.Type.wood]);
+
+            // A resource collector's materials can't be disabled, and its rows don't offer it.
+            SelectBuilding(lumber);
+            wood = Scene.buildingMenu.logistics.mats[Row(Mats.Type.wood)];
+            Assert.DoesNotContain("Click to disable", wood.popup.moreLines);
+            wood.ClickDisable();
+            Assert.True(lumber.storage.enabled[(int)Mats.Type.wood]);
+        }
+
+        [Fact]
+        public void RoutesPlannedAndDeleted()
+        {
+            Sim sim = Game.Landed();
+            StorageBuilding camp = (StorageBuilding)Scene.Build(Building.Type.smallCamp, Camp);
+            Step();
+            // The player picks the depot in the construction menu and clicks the ground twice.
+            ToGround(Camp);
+            ConstructItem item = Scene.construction.subCategories[0].GetComponentsInChildren<ConstructItem>(true).Single(i => i.buildingType == Building.Type.depot);
+            item.Click();
+            Click(Camp + new Point(0, 4));
+            Click(Camp + new Point(10, 8));
+            Scene.WaitForStep();
+            StorageBuilding from = (StorageBuilding)Scene.buildingManager.GetBuilding(Camp + new Point(0, 4));
+            StorageBuilding to = (StorageBuilding)Scene.buildingManager.GetBuilding(Camp + new Point(10, 8));
+            Assert.NotNull(from);
+            Assert.NotNull(to);
+            Scene.construction.CancelConstruction();
+            // No route to itself, none twice, none back for the same material.
+            from.AddConnection(from, Mats.Type.wood);
+            Assert.Empty(from.connections);
+            from.AddConnection(to, Mats.Type.wood);
+            from.AddConnection(to, Mats.Type.wood);
+            to.AddConnection(from, Mats.Type.wood);
+            Assert.Single(from.connections);
+            Assert.Empty(to.connections);
+            Assert.Single(to.inConnections);
+
+            // The depot's route button for stone, then the other depot.
+            SelectBuilding(from);
+            Scene.buildingMenu.logistics.mats[Row(Mats.Type.stone)].SetRoute();
+            Assert.True(RoutePlanner.instance.enabled);
+            RoutePlanner.instance.routeOut = true;
+            RoutePlanner.instance.PlotRoute(to);
+            Assert.False(RoutePlanner.instance.enabled);
+            Assert.Equal(2, from.connections.Count);
+
+            // The route's arrow deletes its material; the panel deletes all routes of one.
+            // (The arrows show in the orbital view; one from their pool, as LongArrows sets it.)
+            LongArrow arrow = LongArrows.instance.pool.Request(LongArrows.instance.transform).GetComponent<LongArrow>();
+            arrow.SetLine(from.point, to.point, new System.Collections.Generic.List<Mats.Type> { Mats.Type.wood, Mats.Type.stone }, from, true);
+            arrow.DeleteRoute((int)Mats.Type.stone);
+            Assert.Equal(0, from.NumOfConnectionsOf(Mats.Type.stone));
+            Assert.Equal(1, from.NumOfConnectionsOf(Mats.Type.wood));
+            to.DeleteAllRoutesOf(Mats.Type.wood);
+            Assert.Empty(from.connections);
+            Assert.Empty(to.inConnections);
+            foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
+        }
+
+        [Fact]
+        public void CleanupKeepsTheConstructorsAtWork()
+        {
+            Sim sim = Game.Landed();
+            Scene.Build(Building.Type.smallCamp, Camp);
+            // Wood only in the woods, and much of it: the constructors gather it, over many steps
+            // and past a cleanup of the sites.
+            int[] needs = Scene.buildingManager.blueprints[(int)Building.Type.carpentersShop].constructionMaterials;
+            needs[(int)Mats.Type.wood] = 100;
+            Building shop = Scene.Build(Building.Type.carpentersShop, Camp + new Point(0, 3));
+            int kept = 0, dropped = 0;
+            for (int i = 0; i < 150 && shop.status == Building.Status.construction; i++)
+            {
+                Step();
+                foreach (Unit unit in sim.simData.units.Values)
+                {
+                    if (unit.actions.Any(a => a is ActionConstruct c && c.buildingPoint == shop.point))
+                    {
+                        if (shop.constructors.Contains(unit)) kept++; else dropped++;
+                    }
+                }
+            }
+            needs[(int)Mats.Type.wood] = 5;
+            Assert.True(kept > 0);
+            Assert.Equal(0, dropped);
+        }
     }
 }
