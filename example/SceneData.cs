@@ -223,8 +223,6 @@ namespace Example
                 case BT.port:
                 case BT.airfield:
                     bp.functionLogistics = true; bp.functionStorage = true; bp.functionDepot = true; bp.workerCapacity = 2;
-                    // Staffed by people who board the vehicles the finished depot gives them.
-                    bp.defaultDesiredworkers = 2; bp.allowedWorkers.AddRange(new[] { UT.cart, UT.truck, UT.raft, UT.barge, UT.baloon, UT.zeppelin });
                     bp.depotPointMove = bp.type == BT.port ? UnitBlueprint.MovementType.water : bp.type == BT.airfield ? UnitBlueprint.MovementType.air : UnitBlueprint.MovementType.ground;
                     C = Construction.ConstructionCategory.storage; break;
                 case BT.road:
