@@ -413,6 +413,8 @@ namespace Example
                         bp.matType = type == UT.cart ? MT.cart : type == UT.truck ? MT.truck : MT.tank;
                         // A truck carries a nuke from its silo to a launch pad.
                         if (type == UT.truck) bp.passangerTypes.Add(UT.nuke);
+                        // Carts and trucks carry supplies for the troops they follow.
+                        if (type != UT.tank) bp.readySupplies = new List<MT> { MT.bandage, MT.quiver, MT.ammoBox };
                         bp.speed = type == UT.cart ? 1.2f : 2;
                         break;
                     case UT.raft:

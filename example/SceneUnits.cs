@@ -12,6 +12,15 @@ namespace Example
             // The crew icons carry a popup over their picture.
             unitMenu.crewIconDriver = CrewIcon("CrewDriver", unitMenu.transform);
             unitMenu.crewIconPasengers = CrewIcon("CrewPassengers", unitMenu.transform);
+            // The backpack: a line per material, a click on one unloads it (MatItemMenu.Unload).
+            unitMenu.backpack = One<StorageMenu>("Backpack", unitMenu.transform);
+            unitMenu.backpack.content = unitMenu.backpack.transform;
+            GameObject mat = Prefab("BackpackMat", typeof(MatItemMenu));
+            MatItemMenu item = mat.GetComponent<MatItemMenu>();
+            item.clickable = true;
+            item.icon = One<Image>("Icon", mat.transform);
+            item.amountText = Text("Amount", mat.transform);
+            unitMenu.backpack.matItemPrefab = mat;
         }
 
         static UnitIcon CrewIcon(string name, Transform parent)

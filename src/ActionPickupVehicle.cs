@@ -33,9 +33,9 @@ namespace Brinetor
                 return;
             }
             Point _movePoint;
-            // Buildings not placed on an edge spawn the vehicle at their water move point and move
-            // the driver there too. Edge buildings spawn it on the building's own cell.
-            if (vehicleBuilding.GetBlueprint().buildOnEdge == Biome.BiomeType.none) {
+            // Buildings placed on an edge (a shipyard on the shore) spawn the vehicle at their water
+            // move point and move the driver there too. Other buildings spawn it on their own cell.
+            if (vehicleBuilding.GetBlueprint().buildOnEdge != Biome.BiomeType.none) {
                 _movePoint = vehicleBuilding.MovePoint(UnitBlueprint.MovementType.water);
                 unit.point = _movePoint;
             }

@@ -29,6 +29,13 @@ namespace Brinetor.Tests
             foreach (Unit u in units) Select.instance.AddUnitToSelection(u);
         }
 
+        /// <summary>Nothing logged an error since the count was taken.</summary>
+        void NoNewErrors(int from)
+        {
+            foreach (string e in Debug.errors.Skip(from)) output.WriteLine(e);
+            Assert.Equal(from, Debug.errors.Count);
+        }
+
         static Unit Spawn(Unit.Type type, Point point)
         {
             Scene.WaitForStep();
@@ -42,6 +49,7 @@ namespace Brinetor.Tests
         public void SendUnitsWalksToTheGoalNearAndFarAndGivesUpAnUnreachableOne()
         {
             Sim sim = Game.Landed();
+            int errors = Debug.errors.Count;
             List<Unit> recruits = Free(sim, Unit.Type.recruit, 12);
             Scene.WaitForStep();
 
@@ -67,13 +75,14 @@ namespace Brinetor.Tests
             output.WriteLine("lake: " + recruits[0].point + " " + recruits[0].CurrentActionType());
             Assert.NotEqual(Action.Type.moveTo, recruits[0].CurrentActionType());
             Assert.NotEqual(Biome.BiomeType.water, Grid.instance.GetBiome(recruits[0].point).type);
-            Assert.Empty(Debug.errors);
+            NoNewErrors(errors);
         }
 
         [Fact]
         public void PeopleBoardAVehicleUpToItsSeatsRideWithItAndDisembarkOntoTheGround()
         {
             Sim sim = Game.Landed();
+            int errors = Debug.errors.Count;
             Point site = MapMaker.City + new Point(9, 2);
             Unit balloon = Spawn(Unit.Type.baloon, site);
             List<Unit> crew = Free(sim, Unit.Type.recruit, 5);
@@ -116,13 +125,14 @@ namespace Brinetor.Tests
             output.WriteLine(string.Join(" | ", crew.Take(4).Select(u => u.point + " " + (u.inVehicle != null) + " " + u.CurrentActionType())));
             Assert.True(crew[0].IsSeatedDriver());
             Assert.All(crew.Skip(1).Take(3), u => { Assert.Null(u.inVehicle); Assert.NotEqual(land, u.point); Assert.True(Point.Distance(u.point, land) < 2); });
-            Assert.Empty(Debug.errors);
+            NoNewErrors(errors);
         }
 
         [Fact]
         public void ArmedUnitsKillBugsMeleeAndRangedAndGainExperience()
         {
             Sim sim = Game.Landed();
+            int errors = Debug.errors.Count;
             // A recruit with a bat beside a swarm, in the default defensive stance, and an archer
             // with arrows a few tiles off.
             Point nest = MapMaker.City + new Point(10, 6);
@@ -154,12 +164,14 @@ namespace Brinetor.Tests
             Assert.Contains(Action.Type.fightRanged, seen);
             Assert.True(fighter.GetXP() > 0 || fighter.type == Unit.Type.veteran);
             Assert.True(fighter.Health() > 0);
+            NoNewErrors(errors);
         }
 
         [Fact]
         public void ExperiencePromotesARecruitToVeteranAtItsThresholdAndOnlyWhereTheTechAllows()
         {
             Sim sim = Game.Landed();
+            int errors = Debug.errors.Count;
             Unit recruit = Free(sim, Unit.Type.recruit, 1)[0];
             Unit housekeeper = Free(sim, Unit.Type.housekeeper, 1)[0];
             Scene.WaitForStep();
@@ -179,13 +191,14 @@ namespace Brinetor.Tests
             sim.simData.tech[(int)Tech.TechType.vetrans] = false;
             other.GainXP();
             Assert.Equal(0, other.GetXP());
-            Assert.Empty(Debug.errors);
+            NoNewErrors(errors);
         }
 
         [Fact]
         public void SpawnedBugsMakeForABugAttackAndTheCheatsSpawnAndAttackWhereTheCameraLooks()
         {
             Sim sim = Game.Landed();
+            int errors = Debug.errors.Count;
             Scene.WaitForStep();
             Ground.instance.JumpCamera(MapMaker.City + new Point(14, 0));
             Scene.Frame();
@@ -218,6 +231,7 @@ namespace Brinetor.Tests
             output.WriteLine("goal " + goal + " swarm distance " + start + " -> " + end + " attacks " + string.Join(",", sim.simData.bugAttacks.Select(x => x.point)));
             Assert.Contains(sim.simData.bugAttacks, x => x.point == goal);
             Assert.True(end < start - 2);
+            NoNewErrors(errors);
         }
 
         /// <summary>The bugs' mean distance from a point, hive tiles left out.</summary>
@@ -231,6 +245,7 @@ namespace Brinetor.Tests
         public void HivesGrowFromTheNestsLeftAfterTheNearestIsDroppedAndSpawnBugs()
         {
             Sim sim = Game.Landed();
+            int errors = Debug.errors.Count;
             // Of the three nests of the map the one nearest the landing is dropped.
             Assert.Equal(2, sim.hiveNestPoints.Count);
             Assert.DoesNotContain(MapMaker.Nests.OrderBy(n => Point.Distance(n, sim.simData.startPoint)).First(), sim.hiveNestPoints);
@@ -242,12 +257,14 @@ namespace Brinetor.Tests
             // Two nests alive: no mother yet.
             Assert.Equal(2, sim.hive.AliveHives());
             Assert.Null(sim.simData.motherPoint);
+            NoNewErrors(errors);
         }
 
         [Fact]
         public void ANukeClearsItsRadiusAndWithOneNestLeftTheMotherHiveRises()
         {
             Sim sim = Game.Landed();
+            int errors = Debug.errors.Count;
             Point nest = sim.hiveNestPoints[0];
             Point other = sim.hiveNestPoints[1];
             Scene.RunHours(0.2);
@@ -274,13 +291,14 @@ namespace Brinetor.Tests
             Assert.True(Point.Distance(sim.simData.motherPoint, other) < Area.areaSize * 2);
             Assert.Contains(sim.simData.giants, g => Point.Distance(g.point, sim.simData.motherPoint) < Hive.giantGuardMotherDist);
             // The sat view keeps refreshing after the nuke's marker is gone.
-            Assert.Empty(Debug.errors);
+            NoNewErrors(errors);
         }
 
         [Fact]
         public void AGiantSpawnsWhereBugsSwarmWalksOnAndDies()
         {
             Sim sim = Game.Landed();
+            int errors = Debug.errors.Count;
             Scene.WaitForStep();
             // A swarm of over a thousand bugs two areas east of the landed units.
             Point swarm = MapMaker.City + new Point(2 * Area.areaSize, 0);
@@ -312,6 +330,146 @@ namespace Brinetor.Tests
             output.WriteLine("giant " + giant.point + " health " + giant.Health() + " killed " + sim.simData.giantsKilled[0]);
             Assert.Equal(0, giant.Health());
             Assert.Equal(1, sim.simData.giantsKilled[(int)Giant.Type.stomper]);
+            NoNewErrors(errors);
+        }
+
+        static Building Built(Building.Type type, Point point)
+        {
+            // The cheat panel's instant build toggle: the building stands at once.
+            GameManager.instance.cheats.instaBuild.isOn = true;
+            Building b = Scene.Build(type, point);
+            Scene.RunHours(0.005);
+            return b;
+        }
+
+        [Fact]
+        public void PeopleWorkAtABuildingQuitGetEquipmentLiberateAHouseAndHealThemselves()
+        {
+            Sim sim = Game.Landed();
+            int errors = Debug.errors.Count;
+            List<Unit> r = Free(sim, Unit.Type.recruit, 4);
+            Point site = MapMaker.City + new Point(12, 4);
+
+            // Work: one more worker wanted (the building panel's +), then the order on the shop:
+            // the workplace, the work, a walk there first (as GroundInteract gives it).
+            Building shop = Built(Building.Type.carpentersShop, site);
+            StorageBuilding shopStore = shop as StorageBuilding;
+            Scene.WaitForStep();
+            Select.instance.selectedBuilding = shop;
+            Select.instance.buildingMenu.MoreWorkers();
+            Assert.True(shop.HasFreeJob());
+            shopStore.storage.AddMats(Mats.Type.wood, 10);
+            r[0].ClearActions();
+            r[0].SetWorkplace(shop);
+            r[0].actions.Add(new ActionWork(r[0], shop));
+            r[0].InsertMoveTo(shop.point, ActionMoveTo.MovePriority.high);
+            Scene.RunHours(0.05);
+            Assert.Equal(shop, r[0].GetWorkplace());
+            Assert.Contains(r[0], shop.workers);
+            Assert.Equal(shop.point, r[0].point);
+            // It makes what the shop makes from wood: bats, backpacks, bows.
+            output.WriteLine("wood " + shopStore.storage.NumOfMats(Mats.Type.wood, MatContainer.MatAmountParam.stored) + " bats " + shopStore.storage.NumOfMats(Mats.Type.woodenBat, MatContainer.MatAmountParam.stored) + " packs " + shopStore.storage.NumOfMats(Mats.Type.backpack, MatContainer.MatAmountParam.stored) + " bows " + shopStore.storage.NumOfMats(Mats.Type.bow, MatContainer.MatAmountParam.stored) + " action " + r[0].CurrentActionType());
+            Assert.True(shopStore.storage.NumOfMats(Mats.Type.wood, MatContainer.MatAmountParam.stored) < 10);
+
+            // The unit panel's Quit work: no workplace, and the unit steps off the building.
+            SelectUnits(r[0]);
+            GameManager.instance.selectedUnitMenu.QuitWork();
+            Assert.Null(r[0].GetWorkplace());
+            Assert.DoesNotContain(r[0], shop.workers);
+            Scene.RunHours(0.01);
+            Assert.NotEqual(shop.point, r[0].point);
+
+            // Equip: a fitting station with bats in store; the recruit takes one and, with nothing
+            // else there for him, stays waiting for the rest of his kit.
+            StorageBuilding fitting = Built(Building.Type.fittingStation, site + new Point(0, 4)) as StorageBuilding;
+            Scene.WaitForStep();
+            fitting.storage.AddMats(Mats.Type.woodenBat, 2);
+            r[1].ClearActions();
+            r[1].actions.Add(new ActionEquip(r[1], fitting));
+            r[1].InsertMoveTo(fitting.point, ActionMoveTo.MovePriority.high, 0.45f, r[1].actions[0]);
+            Scene.RunHours(0.1);
+            Assert.True(r[1].HasEquipment(Mats.Type.woodenBat));
+            Assert.Equal(1, fitting.storage.NumOfMats(Mats.Type.woodenBat, MatContainer.MatAmountParam.stored));
+            Assert.Equal(Action.Type.equip, r[1].CurrentActionType());
+
+            // Liberate a house of the city: its liberation rises.
+            Point house = MapMaker.City + new Point(2, 1);
+            Scene.WaitForStep();
+            r[2].ClearActions();
+            r[2].actions.Add(new ActionLiberate(r[2], house));
+            Scene.RunHours(0.1);
+            Assert.True(BuildingManager.instance.Liberation(house) > 0);
+
+            // Heal: a wounded recruit carrying a bandage uses it once idle.
+            Scene.WaitForStep();
+            r[3].ClearActions();
+            r[3].Hurt(60);
+            r[3].mats.AddMats(Mats.Type.bandage, 1);
+            Assert.True(r[3].Wounded());
+            Scene.RunHours(0.05);
+            Assert.False(r[3].Wounded());
+            Assert.Equal(0, r[3].mats.NumOfMats(Mats.Type.bandage, MatContainer.MatAmountParam.stored));
+            NoNewErrors(errors);
+        }
+
+        [Fact]
+        public void ADriverTakesACartOutResuppliesItUnloadsAndGetsItRepaired()
+        {
+            Sim sim = Game.Landed();
+            int errors = Debug.errors.Count;
+            Unit driver = Free(sim, Unit.Type.recruit, 1)[0];
+            Point site = MapMaker.City + new Point(12, 4);
+            StorageBuilding maker = Built(Building.Type.cartMaker, site) as StorageBuilding;
+            Scene.WaitForStep();
+            maker.storage.AddMats(Mats.Type.cart, 1);
+
+            // Take the cart out of the cart maker: the driver sits in it, the store has none left.
+            driver.ClearActions();
+            driver.actions.Add(new ActionPickupVehicle(driver, maker));
+            Scene.RunHours(0.1);
+            Unit cart = driver.inVehicle;
+            Assert.NotNull(cart);
+            Assert.Equal(Unit.Type.cart, cart.type);
+            Assert.True(driver.IsSeatedDriver());
+            Assert.Equal(0, maker.storage.NumOfMats(Mats.Type.cart, MatContainer.MatAmountParam.stored));
+
+            // A camp with bandages and a repair station near by.
+            StorageBuilding camp = Built(Building.Type.smallCamp, site + new Point(4, 0)) as StorageBuilding;
+            Building station = Built(Building.Type.repairStation, site + new Point(0, 4));
+            Scene.WaitForStep();
+            camp.storage.AddMats(Mats.Type.bandage, 5);
+
+            // The unit panel's Resupply: the cart fetches bandages from the camp.
+            SelectUnits(cart);
+            Assert.True(GameManager.instance.selectedUnitMenu.buttonResupply.activeSelf);
+            GameManager.instance.selectedUnitMenu.Resupply();
+            Scene.RunHours(0.05);
+            int carried = cart.mats.NumOfMats(Mats.Type.bandage, MatContainer.MatAmountParam.stored);
+            output.WriteLine("cart at " + cart.point + " bandages " + carried + " camp " + camp.storage.NumOfMats(Mats.Type.bandage, MatContainer.MatAmountParam.stored));
+            Assert.True(carried > 0);
+
+            // In the ground view, a click on the bandages in its hold unloads them back into the camp.
+            Ground.instance.JumpCamera(cart.point);
+            SelectUnits(cart);
+            Scene.Frame();
+            Scene.WaitForStep();
+            MatItemMenu bandages = GameManager.instance.selectedUnitMenu.backpack.mats[(int)Mats.Type.bandage];
+            Assert.True(bandages.gameObject.activeSelf);
+            bandages.Unload();
+            Scene.RunHours(0.05);
+            Assert.Equal(0, cart.mats.NumOfMats(Mats.Type.bandage, MatContainer.MatAmountParam.stored));
+            Assert.Equal(5, camp.storage.NumOfMats(Mats.Type.bandage, MatContainer.MatAmountParam.stored));
+
+            // Repairs: a damaged cart sent to the repair station comes back whole.
+            Scene.WaitForStep();
+            cart.Hurt(50);
+            Assert.True(cart.Health() < cart.GetBlueprint().hitpoints);
+            cart.ClearActions();
+            cart.actions.Add(new ActionGetRepairs(cart, station));
+            cart.actions.Add(new ActionMoveTo(cart, cart.point, ActionMoveTo.MovePriority.low, null));
+            Scene.RunHours(0.05);
+            Assert.Equal(cart.GetBlueprint().hitpoints, cart.Health());
+            NoNewErrors(errors);
         }
     }
 }
