@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Threading;
 
 namespace UnityEngine {
     public static class Engine {
@@ -26,9 +27,11 @@ namespace UnityEngine {
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<Object> pendingDestroy = new List<Object>();
         static int nextOrder;
+        static readonly SynchronizationContext context = new LoggingContext();
 
         /// <summary>Runs one frame: Start, FixedUpdate, Update, coroutines, LateUpdate, OnGUI, then destroys.</summary>
         public static void Frame(float deltaTime = 1f / 60f) {
+            SynchronizationContext.SetSynchronizationContext(context);
             frameCount++;
             time += deltaTime;
             Time.deltaTime = deltaTime;
@@ -276,6 +279,27 @@ namespace UnityEngine {
     }
 
     /// <summary>The engine's message methods of one script type, found by name (any access, base types too).</summary>
+    /// <summary>
+    /// What the engine's own synchronization context does for the scripts' async methods: an
+    /// exception that escapes an async void method is logged and the game goes on (without one it
+    /// would end the process). Continuations run on the thread pool.
+    /// </summary>
+    sealed class LoggingContext : SynchronizationContext {
+        public override void Post(SendOrPostCallback d, object state) {
+            ThreadPool.QueueUserWorkItem(_ => {
+                try {
+                    d(state);
+                } catch (Exception e) {
+                    Debug.LogError(e);
+                }
+            });
+        }
+
+        public override SynchronizationContext CreateCopy() {
+            return this;
+        }
+    }
+
     sealed class Magic {
         static readonly Dictionary<Type, Magic> cache = new Dictionary<Type, Magic>();
 
