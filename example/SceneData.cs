@@ -329,7 +329,8 @@ namespace Example
                     bp.functionLogistics = true; bp.functionStorage = true; C = Construction.ConstructionCategory.civic; break;
                 case BT.launchPad:
                 case BT.spaceShuttleRamp:
-                    bp.functionLogistics = true; bp.functionLaunchPad = true; bp.workerCapacity = 1;
+                    // A launch pad keeps no store (LaunchPadBuilding is not a StorageBuilding).
+                    bp.functionLaunchPad = true; bp.workerCapacity = 1;
                     C = Construction.ConstructionCategory.civic; break;
                 case BT.cityHall:
                     bp.functionLogistics = true; bp.functionCityHall = true; bp.workerCapacity = 2; bp.serviceReach = 30;

@@ -72,6 +72,8 @@ namespace Example
             sfx.arrows = Pool("Arrows", sfx.transform, Prefab("Arrow", typeof(PoolableObject), typeof(Arrow)));
             sfx.bullets = Pool("Bullets", sfx.transform, Prefab("Bullet", typeof(PoolableObject), typeof(Bullet)));
             sfx.bugmineJumps = Pool("BugmineJumps", sfx.transform, Prefab("BugmineJump", typeof(PoolableObject), typeof(BugmineJump)));
+            // Smoke over a damaged building or house: an effect whose rate the objects set.
+            sfx.smokes = Pool("Smokes", sfx.transform, Prefab("Smoke", typeof(PoolableObject), typeof(UnityEngine.VFX.VisualEffect)));
 
             Add<SteamIntegration>("SteamIntegration", sys);
             Add<Helpers>("Helpers", sys);
@@ -634,6 +636,7 @@ namespace Example
         /// <summary>Values that only make sense once every field holds something.</summary>
         static void AfterWiring()
         {
+            OnlyStoresShowBoxes();
         }
     }
 }

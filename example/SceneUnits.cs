@@ -23,6 +23,18 @@ namespace Example
             unitMenu.backpack.matItemPrefab = mat;
         }
 
+        /// <summary>
+        /// Only a store's prefab shows the boxes of what it holds (MatContainerObject reads its
+        /// building as a StorageBuilding); the wiring gave every building prefab one.
+        /// </summary>
+        static void OnlyStoresShowBoxes()
+        {
+            foreach (BuildingBlueprint bp in buildingManager.blueprints)
+            {
+                if (!bp.functionLogistics) bp.objectPool.prefabs[0].GetComponent<BuildingObject>().matContainerObject = null;
+            }
+        }
+
         static UnitIcon CrewIcon(string name, Transform parent)
         {
             UnitIcon icon = One<UnitIcon>(name, parent);

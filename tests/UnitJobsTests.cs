@@ -471,5 +471,91 @@ namespace Brinetor.Tests
             Assert.Equal(cart.GetBlueprint().hitpoints, cart.Health());
             NoNewErrors(errors);
         }
+
+        [Fact]
+        public void ARadarFindsASiloANukeIsInstalledAndLaunchedAndAShuttleFlies()
+        {
+            Sim sim = Game.Landed();
+            int errors = Debug.errors.Count;
+            Point site = MapMaker.City + new Point(12, 4);
+
+            // The radar, fed food and electronic scrap and given a worker (the panel's +), finds a
+            // silo with a nuke in it; Go to silo shows it on the ground.
+            RadarBuilding radar = Built(Building.Type.radar, site) as RadarBuilding;
+            Scene.WaitForStep();
+            radar.storage.AddMats(Mats.Type.food, RadarBuilding.NukeSearchFoodNeeded());
+            radar.storage.AddMats(Mats.Type.electronicScrap, RadarBuilding.NukeSearchEscrapNeeded());
+            Select.instance.selectedBuilding = radar;
+            Select.instance.buildingMenu.MoreWorkers();
+            Scene.RunHours(1.2);
+            Point silo = new Point(radar.foundX, radar.foundY);
+            output.WriteLine("silo at " + silo);
+            Assert.NotEqual(0, radar.foundX);
+            Assert.Equal(Building.Type.silo, BuildingManager.instance.GetBuilding(silo).type);
+            Assert.Contains(sim.simData.units.Values, u => u.type == Unit.Type.nuke && u.point == silo);
+            Select.instance.selectedBuilding = radar;
+            Select.instance.buildingMenu.GotoSilo();
+            Assert.Equal(GameManager.GameView.ground, GameManager.instance.gameView);
+
+            // A nuke (set down near by; the example's map is narrower than the radar's search, so
+            // the silo can lie past its edge), picked up by a truck and driven to a launch pad.
+            LaunchPadBuilding pad = Built(Building.Type.launchPad, site + new Point(0, 6)) as LaunchPadBuilding;
+            Unit nuke = Spawn(Unit.Type.nuke, site + new Point(6, 6));
+            Unit truck = Spawn(Unit.Type.truck, site + new Point(4, 2));
+            Unit driver = Free(sim, Unit.Type.recruit, 1)[0];
+            driver.MoveTo(truck.point, ActionMoveTo.MovePriority.high, null, true);
+            driver.BoardVehicle(truck);
+            Scene.RunHours(0.1);
+            Assert.True(truck.HasDriver());
+            // The pick up order on the nuke, then the install order on the pad.
+            truck.MoveTo(nuke.point, ActionMoveTo.MovePriority.high, null, true);
+            nuke.ClearActions();
+            nuke.actions.Add(new ActionDrive(nuke, truck));
+            Scene.RunHours(0.1);
+            Assert.Equal(nuke, truck.NukeInCargo());
+            Assert.True(truck.HasNuke());
+            truck.MoveTo(pad.point, ActionMoveTo.MovePriority.high, null, true);
+            pad.nukeOnThaWay = truck.NukeInCargo();
+            Assert.Equal(LaunchPadBuilding.NukeInstalation.coming, pad.NukeStatus());
+            Scene.RunHours(0.1);
+            Assert.Equal(LaunchPadBuilding.NukeInstalation.instaled, pad.NukeStatus());
+            Assert.False(sim.simData.units.ContainsKey(nuke.ID));
+
+            // The rally click sets the target; Launch: the rocket flies there and the nuke goes off.
+            Point target = sim.hiveNestPoints[0];
+            pad.rallyPoint = target;
+            Assert.Equal(LaunchPadBuilding.NukeInstalation.targetLocked, pad.NukeStatus());
+            Select.instance.selectedBuilding = pad;
+            Select.instance.buildingMenu.LaunchRocket();
+            Assert.Null(Select.instance.selectedBuilding);
+            Scene.RunHours(0.2);
+            output.WriteLine("nuke point " + NukeExplosion.nukePoint + " rockets " + sim.simData.units.Values.Count(u => u.type == Unit.Type.rocket) + " pad " + BuildingManager.instance.GetBuilding(pad.point));
+            Assert.Equal(target, NukeExplosion.nukePoint);
+            Assert.DoesNotContain(sim.simData.units.Values, u => u.type == Unit.Type.rocket);
+            Assert.Null(BuildingManager.instance.GetBuilding(pad.point));
+
+            // The shuttle: three recruits board at the ramp, the rally sets where it goes, and they
+            // step out there.
+            LaunchPadBuilding ramp = Built(Building.Type.spaceShuttleRamp, site + new Point(6, 0)) as LaunchPadBuilding;
+            List<Unit> crew = Free(sim, Unit.Type.recruit, 3);
+            Scene.WaitForStep();
+            foreach (Unit u in crew)
+            {
+                u.ClearActions();
+                u.SetWorkplace(null);
+                u.actions.Add(new ActionBoardSpaceShuttle(u, ramp));
+            }
+            Scene.RunHours(0.1);
+            Assert.Equal(3, ramp.passengers.Count);
+            Point away = new Point(80, 64);
+            ramp.rallyPoint = away;
+            Select.instance.selectedBuilding = ramp;
+            Select.instance.buildingMenu.LaunchShuttle();
+            Scene.RunHours(0.3);
+            output.WriteLine("crew " + string.Join(" ", crew.Select(u => u.point + " " + (u.inVehicle != null))) + " shuttles " + sim.simData.units.Values.Count(u => u.type == Unit.Type.spaceShuttle));
+            Assert.DoesNotContain(sim.simData.units.Values, u => u.type == Unit.Type.spaceShuttle);
+            Assert.All(crew, u => { Assert.Null(u.inVehicle); Assert.True(Point.Distance(u.point, away) < 3); });
+            NoNewErrors(errors);
+        }
     }
 }
