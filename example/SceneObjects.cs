@@ -194,7 +194,8 @@ namespace Example
 
             Add<GroundMarks>("GroundMarks", gs);
             Add<Select>("Select", gs).selectors = Gos(4, "Selector", gs);
-            construction = Add<Construction>("Construction", gs);
+            // Construction works in the ground view only (it reads the sim each frame).
+            construction = Add<Construction>("Construction", groundObject.transform);
             construction.ghostMaster = Go("Ghosts", construction.transform).transform;
             construction.greenMat = new Material();
             construction.redMat = new Material();
@@ -637,6 +638,7 @@ namespace Example
         static void AfterWiring()
         {
             OnlyStoresShowBoxes();
+            SatUnitLooks();
         }
     }
 }
