@@ -251,6 +251,8 @@ namespace Example
                     bp.functionLogistics = true; bp.functionCannon = true; bp.bugsAtack = true; bp.hitpoints = 300;
                     bp.usingAmmo = bp.type == BT.machinegun ? MT.ammoBox : bp.type == BT.cannon || bp.type == BT.catapult ? MT.explosives : MT.quiver;
                     bp.rangedDamage = 10; bp.rangedRange = 8; bp.workerCapacity = 2; bp.storageCapacity = 50;
+                    // A shot spends a round of the loaded ammunition (a quiver holds 20).
+                    bp.roundsPerShot = 1;
                     C = Construction.ConstructionCategory.wall; break;
                 case BT.lumberCamp:
                     bp.functionLogistics = true; bp.functionResourceCollector = true; bp.gatherResource = MT.wood;

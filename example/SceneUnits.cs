@@ -12,6 +12,12 @@ namespace Example
             // The crew icons carry a popup over their picture.
             unitMenu.crewIconDriver = CrewIcon("CrewDriver", unitMenu.transform);
             unitMenu.crewIconPasengers = CrewIcon("CrewPassengers", unitMenu.transform);
+            // The mixed selection's icons: veterans' and elites' weapons, one per vehicle type.
+            unitMenu.level1VetIconss = Many<RectTransform>(2, "VetIcon", unitMenu.transform);
+            unitMenu.level1VetIconssRanged = Many<RectTransform>(2, "VetIconRanged", unitMenu.transform);
+            unitMenu.level1ElitesIconss = Many<RectTransform>(3, "EliteIcon", unitMenu.transform);
+            unitMenu.level1ElitesIconssRanged = Many<RectTransform>(3, "EliteIconRanged", unitMenu.transform);
+            unitMenu.level1VehIconss = Many<RectTransform>(8, "VehicleIcon", unitMenu.transform);
             // The backpack: a line per material, a click on one unloads it (MatItemMenu.Unload).
             unitMenu.backpack = One<StorageMenu>("Backpack", unitMenu.transform);
             unitMenu.backpack.content = unitMenu.backpack.transform;
@@ -33,6 +39,16 @@ namespace Example
             {
                 if (!bp.functionLogistics) bp.objectPool.prefabs[0].GetComponent<BuildingObject>().matContainerObject = null;
             }
+        }
+
+        /// <summary>The looks of a unit marker in the orbital view (SatView.SetMat picks one).</summary>
+        static void SatUnitLooks()
+        {
+            SatView sat = wiring.Shared<SatView>();
+            sat.housekeeperSelectedMat = new Material(); sat.housekeeperUnSelectedMat = new Material();
+            sat.soldierSelectedMat = new Material(); sat.soldierUnSelectedMat = new Material();
+            sat.vehicleSelectedMat = new Material(); sat.vehicleUnSelectedMat = new Material();
+            sat.nukeMat = new Material();
         }
 
         static UnitIcon CrewIcon(string name, Transform parent)

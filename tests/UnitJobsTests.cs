@@ -29,6 +29,16 @@ namespace Brinetor.Tests
             foreach (Unit u in units) Select.instance.AddUnitToSelection(u);
         }
 
+        /// <summary>Frames enough for the sat view's coroutine to go over the map again.</summary>
+        static void SatViewPasses()
+        {
+            for (int i = 0; i < 30; i++)
+            {
+                Scene.Frame();
+                Scene.WaitForStep();
+            }
+        }
+
         /// <summary>Nothing logged an error since the count was taken.</summary>
         void NoNewErrors(int from)
         {
@@ -555,6 +565,106 @@ namespace Brinetor.Tests
             output.WriteLine("crew " + string.Join(" ", crew.Select(u => u.point + " " + (u.inVehicle != null))) + " shuttles " + sim.simData.units.Values.Count(u => u.type == Unit.Type.spaceShuttle));
             Assert.DoesNotContain(sim.simData.units.Values, u => u.type == Unit.Type.spaceShuttle);
             Assert.All(crew, u => { Assert.Null(u.inVehicle); Assert.True(Point.Distance(u.point, away) < 3); });
+            NoNewErrors(errors);
+        }
+
+        [Fact]
+        public void StancesDecideWhoGoesForBugsAnArcherWithoutAmmoDoesNotShootAndATowerDoes()
+        {
+            Sim sim = Game.Landed();
+            int errors = Debug.errors.Count;
+            Point swarm = MapMaker.City + new Point(12, -8);
+            List<Unit> r = Free(sim, Unit.Type.recruit, 3);
+            Unit bold = r[0], calm = r[1], archer = r[2];
+            Scene.WaitForStep();
+            bold.AddEquipment(Mats.Type.woodenBat);
+            calm.AddEquipment(Mats.Type.woodenBat);
+            archer.AddEquipment(Mats.Type.bow);
+            UnitManager.instance.SendUnits(swarm + new Point(-5, 0), new List<Unit> { bold });
+            UnitManager.instance.SendUnits(swarm + new Point(5, 0), new List<Unit> { calm });
+            UnitManager.instance.SendUnits(swarm + new Point(0, 4), new List<Unit> { archer });
+            Scene.RunHours(0.1);
+            // The unit panel's stance buttons.
+            SelectUnits(bold);
+            GameManager.instance.selectedUnitMenu.ClickOffensive();
+            SelectUnits(calm, archer);
+            GameManager.instance.selectedUnitMenu.ClickDefensive();
+            Assert.Equal(Unit.Stance.offensive, bold.stance);
+            Assert.Equal(Unit.Stance.defensive, calm.stance);
+            // The archer has a bow and no arrows: out of ammo, as the panel's filter finds.
+            SelectUnits(bold, calm, archer);
+            GameManager.instance.selectedUnitMenu.SelectOutOfAmmo();
+            Assert.Equal(new List<Unit> { archer }, Select.instance.selectedUnits);
+
+            Point calmAt = calm.point, archerAt = archer.point;
+            Scene.WaitForStep();
+            sim.horde.AddEnemy(swarm, Horde.EnemyType.crawler, 6);
+            Scene.RunHours(0.1);
+            output.WriteLine("bold " + bold.point + " calm " + calm.point + " archer " + archer.point + " bugs " + sim.horde.NumOfEnemies(swarm) + " killed " + sim.simData.bugsKilled[0]);
+            // The offensive one went for them and killed them; the defensive ones stayed put and
+            // the archer never shot.
+            Assert.Equal(0, sim.horde.NumOfEnemies(swarm));
+            Assert.True(Point.Distance(bold.point, swarm) <= 1.5f);
+            Assert.Equal(calmAt, calm.point);
+            Assert.Equal(archerAt, archer.point);
+            Assert.Equal(0, sim.simData.arrowsShot);
+
+            // A tower with a worker: no arrows, no shots; with quivers it shoots the bugs in range.
+            Scene.WaitForStep();
+            UnitManager.instance.SendUnits(MapMaker.City, r);
+            StorageBuilding tower = Built(Building.Type.palisadeTower, swarm + new Point(0, -6)) as StorageBuilding;
+            Scene.WaitForStep();
+            Select.instance.selectedBuilding = tower;
+            Select.instance.buildingMenu.MoreWorkers();
+            Scene.RunHours(0.05);
+            Assert.NotEmpty(tower.workers);
+            Scene.WaitForStep();
+            sim.horde.AddEnemy(swarm, Horde.EnemyType.crawler, 6);
+            Scene.RunHours(0.05);
+            output.WriteLine("tower workers " + tower.workers.Count + " ammo " + tower.ammo + " bugs " + sim.horde.NumOfEnemies(swarm) + " arrows shot " + sim.simData.arrowsShot);
+            Assert.Equal(0, sim.simData.arrowsShot);
+            Scene.WaitForStep();
+            tower.storage.AddMats(Mats.Type.quiver, 2);
+            Scene.RunHours(0.1);
+            output.WriteLine("tower workers " + tower.workers.Count + " ammo " + tower.ammo + " bugs " + sim.horde.NumOfEnemies(swarm) + " arrows shot " + sim.simData.arrowsShot);
+            Assert.True(sim.simData.arrowsShot > 0);
+            Assert.Equal(0, sim.horde.NumOfEnemies(swarm));
+            NoNewErrors(errors);
+        }
+
+        [Fact]
+        public void TheOrbitalViewMarksATileByItsMostTellingUnitAndShowsItSelected()
+        {
+            Sim sim = Game.Landed();
+            int errors = Debug.errors.Count;
+            Point a = MapMaker.City + new Point(10, -3), b = a + new Point(3, 0), c = a + new Point(6, 0), d = a + new Point(9, 0);
+            Unit keeper = Free(sim, Unit.Type.housekeeper, 2)[0], keeper2 = Free(sim, Unit.Type.housekeeper, 2)[1];
+            Unit recruit = Free(sim, Unit.Type.recruit, 1)[0];
+            Unit cart = Spawn(Unit.Type.cart, c);
+            Unit nuke = Spawn(Unit.Type.nuke, d);
+            Unit driver = Free(sim, Unit.Type.recruit, 2)[1];
+            Scene.WaitForStep();
+            driver.MoveTo(cart.point, ActionMoveTo.MovePriority.high, null, true);
+            driver.BoardVehicle(cart);
+            foreach (Unit u in new[] { keeper, keeper2, recruit }) u.ClearActions();
+            keeper.MoveTo(a, ActionMoveTo.MovePriority.high, 0.5f, null, true);
+            keeper2.MoveTo(b, ActionMoveTo.MovePriority.high, 0.5f, null, true);
+            recruit.MoveTo(b, ActionMoveTo.MovePriority.high, 0.5f, null, true);
+            Scene.RunHours(0.05);
+            SatViewPasses();
+            Assert.Equal(GameManager.GameView.orbital, GameManager.instance.gameView);
+            SatView sat = SatView.instance;
+            Assert.Equal(sat.housekeeperUnSelectedMat, sat.units[a].meshRenderer.material);
+            Assert.Equal(sat.soldierUnSelectedMat, sat.units[b].meshRenderer.material);
+            Assert.Equal(sat.vehicleUnSelectedMat, sat.units[c].meshRenderer.material);
+            Assert.Equal(sat.nukeMat, sat.units[d].meshRenderer.material);
+
+            // Selected, the housekeeper's and the cart's tiles show it.
+            SelectUnits(keeper, cart);
+            SatViewPasses();
+            Assert.Equal(sat.housekeeperSelectedMat, sat.units[a].meshRenderer.material);
+            Assert.Equal(sat.vehicleSelectedMat, sat.units[c].meshRenderer.material);
+            Assert.Equal(sat.soldierUnSelectedMat, sat.units[b].meshRenderer.material);
             NoNewErrors(errors);
         }
     }
