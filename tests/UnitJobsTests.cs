@@ -419,6 +419,19 @@ namespace Brinetor.Tests
             Scene.RunHours(0.05);
             Assert.False(r[3].Wounded());
             Assert.Equal(0, r[3].mats.NumOfMats(Mats.Type.bandage, MatContainer.MatAmountParam.stored));
+
+            // Join construction: a lumber camp placed without the instant build toggle, and the
+            // construct order on it.
+            GameManager.instance.cheats.instaBuild.isOn = false;
+            Building camp = Scene.Build(Building.Type.lumberCamp, site + new Point(-4, -6));
+            Assert.Equal(Building.Status.construction, camp.status);
+            Scene.WaitForStep();
+            r[3].ClearActions();
+            r[3].actions.Add(new ActionConstruct(r[3], camp));
+            Scene.RunHours(0.2);
+            output.WriteLine("camp " + camp.status + " builder at " + r[3].point + " camp at " + camp.point);
+            Assert.Equal(Building.Status.open, camp.status);
+            Assert.True(Point.Distance(r[3].point, camp.point) <= 2);
             NoNewErrors(errors);
         }
 
@@ -665,6 +678,49 @@ namespace Brinetor.Tests
             Assert.Equal(sat.housekeeperSelectedMat, sat.units[a].meshRenderer.material);
             Assert.Equal(sat.vehicleSelectedMat, sat.units[c].meshRenderer.material);
             Assert.Equal(sat.soldierUnSelectedMat, sat.units[b].meshRenderer.material);
+            NoNewErrors(errors);
+        }
+
+        [Fact]
+        public void GroupsFiltersAndTheListsPickUnits()
+        {
+            Sim sim = Game.Landed();
+            int errors = Debug.errors.Count;
+            List<Unit> r = Free(sim, Unit.Type.recruit, 2);
+            Unit keeper = Free(sim, Unit.Type.housekeeper, 1)[0];
+            Scene.WaitForStep();
+            r[0].AddEquipment(Mats.Type.woodenBat);
+            r[1].AddEquipment(Mats.Type.bow);
+            r[1].arrows = 5;
+            // Ctrl+1 stores the selection as group 1, 1 brings it back.
+            SelectUnits(r[0], r[1], keeper);
+            UnitManager.instance.SetGroupSelection(0);
+            Select.instance.ClearUnitSelection();
+            UnitManager.instance.SelectGroupSelection(0);
+            Assert.Equal(3, Select.instance.selectedUnits.Count);
+            // The panel's filters narrow the selection (the housekeeper hits with his hands, so he
+            // counts as melee too).
+            GameManager.instance.selectedUnitMenu.SelectMelee();
+            Assert.Equal(new List<Unit> { r[0], keeper }, Select.instance.selectedUnits);
+            UnitManager.instance.SelectGroupSelection(0);
+            GameManager.instance.selectedUnitMenu.SelectRanged();
+            Assert.Equal(new List<Unit> { r[1] }, Select.instance.selectedUnits);
+            UnitManager.instance.SelectGroupSelection(0);
+            GameManager.instance.selectedUnitMenu.SelectNonMilitary();
+            Assert.Equal(new List<Unit> { keeper }, Select.instance.selectedUnits);
+
+            // The lists' housekeeper line: all of them on screen, then the idle ones, in the ground view.
+            Ground.instance.JumpCamera(MapMaker.City);
+            Scene.Frame();
+            Scene.WaitForStep();
+            UnitListItem keepers = ListsMenu.instance.units[(int)Unit.Type.housekeeper];
+            keepers.ClickAll();
+            int all = Select.instance.selectedUnits.Count;
+            output.WriteLine("on screen housekeepers " + all + " of " + sim.simData.units.Values.Count(u => u.type == Unit.Type.housekeeper));
+            Assert.True(all > 0);
+            Assert.All(Select.instance.selectedUnits, u => Assert.Equal(Unit.Type.housekeeper, u.type));
+            keepers.ClickIdle();
+            Assert.All(Select.instance.selectedUnits, u => Assert.True(u.GetWorkplace() == null && u.CurrentAction() == null));
             NoNewErrors(errors);
         }
     }
