@@ -774,10 +774,9 @@ public class SelectedUnitMenu : MonoBehaviour{
             if (!units[i].IsSeatedCrew()  &&  units[i].Wounded()){
                 wontedNum ++;
             }
-            // crew is read here without a null check, so for vehicles with more than one seat it
-            // must not be null.
+            // A vehicle nobody has boarded yet (or an empty one after a load) has no crew list.
             if (units[i].GetBlueprint().crewCount > 1){
-                if (units[i].crew.Count < 2){
+                if (units[i].crew == null  ||  units[i].crew.Count < 2){
                     noPassengerNum ++;
                 }
             }
@@ -991,7 +990,7 @@ public class SelectedUnitMenu : MonoBehaviour{
         for (int i = Select.instance.selectedUnits.Count - 1; i >= 0 ; i--){
             // Keeps only multi-seat vehicles carrying no one besides the driver, which matches
             // noPassengerNum in Filters.
-            if (Select.instance.selectedUnits[i].GetBlueprint().crewCount <= 1  ||  Select.instance.selectedUnits[i].crew.Count >= 2){
+            if (Select.instance.selectedUnits[i].GetBlueprint().crewCount <= 1  ||  (Select.instance.selectedUnits[i].crew != null  &&  Select.instance.selectedUnits[i].crew.Count >= 2)){
                 Select.instance.RemoveUnitFromSelection(Select.instance.selectedUnits[i]);
             }
         }

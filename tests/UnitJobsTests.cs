@@ -709,6 +709,14 @@ namespace Brinetor.Tests
             GameManager.instance.selectedUnitMenu.SelectNonMilitary();
             Assert.Equal(new List<Unit> { keeper }, Select.instance.selectedUnits);
 
+            // A cart nobody has boarded yet, selected with a recruit: the panel offers the carts
+            // without passengers, and its filter keeps the cart.
+            Unit cart = Spawn(Unit.Type.cart, MapMaker.City + new Point(9, 0));
+            SelectUnits(r[0], cart);
+            Assert.True(GameManager.instance.selectedUnitMenu.filterNoPassengers.activeSelf);
+            GameManager.instance.selectedUnitMenu.SelectNoPassengers();
+            Assert.Equal(new List<Unit> { cart }, Select.instance.selectedUnits);
+
             // The lists' housekeeper line: all of them on screen, then the idle ones, in the ground view.
             Ground.instance.JumpCamera(MapMaker.City);
             Scene.Frame();
