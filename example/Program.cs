@@ -88,14 +88,7 @@ namespace Example
         {
             // A scenario game (techs locked, as StartSim leaves them) with the first intro objective
             // open, landed on the city.
-            Settings.instance.gameSettings.introFinished = true;
-            Scene.newGameButton.Click();
-            Scene.skipIntroButton.Click();
-            Scene.Frame();
-            Scene.scenarioButton.Click();
-            Scene.difficultyButtons[1].Click();
-            Scene.startButton.Click();
-            Scene.Frame();
+            Scene.NewGame(Scene.scenarioButton, 1);
             Scene.simManager.sim.simData.tech[(int)Tech.TechType.introGetToBase] = true;
             Scene.Land();
             Scene.RunHours(0.1);

@@ -16,13 +16,19 @@ namespace Example
         /// </summary>
         public static void NewFreeGame(int difficulty = 1)
         {
+            NewGame(freeGameButton, difficulty);
+        }
+
+        /// <summary>New game, skip the intro, the style (free game or scenario), the difficulty, Start.</summary>
+        public static void NewGame(SceneButton style, int difficulty)
+        {
             // A player who has played the intro before (Settings.cfg says so) is asked whether to
             // skip it; on a first run New game would play the intro instead (PlayIntro).
             Settings.instance.gameSettings.introFinished = true;
             newGameButton.Click();
             skipIntroButton.Click();
             Frame();
-            freeGameButton.Click();
+            style.Click();
             difficultyButtons[difficulty].Click();
             startButton.Click();
             Frame();

@@ -48,23 +48,11 @@ namespace Brinetor.Tests
             return Path.Combine(root, "save", name + ".sav");
         }
 
-        static void NewGame(SceneButton style, int difficulty)
-        {
-            Settings.instance.gameSettings.introFinished = true;
-            Scene.newGameButton.Click();
-            Scene.skipIntroButton.Click();
-            Scene.Frame();
-            style.Click();
-            Scene.difficultyButtons[difficulty].Click();
-            Scene.startButton.Click();
-            Scene.Frame();
-        }
-
         [Fact]
         public void ScenarioLocksTechFreeUnlocksAllButObjectivesAndASecondNewGameLands()
         {
             Game.Boot();
-            NewGame(Scene.scenarioButton, 2);
+            Scene.NewGame(Scene.scenarioButton, 2);
             SimData data = SimManager.instance.sim.simData;
             Assert.Equal(GameManager.GameView.orbital, GameManager.instance.gameView);
             Assert.True(Scene.startGameMenu.gameObject.activeInHierarchy);
@@ -81,7 +69,7 @@ namespace Brinetor.Tests
 
             // Back to the main menu, then a free game: a new sim, landed again.
             GameManager.instance.SetView(1);
-            NewGame(Scene.freeGameButton, 0);
+            Scene.NewGame(Scene.freeGameButton, 0);
             data = SimManager.instance.sim.simData;
             Assert.True(data.allTechUnlocked);
             Assert.Empty(data.units);
@@ -231,7 +219,7 @@ namespace Brinetor.Tests
 
             // A new game, its landing site picker open; Continue loads the newest save, landed.
             GameManager.instance.SetView(1);
-            NewGame(Scene.freeGameButton, 1);
+            Scene.NewGame(Scene.freeGameButton, 1);
             for (int i = 0; i < 5000 && Areas.populatingAreas; i++) { Scene.Frame(); System.Threading.Thread.Sleep(1); }
             Assert.True(Scene.startGameMenu.gameObject.activeSelf);
             Scene.loadSave.Continue();
@@ -278,7 +266,7 @@ namespace Brinetor.Tests
         public void AutosaveRotatesThroughSixSlots()
         {
             Game.Boot();
-            NewGame(Scene.freeGameButton, 1);
+            Scene.NewGame(Scene.freeGameButton, 1);
             Scene.timeMenu.ClickTimeSpeed(0);
             Settings.instance.gameSettings.autosave = 0;
             Scene.Frame(1000f);

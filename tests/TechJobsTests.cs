@@ -18,14 +18,7 @@ namespace Brinetor.Tests
         static Sim Scenario()
         {
             Game.Boot();
-            Settings.instance.gameSettings.introFinished = true;
-            Scene.newGameButton.Click();
-            Scene.skipIntroButton.Click();
-            Scene.Frame();
-            Scene.scenarioButton.Click();
-            Scene.difficultyButtons[1].Click();
-            Scene.startButton.Click();
-            Scene.Frame();
+            Scene.NewGame(Scene.scenarioButton, 1);
             Scene.Land();
             Scene.RunHours(0.05);
             return SimManager.instance.sim;
