@@ -335,7 +335,8 @@ namespace Example
                     bp.functionLaunchPad = true; bp.workerCapacity = 1;
                     C = Construction.ConstructionCategory.civic; break;
                 case BT.cityHall:
-                    bp.functionLogistics = true; bp.functionCityHall = true; bp.workerCapacity = 2; bp.serviceReach = 30;
+                    // A city hall keeps no store (CityHallBuilding is not a StorageBuilding).
+                    bp.functionCityHall = true; bp.workerCapacity = 2; bp.serviceReach = 30;
                     C = Construction.ConstructionCategory.civic; break;
                 case BT.firingRange:
                     bp.functionLogistics = true; bp.workerCapacity = 2; C = Construction.ConstructionCategory.civic; break;

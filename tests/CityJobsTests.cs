@@ -1,0 +1,59 @@
+using System;
+using System.Linq;
+using Brinetor;
+using Example;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Brinetor.Tests
+{
+    public class CityJobsTests
+    {
+        readonly ITestOutputHelper output;
+        public CityJobsTests(ITestOutputHelper output) { this.output = output; }
+
+        static readonly Point Hall = MapMaker.City + new Point(8, 0);
+
+        /// <summary>Runs the sim until the condition holds or the hours are up.</summary>
+        static bool RunUntil(Func<bool> done, double hours)
+        {
+            for (int i = 0; i < hours * 10 && !done(); i++)
+            {
+                Scene.RunHours(0.1);
+            }
+            Scene.WaitForStep();
+            return done();
+        }
+
+        static Building Instant(Building.Type type, Point point)
+        {
+            GameManager.instance.cheats.instaBuild.isOn = true;
+            Building b = Scene.Build(type, point);
+            Scene.RunHours(0.01);
+            GameManager.instance.cheats.instaBuild.isOn = false;
+            return b;
+        }
+
+        [Fact]
+        public void CityHallGrowsTheCityFromItsPlan()
+        {
+            Sim sim = Game.Landed();
+            CityHallBuilding hall = (CityHallBuilding)Instant(Building.Type.cityHall, Hall);
+            Assert.Equal(Building.Status.open, hall.status);
+            // The player picks the second plan on the hall's panel.
+            Select.instance.selectedBuilding = hall;
+            CityPlans.instance.plans[1].planLine.Click();
+            Assert.Equal(1, hall.planIndex);
+            Assert.True(CityPlans.instance.plans[1].planLine.selectedImg.activeSelf);
+            Assert.False(CityPlans.instance.plans[0].planLine.selectedImg.activeSelf);
+            // The player gives it a mayor; he founds the plan's buildings, in order.
+            Scene.buildingMenu.MoreWorkers();
+            Assert.True(RunUntil(() => hall.workers.Count > 0, 0.5));
+            Assert.True(RunUntil(() => sim.simData.buildings.Values.Any(b => b.type == Building.Type.smallCamp), 3));
+            Assert.True(RunUntil(() => sim.simData.buildings.Values.Any(b => b.type == Building.Type.palisadeTower), 6));
+            output.WriteLine("decision " + hall.decision + " " + hall.Decision() + " done " + hall.Completion(1));
+            foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
+        }
+    }
+}
