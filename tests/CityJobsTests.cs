@@ -55,5 +55,29 @@ namespace Brinetor.Tests
             output.WriteLine("decision " + hall.decision + " " + hall.Decision() + " done " + hall.Completion(1));
             foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
+
+        [Fact]
+        public void UnitsLiberateHousesOfTheCity()
+        {
+            Sim sim = Game.Landed();
+            // The nearest city tile that still needs repair, as a liberator looks for the next.
+            Point target = Scene.buildingManager.FindHouseToLiberate(MapMaker.City, 5);
+            Assert.NotNull(target);
+            Assert.True(Scene.buildingManager.Liberation(target) < 100);
+            Assert.Null(Scene.buildingManager.FindHouseToLiberate(MapMaker.City + new Point(40, 40), 5));
+            // The player sends a free unit to repair it (UnitManager.GroundInteract on a click).
+            Scene.WaitForStep();
+            Unit unit = sim.simData.units.Values.First(u => u.GetBlueprint().isPerson && u.GetWorkplace() == null);
+            unit.ClearActions();
+            unit.actions.Add(new ActionLiberate(unit, target));
+            Assert.True(RunUntil(() => Scene.buildingManager.Liberation(target) >= 100, 3));
+            House house = sim.simData.houses[target];
+            // A repaired house gets its housekeeper, and the unit goes on to the next house.
+            Assert.NotEqual(-1, house.inhabitants[0]);
+            Scene.RunHours(0.01);
+            Assert.Equal(Unit.Type.housekeeper, sim.simData.units[house.inhabitants[0]].type);
+            Assert.True(RunUntil(() => unit.actions.OfType<ActionLiberate>().Any(a => a.destination != target), 0.2));
+            foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
+        }
     }
 }
