@@ -515,7 +515,8 @@ namespace Brinetor.Tests
             output.WriteLine("silo at " + silo);
             Assert.NotEqual(0, radar.foundX);
             Assert.Equal(Building.Type.silo, BuildingManager.instance.GetBuilding(silo).type);
-            Assert.Contains(sim.simData.units.Values, u => u.type == Unit.Type.nuke && u.point == silo);
+            // The nuke joins the sim at the step after the find.
+            Assert.Contains(sim.simData.units.Values.Concat(sim.unitsToAdd), u => u.type == Unit.Type.nuke && u.point == silo);
             Select.instance.selectedBuilding = radar;
             Select.instance.buildingMenu.GotoSilo();
             Assert.Equal(GameManager.GameView.ground, GameManager.instance.gameView);
