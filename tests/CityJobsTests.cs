@@ -79,5 +79,26 @@ namespace Brinetor.Tests
             Assert.True(RunUntil(() => unit.actions.OfType<ActionLiberate>().Any(a => a.destination != target), 0.2));
             foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
+
+        [Fact]
+        public void RefugeeTentsHouseRefugeesNearTheirCamp()
+        {
+            Sim sim = Game.Landed();
+            Building camp = Instant(Building.Type.refugeeCamp, Hall);
+            Building tent = Instant(Building.Type.refugeeTent, Hall + new Point(3, 3));
+            Assert.Equal(Building.Status.open, tent.status);
+            // A finished tent brings its refugee, who lives in it.
+            Unit refugee = sim.simData.units.Values.Single(u => u.isRefugee);
+            Assert.Equal(tent.point, refugee.house);
+            // A tent outside every camp's reach is cleared away.
+            Building far = Instant(Building.Type.refugeeTent, Hall + new Point(0, 25));
+            Assert.True(RunUntil(() => !sim.simData.buildings.ContainsKey(far.point), 2));
+            Assert.True(sim.simData.buildings.ContainsKey(tent.point));
+            // Without the camp its tents go, and their refugees with them.
+            Scene.buildingManager.Demolish(camp.point);
+            Assert.True(RunUntil(() => !sim.simData.buildings.ContainsKey(tent.point), 2));
+            Assert.True(RunUntil(() => !sim.simData.units.Values.Any(u => u.isRefugee && u.Health() > 0), 2));
+            foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
+        }
     }
 }
