@@ -100,5 +100,20 @@ namespace Brinetor.Tests
             Assert.True(RunUntil(() => !sim.simData.units.Values.Any(u => u.isRefugee && u.Health() > 0), 2));
             foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
+
+        [Fact]
+        public void FactoryTurnsItsRecipeInputsIntoOutput()
+        {
+            Sim sim = Game.Landed();
+            FactoryBuilding shop = (FactoryBuilding)Instant(Building.Type.carpentersShop, Hall);
+            Assert.True(RunUntil(() => shop.NumOfPresentWorkers() > 0, 1));
+            Scene.WaitForStep();
+            shop.storage.AddMats(Mats.Type.wood, 2);
+            // The first recipe: two wood make a wooden bat, in ten seconds of work.
+            Assert.True(RunUntil(() => shop.storage.NumOfMats(Mats.Type.woodenBat) > 0, 1));
+            // The recipes take turns: a backpack next, from wood its workers bring in.
+            Assert.True(RunUntil(() => shop.storage.NumOfMats(Mats.Type.backpack) > 0, 1));
+            foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
+        }
     }
 }
