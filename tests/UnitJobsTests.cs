@@ -373,7 +373,7 @@ namespace Brinetor.Tests
             r[0].SetWorkplace(shop);
             r[0].actions.Add(new ActionWork(r[0], shop));
             r[0].InsertMoveTo(shop.point, ActionMoveTo.MovePriority.high);
-            Scene.RunHours(0.05);
+            Scene.RunHours(0.1);
             Assert.Equal(shop, r[0].GetWorkplace());
             Assert.Contains(r[0], shop.workers);
             Assert.Equal(shop.point, r[0].point);
@@ -664,8 +664,11 @@ namespace Brinetor.Tests
             keeper.MoveTo(a, ActionMoveTo.MovePriority.high, 0.5f, null, true);
             keeper2.MoveTo(b, ActionMoveTo.MovePriority.high, 0.5f, null, true);
             recruit.MoveTo(b, ActionMoveTo.MovePriority.high, 0.5f, null, true);
-            Scene.RunHours(0.05);
+            Scene.RunHours(0.15);
             SatViewPasses();
+            Assert.Equal(a, keeper.point);
+            Assert.Equal(b, keeper2.point);
+            Assert.Equal(b, recruit.point);
             Assert.Equal(GameManager.GameView.orbital, GameManager.instance.gameView);
             SatView sat = SatView.instance;
             Assert.Equal(sat.housekeeperUnSelectedMat, sat.units[a].meshRenderer.material);
