@@ -223,6 +223,8 @@ namespace Example
                 case BT.port:
                 case BT.airfield:
                     bp.functionLogistics = true; bp.functionStorage = true; bp.functionDepot = true; bp.workerCapacity = 2;
+                    // A depot's workers are vehicles driven by a housekeeper (Areas.FindWorkers), of its ground, water or air.
+                    bp.allowedWorkers = bp.type == BT.port ? new List<UT> { UT.housekeeper, UT.raft, UT.barge } : bp.type == BT.airfield ? new List<UT> { UT.housekeeper, UT.baloon, UT.zeppelin } : new List<UT> { UT.housekeeper, UT.cart, UT.truck };
                     bp.depotPointMove = bp.type == BT.port ? UnitBlueprint.MovementType.water : bp.type == BT.airfield ? UnitBlueprint.MovementType.air : UnitBlueprint.MovementType.ground;
                     C = Construction.ConstructionCategory.storage; break;
                 case BT.road:

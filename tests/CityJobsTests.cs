@@ -52,7 +52,6 @@ namespace Brinetor.Tests
             Assert.True(RunUntil(() => hall.workers.Count > 0, 0.5));
             Assert.True(RunUntil(() => sim.simData.buildings.Values.Any(b => b.type == Building.Type.smallCamp), 3));
             Assert.True(RunUntil(() => sim.simData.buildings.Values.Any(b => b.type == Building.Type.palisadeTower), 6));
-            output.WriteLine("decision " + hall.decision + " " + hall.Decision() + " done " + hall.Completion(1));
             foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
 
@@ -113,6 +112,35 @@ namespace Brinetor.Tests
             Assert.True(RunUntil(() => shop.storage.NumOfMats(Mats.Type.woodenBat) > 0, 1));
             // The recipes take turns: a backpack next, from wood its workers bring in.
             Assert.True(RunUntil(() => shop.storage.NumOfMats(Mats.Type.backpack) > 0, 1));
+            foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
+        }
+
+        [Fact]
+        public void DepotCartCarriesItsRoutesMaterial()
+        {
+            Game.Landed();
+            StorageBuilding from = (StorageBuilding)Instant(Building.Type.depot, Hall);
+            StorageBuilding to = (StorageBuilding)Instant(Building.Type.depot, Hall + new Point(10, 8));
+            from.AddConnection(to, Mats.Type.wood);
+            // A cart driven by a housekeeper waits by the depot; the player asks for a worker.
+            Scene.WaitForStep();
+            Unit cart = UnitManager.instance.AddUnit(Unit.Type.cart, Hall + new Point(0, 2));
+            Unit driver = UnitManager.instance.AddUnit(Unit.Type.housekeeper, Hall + new Point(0, 2));
+            Scene.RunHours(0.01);
+            driver.BoardVehicle(cart);
+            driver.ClearActions();
+            driver.actions.Add(new ActionDrive(driver, cart));
+            (driver.CurrentAction() as ActionDrive).isSeated = true;
+            from.storage.AddMats(Mats.Type.wood, 60);
+            Select.instance.selectedBuilding = from;
+            Scene.buildingMenu.MoreWorkers();
+            Assert.True(RunUntil(() => from.workers.Any(u => u.type == Unit.Type.cart), 1));
+            // The cart takes a full load of wood along the route; the twenty left make no full
+            // load and stay.
+            Assert.True(RunUntil(() => to.storage.NumOfMats(Mats.Type.wood) == 40, 2));
+            Scene.RunHours(0.5);
+            Assert.Equal(20, from.storage.NumOfMats(Mats.Type.wood));
+            Assert.Equal(40, to.storage.NumOfMats(Mats.Type.wood));
             foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
     }
