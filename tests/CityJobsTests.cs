@@ -15,17 +15,6 @@ namespace Brinetor.Tests
 
         static readonly Point Hall = MapMaker.City + new Point(8, 0);
 
-        /// <summary>Runs the sim until the condition holds or the hours are up.</summary>
-        static bool RunUntil(Func<bool> done, double hours)
-        {
-            for (int i = 0; i < hours * 10 && !done(); i++)
-            {
-                Scene.RunHours(0.1);
-            }
-            Scene.WaitForStep();
-            return done();
-        }
-
         static Building Instant(Building.Type type, Point point)
         {
             GameManager.instance.cheats.instaBuild.isOn = true;
@@ -49,9 +38,9 @@ namespace Brinetor.Tests
             Assert.False(CityPlans.instance.plans[0].planLine.selectedImg.activeSelf);
             // The player gives it a mayor; he founds the plan's buildings, in order.
             Scene.buildingMenu.MoreWorkers();
-            Assert.True(RunUntil(() => hall.workers.Count > 0, 0.5));
-            Assert.True(RunUntil(() => sim.simData.buildings.Values.Any(b => b.type == Building.Type.smallCamp), 3));
-            Assert.True(RunUntil(() => sim.simData.buildings.Values.Any(b => b.type == Building.Type.palisadeTower), 6));
+            Assert.True(Game.RunUntil(() => hall.workers.Count > 0, 0.5));
+            Assert.True(Game.RunUntil(() => sim.simData.buildings.Values.Any(b => b.type == Building.Type.smallCamp), 3));
+            Assert.True(Game.RunUntil(() => sim.simData.buildings.Values.Any(b => b.type == Building.Type.palisadeTower), 6));
             foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
 
@@ -69,13 +58,13 @@ namespace Brinetor.Tests
             Unit unit = sim.simData.units.Values.First(u => u.GetBlueprint().isPerson && u.GetWorkplace() == null);
             unit.ClearActions();
             unit.actions.Add(new ActionLiberate(unit, target));
-            Assert.True(RunUntil(() => Scene.buildingManager.Liberation(target) >= 100, 3));
+            Assert.True(Game.RunUntil(() => Scene.buildingManager.Liberation(target) >= 100, 3));
             House house = sim.simData.houses[target];
             // A repaired house gets its housekeeper, and the unit goes on to the next house.
             Assert.NotEqual(-1, house.inhabitants[0]);
             Scene.RunHours(0.01);
             Assert.Equal(Unit.Type.housekeeper, sim.simData.units[house.inhabitants[0]].type);
-            Assert.True(RunUntil(() => unit.actions.OfType<ActionLiberate>().Any(a => a.destination != target), 0.2));
+            Assert.True(Game.RunUntil(() => unit.actions.OfType<ActionLiberate>().Any(a => a.destination != target), 0.2));
             foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
 
@@ -91,12 +80,12 @@ namespace Brinetor.Tests
             Assert.Equal(tent.point, refugee.house);
             // A tent outside every camp's reach is cleared away.
             Building far = Instant(Building.Type.refugeeTent, Hall + new Point(0, 25));
-            Assert.True(RunUntil(() => !sim.simData.buildings.ContainsKey(far.point), 2));
+            Assert.True(Game.RunUntil(() => !sim.simData.buildings.ContainsKey(far.point), 2));
             Assert.True(sim.simData.buildings.ContainsKey(tent.point));
             // Without the camp its tents go, and their refugees with them.
             Scene.buildingManager.Demolish(camp.point);
-            Assert.True(RunUntil(() => !sim.simData.buildings.ContainsKey(tent.point), 2));
-            Assert.True(RunUntil(() => !sim.simData.units.Values.Any(u => u.isRefugee && u.Health() > 0), 2));
+            Assert.True(Game.RunUntil(() => !sim.simData.buildings.ContainsKey(tent.point), 2));
+            Assert.True(Game.RunUntil(() => !sim.simData.units.Values.Any(u => u.isRefugee && u.Health() > 0), 2));
             foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
 
@@ -105,13 +94,13 @@ namespace Brinetor.Tests
         {
             Sim sim = Game.Landed();
             FactoryBuilding shop = (FactoryBuilding)Instant(Building.Type.carpentersShop, Hall);
-            Assert.True(RunUntil(() => shop.NumOfPresentWorkers() > 0, 1));
+            Assert.True(Game.RunUntil(() => shop.NumOfPresentWorkers() > 0, 1));
             Scene.WaitForStep();
             shop.storage.AddMats(Mats.Type.wood, 2);
             // The first recipe: two wood make a wooden bat, in ten seconds of work.
-            Assert.True(RunUntil(() => shop.storage.NumOfMats(Mats.Type.woodenBat) > 0, 1));
+            Assert.True(Game.RunUntil(() => shop.storage.NumOfMats(Mats.Type.woodenBat) > 0, 1));
             // The recipes take turns: a backpack next, from wood its workers bring in.
-            Assert.True(RunUntil(() => shop.storage.NumOfMats(Mats.Type.backpack) > 0, 1));
+            Assert.True(Game.RunUntil(() => shop.storage.NumOfMats(Mats.Type.backpack) > 0, 1));
             foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
 
@@ -134,10 +123,10 @@ namespace Brinetor.Tests
             from.storage.AddMats(Mats.Type.wood, 60);
             Select.instance.selectedBuilding = from;
             Scene.buildingMenu.MoreWorkers();
-            Assert.True(RunUntil(() => from.workers.Any(u => u.type == Unit.Type.cart), 1));
+            Assert.True(Game.RunUntil(() => from.workers.Any(u => u.type == Unit.Type.cart), 1));
             // The cart takes a full load of wood along the route; the twenty left make no full
             // load and stay.
-            Assert.True(RunUntil(() => to.storage.NumOfMats(Mats.Type.wood) == 40, 2));
+            Assert.True(Game.RunUntil(() => to.storage.NumOfMats(Mats.Type.wood) == 40, 2));
             Scene.RunHours(0.5);
             Assert.Equal(20, from.storage.NumOfMats(Mats.Type.wood));
             Assert.Equal(40, to.storage.NumOfMats(Mats.Type.wood));

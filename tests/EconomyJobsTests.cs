@@ -64,17 +64,6 @@ namespace Brinetor.Tests
             Input.mouseButtonsUp.Clear();
         }
 
-        /// <summary>Runs the sim until the condition holds or the hours are up.</summary>
-        static bool RunUntil(Func<bool> done, double hours)
-        {
-            for (int i = 0; i < hours * 10 && !done(); i++)
-            {
-                Scene.RunHours(0.1);
-            }
-            Scene.WaitForStep();
-            return done();
-        }
-
         [Fact]
         public void ConstructionPlacesBuildsAndDemolishes()
         {
@@ -90,7 +79,7 @@ namespace Brinetor.Tests
             ConstructionSite site = shop.constructionSite;
 
             // Constructors bring the five wood that the shop needs, then build it.
-            Assert.True(RunUntil(() => shop.status == Building.Status.open, 2));
+            Assert.True(Game.RunUntil(() => shop.status == Building.Status.open, 2));
             Assert.Equal(5, site.delivered[(int)Mats.Type.wood]);
             Assert.Equal(shop.GetBlueprint().hitpoints, shop.Health());
             // Demolish from the building's panel.
@@ -116,19 +105,19 @@ namespace Brinetor.Tests
             Sim sim = Game.Landed();
             StorageBuilding camp = (StorageBuilding)Scene.Build(Building.Type.smallCamp, Camp);
             // Auto-hire staffs the camp up to its default.
-            Assert.True(RunUntil(() => camp.workers.Count == 2, 0.5));
+            Assert.True(Game.RunUntil(() => camp.workers.Count == 2, 0.5));
 
             Select.instance.selectedBuilding = camp;
             for (int i = 0; i < 5; i++) Scene.buildingMenu.MoreWorkers();
             Assert.Equal(camp.GetBlueprint().workerCapacity, camp.desiredWorkers);
-            Assert.True(RunUntil(() => camp.workers.Count == 4, 0.5));
+            Assert.True(Game.RunUntil(() => camp.workers.Count == 4, 0.5));
             Scene.buildingMenu.LessWorkers();
-            Assert.True(RunUntil(() => camp.workers.Count == 3, 0.2));
+            Assert.True(Game.RunUntil(() => camp.workers.Count == 3, 0.2));
             for (int i = 0; i < 5; i++) Scene.buildingMenu.LessWorkers();
             Assert.Equal(0, camp.desiredWorkers);
-            Assert.True(RunUntil(() => camp.workers.Count == 0, 0.2));
+            Assert.True(Game.RunUntil(() => camp.workers.Count == 0, 0.2));
             Scene.buildingMenu.MoreWorkers();
-            Assert.True(RunUntil(() => camp.workers.Count == 1, 0.2));
+            Assert.True(Game.RunUntil(() => camp.workers.Count == 1, 0.2));
             Scene.buildingMenu.EmptyBuilding();
             Assert.Empty(camp.workers);
 
@@ -149,12 +138,12 @@ namespace Brinetor.Tests
 
             // Backpacks from the store for the workers.
             Scene.buildingMenu.MoreWorkers();
-            Assert.True(RunUntil(() => camp.workers.Count == 1, 0.2));
+            Assert.True(Game.RunUntil(() => camp.workers.Count == 1, 0.2));
             Scene.WaitForStep();
             camp.storage.AddMats(Mats.Type.backpack, 1);
             Scene.buildingMenu.EquipBackpacks();
             Unit worker = camp.workers[0];
-            Assert.True(RunUntil(() => worker.HasEquipment(Mats.Type.backpack), 0.5));
+            Assert.True(Game.RunUntil(() => worker.HasEquipment(Mats.Type.backpack), 0.5));
 
             // Rally point: the button, then a click on the ground.
             ToGround(Camp);

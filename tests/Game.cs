@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Brinetor;
@@ -23,6 +24,17 @@ namespace Brinetor.Tests
             Scene.Land();
             Scene.RunHours(0.05);
             return SimManager.instance.sim;
+        }
+
+        /// <summary>Runs the sim until the condition holds or the hours are up.</summary>
+        public static bool RunUntil(Func<bool> done, double hours)
+        {
+            for (int i = 0; i < hours * 10 && !done(); i++)
+            {
+                Scene.RunHours(0.1);
+            }
+            Scene.WaitForStep();
+            return done();
         }
 
         static string Root([CallerFilePath] string file = "")
