@@ -15,20 +15,11 @@ namespace Brinetor.Tests
 
         static readonly Point Hall = MapMaker.City + new Point(8, 0);
 
-        static Building Instant(Building.Type type, Point point)
-        {
-            GameManager.instance.cheats.instaBuild.isOn = true;
-            Building b = Scene.Build(type, point);
-            Scene.RunHours(0.01);
-            GameManager.instance.cheats.instaBuild.isOn = false;
-            return b;
-        }
-
         [Fact]
         public void CityHallGrowsTheCityFromItsPlan()
         {
             Sim sim = Game.Landed();
-            CityHallBuilding hall = (CityHallBuilding)Instant(Building.Type.cityHall, Hall);
+            CityHallBuilding hall = (CityHallBuilding)Game.Instant(Building.Type.cityHall, Hall);
             Assert.Equal(Building.Status.open, hall.status);
             // The player picks the second plan on the hall's panel.
             Select.instance.selectedBuilding = hall;
@@ -72,14 +63,14 @@ namespace Brinetor.Tests
         public void RefugeeTentsHouseRefugeesNearTheirCamp()
         {
             Sim sim = Game.Landed();
-            Building camp = Instant(Building.Type.refugeeCamp, Hall);
-            Building tent = Instant(Building.Type.refugeeTent, Hall + new Point(3, 3));
+            Building camp = Game.Instant(Building.Type.refugeeCamp, Hall);
+            Building tent = Game.Instant(Building.Type.refugeeTent, Hall + new Point(3, 3));
             Assert.Equal(Building.Status.open, tent.status);
             // A finished tent brings its refugee, who lives in it.
             Unit refugee = sim.simData.units.Values.Single(u => u.isRefugee);
             Assert.Equal(tent.point, refugee.house);
             // A tent outside every camp's reach is cleared away.
-            Building far = Instant(Building.Type.refugeeTent, Hall + new Point(0, 25));
+            Building far = Game.Instant(Building.Type.refugeeTent, Hall + new Point(0, 25));
             Assert.True(Game.RunUntil(() => !sim.simData.buildings.ContainsKey(far.point), 2));
             Assert.True(sim.simData.buildings.ContainsKey(tent.point));
             // Without the camp its tents go, and their refugees with them.
@@ -93,7 +84,7 @@ namespace Brinetor.Tests
         public void FactoryTurnsItsRecipeInputsIntoOutput()
         {
             Sim sim = Game.Landed();
-            FactoryBuilding shop = (FactoryBuilding)Instant(Building.Type.carpentersShop, Hall);
+            FactoryBuilding shop = (FactoryBuilding)Game.Instant(Building.Type.carpentersShop, Hall);
             Assert.True(Game.RunUntil(() => shop.NumOfPresentWorkers() > 0, 1));
             Scene.WaitForStep();
             shop.storage.AddMats(Mats.Type.wood, 2);
@@ -108,8 +99,8 @@ namespace Brinetor.Tests
         public void DepotCartCarriesItsRoutesMaterial()
         {
             Game.Landed();
-            StorageBuilding from = (StorageBuilding)Instant(Building.Type.depot, Hall);
-            StorageBuilding to = (StorageBuilding)Instant(Building.Type.depot, Hall + new Point(10, 8));
+            StorageBuilding from = (StorageBuilding)Game.Instant(Building.Type.depot, Hall);
+            StorageBuilding to = (StorageBuilding)Game.Instant(Building.Type.depot, Hall + new Point(10, 8));
             from.AddConnection(to, Mats.Type.wood);
             // A cart driven by a housekeeper waits by the depot; the player asks for a worker.
             Scene.WaitForStep();

@@ -26,6 +26,16 @@ namespace Brinetor.Tests
             return SimManager.instance.sim;
         }
 
+        /// <summary>Places a building with the cheat panel's instant build on: it stands at once.</summary>
+        public static Building Instant(Building.Type type, Point point)
+        {
+            GameManager.instance.cheats.instaBuild.isOn = true;
+            Building b = Scene.Build(type, point);
+            Scene.RunHours(0.01);
+            GameManager.instance.cheats.instaBuild.isOn = false;
+            return b;
+        }
+
         /// <summary>Runs the sim until the condition holds or the hours are up.</summary>
         public static bool RunUntil(Func<bool> done, double hours)
         {

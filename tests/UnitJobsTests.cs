@@ -343,15 +343,6 @@ namespace Brinetor.Tests
             NoNewErrors(errors);
         }
 
-        static Building Built(Building.Type type, Point point)
-        {
-            // The cheat panel's instant build toggle: the building stands at once.
-            GameManager.instance.cheats.instaBuild.isOn = true;
-            Building b = Scene.Build(type, point);
-            Scene.RunHours(0.005);
-            return b;
-        }
-
         [Fact]
         public void PeopleWorkAtABuildingQuitGetEquipmentLiberateAHouseAndHealThemselves()
         {
@@ -362,7 +353,7 @@ namespace Brinetor.Tests
 
             // Work: one more worker wanted (the building panel's +), then the order on the shop:
             // the workplace, the work, a walk there first (as GroundInteract gives it).
-            Building shop = Built(Building.Type.carpentersShop, site);
+            Building shop = Game.Instant(Building.Type.carpentersShop, site);
             StorageBuilding shopStore = shop as StorageBuilding;
             Scene.WaitForStep();
             Select.instance.selectedBuilding = shop;
@@ -391,7 +382,7 @@ namespace Brinetor.Tests
 
             // Equip: a fitting station with bats in store; the recruit takes one and, with nothing
             // else there for him, stays waiting for the rest of his kit.
-            StorageBuilding fitting = Built(Building.Type.fittingStation, site + new Point(0, 4)) as StorageBuilding;
+            StorageBuilding fitting = Game.Instant(Building.Type.fittingStation, site + new Point(0, 4)) as StorageBuilding;
             Scene.WaitForStep();
             fitting.storage.AddMats(Mats.Type.woodenBat, 2);
             r[1].ClearActions();
@@ -422,7 +413,6 @@ namespace Brinetor.Tests
 
             // Join construction: a lumber camp placed without the instant build toggle, and the
             // construct order on it.
-            GameManager.instance.cheats.instaBuild.isOn = false;
             Building camp = Scene.Build(Building.Type.lumberCamp, site + new Point(-4, -6));
             Assert.Equal(Building.Status.construction, camp.status);
             Scene.WaitForStep();
@@ -442,7 +432,7 @@ namespace Brinetor.Tests
             int errors = Debug.errors.Count;
             Unit driver = Free(sim, Unit.Type.recruit, 1)[0];
             Point site = MapMaker.City + new Point(12, 4);
-            StorageBuilding maker = Built(Building.Type.cartMaker, site) as StorageBuilding;
+            StorageBuilding maker = Game.Instant(Building.Type.cartMaker, site) as StorageBuilding;
             Scene.WaitForStep();
             maker.storage.AddMats(Mats.Type.cart, 1);
 
@@ -457,8 +447,8 @@ namespace Brinetor.Tests
             Assert.Equal(0, maker.storage.NumOfMats(Mats.Type.cart, MatContainer.MatAmountParam.stored));
 
             // A camp with bandages and a repair station near by.
-            StorageBuilding camp = Built(Building.Type.smallCamp, site + new Point(4, 0)) as StorageBuilding;
-            Building station = Built(Building.Type.repairStation, site + new Point(0, 4));
+            StorageBuilding camp = Game.Instant(Building.Type.smallCamp, site + new Point(4, 0)) as StorageBuilding;
+            Building station = Game.Instant(Building.Type.repairStation, site + new Point(0, 4));
             Scene.WaitForStep();
             camp.storage.AddMats(Mats.Type.bandage, 5);
 
@@ -504,7 +494,7 @@ namespace Brinetor.Tests
 
             // The radar, fed food and electronic scrap and given a worker (the panel's +), finds a
             // silo with a nuke in it; Go to silo shows it on the ground.
-            RadarBuilding radar = Built(Building.Type.radar, site) as RadarBuilding;
+            RadarBuilding radar = Game.Instant(Building.Type.radar, site) as RadarBuilding;
             Scene.WaitForStep();
             radar.storage.AddMats(Mats.Type.food, RadarBuilding.NukeSearchFoodNeeded());
             radar.storage.AddMats(Mats.Type.electronicScrap, RadarBuilding.NukeSearchEscrapNeeded());
@@ -523,7 +513,7 @@ namespace Brinetor.Tests
 
             // A nuke (set down near by; the example's map is narrower than the radar's search, so
             // the silo can lie past its edge), picked up by a truck and driven to a launch pad.
-            LaunchPadBuilding pad = Built(Building.Type.launchPad, site + new Point(0, 6)) as LaunchPadBuilding;
+            LaunchPadBuilding pad = Game.Instant(Building.Type.launchPad, site + new Point(0, 6)) as LaunchPadBuilding;
             Unit nuke = Spawn(Unit.Type.nuke, site + new Point(6, 6));
             Unit truck = Spawn(Unit.Type.truck, site + new Point(4, 2));
             Unit driver = Free(sim, Unit.Type.recruit, 1)[0];
@@ -560,7 +550,7 @@ namespace Brinetor.Tests
 
             // The shuttle: three recruits board at the ramp, the rally sets where it goes, and they
             // step out there.
-            LaunchPadBuilding ramp = Built(Building.Type.spaceShuttleRamp, site + new Point(6, 0)) as LaunchPadBuilding;
+            LaunchPadBuilding ramp = Game.Instant(Building.Type.spaceShuttleRamp, site + new Point(6, 0)) as LaunchPadBuilding;
             List<Unit> crew = Free(sim, Unit.Type.recruit, 3);
             Scene.WaitForStep();
             foreach (Unit u in crew)
@@ -626,7 +616,7 @@ namespace Brinetor.Tests
             // A tower with a worker: no arrows, no shots; with quivers it shoots the bugs in range.
             Scene.WaitForStep();
             UnitManager.instance.SendUnits(MapMaker.City, r);
-            StorageBuilding tower = Built(Building.Type.palisadeTower, swarm + new Point(0, -6)) as StorageBuilding;
+            StorageBuilding tower = Game.Instant(Building.Type.palisadeTower, swarm + new Point(0, -6)) as StorageBuilding;
             Scene.WaitForStep();
             Select.instance.selectedBuilding = tower;
             Select.instance.buildingMenu.MoreWorkers();
