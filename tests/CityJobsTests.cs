@@ -8,7 +8,7 @@ using Xunit.Abstractions;
 
 namespace Brinetor.Tests
 {
-    public class CityJobsTests
+    public class CityJobsTests : JobTests
     {
         readonly ITestOutputHelper output;
         public CityJobsTests(ITestOutputHelper output) { this.output = output; }

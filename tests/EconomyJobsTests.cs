@@ -8,7 +8,7 @@ using Xunit.Abstractions;
 
 namespace Brinetor.Tests
 {
-    public class EconomyJobsTests
+    public class EconomyJobsTests : JobTests
     {
         readonly ITestOutputHelper output;
         public EconomyJobsTests(ITestOutputHelper output) { this.output = output; }

@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Brinetor;
 using Example;
+using UnityEngine;
+using Xunit;
 
 namespace Brinetor.Tests
 {
@@ -50,6 +54,22 @@ namespace Brinetor.Tests
         static string Root([CallerFilePath] string file = "")
         {
             return Path.GetDirectoryName(Path.GetDirectoryName(file));
+        }
+    }
+
+    /// <summary>
+    /// A job's test fails when a script logged an error during it: the engine logs what a script
+    /// throws and goes on. A test of an error path names the message it expects.
+    /// </summary>
+    public abstract class JobTests : IDisposable
+    {
+        protected readonly List<string> expectedErrors = new List<string>();
+
+        public virtual void Dispose()
+        {
+            Scene.WaitForStep();
+            string[] unexpected = Debug.errors.Where(e => !expectedErrors.Any(x => e != null && e.Contains(x))).ToArray();
+            Assert.True(unexpected.Length == 0, unexpected.Length + " errors logged, the first: " + unexpected.FirstOrDefault());
         }
     }
 }

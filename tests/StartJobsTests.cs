@@ -14,7 +14,7 @@ namespace Brinetor.Tests
     /// list, autosave and settings. Each test runs with the game's folder (data/, save/,
     /// Settings.cfg) in a fresh temporary folder holding a copy of data/.
     /// </summary>
-    public class StartJobsTests : IDisposable
+    public class StartJobsTests : JobTests
     {
         readonly string root;
 
@@ -30,12 +30,18 @@ namespace Brinetor.Tests
             Application.dataPath = Path.Combine(root, "Assets");
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             Input.heldKeys.Clear();
-            Scene.WaitForStep();
-            Application.dataPath = null;
-            Directory.Delete(root, true);
+            try
+            {
+                base.Dispose();
+            }
+            finally
+            {
+                Application.dataPath = null;
+                Directory.Delete(root, true);
+            }
         }
 
         static string Repo([CallerFilePath] string file = "")
@@ -238,8 +244,9 @@ namespace Brinetor.Tests
             Assert.Null(SimManager.instance.sim);
             Assert.Equal(GameManager.GameView.menu, GameManager.instance.gameView);
 
+            expectedErrors.Add("File does not exist! " + SaveFile("missing"));
             Scene.loadSave.Load(SaveFile("missing"));
-            Assert.Contains("File does not exist! " + SaveFile("missing"), Debug.errors);
+            Assert.Contains(expectedErrors[0], Debug.errors);
         }
 
         [Fact]

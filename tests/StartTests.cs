@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Brinetor.Tests
 {
-    public class StartTests
+    public class StartTests : JobTests
     {
         [Fact]
         public void BootsToTheMenuThenANewFreeGameLandsAndTheSimSteps()

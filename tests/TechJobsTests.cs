@@ -12,7 +12,7 @@ using Xunit;
 namespace Brinetor.Tests
 {
     /// <summary>Tech and objectives, scripted events, cheats, Steam, feedback, demo gates, map rebuild.</summary>
-    public class TechJobsTests
+    public class TechJobsTests : JobTests
     {
         /// <summary>New game, scenario (techs locked), normal difficulty, landed on the city.</summary>
         static Sim Scenario()
@@ -220,6 +220,7 @@ namespace Brinetor.Tests
             Assert.False(Scene.cutscenes.enabled);
             Assert.Equal(errors, Debug.errors.Count);
 
+            expectedErrors.Add("no such cutscene no such one");
             Cutscenes.instance.PlayCutscene("no such one");
             Assert.Contains(Debug.errors, e => e.Contains("no such cutscene no such one"));
             Assert.False(Scene.cutscenes.enabled);
@@ -397,6 +398,7 @@ namespace Brinetor.Tests
             Assert.Equal("Feedback sent successfully. Thank you...", feedback.placeholder.text);
             Assert.Equal("", feedback.inputField.text);
 
+            int errors = Debug.errors.Count;
             got = Answer(listener, 500);
             feedback.inputField.text = "again";
             feedback.SendFeedback();
@@ -411,6 +413,9 @@ namespace Brinetor.Tests
             Scene.Frame();
             Assert.Equal("Failed to send message! Please try again or go to discord page...", feedback.placeholder.text);
             Assert.Equal("", feedback.inputField.text);
+            // The two failed sends each logged their error, as the code does.
+            Assert.Equal(errors + 2, Debug.errors.Count);
+            expectedErrors.AddRange(Debug.errors.Skip(errors));
         }
 
         [Fact]
@@ -575,6 +580,7 @@ namespace Brinetor.Tests
             help.helpItemLines[0].Click();
             Assert.False(help.videoPlayer.gameObject.activeSelf);
             Assert.Equal("help_start_2", help.contentText2.text);
+            expectedErrors.Add("missing help nothing");
             help.ShowHelp("nothing");
             Assert.Contains(Debug.errors, e => e.Contains("missing help nothing"));
         }

@@ -12,7 +12,7 @@ namespace Brinetor.Tests
     /// Units, vehicles, the unit panel, bugs, hives, giants, fighting and nukes, from a landed free
     /// game, through the calls the game's clicks and sim make.
     /// </summary>
-    public class UnitJobsTests
+    public class UnitJobsTests : JobTests
     {
         readonly ITestOutputHelper output;
         public UnitJobsTests(ITestOutputHelper output) { this.output = output; }
