@@ -12,6 +12,7 @@ namespace Example
     ///   dotnet run --project example -- --make-map   writes data/Earth.bytes
     ///   dotnet run --project example -- --make-intro writes data/intro.sav
     ///   dotnet run --project example -- --hours N    in-game hours to run (default 3)
+    ///   dotnet run --project example -- --demo       starts as the demo build (GameManager.isDemo)
     /// </summary>
     public static class Program
     {
@@ -29,10 +30,11 @@ namespace Example
             int h = Array.IndexOf(args, "--hours");
             if (h >= 0 && h + 1 < args.Length) hours = double.Parse(args[h + 1], System.Globalization.CultureInfo.InvariantCulture);
 
-            Console.WriteLine("== Boot");
-            Scene.Build();
+            bool demo = Array.IndexOf(args, "--demo") >= 0;
+            Console.WriteLine("== Boot" + (demo ? " (demo)" : ""));
+            Scene.Build(demo);
             Scene.Frame();
-            Console.WriteLine("view: " + GameManager.instance.gameView + ", map " + Grid.mapWidth + "x" + Grid.mapHeight
+            Console.WriteLine("version: " + GameManager.instance.versionText.text + ", view: " + GameManager.instance.gameView + ", map " + Grid.mapWidth + "x" + Grid.mapHeight
                 + ", city tile at " + MapMaker.City + ": " + Grid.instance.GetTileByte(MapMaker.City.x, MapMaker.City.y));
 
             if (Array.IndexOf(args, "--make-intro") >= 0)

@@ -41,9 +41,10 @@ namespace Example
 
         /// <summary>
         /// Creates every object of the scene, under a root that is inactive while it is put
-        /// together, then wakes it (Awake, OnEnable) and runs the first frame (Start).
+        /// together, then wakes it (Awake, OnEnable) and runs the first frame (Start). The demo
+        /// build's scene has GameManager.isDemo set; the full game's has not.
         /// </summary>
-        public static void Build()
+        public static void Build(bool demo = false)
         {
             Engine.Reset();
             frames = 0;
@@ -53,6 +54,19 @@ namespace Example
             if (locales.Count == 0)
             {
                 locales.Add(new UnityEngine.Localization.Locale { Identifier = new UnityEngine.Localization.LocaleIdentifier("en"), LocaleName = "English" });
+            }
+            // The project's string table: English texts of the keys the code formats.
+            if (strings == null)
+            {
+                strings = new UnityEngine.Localization.Tables.StringTable { LocaleIdentifier = new UnityEngine.Localization.LocaleIdentifier("en") };
+                // Stats.Show: bugs killed (all, per type), giants killed (all, per type), hives, shots.
+                Entry("TXT_stats", "Bugs killed: {0} (crawlers {1}, spitters {2}, bugmines {3})\nGiants killed: {4} (stompers {5}, floaters {6}, spiders {7})\n"
+                    + "Hives destroyed: {8}\nArrows shot: {9}\nBullets shot: {10}\nGrenades shot: {11}");
+                // Time played, units born and lost, vehicles made and lost, buildings built and lost, houses liberated.
+                Entry("TXT_stats2", "Time played: {0}\nUnits born: {1}\nUnits lost: {2}\nVehicles made: {3}\nVehicles lost: {4}\n"
+                    + "Buildings built: {5}\nBuildings lost: {6}\nHouses liberated: {7}");
+                // Under the table name that Localize.Translate reads.
+                UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.AddTable("MachinefallLocals", strings);
             }
 
             GameObject prefabHolder = new GameObject("Prefabs");
@@ -65,6 +79,10 @@ namespace Example
             // Links the scripts make at run time: empty in the saved scene.
             wiring.Leave(typeof(BuildingObject), "infoBox");
             foreach (string f in new[] { "firstFloor", "secondFloor", "thirdFloor", "ruinedTent" }) wiring.Leave(typeof(HouseObject), f);
+            // A unit model takes its gear from the equipment pools as the unit gets it, and the box
+            // it carries from the material boxes.
+            foreach (string f in new[] { "backpack", "weaponMelee", "weaponRanged" }) wiring.Leave(typeof(UnitObject), f);
+            wiring.Leave(typeof(UnitObjectMove), "box");
 
             // Creation order is the order Start runs in. Data and managers whose Start sets an
             // instance come before GameManager, whose Start runs DoInitiations; Settings after it,
@@ -77,6 +95,7 @@ namespace Example
             BuildUI(); Trace("BuildUI();");
             BuildTech(); Trace("BuildTech();");
             BuildGameManager(); Trace("BuildGameManager();");
+            gameManager.isDemo = demo;
             BuildSettings(); Trace("BuildSettings();");
 
             wiring.Fill(root); Trace("wiring.Fill(root);");
@@ -85,6 +104,13 @@ namespace Example
 
             root.SetActive(true);
             Frame();
+        }
+
+        static UnityEngine.Localization.Tables.StringTable strings;
+
+        static void Entry(string key, string text)
+        {
+            strings.AddEntry(strings.SharedData.AddKey(key).Id, text);
         }
 
         static void Trace(string step)

@@ -65,7 +65,11 @@ namespace Example
                 matManager.blueprints[i] = bp;
                 matManager.matOrder[i] = type;
             }
-            matManager.matBoxPool = Pool("MatBoxPool", matManager.transform);
+            // A box of a material: the box itself, then the material's icon on it (child 1).
+            GameObject box = PoolablePrefab("MatBox");
+            One<MeshRenderer>("Box", box.transform);
+            One<SpriteRenderer>("Icon", box.transform);
+            matManager.matBoxPool = Pool("MatBoxPool", matManager.transform, box);
         }
 
         static void BuildBiomes(Transform data)
@@ -160,7 +164,11 @@ namespace Example
             buildingManager.orderOfCivic = Category(Construction.ConstructionCategory.civic);
             buildingManager.groudFloorPool = Pool("GroundFloorPool", buildingManager.transform);
             buildingManager.constrSitePool = Pool("ConstrSitePool", buildingManager.transform, Prefab("ConstrSite", typeof(PoolableObject), typeof(ConstructionSiteObject)));
-            buildingManager.tentPool = Pool("TentPool", buildingManager.transform, Prefab("Tent", typeof(PoolableObject), typeof(RefugeeTentObject)));
+            // A worker's tent picks one of its looks as it appears.
+            GameObject tent = Prefab("Tent", typeof(PoolableObject), typeof(RefugeeTentObject), typeof(MeshFilter));
+            tent.GetComponent<RefugeeTentObject>().meshFilter = tent.GetComponent<MeshFilter>();
+            tent.GetComponent<RefugeeTentObject>().variants = Meshes(2);
+            buildingManager.tentPool = Pool("TentPool", buildingManager.transform, tent);
             buildingManager.demolishPool = Pool("DemolishPool", buildingManager.transform, Prefab("Demolish", typeof(PoolableObject), typeof(DemolishObject)));
             buildingManager.demolitionsMaster = Go("Demolitions", buildingManager.transform).transform;
         }
@@ -450,6 +458,10 @@ namespace Example
                         }
                         break;
                 }
+                // A vehicle's model has a seat for each of its crew.
+                UnitObject model = bp.armorPools[0].prefabs[0].GetComponent<UnitObject>();
+                model.driverSeats = new Transform[bp.crewCount];
+                for (int c = 0; c < bp.crewCount; c++) model.driverSeats[c] = Go("Seat" + c, model.transform).transform;
                 unitManager.blueprints[i] = bp;
             }
             unitManager.noWorkerIcon = Sprite();
@@ -573,6 +585,11 @@ namespace Example
             bp.maxInitSpawnCount = 5;
             bp.maxInArea = new[] { 10f, 20f, 40f };
             bp.pool = Pool("EnemyPool " + name, bp.transform, Prefab("Enemy " + name, typeof(PoolableObject), giant ? typeof(GiantObject) : typeof(BugObject)));
+            if (giant)
+            {
+                // The clips of a giant's model: idle, attack and death; a floater's idle and death.
+                bp.pool.prefabs[0].GetComponent<GiantObject>().animNames = index == (int)Giant.Type.floater ? new[] { "idle", "die" } : new[] { "idle", "attack", "die" };
+            }
             bp.techUnlockAttacks = Tech.TechType.none;
             return bp;
         }

@@ -126,7 +126,7 @@ namespace Example
             orbitalCamera.edgeScroll = One<EdgeScroll>("EdgeScroll", orbitalCamera.transform);
             // Route arrows show in both views, so they live outside the globe (off in the ground view).
             orbitalCamera.longArrows = Add<LongArrows>("LongArrows", root.transform);
-            orbitalCamera.longArrows.pool = Pool("LongArrowPool", orbitalCamera.longArrows.transform, Prefab("LongArrow", typeof(PoolableObject), typeof(LongArrow)));
+            orbitalCamera.longArrows.pool = Pool("LongArrowPool", orbitalCamera.longArrows.transform, LongArrowPrefab());
             // The rally point is picked in both views, so it lives outside the globe too.
             orbitalCamera.rallyPoint = Add<RallyPoint>("RallyPoint", root.transform);
             orbitalCamera.rallyPoint.orbitalCamera = orbitalCamera;
@@ -165,7 +165,11 @@ namespace Example
 
             Patch patch = Add<Patch>("Patch", g);
             ground.patch = patch;
-            patch.patchSize = 128;
+            // Half the real patch (128): the camera keeps half a patch from the map's top and
+            // bottom rows, and the map's 128 rows would leave it none.
+            patch.patchSize = 64;
+            // Buildings, units and bugs show on the ground plane, 64 tiles each way from its origin.
+            patch.leftRight = patch.up = patch.down = 64;
             patch.plane128MeshFilter = One<MeshFilter>("Plane128", patch.transform);
             // The ground plane: 128 by 128 vertices.
             patch.plane128MeshFilter.mesh = new Mesh();
@@ -192,7 +196,9 @@ namespace Example
             es.bugScale = Vector3.one;
             es.mother = Prefab("Mother", typeof(MotherObject));
 
-            Add<GroundMarks>("GroundMarks", gs);
+            GroundMarks marks = Add<GroundMarks>("GroundMarks", gs);
+            // A mark is a circle on the ground tinted by its renderer's material.
+            marks.markPool = Pool("MarkPool", marks.transform, Prefab("Mark", typeof(PoolableObject), typeof(MeshRenderer)));
             Add<Select>("Select", gs).selectors = Gos(4, "Selector", gs);
             // Construction works in the ground view only (it reads the sim each frame).
             construction = Add<Construction>("Construction", groundObject.transform);
@@ -276,12 +282,25 @@ namespace Example
             cursorInfo.matMaster = Go("Mats", cursorInfo.transform);
             cursorInfo.matPrefab = Go("Mat", cursorInfo.matMaster.transform);
             cursorInfo.matPrefab.AddComponent<Image>();
-            Add<ConstructionMenu>("ConstructionMenu", ui.groundMenu.transform);
+            ConstructionMenu constructionMenu = Add<ConstructionMenu>("ConstructionMenu", ui.groundMenu.transform);
+            // The popup of a construction item: the building's info with a line per material it takes.
+            constructionMenu.infoPanel = One<BuildingInfoPanel>("InfoPanel", constructionMenu.transform);
+            constructionMenu.infoPanel.matPrefab = Prefab("ConstrMat", typeof(MatItemMenu));
             construction.subCategories = Gos(5, "SubCategory", ui.groundMenu.transform);
             construction.productionFilter = Go("ProductionFilter", ui.groundMenu.transform);
             construction.constructItemPrefab = Prefab("ConstructItem", typeof(ConstructItem));
             construction.productionFilterItemPrefab = Prefab("ConstrFilterMatItem", typeof(ConstrFilterMatItem));
             construction.categories = Go("Categories", ui.groundMenu.transform);
+            // The category bar: its buttons open one sub-category each, with a new-tech icon and star.
+            ConstructionCategories categories = On<ConstructionCategories>(construction.categories);
+            categories.categories = new SwitchActive[construction.subCategories.Length];
+            for (int i = 0; i < categories.categories.Length; i++)
+            {
+                categories.categories[i] = construction.subCategories[i].AddComponent<SwitchActive>();
+                categories.categories[i].category = (Construction.ConstructionCategory)i;
+            }
+            categories.categoryIcons = Gos(5, "CategoryIcon", construction.categories.transform);
+            categories.newStars = Gos(5, "NewStar", construction.categories.transform);
             // Nothing is built while the new game panel is open.
             construction.startGame = startGamePanel;
             SelectedUnitMenu unitMenu = Add<SelectedUnitMenu>("SelectedUnitMenu", ui.groundMenu.transform, false);
@@ -309,6 +328,8 @@ namespace Example
 
             // Windows that pause the game while open.
             ui.gameMenu = Go("GameMenu", u, false);
+            // Escape in a running game, when no panel took it, opens the game menu.
+            Add<EscToGameMenu>("EscToGameMenu", gameUI.transform).gameMenu = ui.gameMenu;
             // The game menu's feedback box: a message, Send.
             Add<Feedback>("Feedback", ui.gameMenu.transform);
             ui.debugInfo = Add<DebugInfo>("DebugInfo", u, false).gameObject;
@@ -415,6 +436,22 @@ namespace Example
             icon = Go("Icon", lists.itemPrefab.transform);
             icon.AddComponent<Image>();
             icon.AddComponent<MenuPopup>();
+        }
+
+        /// <summary>
+        /// A route arrow turns as a whole along its route (its line); its first child is the quad
+        /// whose material it stretches. Its box holds an icon per material, the prefab's first.
+        /// </summary>
+        static GameObject LongArrowPrefab()
+        {
+            GameObject go = Prefab("LongArrow", typeof(LongArrow));
+            LongArrow arrow = go.GetComponent<LongArrow>();
+            arrow.quad = One<MeshRenderer>("Quad", go.transform).transform;
+            arrow.line = go.transform;
+            arrow.box = One<Image>("Box", go.transform);
+            arrow.boxMatPrefab = Go("BoxMat", arrow.box.transform);
+            arrow.boxMatPrefab.AddComponent<Image>();
+            return go;
         }
 
         static GameObject InfoBoxPrefab()

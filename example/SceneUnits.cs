@@ -12,6 +12,8 @@ namespace Example
             // The crew icons carry a popup over their picture.
             unitMenu.crewIconDriver = CrewIcon("CrewDriver", unitMenu.transform);
             unitMenu.crewIconPasengers = CrewIcon("CrewPassengers", unitMenu.transform);
+            // The crew icons' panel, which the panel hides for a unit without crew.
+            unitMenu.crewPanel = One<RectTransform>("CrewPanel", unitMenu.transform);
             // The mixed selection's icons: veterans' and elites' weapons, one per vehicle type.
             unitMenu.level1VetIconss = Many<RectTransform>(2, "VetIcon", unitMenu.transform);
             unitMenu.level1VetIconssRanged = Many<RectTransform>(2, "VetIconRanged", unitMenu.transform);
