@@ -38,6 +38,7 @@ namespace Brinetor.Tests
             {
                 Scene.Frame();
             }
+            Assert.Equal(GameManager.GameView.ground, GameManager.instance.gameView);
             Scene.Frame();
         }
 
@@ -73,7 +74,26 @@ namespace Brinetor.Tests
             Assert.Same(camp, sim.simData.buildings[Camp]);
             // A tile that holds a building takes no other.
             Assert.Null(Scene.buildingManager.AddBuilding(Camp, Building.Type.well));
-            Scene.Build(Building.Type.lumberCamp, Woods);
+
+            // The player opens the production category, reads the shop's popup, then picks the
+            // lumber camp and places it by mouse: the trees in its reach are marked on the way.
+            ToGround(Woods);
+            Scene.construction.categories.GetComponent<ConstructionCategories>().Click((int)Construction.ConstructionCategory.production);
+            Assert.Equal(new[] { false, false, false, true, false }, Scene.construction.subCategories.Select(c => c.activeSelf));
+            ConstructItem[] items = Scene.construction.subCategories[3].GetComponentsInChildren<ConstructItem>();
+            items.Single(i => i.buildingType == Building.Type.carpentersShop).ShowPopup();
+            BuildingInfoPanel popup = ConstructionMenu.instance.infoPanel;
+            Assert.True(popup.gameObject.activeSelf);
+            Assert.Equal(new[] { "5" }, popup.constrMatMaster.GetComponentsInChildren<MatItemMenu>(false).Select(m => m.amountText.text));
+            items.Single(i => i.buildingType == Building.Type.lumberCamp).Click();
+            Aim(Woods);
+            Scene.Frame();
+            Assert.True(GroundMarks.instance.markMaster.childCount > 0);
+            Click(Woods);
+            Step();
+            Assert.Equal(Building.Type.lumberCamp, sim.simData.buildings[Woods].type);
+            Scene.construction.CancelConstruction();
+
             Building shop = Scene.Build(Building.Type.carpentersShop, Camp + new Point(0, 3));
             Assert.Equal(Building.Status.construction, shop.status);
             ConstructionSite site = shop.constructionSite;
@@ -153,6 +173,10 @@ namespace Brinetor.Tests
             Click(rally);
             Assert.Equal(rally, camp.rallyPoint);
             Assert.False(Scene.buildingMenu.rallyPoint.enabled);
+            // The camp's model shows a tent for each of its workers.
+            BuildingObject model = Ground.instance.buildingSpawner.GetBuildingObject(camp);
+            Assert.NotEmpty(camp.workers);
+            Assert.Equal(camp.workers.Count, model.tentPositions.Count(t => t.childCount == 1));
             foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
 
@@ -176,8 +200,12 @@ namespace Brinetor.Tests
             StorageBuilding camp = (StorageBuilding)Scene.Build(Building.Type.smallCamp, Camp);
             StorageBuilding lumber = (StorageBuilding)Scene.Build(Building.Type.lumberCamp, Woods);
             Step();
+            camp.storage.AddMats(Mats.Type.wood, 10);
             ToGround(Camp);
             SelectBuilding(camp);
+            // The camp's model shows a box of the wood it holds.
+            BuildingObject model = Ground.instance.buildingSpawner.GetBuildingObject(camp);
+            Assert.Contains(model.matContainerObject.GetComponentsInChildren<SpriteRenderer>(false), r => r.sprite == MatManager.instance.blueprints[(int)Mats.Type.wood].icon);
             LogisticItemMenu wood = Scene.buildingMenu.logistics.mats[Row(Mats.Type.wood)];
 
             // The slider is a share of the capacity.

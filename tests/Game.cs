@@ -13,10 +13,10 @@ namespace Brinetor.Tests
     /// <summary>Starts the game through the example's scene, from the repository's root.</summary>
     public static class Game
     {
-        public static void Boot()
+        public static void Boot(bool demo = false)
         {
             Directory.SetCurrentDirectory(Root());
-            Scene.Build();
+            Scene.Build(demo);
             Scene.Frame();
         }
 

@@ -207,7 +207,8 @@ namespace Brinetor.Tests
             Assert.False(Scene.cutscenes.enabled);
             Assert.True(Scene.cutscenes.gameFinished.activeSelf);
             Stats stats = Scene.cutscenes.gameFinished.GetComponentsInChildren<Stats>(true)[0];
-            Assert.Equal(Localize.Translate("TXT_stats2"), stats.text2.text);
+            Assert.StartsWith("Bugs killed: " + Mathf.FloorToInt(sim.simData.bugsKilled.Sum()) + " (crawlers ", stats.text.text);
+            Assert.StartsWith("Time played: 00:", stats.text2.text);
             Assert.Equal(SimManager.GameSpeed.normal, SimManager.instance.gameSpeed);
 
             // Escape held as a cutscene runs out ends it once.
@@ -456,6 +457,13 @@ namespace Brinetor.Tests
             RoutePlanner.instance.StartRoutePlanning(camp, new System.Collections.Generic.List<Mats.Type> { Mats.Type.wood });
             Assert.True(RoutePlanner.instance.enabled);
             RoutePlanner.instance.CancelRoutePlanning();
+
+            // The demo build starts as one: its version says so and it offers only the demo's buildings.
+            Game.Boot(demo: true);
+            Assert.Equal("exampledemo", GameManager.instance.versionText.text);
+            Building.Type[] offered = Scene.construction.subCategories.SelectMany(c => c.GetComponentsInChildren<ConstructItem>(true)).Select(i => i.buildingType).ToArray();
+            Assert.Contains(Building.Type.palisade, offered);
+            Assert.DoesNotContain(Building.Type.concreteWall, offered);
         }
 
         [Fact]
@@ -539,9 +547,22 @@ namespace Brinetor.Tests
             sim.horde.AttackStationary(far);
             int index = sim.simData.bugAttacks.Count - 1;
             Seconds(1);
+            // The skulls move only in a frame in which the sim is idle.
+            for (int i = 0; i < 10 && !danger.skulls[index].gameObject.activeSelf; i++)
+            {
+                Scene.WaitForStep();
+                Scene.Frame();
+            }
             Assert.True(danger.skulls[index].gameObject.activeSelf);
             Assert.Equal(new Color(1, 0.44f, 0, danger.imgs[index].color.a), danger.imgs[index].color);
             Assert.InRange(danger.imgs[index].color.a, 0.15f, 0.65f);
+            // Its click jumps the camera to the attack: the view moves by the jump and stays there.
+            GroundCamera cam = Ground.instance.groundCam;
+            Vector3 view = cam.camTarget.position - cam.transform.position;
+            danger.ClickSkull(index);
+            Seconds(1);
+            Assert.Equal(Grid.PointToVec3(sim.simData.bugAttacks[index].point), cam.transform.position);
+            Assert.True(Vector3.Distance(view, cam.camTarget.position - cam.transform.position) < 0.01f);
 
             // The routes overlay: a plotted route gets an arrow; a refresh returns the arrows to the pool.
             LongArrows arrows = LongArrows.instance;
@@ -563,6 +584,23 @@ namespace Brinetor.Tests
             Assert.True(UI.instance.debugInfo.activeSelf);
             Seconds(1.5f);
             Assert.StartsWith("FPS:", DebugInfo.instance.textFPS.text);
+        }
+
+        [Fact]
+        public void EscapeGoesToThePanelThatTakesItThenOpensTheGameMenu()
+        {
+            Sim sim = Game.Landed();
+            Tech.instance.techPanel.SetActive(false);
+            Ground.instance.JumpCamera(MapMaker.City);
+            Seconds(1);
+            // The unit panel takes Escape: it lets its units go, and the game menu stays shut.
+            Select.instance.SelectOneUnit(sim.simData.units.Values.First());
+            Press(KeyCode.Escape);
+            Assert.Empty(Select.instance.selectedUnits);
+            Assert.False(UI.instance.gameMenu.activeSelf);
+            // The next Escape, which no panel takes, opens the game menu.
+            Press(KeyCode.Escape);
+            Assert.True(UI.instance.gameMenu.activeSelf);
         }
 
         [Fact]

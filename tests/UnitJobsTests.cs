@@ -723,6 +723,21 @@ namespace Brinetor.Tests
             Assert.All(Select.instance.selectedUnits, u => Assert.Equal(Unit.Type.housekeeper, u.type));
             keepers.ClickIdle();
             Assert.All(Select.instance.selectedUnits, u => Assert.True(u.GetWorkplace() == null && u.CurrentAction() == null));
+
+            // A drag box over the screen selects the units whose models the ground view shows.
+            Input.mousePosition = new Vector3(1, 1, 0);
+            Input.mouseButtonsDown.Add(0);
+            Input.heldMouseButtons.Add(0);
+            Scene.Frame();
+            Input.mouseButtonsDown.Clear();
+            Input.mousePosition = new Vector3(Screen.width - 1, Screen.height - 1, 0);
+            Scene.Frame();
+            Input.heldMouseButtons.Clear();
+            Input.mouseButtonsUp.Add(0);
+            Scene.Frame();
+            Input.mouseButtonsUp.Clear();
+            Assert.NotEmpty(Select.instance.selectedUnits);
+            Assert.All(Select.instance.selectedUnits, u => Assert.True(Ground.instance.unitSpawner.spawned.ContainsKey(u.ID)));
             NoNewErrors(errors);
         }
     }
