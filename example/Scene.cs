@@ -65,8 +65,8 @@ namespace Example
                 // Time played, units born and lost, vehicles made and lost, buildings built and lost, houses liberated.
                 Entry("TXT_stats2", "Time played: {0}\nUnits born: {1}\nUnits lost: {2}\nVehicles made: {3}\nVehicles lost: {4}\n"
                     + "Buildings built: {5}\nBuildings lost: {6}\nHouses liberated: {7}");
-                // Under the table name that Localize.Translate reads.
-                UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.AddTable("MachinefallLocals", strings);
+                // The project's one table collection, which Localize.Translate reads.
+                UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.AddTable(null, strings);
             }
 
             GameObject prefabHolder = new GameObject("Prefabs");

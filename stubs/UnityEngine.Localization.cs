@@ -88,8 +88,8 @@ namespace UnityEngine.Localization.Settings
         private readonly List<KeyValuePair<string, StringTable>> tables = new List<KeyValuePair<string, StringTable>>();
 
         /// <summary>
-        /// Registers a table under its collection name; its LocaleIdentifier says which locale it
-        /// serves (none: every locale).
+        /// Registers a table under its collection name (null: the project's one collection, whatever
+        /// name the code asks it by); its LocaleIdentifier says which locale it serves (none: every locale).
         /// </summary>
         public void AddTable(string tableCollectionName, StringTable table)
         {
@@ -101,7 +101,7 @@ namespace UnityEngine.Localization.Settings
             string code = LocalizationSettings.SelectedLocale?.Identifier.Code;
             foreach (KeyValuePair<string, StringTable> t in tables)
             {
-                if (t.Key != tableReference) continue;
+                if (t.Key != null && t.Key != tableReference) continue;
                 string tableCode = t.Value.LocaleIdentifier.Code;
                 if (tableCode != null && tableCode != code) continue;
 
