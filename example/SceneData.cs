@@ -120,7 +120,7 @@ namespace Example
                 bp.type = type;
                 // The demo stops short of the concrete age.
                 bp.isInDemo = type < BT.concreteWall;
-                bp.dependentTech = Tech.TechType.none;
+                bp.dependentTech = DependentTech(type);
                 bp.nameSingular = type.ToString();
                 bp.namePlural = type.ToString() + "s";
                 bp.description = "";
@@ -170,9 +170,32 @@ namespace Example
             List<BT> list = new List<BT>();
             foreach (BuildingBlueprint bp in buildingManager.blueprints)
             {
-                if (bp.type != BT.none && bp.type != BT.refugeeTent && bp.constructionCategory == category) list.Add(bp.type);
+                if (bp.type != BT.none && bp.constructionCategory == category) list.Add(bp.type);
             }
             return list;
+        }
+
+        /// <summary>
+        /// The tech that opens a building: the one of its name (roads for road, ports for port),
+        /// else the one it belongs to; refugee camps and tents need none.
+        /// </summary>
+        static Tech.TechType DependentTech(BT type)
+        {
+            switch (type)
+            {
+                case BT.gravelRoad: return Tech.TechType.roads;
+                case BT.palisadeGate: return Tech.TechType.palisade;
+                case BT.concreteGate:
+                case BT.concreteTower: return Tech.TechType.concreteWalls;
+                case BT.woodenBridge: return Tech.TechType.bridges;
+                case BT.cartMaker: return Tech.TechType.cart;
+                case BT.fieldHospital: return Tech.TechType.medicine;
+                case BT.farm:
+                case BT.field: return Tech.TechType.agriculture;
+            }
+            Tech.TechType tech;
+            if (Enum.TryParse(type.ToString(), true, out tech) || Enum.TryParse(type + "s", true, out tech)) return tech;
+            return Tech.TechType.none;
         }
 
         static GameObject BuildingPrefab(BT type)
@@ -231,6 +254,9 @@ namespace Example
                 case BT.gravelRoad:
                     bp.functionRoad = true; bp.constructInLine = true; bp.moveHendicap = 0.5f; bp.constructionMaterials[(int)MT.wood] = bp.type == BT.road ? 0 : 1;
                     bp.constructionMaterials[(int)MT.stone] = bp.type == BT.gravelRoad ? 1 : 0; bp.showInfoBox = false;
+                    // A road drawn across a wall leaves a gate in it; gravel paves over a road.
+                    bp.canReplace = new List<BT> { BT.palisade, BT.concreteWall };
+                    if (bp.type == BT.gravelRoad) bp.canReplace.Add(BT.road);
                     C = Construction.ConstructionCategory.road; break;
                 case BT.woodenBridge:
                     bp.functionBridge = true; bp.constructInLine = true; bp.buildInRiver = true; bp.showInfoBox = false;
@@ -243,6 +269,10 @@ namespace Example
                 case BT.concreteGate:
                     bp.functionWall = true; bp.constructInLine = true; bp.bugsAtack = true; bp.showInfoBox = false;
                     bp.hitpoints = bp.type >= BT.concreteWall ? 400 : 150;
+                    // A wall drawn across a road leaves a gate in it; concrete takes over palisade.
+                    if (bp.type == BT.palisade || bp.type == BT.concreteWall) bp.canReplace = new List<BT> { BT.road, BT.gravelRoad };
+                    if (bp.type == BT.concreteWall) bp.canReplace.Add(BT.palisade);
+                    if (bp.type == BT.concreteGate) bp.canReplace = new List<BT> { BT.palisadeGate };
                     C = Construction.ConstructionCategory.wall; break;
                 case BT.palisadeTower:
                 case BT.concreteTower:
@@ -255,6 +285,7 @@ namespace Example
                     bp.rangedDamage = 10; bp.rangedRange = 8; bp.workerCapacity = 2; bp.storageCapacity = 50;
                     // A shot spends a round of the loaded ammunition (a quiver holds 20).
                     bp.roundsPerShot = 1;
+                    if (bp.type == BT.concreteTower) bp.canReplace = new List<BT> { BT.palisadeTower };
                     C = Construction.ConstructionCategory.wall; break;
                 case BT.lumberCamp:
                     bp.functionLogistics = true; bp.functionResourceCollector = true; bp.gatherResource = MT.wood;
@@ -288,7 +319,8 @@ namespace Example
                     bp.production = new[] { Recipe(15, MT.metalScrap, 3, MT.veteranArmor, 1), Recipe(15, MT.metalScrap, 3, MT.warhammer, 1) }; break;
                 case BT.advancedArmory:
                     bp.functionLogistics = true; bp.functionFactory = true; bp.workerCapacity = 2;
-                    bp.production = new[] { Recipe(20, MT.plasticScrap, 3, MT.eliteArmor, 1), Recipe(20, MT.metalScrap, 4, MT.rifle, 1), Recipe(20, MT.electronicScrap, 2, MT.shockBaton, 1) }; break;
+                    bp.production = new[] { Recipe(20, MT.plasticScrap, 3, MT.eliteArmor, 1), Recipe(20, MT.metalScrap, 4, MT.rifle, 1), Recipe(20, MT.electronicScrap, 2, MT.shockBaton, 1),
+                        Recipe(25, MT.metalScrap, 6, MT.granadeLauncher, 1) }; break;
                 case BT.ammoFactory:
                     bp.functionLogistics = true; bp.functionFactory = true; bp.workerCapacity = 2;
                     bp.production = new[] { Recipe(10, MT.metalScrap, 1, MT.ammoBox, 1), Recipe(10, MT.plasticScrap, 1, MT.explosives, 1) }; break;
@@ -573,7 +605,9 @@ namespace Example
             bp.maxInitSpawnCount = 5;
             bp.maxInArea = new[] { 10f, 20f, 40f };
             bp.pool = Pool("EnemyPool " + name, bp.transform, Prefab("Enemy " + name, typeof(PoolableObject), giant ? typeof(GiantObject) : typeof(BugObject)));
-            bp.techUnlockAttacks = Tech.TechType.none;
+            // The horde's own moving attacks start once the player has an army (crawlers), and
+            // grow with the ages; giants come whenever a swarm is big enough.
+            bp.techUnlockAttacks = giant ? Tech.TechType.none : new[] { Tech.TechType.militaryStoneAge, Tech.TechType.ironAge, Tech.TechType.plasticAge }[index];
             return bp;
         }
 

@@ -497,34 +497,100 @@ namespace Example
         }
 
         /// <summary>
-        /// A small tree. Scenario games: the tech tree opens the first objectives (the landed
-        /// people already make the population one); two lumber camps open the next one and the
-        /// hidden giant events. The intro runs its scripted events
-        /// one after another. Hidden items unlock by themselves and show in no list.
+        /// The tree. Scenario games: the tech tree opens the first objectives (the landed people
+        /// already make the population one, which opens the hidden game over); two lumber camps
+        /// open the next one and the hidden giant events. Each age opens once enough objectives
+        /// are done, up to the space age; with a hive destroyed it opens the attack on the mother,
+        /// whose fall is the game's end. The intro runs its scripted events one after another.
+        /// Hidden items unlock by themselves and show in no list.
         /// </summary>
         static void TechTree(Dictionary<Tech.TechType, TechItem> items)
         {
             void Link(Tech.TechType from, params Tech.TechType[] to) { items[from].nextTechs = to; }
-            Link(Tech.TechType.techTree, Tech.TechType.population20, Tech.TechType.lumberCamp);
-            Link(Tech.TechType.lumberCamp, Tech.TechType.hireWorker, Tech.TechType.spawnStomper);
+            // The wood age.
+            Link(Tech.TechType.techTree, Tech.TechType.population20, Tech.TechType.smallCamp, Tech.TechType.lumberCamp);
+            Link(Tech.TechType.population20, Tech.TechType.gameOver);
+            Link(Tech.TechType.smallCamp, Tech.TechType.roads, Tech.TechType.well, Tech.TechType.constructioncamp);
+            Link(Tech.TechType.roads, Tech.TechType.bridges);
+            Link(Tech.TechType.well, Tech.TechType.marketplace);
+            Link(Tech.TechType.marketplace, Tech.TechType.rallyPoint, Tech.TechType.liberateHouse);
+            Link(Tech.TechType.rallyPoint, Tech.TechType.chainRallyPoint);
+            Link(Tech.TechType.liberateHouse, Tech.TechType.thirdFloor, Tech.TechType.expand);
+            Link(Tech.TechType.lumberCamp, Tech.TechType.hireWorker, Tech.TechType.spawnStomper, Tech.TechType.carpentersShop);
             Link(Tech.TechType.spawnStomper, Tech.TechType.defeatStomper);
-            Link(Tech.TechType.hireWorker, Tech.TechType.demoCompleted, Tech.TechType.ironAge);
+            Link(Tech.TechType.carpentersShop, Tech.TechType.backpackUnits, Tech.TechType.meleeUnits);
+            Link(Tech.TechType.hireWorker, Tech.TechType.enterStoneAge);
+            // The stone age, where the demo ends.
+            Link(Tech.TechType.enterStoneAge, Tech.TechType.rags, Tech.TechType.archery, Tech.TechType.lumberyard, Tech.TechType.fittingStation, Tech.TechType.palisade,
+                Tech.TechType.barbedwire, Tech.TechType.militaryStoneAge, Tech.TechType.cart, Tech.TechType.shipyard, Tech.TechType.mine, Tech.TechType.agriculture,
+                Tech.TechType.demoCompleted, Tech.TechType.ironAge);
+            Link(Tech.TechType.rags, Tech.TechType.medicine);
+            Link(Tech.TechType.medicine, Tech.TechType.firstAidStation);
+            Link(Tech.TechType.archery, Tech.TechType.archers);
+            Link(Tech.TechType.lumberyard, Tech.TechType.arrows);
+            Link(Tech.TechType.palisade, Tech.TechType.palisadeTower);
+            Link(Tech.TechType.barbedwire, Tech.TechType.archersOnBarbedWires);
+            Link(Tech.TechType.militaryStoneAge, Tech.TechType.offensiveStoneAge);
+            Link(Tech.TechType.cart, Tech.TechType.cartUnits, Tech.TechType.depot);
+            Link(Tech.TechType.cartUnits, Tech.TechType.cartWithQuiver, Tech.TechType.cartWithBandage);
+            Link(Tech.TechType.depot, Tech.TechType.longRoute);
+            Link(Tech.TechType.shipyard, Tech.TechType.raft);
+            Link(Tech.TechType.raft, Tech.TechType.passengersOverSea);
+            // The iron age and on.
+            Link(Tech.TechType.ironAge, Tech.TechType.junkyard, Tech.TechType.mediumStorage, Tech.TechType.vetrans, Tech.TechType.wastePlant, Tech.TechType.armory,
+                Tech.TechType.garage, Tech.TechType.ports, Tech.TechType.cartsInStorage, Tech.TechType.concreteWalls, Tech.TechType.expandContinent, Tech.TechType.plasticAge);
+            Link(Tech.TechType.armory, Tech.TechType.veteranArmor, Tech.TechType.warhammer);
+            Link(Tech.TechType.garage, Tech.TechType.trucks);
+            Link(Tech.TechType.trucks, Tech.TechType.armedTruck, Tech.TechType.trucksInStorage);
+            Link(Tech.TechType.ports, Tech.TechType.barges, Tech.TechType.navalRoutes);
+            Link(Tech.TechType.barges, Tech.TechType.truckOnBarge);
+            Link(Tech.TechType.plasticAge, Tech.TechType.largeStorage, Tech.TechType.plasticScrap, Tech.TechType.elites, Tech.TechType.advancedArmory,
+                Tech.TechType.ammoFactory, Tech.TechType.tanks, Tech.TechType.destroyHive, Tech.TechType.electronicAge);
+            Link(Tech.TechType.advancedArmory, Tech.TechType.rifles, Tech.TechType.eliteArmor);
+            Link(Tech.TechType.ammoFactory, Tech.TechType.explosives);
+            Link(Tech.TechType.electronicAge, Tech.TechType.electronicScrap, Tech.TechType.shockBatons, Tech.TechType.granadeLaunchers, Tech.TechType.hangar,
+                Tech.TechType.ultimateWarrior, Tech.TechType.nuclearAge);
+            Link(Tech.TechType.hangar, Tech.TechType.zeppelins, Tech.TechType.airfield);
+            Link(Tech.TechType.zeppelins, Tech.TechType.tanksOnZeppelins);
+            Link(Tech.TechType.nuclearAge, Tech.TechType.radar, Tech.TechType.silo, Tech.TechType.ballista, Tech.TechType.machinegun, Tech.TechType.cannon,
+                Tech.TechType.catapult, Tech.TechType.cityHall, Tech.TechType.firingRange, Tech.TechType.repairStation, Tech.TechType.employmentOffice,
+                Tech.TechType.nukeOnTruck, Tech.TechType.spaceAge);
+            Link(Tech.TechType.nukeOnTruck, Tech.TechType.detonateNuke);
+            Link(Tech.TechType.spaceAge, Tech.TechType.launchPad, Tech.TechType.spaceShuttleRamp, Tech.TechType.killMother);
+            Link(Tech.TechType.destroyHive, Tech.TechType.killMother);
             Link(Tech.TechType.killMother, Tech.TechType.cutsceneMotherDefeat);
+            // The intro: the base, the first attack, the giant and the ambush; the giant's fall wins
+            // it, or, once the ambush is cleared, a second attack breaches the walls and the first
+            // recruit escapes.
             Link(Tech.TechType.introGetToBase, Tech.TechType.introAttackCrawlers1, Tech.TechType.introDefeat);
             Link(Tech.TechType.introAttackCrawlers1, Tech.TechType.introWait0);
             Link(Tech.TechType.introWait0, Tech.TechType.introSpawnGiant);
             Link(Tech.TechType.introSpawnGiant, Tech.TechType.introAmbushOnRoad);
-            Link(Tech.TechType.introAmbushOnRoad, Tech.TechType.introWin);
+            Link(Tech.TechType.introAmbushOnRoad, Tech.TechType.introWin, Tech.TechType.introAmbushOnRoadKill);
             Link(Tech.TechType.introWin, Tech.TechType.introWinCutscene);
+            Link(Tech.TechType.introAmbushOnRoadKill, Tech.TechType.introWaitForSecondAttack);
+            Link(Tech.TechType.introWaitForSecondAttack, Tech.TechType.introAttackCrawlers2);
+            Link(Tech.TechType.introAttackCrawlers2, Tech.TechType.introWallsBreached);
+            Link(Tech.TechType.introWallsBreached, Tech.TechType.introEscape);
+            Link(Tech.TechType.introEscape, Tech.TechType.introEscapeCutscene);
             Link(Tech.TechType.introDefeat, Tech.TechType.introDefeatCutscene);
             foreach (Tech.TechType t in new[] { Tech.TechType.spawnStomper, Tech.TechType.defeatStomper, Tech.TechType.cutsceneMotherDefeat,
                 Tech.TechType.introAttackCrawlers1, Tech.TechType.introSpawnGiant, Tech.TechType.introAmbushOnRoad, Tech.TechType.introDefeat,
-                Tech.TechType.introWinCutscene, Tech.TechType.introDefeatCutscene, Tech.TechType.gameOver })
+                Tech.TechType.introWinCutscene, Tech.TechType.introDefeatCutscene, Tech.TechType.gameOver, Tech.TechType.introAttackCrawlers2,
+                Tech.TechType.introEscapeCutscene })
             {
                 items[t].hidden = true;
             }
-            // The demo: the first objectives and its end.
-            foreach (Tech.TechType t in new[] { Tech.TechType.none, Tech.TechType.techTree, Tech.TechType.population20, Tech.TechType.lumberCamp, Tech.TechType.hireWorker, Tech.TechType.demoCompleted })
+            // The demo: the tree short of the age the full game goes on behind.
+            List<Tech.TechType> demo = new List<Tech.TechType> { Tech.TechType.none, Tech.TechType.techTree };
+            for (int i = 1; i < demo.Count; i++)
+            {
+                foreach (Tech.TechType t in items[demo[i]].nextTechs)
+                {
+                    if (t != tech.fullGameLockedBehind && !demo.Contains(t)) demo.Add(t);
+                }
+            }
+            foreach (Tech.TechType t in demo)
             {
                 items[t].isDemo = true;
             }
@@ -565,10 +631,110 @@ namespace Example
                     go.AddComponent<ObjectiveDefeatAllGiants>(); break;
                 case Tech.TechType.thirdFloor:
                     go.AddComponent<ObjectiveThirdFloor>(); break;
+                // A marketplace sends its people to a rally point, then on through a fitting
+                // station, then along a chain of two.
                 case Tech.TechType.rallyPoint:
-                    go.AddComponent<ObjectiveRallyPoints>().intValue = 1; break;
+                    go.AddComponent<ObjectiveRallyPointMarketplace>(); break;
+                case Tech.TechType.fittingStation:
+                    go.AddComponent<ObjectiveRallyPointMarketplaceToFitting>(); break;
+                case Tech.TechType.chainRallyPoint:
+                    go.AddComponent<ObjectiveRallyPoints>().intValue = 2; break;
                 case Tech.TechType.longRoute:
                     go.AddComponent<ObjectiveNumOfLongRoutes>().intValue = 1; break;
+                case Tech.TechType.navalRoutes:
+                    Objective<ObjectiveNumOfLongRoutesFromBuildingType>(go, 1).buildingType = Building.Type.port; break;
+                // Each age opens once enough objectives (and techs) are done.
+                case Tech.TechType.enterStoneAge:
+                case Tech.TechType.ironAge:
+                case Tech.TechType.plasticAge:
+                case Tech.TechType.electronicAge:
+                case Tech.TechType.nuclearAge:
+                case Tech.TechType.spaceAge:
+                    int age = Array.IndexOf(new[] { Tech.TechType.enterStoneAge, Tech.TechType.ironAge, Tech.TechType.plasticAge, Tech.TechType.electronicAge, Tech.TechType.nuclearAge, Tech.TechType.spaceAge }, item.type);
+                    Objective<ObjectiveNumOfObjectives>(go, new[] { 10, 30, 45, 55, 62, 72 }[age]); break;
+                // People: haulers with backpacks at work, a number of each kind and of each weapon,
+                // the armour of their rank, and the ultimate warrior with all the best.
+                case Tech.TechType.backpackUnits:
+                    Objective<ObjectiveHaulers>(go, 4).matType = Mats.Type.backpack; break;
+                case Tech.TechType.vetrans:
+                    Objective<ObjectiveNumOfUnitsOfType>(go, 5).unitType = Unit.Type.veteran; break;
+                case Tech.TechType.elites:
+                    Objective<ObjectiveNumOfUnitsOfType>(go, 3).unitType = Unit.Type.elite; break;
+                case Tech.TechType.meleeUnits:
+                    Objective<ObjectiveNumOfEquipedUnits>(go, 5).matType = Mats.Type.woodenBat; break;
+                case Tech.TechType.archers:
+                    Objective<ObjectiveNumOfEquipedUnits>(go, 5).matType = Mats.Type.bow; break;
+                case Tech.TechType.warhammer:
+                case Tech.TechType.rifles:
+                case Tech.TechType.shockBatons:
+                case Tech.TechType.granadeLaunchers:
+                    Objective<ObjectiveNumOfEquipedUnits>(go, 5).matType = (Mats.Type)Enum.Parse(typeof(Mats.Type), item.type.ToString().TrimEnd('s')); break;
+                case Tech.TechType.veteranArmor:
+                case Tech.TechType.eliteArmor:
+                    ObjectiveNumOfEquipedUnitsOfType armed = Objective<ObjectiveNumOfEquipedUnitsOfType>(go, item.type == Tech.TechType.veteranArmor ? 5 : 3);
+                    armed.unitType = item.type == Tech.TechType.veteranArmor ? Unit.Type.veteran : Unit.Type.elite;
+                    armed.matType = item.type == Tech.TechType.veteranArmor ? Mats.Type.veteranArmor : Mats.Type.eliteArmor;
+                    break;
+                case Tech.TechType.ultimateWarrior:
+                    Objective<ObjectiveNumOfMultiEquipedUnits>(go, 1).equipment = new[] { Mats.Type.eliteArmor, Mats.Type.shockBaton, Mats.Type.granadeLauncher }; break;
+                case Tech.TechType.militaryStoneAge:
+                    Objective<ObjectiveMilitaryStrength>(go, 200); break;
+                case Tech.TechType.offensiveStoneAge:
+                    go.AddComponent<ObjectiveBugsKilled>().floatValue = 100; break;
+                case Tech.TechType.employmentOffice:
+                    Objective<ObjectiveNumOfWorkers>(go, 40); break;
+                case Tech.TechType.agriculture:
+                    Objective<ObjectiveNumOfWorkersInBuildingType>(go, 4).buildingType = Building.Type.farm; break;
+                // Stores: quivers and scrap in stock, carts and trucks at work in depots.
+                case Tech.TechType.arrows:
+                    Objective<ObjectiveNumOfMats>(go, 20).matType = Mats.Type.quiver; break;
+                case Tech.TechType.plasticScrap:
+                case Tech.TechType.electronicScrap:
+                case Tech.TechType.explosives:
+                    Objective<ObjectiveNumOfMats>(go, 20).matType = (Mats.Type)Enum.Parse(typeof(Mats.Type), item.type.ToString()); break;
+                case Tech.TechType.cartsInStorage:
+                case Tech.TechType.trucksInStorage:
+                    ObjectiveNumOfWorkersOfTypeInBuildingType haul = Objective<ObjectiveNumOfWorkersOfTypeInBuildingType>(go, 2);
+                    haul.buildingType = Building.Type.depot;
+                    haul.unitType = item.type == Tech.TechType.cartsInStorage ? Unit.Type.cart : Unit.Type.truck;
+                    break;
+                case Tech.TechType.concreteWalls:
+                    ObjectiveBuildBuildingsMultipleTypes walls = Objective<ObjectiveBuildBuildingsMultipleTypes>(go, 20);
+                    walls.buildingTypes = new List<Building.Type> { Building.Type.concreteWall, Building.Type.concreteGate, Building.Type.concreteTower };
+                    walls.statuses = new List<Building.Status> { Building.Status.open };
+                    break;
+                case Tech.TechType.expand:
+                    go.AddComponent<ObjectiveTeritorySize>().floatValue = 30; break;
+                case Tech.TechType.expandContinent:
+                    go.AddComponent<ObjectiveTeritorySize>().floatValue = 80; break;
+                // Vehicles: one of each kind, driven carts, carts with supplies (one following the
+                // troops, free of work), armed crews, and vehicles carried by others.
+                case Tech.TechType.cart:
+                case Tech.TechType.raft:
+                case Tech.TechType.trucks:
+                case Tech.TechType.barges:
+                case Tech.TechType.tanks:
+                case Tech.TechType.zeppelins:
+                    Objective<ObjectiveNumOfUnitsOfType>(go, 1).unitType = (Unit.Type)Enum.Parse(typeof(Unit.Type), item.type.ToString().TrimEnd('s')); break;
+                case Tech.TechType.cartUnits:
+                    Objective<ObjectiveNumOfVehiclesDrivers>(go, 2).unitType = Unit.Type.cart; break;
+                case Tech.TechType.cartWithQuiver:
+                case Tech.TechType.cartWithBandage:
+                    TechObjective supply = item.type == Tech.TechType.cartWithQuiver ? go.AddComponent<ObjectiveVehicleWithSupply>() : go.AddComponent<ObjectiveUnemployedVehicleWithSupply>();
+                    supply.unitType = Unit.Type.cart;
+                    supply.matType = item.type == Tech.TechType.cartWithQuiver ? Mats.Type.quiver : Mats.Type.bandage;
+                    break;
+                case Tech.TechType.passengersOverSea:
+                    Objective<ObjectiveNumOfCrewinVehicle>(go, 4).unitType = Unit.Type.raft; break;
+                case Tech.TechType.armedTruck:
+                    go.AddComponent<ObjectiveRangedUnitsInVehicle>().unitType = Unit.Type.truck; break;
+                case Tech.TechType.truckOnBarge:
+                case Tech.TechType.tanksOnZeppelins:
+                case Tech.TechType.nukeOnTruck:
+                    ObjectiveNumOfCrewOfTypeInVehicleOfType carried = Objective<ObjectiveNumOfCrewOfTypeInVehicleOfType>(go, 1);
+                    carried.unitType = item.type == Tech.TechType.truckOnBarge ? Unit.Type.barge : item.type == Tech.TechType.tanksOnZeppelins ? Unit.Type.zeppelin : Unit.Type.truck;
+                    carried.crewType = item.type == Tech.TechType.truckOnBarge ? Unit.Type.truck : item.type == Tech.TechType.tanksOnZeppelins ? Unit.Type.tank : Unit.Type.nuke;
+                    break;
                 // The intro's scripted events, around the map's city.
                 case Tech.TechType.introGetToBase:
                     Objective<ObjectiveNumOfUnitsAroundPoint>(go, 1, 4, MapMaker.City + new Point(16, 0)); break;
@@ -580,6 +746,17 @@ namespace Example
                     Objective<ObjectiveSpawnBugs>(go, (int)Horde.EnemyType.crawler, 10, MapMaker.City + new Point(10, -10)); break;
                 case Tech.TechType.introWin:
                     go.AddComponent<ObjectiveDefeatAllGiants>(); break;
+                case Tech.TechType.introAmbushOnRoadKill:
+                    Objective<ObjectiveKillEnemies>(go, 4, 0.5f, MapMaker.City + new Point(10, -10)); break;
+                case Tech.TechType.introAttackCrawlers2:
+                    Objective<ObjectiveBugAttack>(go, 0, 0, MapMaker.City + new Point(16, 0)); break;
+                case Tech.TechType.introWallsBreached:
+                    Objective<ObjectiveEnemyAtPos>(go, 4, 0, MapMaker.City + new Point(16, 0)); break;
+                // The first recruit of the intro's save (id 61, after the 60 housekeepers) gets away.
+                case Tech.TechType.introEscape:
+                    Objective<ObjectiveUnitIDatPos>(go, 61, 3, MapMaker.City + new Point(0, -20)); break;
+                case Tech.TechType.introEscapeCutscene:
+                    go.AddComponent<ObjectivePlayCutscene>().intValue = 1; break;
                 case Tech.TechType.introDefeat:
                     go.AddComponent<ObjectiveGameOver>(); break;
                 case Tech.TechType.introWinCutscene:
@@ -589,6 +766,13 @@ namespace Example
                 case Tech.TechType.cutsceneMotherDefeat:
                     go.AddComponent<ObjectivePlayCutscene>().intValue = 4; break;
             }
+        }
+
+        static T Objective<T>(GameObject go, int intValue) where T : TechObjective
+        {
+            T o = go.AddComponent<T>();
+            o.intValue = intValue;
+            return o;
         }
 
         static void Objective<T>(GameObject go, int intValue, float floatValue, Point point) where T : TechObjective

@@ -53,8 +53,12 @@ namespace Brinetor.Tests
             Assert.True(camps.gameObject.activeSelf);
             Assert.True(camps.unlockButton.activeSelf);
             Assert.False(tech.GetTech(Tech.TechType.hireWorker).gameObject.activeSelf);
+            // The construction menu hides the lumber camp until its tech is unlocked.
+            ConstructItem campItem = Scene.construction.subCategories[3].GetComponentsInChildren<ConstructItem>(true).Single(i => i.buildingType == Building.Type.lumberCamp);
+            Assert.False(campItem.gameObject.activeSelf);
 
             camps.Unlock();
+            Assert.True(campItem.gameObject.activeSelf);
             Assert.True(Unlocked(Tech.TechType.lumberCamp));
             Assert.Equal(0f, Progress(Tech.TechType.lumberCamp));
             Assert.False(tech.techPanel.activeSelf);
@@ -103,6 +107,35 @@ namespace Brinetor.Tests
             Seconds(3);
             Assert.Equal("Select new objective from technology tree", list.lines[0].line.text);
             Assert.Equal(Tech.TechType.none, list.lines[0].techType);
+        }
+
+        [Fact]
+        public void AScenarioTreeLeadsThroughItsParentsToTheMothersObjective()
+        {
+            Scenario();
+            Tech tech = Tech.instance;
+            TechItem mother = tech.GetTech(Tech.TechType.killMother);
+            System.Collections.Generic.List<TechItem> before = new System.Collections.Generic.List<TechItem> { mother };
+            for (int i = 0; i < before.Count; i++)
+            {
+                before.AddRange(tech.techItems.Where(t => t != null && t.nextTechs.Contains(before[i].type) && !before.Contains(t)));
+            }
+            // The player picks each once the ones before it are done; the cheat panel finishes it.
+            TechItem next;
+            while ((next = before.Find(t => !Unlocked(t.type) && t.CanUnlock())) != mother)
+            {
+                Assert.NotNull(next);
+                next.Unlock();
+                GameManager.instance.cheats.CheatObjectives();
+            }
+            Assert.Contains(tech.GetTech(Tech.TechType.destroyHive), before);
+            Assert.Contains(tech.GetTech(Tech.TechType.spaceAge), before);
+            mother.Unlock();
+            Seconds(2);
+            // The mother's objective is the open one; no mother has risen yet.
+            Assert.Equal(new[] { mother }, tech.ActiveObjectives());
+            Assert.Equal(0f, Progress(Tech.TechType.killMother));
+            Assert.False(Unlocked(Tech.TechType.cutsceneMotherDefeat));
         }
 
         [Fact]
