@@ -572,7 +572,11 @@ namespace Example
             enemyManager.bugPool = Pool("BugPool", enemyManager.transform, Prefab("Bug", typeof(PoolableObject), typeof(BugObject)));
             enemyManager.houseDamageModifiers = new[] { 0.5f, 1f, 1.5f };
             enemyManager.atenuationLow = new[] { 0.5f, 0.3f, 0.1f };
-            enemyManager.hiveSpawnRates = new[] { 0.001f, 0.002f, 0.004f };
+            // Bugs a hive tile makes a second, per kind. Houses (and the bugs they spawn) stand only
+            // in the landing city here, so the thousand bugs an area needs for a giant of the horde
+            // (Areas.Area.CanSpawnNewGiant) come from a hive: at the hardest difficulty in about two
+            // hours.
+            enemyManager.hiveSpawnRates = new[] { 0.001f, 0.002f, 0.02f };
             enemyManager.maxHiveHealths = new[] { 500f, 1000f, 2000f };
         }
 

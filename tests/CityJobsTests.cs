@@ -92,6 +92,16 @@ namespace Brinetor.Tests
             Assert.True(Game.RunUntil(() => shop.storage.NumOfMats(Mats.Type.woodenBat) > 0, 1));
             // The recipes take turns: a backpack next, from wood its workers bring in.
             Assert.True(Game.RunUntil(() => shop.storage.NumOfMats(Mats.Type.backpack) > 0, 1));
+            // An advanced armory with a worker makes its armour, rifle and baton in turn, then a
+            // grenade launcher of metal scrap.
+            FactoryBuilding armory = (FactoryBuilding)Game.Instant(Building.Type.advancedArmory, Hall + new Point(0, 4));
+            Select.instance.selectedBuilding = armory;
+            Scene.buildingMenu.MoreWorkers();
+            Scene.WaitForStep();
+            armory.storage.AddMats(Mats.Type.plasticScrap, 3);
+            armory.storage.AddMats(Mats.Type.metalScrap, 10);
+            armory.storage.AddMats(Mats.Type.electronicScrap, 2);
+            Assert.True(Game.RunUntil(() => armory.storage.NumOfMats(Mats.Type.granadeLauncher) > 0, 1));
             foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
 

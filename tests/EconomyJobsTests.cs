@@ -64,6 +64,50 @@ namespace Brinetor.Tests
             Input.mouseButtonsUp.Clear();
         }
 
+        /// <summary>Presses the mouse on one tile, drags it to another and lets go there.</summary>
+        static void Drag(Point from, Point to)
+        {
+            Aim(from);
+            Scene.Frame();
+            Aim(from);
+            Input.mouseButtonsDown.Add(0);
+            Input.heldMouseButtons.Add(0);
+            Scene.Frame();
+            Input.mouseButtonsDown.Clear();
+            Aim(to);
+            Scene.Frame();
+            Aim(to);
+            Input.heldMouseButtons.Clear();
+            Input.mouseButtonsUp.Add(0);
+            Scene.Frame();
+            Input.mouseButtonsUp.Clear();
+        }
+
+        static ConstructItem MenuItem(Construction.ConstructionCategory category, Building.Type type)
+        {
+            return Scene.construction.subCategories[(int)category].GetComponentsInChildren<ConstructItem>(true).Single(i => i.buildingType == type);
+        }
+
+        [Fact]
+        public void TheMenuPlacesATentAndAConcreteWallDrawnAcrossAPalisadeTakesItOver()
+        {
+            Sim sim = Game.Landed();
+            Point wall = Camp + new Point(0, 6);
+            for (int x = 0; x < 3; x++) Game.Instant(Building.Type.palisade, wall + new Point(x, 0));
+            ToGround(wall);
+            // A tent from the civic menu, a click on the ground.
+            MenuItem(Construction.ConstructionCategory.civic, Building.Type.refugeeTent).Click();
+            Click(Camp + new Point(0, -4));
+            // A concrete wall drawn from beside the palisade to past its end.
+            MenuItem(Construction.ConstructionCategory.wall, Building.Type.concreteWall).Click();
+            Drag(wall + new Point(-1, 0), wall + new Point(3, 0));
+            Scene.construction.CancelConstruction();
+            Step();
+            Step();
+            Assert.Equal(Building.Type.refugeeTent, sim.simData.buildings[Camp + new Point(0, -4)].type);
+            for (int x = -1; x <= 3; x++) Assert.Equal(Building.Type.concreteWall, sim.simData.buildings[wall + new Point(x, 0)].type);
+        }
+
         [Fact]
         public void ConstructionPlacesBuildsAndDemolishes()
         {

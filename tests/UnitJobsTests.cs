@@ -344,6 +344,36 @@ namespace Brinetor.Tests
         }
 
         [Fact]
+        public void AtTheHardestDifficultyTheHordeMarchesOnAWallAndSendsAGiantOfItsOwn()
+        {
+            Game.Boot();
+            Scene.NewFreeGame(2);
+            Scene.Land();
+            Scene.RunHours(0.05);
+            Sim sim = SimManager.instance.sim;
+            int errors = Debug.errors.Count;
+            // A tower out west and a swarm twenty tiles north of it (two areas off, so that the
+            // attack finds a long path): the horde sends the swarm at the tower by itself.
+            Point west = MapMaker.City + new Point(-44, -20);
+            Building tower = Game.Instant(Building.Type.palisadeTower, west);
+            Scene.WaitForStep();
+            for (int y = 20; y < 23; y++) sim.horde.AddEnemy(west + new Point(0, y), Horde.EnemyType.crawler, 30);
+            bool marching = false;
+            for (int i = 0; i < 200 && !marching; i++)
+            {
+                Scene.RunHours(0.01);
+                marching = sim.simData.bugAttacks.Any(a => a.moveTo == tower.point && a.moveFrom != tower.point);
+            }
+            Assert.True(marching);
+            // A hive's area swarms past a thousand bugs and the horde sends a giant from there (the
+            // mother's guards wait for a single nest left).
+            Assert.True(Game.RunUntil(() => sim.simData.giants.Count > 0, 3));
+            Assert.Equal(2, sim.hive.AliveHives());
+            output.WriteLine(Scene.Report());
+            NoNewErrors(errors);
+        }
+
+        [Fact]
         public void PeopleWorkAtABuildingQuitGetEquipmentLiberateAHouseAndHealThemselves()
         {
             Sim sim = Game.Landed();
