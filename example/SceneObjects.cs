@@ -653,7 +653,8 @@ namespace Example
                     int age = Array.IndexOf(new[] { Tech.TechType.enterStoneAge, Tech.TechType.ironAge, Tech.TechType.plasticAge, Tech.TechType.electronicAge, Tech.TechType.nuclearAge, Tech.TechType.spaceAge }, item.type);
                     Objective<ObjectiveNumOfObjectives>(go, new[] { 10, 30, 45, 55, 62, 72 }[age]); break;
                 // People: haulers with backpacks at work, a number of each kind and of each weapon,
-                // the armour of their rank, and the ultimate warrior with all the best.
+                // the armour of their rank, and the ultimate warrior in elite armour with both guns
+                // (a melee weapon would drop them, Unit.AddEquipment).
                 case Tech.TechType.backpackUnits:
                     Objective<ObjectiveHaulers>(go, 4).matType = Mats.Type.backpack; break;
                 case Tech.TechType.vetrans:
@@ -676,7 +677,7 @@ namespace Example
                     armed.matType = item.type == Tech.TechType.veteranArmor ? Mats.Type.veteranArmor : Mats.Type.eliteArmor;
                     break;
                 case Tech.TechType.ultimateWarrior:
-                    Objective<ObjectiveNumOfMultiEquipedUnits>(go, 1).equipment = new[] { Mats.Type.eliteArmor, Mats.Type.shockBaton, Mats.Type.granadeLauncher }; break;
+                    Objective<ObjectiveNumOfMultiEquipedUnits>(go, 1).equipment = new[] { Mats.Type.eliteArmor, Mats.Type.rifle, Mats.Type.granadeLauncher }; break;
                 case Tech.TechType.militaryStoneAge:
                     Objective<ObjectiveMilitaryStrength>(go, 200); break;
                 case Tech.TechType.offensiveStoneAge:

@@ -138,6 +138,148 @@ namespace Brinetor.Tests
             Assert.False(Unlocked(Tech.TechType.cutsceneMotherDefeat));
         }
 
+        /// <summary>Tech.Update scores the techs again, with the sim paused so that what it holds stays put.</summary>
+        static void Score(params Tech.TechType[] techs)
+        {
+            Scene.WaitForStep();
+            Scene.timeMenu.ClickTimeSpeed(0);
+            foreach (Tech.TechType t in techs) SimManager.instance.sim.simData.techProgress[(int)t] = 0;
+            Seconds(1.5f);
+        }
+
+        /// <summary>A vehicle with its crew aboard, each to take a seat.</summary>
+        static Unit Crewed(Unit.Type type, Point at, params Unit.Type[] crew)
+        {
+            Unit vehicle = UnitManager.instance.AddUnit(type, at);
+            foreach (Unit.Type c in crew)
+            {
+                Unit u = UnitManager.instance.AddUnit(c, at);
+                u.BoardVehicle(vehicle);
+                u.ClearActions();
+                u.actions.Add(new ActionDrive(u, vehicle));
+            }
+            return vehicle;
+        }
+
+        [Fact]
+        public void ObjectivesScoreWhatTheSimHoldsThroughTechUpdate()
+        {
+            Sim sim = Game.Landed();
+            Point camp = MapMaker.City + new Point(8, 0);
+            // People and their gear, a store and kills.
+            StorageBuilding store = (StorageBuilding)Game.Instant(Building.Type.smallCamp, camp);
+            Assert.True(Game.RunUntil(() => store.workers.Count == 2, 0.5));
+            Scene.WaitForStep();
+            foreach (Unit w in store.workers) w.AddEquipment(Mats.Type.backpack);
+            Unit[] recruits = sim.simData.units.Values.Where(u => u.type == Unit.Type.recruit && u.GetWorkplace() == null).Take(3).ToArray();
+            recruits[0].AddEquipment(Mats.Type.bow);
+            recruits[1].AddEquipment(Mats.Type.bow);
+            recruits[2].AddEquipment(Mats.Type.woodenBat);
+            UnitManager.instance.AddUnit(Unit.Type.veteran, camp).AddEquipment(Mats.Type.veteranArmor);
+            Unit elite = UnitManager.instance.AddUnit(Unit.Type.elite, camp);
+            foreach (Mats.Type m in new[] { Mats.Type.eliteArmor, Mats.Type.rifle, Mats.Type.granadeLauncher }) elite.AddEquipment(m);
+            store.storage.AddMats(Mats.Type.quiver, 10);
+            Point far = MapMaker.City + new Point(0, -30);
+            sim.horde.AddEnemy(far, Horde.EnemyType.crawler, 20);
+            Scene.RunHours(0.01);
+            sim.horde.InflictDamage(far, 20);
+            Score(Tech.TechType.archers, Tech.TechType.meleeUnits, Tech.TechType.vetrans, Tech.TechType.veteranArmor, Tech.TechType.elites, Tech.TechType.eliteArmor,
+                Tech.TechType.ultimateWarrior, Tech.TechType.backpackUnits, Tech.TechType.arrows, Tech.TechType.offensiveStoneAge);
+            Assert.Equal(0.4f, Progress(Tech.TechType.archers), 4);
+            Assert.Equal(0.2f, Progress(Tech.TechType.meleeUnits), 4);
+            Assert.Equal(0.2f, Progress(Tech.TechType.vetrans), 4);
+            Assert.Equal(0.2f, Progress(Tech.TechType.veteranArmor), 4);
+            Assert.Equal(1 / 3f, Progress(Tech.TechType.elites), 4);
+            Assert.Equal(1 / 3f, Progress(Tech.TechType.eliteArmor), 4);
+            Assert.Equal(1f, Progress(Tech.TechType.ultimateWarrior));
+            Assert.Equal(0.5f, Progress(Tech.TechType.backpackUnits), 4);
+            Assert.Equal(0.5f, Progress(Tech.TechType.arrows), 4);
+            Assert.Equal(sim.simData.bugsKilled.Sum() / 100f, Progress(Tech.TechType.offensiveStoneAge), 4);
+            Assert.True(sim.simData.bugsKilled.Sum() >= 20);
+
+            // Buildings, workers, routes, rally points, the houses held; the ages count what is done.
+            Building market = Game.Instant(Building.Type.marketplace, camp + new Point(0, 4));
+            Building fitting = Game.Instant(Building.Type.fittingStation, camp + new Point(4, 4));
+            Game.Instant(Building.Type.concreteWall, camp + new Point(0, 8));
+            Game.Instant(Building.Type.concreteWall, camp + new Point(1, 8));
+            Game.Instant(Building.Type.concreteTower, camp + new Point(3, 8));
+            StorageBuilding port = (StorageBuilding)Game.Instant(Building.Type.port, camp + new Point(-6, 0));
+            port.AddConnection((StorageBuilding)Game.Instant(Building.Type.port, camp + new Point(-6, 8)), Mats.Type.wood);
+            Building farm = Game.Instant(Building.Type.farm, camp + new Point(6, -6));
+            Select.instance.selectedBuilding = farm;
+            Scene.buildingMenu.MoreWorkers();
+            Scene.buildingMenu.MoreWorkers();
+            Select.instance.selectedBuilding = null;
+            Assert.True(Game.RunUntil(() => farm.workers.Count == 2, 0.5));
+            Scene.WaitForStep();
+            market.rallyPoint = fitting.point;
+            fitting.rallyPoint = fitting.point + new Point(2, 2);
+            Scene.buildingManager.FindHouseToLiberate(MapMaker.City, 5);
+            Score(Tech.TechType.concreteWalls, Tech.TechType.navalRoutes, Tech.TechType.agriculture, Tech.TechType.employmentOffice, Tech.TechType.rallyPoint,
+                Tech.TechType.fittingStation, Tech.TechType.chainRallyPoint, Tech.TechType.expand, Tech.TechType.ironAge);
+            Assert.Equal(3 / 20f, Progress(Tech.TechType.concreteWalls), 4);
+            // A route between two ports counts at both ends.
+            Assert.Equal(2f, Progress(Tech.TechType.navalRoutes));
+            Assert.Equal(0.5f, Progress(Tech.TechType.agriculture), 4);
+            Assert.Equal(sim.simData.buildings.Values.Sum(b => b.workers.Count) / 40f, Progress(Tech.TechType.employmentOffice), 4);
+            Assert.Equal(1f, Progress(Tech.TechType.rallyPoint));
+            Assert.Equal(1f, Progress(Tech.TechType.fittingStation));
+            Assert.Equal(1f, Progress(Tech.TechType.chainRallyPoint));
+            Assert.Equal(sim.simData.houses.Values.Max(h => Point.Distance(sim.simData.startPoint, h.point)) / 30f, Progress(Tech.TechType.expand), 4);
+            Assert.True(Progress(Tech.TechType.ironAge) >= 1f);
+
+            // Vehicles: a cart at work in a depot, one free with supplies, an armed truck, a tank
+            // aboard a zeppelin, a raft with a full crew.
+            StorageBuilding depot = (StorageBuilding)Game.Instant(Building.Type.depot, camp + new Point(-4, -6));
+            Point lot = depot.point + new Point(0, 2);
+            Scene.WaitForStep();
+            Unit hauler = Crewed(Unit.Type.cart, lot, Unit.Type.housekeeper);
+            Select.instance.selectedBuilding = depot;
+            Scene.buildingMenu.MoreWorkers();
+            Select.instance.selectedBuilding = null;
+            Assert.True(Game.RunUntil(() => depot.workers.Contains(hauler), 1));
+            Scene.WaitForStep();
+            Unit cart = Crewed(Unit.Type.cart, lot + new Point(3, 0), Unit.Type.housekeeper);
+            cart.mats.AddMats(Mats.Type.quiver, 1);
+            cart.mats.AddMats(Mats.Type.bandage, 1);
+            Crewed(Unit.Type.truck, lot + new Point(6, 0), Unit.Type.recruit, Unit.Type.recruit).crew[1].AddEquipment(Mats.Type.bow);
+            Crewed(Unit.Type.zeppelin, lot + new Point(9, 0), Unit.Type.recruit, Unit.Type.tank);
+            Crewed(Unit.Type.raft, new Point(111, 78), Unit.Type.recruit, Unit.Type.recruit, Unit.Type.recruit, Unit.Type.recruit);
+            Scene.RunHours(0.02);
+            // (An item's progress is kept only while the ones before it are done: a parent is
+            // scored after its children, or with them.)
+            Score(Tech.TechType.cartUnits, Tech.TechType.cartWithQuiver, Tech.TechType.cartWithBandage, Tech.TechType.cartsInStorage, Tech.TechType.trucks,
+                Tech.TechType.armedTruck, Tech.TechType.tanksOnZeppelins, Tech.TechType.passengersOverSea, Tech.TechType.militaryStoneAge);
+            Assert.Equal(1f, Progress(Tech.TechType.cartUnits));
+            Assert.Equal(1f, Progress(Tech.TechType.cartWithQuiver));
+            Assert.Equal(1f, Progress(Tech.TechType.cartWithBandage));
+            Assert.Equal(0.5f, Progress(Tech.TechType.cartsInStorage), 4);
+            Assert.Equal(1f, Progress(Tech.TechType.trucks));
+            Assert.Equal(1f, Progress(Tech.TechType.armedTruck));
+            Assert.Equal(1f, Progress(Tech.TechType.tanksOnZeppelins));
+            Assert.Equal(1f, Progress(Tech.TechType.passengersOverSea));
+            Assert.Equal(Sim.militaryStrength / 200f, Progress(Tech.TechType.militaryStoneAge), 4);
+
+            // The intro's events (the cheat panel's intro): bugs at the base breach the walls, the
+            // ambush ground is not clear, the first recruit gets away and the escape plays.
+            GameManager.instance.cheats.intro.isOn = true;
+            GameManager.instance.cheats.Intro();
+            Unit first = sim.simData.units[61];
+            Point escape = MapMaker.City + new Point(0, -20);
+            Scene.WaitForStep();
+            UnitManager.instance.SendUnits(escape, new System.Collections.Generic.List<Unit> { first });
+            Assert.True(Game.RunUntil(() => Point.Distance(first.point, escape) <= 3, 0.5));
+            Scene.WaitForStep();
+            sim.horde.AddEnemy(MapMaker.City + new Point(17, 0), Horde.EnemyType.crawler, 20);
+            Scene.RunHours(0.01);
+            foreach (Tech.TechType t in new[] { Tech.TechType.introAmbushOnRoadKill, Tech.TechType.introWallsBreached, Tech.TechType.introEscape }) sim.simData.tech[(int)t] = true;
+            Score(Tech.TechType.introAmbushOnRoadKill, Tech.TechType.introWallsBreached, Tech.TechType.introEscape);
+            Assert.Equal(0f, Progress(Tech.TechType.introAmbushOnRoadKill));
+            Assert.Equal(1f, Progress(Tech.TechType.introWallsBreached));
+            Assert.Equal(1f, Progress(Tech.TechType.introEscape));
+            Assert.True(Scene.cutscenes.enabled);
+        }
+
         [Fact]
         public void TheIntroRunsItsScriptedEventsAndItsWinCutsceneOpensTheStartScreen()
         {
