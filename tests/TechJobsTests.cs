@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -115,16 +116,20 @@ namespace Brinetor.Tests
             Scenario();
             Tech tech = Tech.instance;
             TechItem mother = tech.GetTech(Tech.TechType.killMother);
-            System.Collections.Generic.List<TechItem> before = new System.Collections.Generic.List<TechItem> { mother };
+            List<TechItem> before = new List<TechItem> { mother };
             for (int i = 0; i < before.Count; i++)
             {
                 before.AddRange(tech.techItems.Where(t => t != null && t.nextTechs.Contains(before[i].type) && !before.Contains(t)));
             }
-            // The player picks each once the ones before it are done; the cheat panel finishes it.
+            Assert.Contains(tech.GetTech(Tech.TechType.techTree), before);
+            // The player picks each, shown in the tree, once the ones before it are done; the cheat
+            // panel finishes it.
             TechItem next;
             while ((next = before.Find(t => !Unlocked(t.type) && t.CanUnlock())) != mother)
             {
                 Assert.NotNull(next);
+                tech.Show();
+                Assert.True(next.gameObject.activeSelf, next.type.ToString());
                 next.Unlock();
                 GameManager.instance.cheats.CheatObjectives();
             }
@@ -244,7 +249,8 @@ namespace Brinetor.Tests
             cart.mats.AddMats(Mats.Type.bandage, 1);
             Crewed(Unit.Type.truck, lot + new Point(6, 0), Unit.Type.recruit, Unit.Type.recruit).crew[1].AddEquipment(Mats.Type.bow);
             Crewed(Unit.Type.zeppelin, lot + new Point(9, 0), Unit.Type.recruit, Unit.Type.tank);
-            Crewed(Unit.Type.raft, new Point(111, 78), Unit.Type.recruit, Unit.Type.recruit, Unit.Type.recruit, Unit.Type.recruit);
+            // (The raft lies on the shallow rim of the lake north-west of the city.)
+            Crewed(Unit.Type.raft, MapMaker.City + new Point(-17, 14), Unit.Type.recruit, Unit.Type.recruit, Unit.Type.recruit, Unit.Type.recruit);
             Scene.RunHours(0.02);
             // (An item's progress is kept only while the ones before it are done: a parent is
             // scored after its children, or with them.)
@@ -267,7 +273,7 @@ namespace Brinetor.Tests
             Unit first = sim.simData.units[61];
             Point escape = MapMaker.City + new Point(0, -20);
             Scene.WaitForStep();
-            UnitManager.instance.SendUnits(escape, new System.Collections.Generic.List<Unit> { first });
+            UnitManager.instance.SendUnits(escape, new List<Unit> { first });
             Assert.True(Game.RunUntil(() => Point.Distance(first.point, escape) <= 3, 0.5));
             Scene.WaitForStep();
             sim.horde.AddEnemy(MapMaker.City + new Point(17, 0), Horde.EnemyType.crawler, 20);
