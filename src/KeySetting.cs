@@ -50,12 +50,8 @@ namespace Brinetor
 
                 if (Input.anyKey)
                 {
-                    // Casting index i to KeyCode assumes the codes are the values 0 to count-1.
-                    // KeyCode values are not contiguous, so codes past the count are never
-                    // checked.
-                    for (int i = 0; i < System.Enum.GetValues(typeof(KeyCode)).Length; i++)
+                    foreach (KeyCode code in System.Enum.GetValues(typeof(KeyCode)))
                     {
-                        KeyCode code = (KeyCode)i;
                         if (Input.GetKey(code))
                         {
                             if (allowMouse == false)

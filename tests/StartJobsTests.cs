@@ -324,7 +324,7 @@ namespace Brinetor.Tests
             Scene.settingsMenu.LanguageChanged();
             Assert.Equal("en", UnityEngine.Localization.Settings.LocalizationSettings.SelectedLocale.Identifier.Code);
 
-            // The controls tab; a key taken by another setting is refused, a free one is taken.
+            // The controls tab; a key taken by another setting is refused, a free one (P) is taken.
             Scene.settingsTabButtons[1].Click();
             Assert.True(Scene.settingsMenu.tabs[1].activeSelf);
             Assert.False(Scene.settingsMenu.tabs[0].activeSelf);
@@ -335,16 +335,16 @@ namespace Brinetor.Tests
             Input.heldKeys.Clear();
             Assert.Equal("Invalid key!", up.keySetting.keyText.text);
             Assert.Equal(KeyCode.W, Settings.instance.gameSettings.keyUp);
-            Input.heldKeys.Add(KeyCode.Tab);
+            Input.heldKeys.Add(KeyCode.P);
             Scene.Frame();
             Input.heldKeys.Clear();
-            Assert.Equal(KeyCode.Tab, Settings.instance.gameSettings.keyUp);
+            Assert.Equal(KeyCode.P, Settings.instance.gameSettings.keyUp);
             Assert.Null(KeySetting.waitingForInput);
 
             Scene.settingsMenu.Save();
             Assert.False(Scene.ui.settingsMenu.activeSelf);
             Settings.instance.Load();
-            Assert.Equal(KeyCode.Tab, Settings.instance.gameSettings.keyUp);
+            Assert.Equal(KeyCode.P, Settings.instance.gameSettings.keyUp);
             Assert.True(Settings.instance.gameSettings.invertZoom);
 
             // Defaults reset the controls; the file keeps the saved values until saved again.
@@ -354,7 +354,7 @@ namespace Brinetor.Tests
             Assert.False(Scene.SettingItem("invertZoom").checkbox.isChecked);
             Scene.settingsMenu.Close();
             Assert.False(Scene.ui.settingsMenu.activeSelf);
-            Assert.Contains("<keyUp>Tab</keyUp>", File.ReadAllText(Path.Combine(root, "Settings.cfg")));
+            Assert.Contains("<keyUp>P</keyUp>", File.ReadAllText(Path.Combine(root, "Settings.cfg")));
         }
     }
 }
