@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Runtime.Serialization.Formatters.Binary;
 using Brinetor;
 using Example;
 using UnityEngine;
@@ -283,13 +284,19 @@ namespace Brinetor.Tests
             Settings.instance.gameSettings.autosave = 1;
             Scene.Frame(200f);
             Assert.False(File.Exists(SaveFile("autosave0")));
+            // The sim's date an hour on before each save, so each save holds the hour it was made in.
             for (int i = 0; i < 7; i++)
             {
+                GameManager.instance.cheats.Plus1Hour();
                 Scene.Frame(300f);
             }
             Assert.Equal(Enumerable.Range(0, 6).Select(i => SaveFile("autosave" + i)), Directory.GetFiles(Path.Combine(root, "save")).OrderBy(f => f));
             Assert.Equal(1, SimManager.instance.sim.simData.lastAutosaveIndex);
-            Assert.True(File.GetLastWriteTimeUtc(SaveFile("autosave0")) > File.GetLastWriteTimeUtc(SaveFile("autosave5")));
+            Func<string, DateTime> saved = name =>
+            {
+                using (Stream s = File.OpenRead(SaveFile(name))) return ((SimData)new BinaryFormatter().Deserialize(s)).dateTime;
+            };
+            Assert.Equal(saved("autosave5").AddHours(1), saved("autosave0"));
         }
 
         [Fact]
