@@ -1011,7 +1011,7 @@ namespace Brinetor {
             // onion rings out to bugActivityDist.
             for (int j = 0; j < 3; j++) {
                 lastpawnIndex--;
-                if (lastpawnIndex < 0) {
+                if (lastpawnIndex < 0 || lastpawnIndex >= sim.areas.activeAreas.Count) {
                     lastpawnIndex = sim.areas.activeAreas.Count - 1;
                 }
 

@@ -252,6 +252,31 @@ namespace Brinetor.Tests
         }
 
         [Fact]
+        public void AfterEveryUnitIsKilledTheHordeStepsOnWithTheNextActiveArea()
+        {
+            Sim sim = Game.Landed();
+            // Recruits keep many areas active while bugs spawn around them; then every unit is
+            // killed (the cheat on all selected) and no area stays active.
+            for (int x = 44; x < 220; x += 16)
+            {
+                Spawn(Unit.Type.recruit, new Point(x, 44));
+                Spawn(Unit.Type.recruit, new Point(x, 60));
+            }
+            Scene.RunHours(0.01);
+            Select.instance.selectedUnits.AddRange(sim.simData.units.Values);
+            GameManager.instance.cheats.Kill();
+            Select.instance.selectedUnits.Clear();
+            Assert.True(Game.RunUntil(() => sim.areas.activeAreas.Count == 0, 0.1));
+
+            // A new unit's area is the only active one; the sim steps on.
+            Spawn(Unit.Type.recruit, MapMaker.City);
+            System.DateTime date = sim.simData.dateTime;
+            Scene.RunHours(0.05);
+            Assert.Single(sim.areas.activeAreas);
+            Assert.True(sim.simData.dateTime > date);
+        }
+
+        [Fact]
         public void HivesGrowFromTheNestsLeftAfterTheNearestIsDroppedAndSpawnBugs()
         {
             Sim sim = Game.Landed();
