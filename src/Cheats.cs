@@ -325,6 +325,9 @@ namespace Brinetor
             Point point = Grid.Vec3ToPoint(Ground.instance.groundCam.camTarget.position);
             // The attack starts up to 100 away and moves toward the camera target.
             Point fromPoint = SimManager.instance.sim.horde.FindAttackMovePointFrom(point, 100);
+            // With no bugs near any house there is nowhere to start from.
+            if (fromPoint == null)
+                return;
 
             SimManager.instance.sim.horde.AttackMoving(fromPoint, point);
         }

@@ -251,7 +251,12 @@ namespace Brinetor.Tests
             Scene.Frame();
             Scene.Frame();
 
+            // No bugs near any house yet: a moving attack has nowhere to start from.
             Scene.WaitForStep();
+            int attacks = sim.simData.bugAttacks.Count;
+            cheats.BugAttackMoving();
+            Assert.Equal(attacks, sim.simData.bugAttacks.Count);
+
             int units = sim.simData.units.Count;
             cheats.slider.value = 5.7f;
             cheats.AddUnits();
@@ -262,13 +267,16 @@ namespace Brinetor.Tests
             float bugs = sim.horde.NumOfEnemies(center, Horde.EnemyType.crawler);
             cheats.spawnAmounts[(int)Horde.EnemyType.crawler] = 30;
             cheats.SpawnBugs();
+            // And bugs in the city, for a moving attack to start from one of its houses.
+            sim.horde.AddEnemy(MapMaker.City, Horde.EnemyType.crawler, 30);
             Seconds(2);
             Assert.True(sim.horde.NumOfEnemies(center, Horde.EnemyType.crawler) > bugs);
 
-            int attacks = sim.simData.bugAttacks.Count;
+            attacks = sim.simData.bugAttacks.Count;
             cheats.BugAttackStationary();
             cheats.BugAttackMoving();
             Assert.Equal(attacks + 2, sim.simData.bugAttacks.Count);
+            Assert.NotNull(sim.simData.bugAttacks.Last().moveFrom);
 
             System.DateTime date = sim.simData.dateTime;
             cheats.Plus1Hour();
