@@ -393,7 +393,7 @@ namespace Brinetor
 		}
 		private void FixedUpdate()
 		{
-			if (techPanel.activeSelf)
+			if (techPanel.activeSelf && simManager.SimIsLoaded())
 			{
 				// Counts physics ticks rather than time, so the panel refreshes every updateDelay
 				// fixed steps while it is open.
