@@ -305,6 +305,8 @@ namespace Brinetor
                     s.Close();
                 }
             }
+            // The tiles are read back as saved, with the header that offSet skips.
+            LoadData();
             //debug all wrong color points
             yield return null;
             foreach (Point a in wrongColors)

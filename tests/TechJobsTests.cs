@@ -493,6 +493,8 @@ namespace Brinetor.Tests
                 grid.Init();
                 Seconds(2);
                 Assert.Equal(File.ReadAllBytes("data/Earth.bytes"), File.ReadAllBytes(Path.Combine(dir, "data", "Earth.bytes")));
+                // The grid reads the rebuilt map with every tile in its place.
+                Assert.Equal(tiles, Enumerable.Range(0, tiles.Length).Select(i => grid.GetTileByte(i % MapMaker.Width, i / MapMaker.Width)));
                 foreach (string f in new[] { "maskRGB0", "maskRGB1", "maskRGB2", "maskWater" })
                 {
                     Assert.True(new FileInfo(Path.Combine(dir, "TestImages", "Earth.bytes" + f + ".png")).Length > 0);
