@@ -310,7 +310,7 @@ namespace Brinetor
                         for (int y = 0; y < Grid.mapHeight; y++)
                         {
                             Point p = new Point(x, y);
-                            Biome biome = Grid.instance.GetBiome(p);
+                            Biome biome = Grid.instance.GetBiome(p, sim);
                             if(biome != null && biome.type == Biome.BiomeType.city)
                             {
                                 Area area = GetAreaFromWorldPoint(p);

@@ -335,15 +335,17 @@ namespace Brinetor
         /// Gets biome from map2DPosition
         /// </summary>
         /// <param name="point">2D map position</param>
+        /// <param name="sim">sim whose diffs apply, SimManager's when none is given</param>
         /// <returns>Biome</returns>
-        public Biome GetBiome(Point point)
+        public Biome GetBiome(Point point, Sim sim = null)
         {
             if (point == null) return null;
-            if (SimManager.instance.sim == null) return null;
+            sim = sim ?? SimManager.instance.sim;
+            if (sim == null) return null;
             // Entries in the sim's diffs table override the base map for that point.
-            if (SimManager.instance.sim.simData.diffs != null)
+            if (sim.simData.diffs != null)
             {
-                if (SimManager.instance.sim.simData.diffs.TryGetValue(point, out var diff))
+                if (sim.simData.diffs.TryGetValue(point, out var diff))
                 {
                     return biomes[(int)diff.type];
                 }

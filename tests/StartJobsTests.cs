@@ -101,6 +101,17 @@ namespace Brinetor.Tests
         }
 
         [Fact]
+        public void ANewSimsAreasFindTheCitysHousesBeforeSimManagerHoldsTheSim()
+        {
+            Game.Boot();
+            // StartSim's new Sim() starts the areas' task; SimManager takes the sim only after.
+            Sim sim = new Sim();
+            for (int i = 0; i < 5000 && (Areas.populatingAreas || !sim.areas.areas.Any(a => a.houses != null)); i++) System.Threading.Thread.Sleep(1);
+            Assert.Null(SimManager.instance.sim);
+            Assert.Equal(MapMaker.Tiles().Count(b => b == (byte)Biome.BiomeType.city), sim.areas.areas.Sum(a => a.houses == null ? 0 : a.houses.Count));
+        }
+
+        [Fact]
         public void TheIntroPlaysOnReplayAndOnAFirstNewGame()
         {
             // Once the intro was seen, New game asks; Replay intro plays it again.
