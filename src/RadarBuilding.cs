@@ -109,6 +109,7 @@ namespace Brinetor
                 // Picks a point within 400 cells of the radar on each axis, in a square, not a
                 // circle.
                 var randX = SimRandom.Range(point.x - maxSiloRange, point.x + maxSiloRange);
+                randX = (randX % Grid.mapWidth + Grid.mapWidth) % Grid.mapWidth;
                 var randY = SimRandom.Range(point.y - maxSiloRange, point.y + maxSiloRange);                
                 var biome = Grid.instance.GetBiome(randX, randY);
                 var discoveredPoint = new Point(randX, randY);

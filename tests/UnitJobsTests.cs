@@ -529,6 +529,8 @@ namespace Brinetor.Tests
             Point silo = new Point(radar.foundX, radar.foundY);
             output.WriteLine("silo at " + silo);
             Assert.NotEqual(0, radar.foundX);
+            // The search goes past the map's edge; the silo stands on the map.
+            Assert.InRange(silo.x, 0, Grid.mapWidth - 1);
             Assert.Equal(Building.Type.silo, BuildingManager.instance.GetBuilding(silo).type);
             // The nuke joins the sim at the step after the find.
             Assert.Contains(sim.simData.units.Values.Concat(sim.unitsToAdd), u => u.type == Unit.Type.nuke && u.point == silo);
@@ -536,8 +538,8 @@ namespace Brinetor.Tests
             Select.instance.buildingMenu.GotoSilo();
             Assert.Equal(GameManager.GameView.ground, GameManager.instance.gameView);
 
-            // A nuke (set down near by; the example's map is narrower than the radar's search, so
-            // the silo can lie past its edge), picked up by a truck and driven to a launch pad.
+            // A nuke (set down near by, the silo may lie across the map), picked up by a truck and
+            // driven to a launch pad.
             LaunchPadBuilding pad = Game.Instant(Building.Type.launchPad, site + new Point(0, 6)) as LaunchPadBuilding;
             Unit nuke = Spawn(Unit.Type.nuke, site + new Point(6, 6));
             Unit truck = Spawn(Unit.Type.truck, site + new Point(4, 2));
