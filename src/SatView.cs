@@ -168,7 +168,7 @@ namespace Brinetor
 						if (batchCount > maxBatch)
 						{
 							batchCount = 0;
-							yield return null;
+							do yield return null; while (SimManager.instance.SimIsRunning());
 						}
 					}
 				}
@@ -262,7 +262,7 @@ namespace Brinetor
 						if (batchCount > maxBatch)
 						{
 							batchCount = 0;
-							yield return null;
+							do yield return null; while (SimManager.instance.SimIsRunning());
 						}
 					}
 				}
@@ -363,7 +363,7 @@ namespace Brinetor
 						if (batchCount > maxBatch)
 						{
 							batchCount = 0;
-							yield return null;
+							do yield return null; while (SimManager.instance.SimIsRunning());
 						}
 					}
 				}

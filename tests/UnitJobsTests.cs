@@ -702,6 +702,45 @@ namespace Brinetor.Tests
             NoNewErrors(errors);
         }
 
+        /// <summary>Holds the sim's step in a unit's action until let go, as a long step would run on.</summary>
+        class Hold : Action
+        {
+            public readonly System.Threading.ManualResetEventSlim entered = new System.Threading.ManualResetEventSlim(), gate = new System.Threading.ManualResetEventSlim();
+
+            public override void Advance(float stepTime)
+            {
+                entered.Set();
+                gate.Wait(10000);
+                Complete();
+            }
+        }
+
+        [Fact]
+        public void TheOrbitalViewGoesOnOverItsBatchesOnlyWhileNoSimStepRuns()
+        {
+            Sim sim = Game.Landed();
+            // Bugs on many tiles: the sat view goes over them in batches, a frame each.
+            Scene.WaitForStep();
+            for (int x = 40; x < 220; x += 6) for (int y = 30; y < 100; y += 6) sim.horde.AddEnemy(new Point(x, y), Horde.EnemyType.crawler, 30);
+            Scene.RunHours(0.01);
+            SatViewPasses();
+            Hold hold = new Hold();
+            Free(sim, Unit.Type.housekeeper, 1)[0].actions.Insert(0, hold);
+            for (int i = 0; i < 100 && !hold.entered.IsSet; i++) Scene.Frame(0.25f);
+            Assert.True(hold.entered.IsSet);
+            // While the step runs, the pass begun stays where it is.
+            for (int i = 0; i < 60; i++) Scene.Frame(0.25f);
+            Assert.False(SatView.instance.allDone);
+            // Let go, it goes on to the pass's end.
+            hold.gate.Set();
+            for (int i = 0; i < 300 && !SatView.instance.allDone; i++)
+            {
+                Scene.Frame();
+                Scene.WaitForStep();
+            }
+            Assert.True(SatView.instance.allDone);
+        }
+
         [Fact]
         public void GroupsFiltersAndTheListsPickUnits()
         {
