@@ -242,11 +242,11 @@ namespace Brinetor
 				int needed = 0;
 				if (blueprint.ConstructionMaterials (building.point) [i] > 0) { //also for repair, where the site does not require mats
 					if (blueprint.constructInLine) {
-						if (constructs == 0) {
+						if (constructs == 0 || building.constructionSite.DeliveredOrComingMat (i) >= blueprint.ConstructionMaterials (building.point) [i]) {
 							needed = blueprint.ConstructionMaterials (building.point) [i] - building.constructionSite.DeliveredOrComingMat (i);
 						} else {
-							// Needs for line sites scale with the number of sites and ignore what
-							// has already been delivered.
+							// Needs for line sites scale with the number of sites, for a material
+							// this site still lacks.
 							needed = constructs * blueprint.ConstructionMaterials (building.point) [i];
 						}
 					} else {

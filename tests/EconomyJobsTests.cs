@@ -100,6 +100,17 @@ namespace Brinetor.Tests
         }
 
         [Fact]
+        public void AGravelRoadGetsItsWoodAndThenItsStoneFromTheHills()
+        {
+            Game.Landed();
+            Scene.Build(Building.Type.smallCamp, Camp);
+            // A road is built in line; this one needs a wood and a stone, the stone from the hills
+            // eight tiles east.
+            Building road = Scene.Build(Building.Type.gravelRoad, new Point(139, 60));
+            Assert.True(Game.RunUntil(() => road.status == Building.Status.open, 1));
+        }
+
+        [Fact]
         public void StaffingHiringAndRallyPoint()
         {
             Sim sim = Game.Landed();
