@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Runtime.Serialization.Formatters.Binary;
 using Brinetor;
 using Example;
 using UnityEngine;
@@ -97,6 +98,17 @@ namespace Brinetor.Tests
             var listed = sim.areas.areas.Cast<Area>().Where(a => a.units != null).SelectMany(a => a.units.Select(u => (a, u))).ToList();
             Assert.Equal(sim.simData.units.Count, listed.Count);
             Assert.All(listed, l => Assert.Same(sim.areas.GetAreaFromWorldPoint(l.u.point), l.a));
+        }
+
+        [Fact]
+        public void ANewSimsAreasFindTheCitysHousesBeforeSimManagerHoldsTheSim()
+        {
+            Game.Boot();
+            // StartSim's new Sim() starts the areas' task; SimManager takes the sim only after.
+            Sim sim = new Sim();
+            for (int i = 0; i < 5000 && (Areas.populatingAreas || !sim.areas.areas.Any(a => a.houses != null)); i++) System.Threading.Thread.Sleep(1);
+            Assert.Null(SimManager.instance.sim);
+            Assert.Equal(MapMaker.Tiles().Count(b => b == (byte)Biome.BiomeType.city), sim.areas.areas.Sum(a => a.houses == null ? 0 : a.houses.Count));
         }
 
         [Fact]
@@ -283,13 +295,19 @@ namespace Brinetor.Tests
             Settings.instance.gameSettings.autosave = 1;
             Scene.Frame(200f);
             Assert.False(File.Exists(SaveFile("autosave0")));
+            // The sim's date an hour on before each save, so each save holds the hour it was made in.
             for (int i = 0; i < 7; i++)
             {
+                GameManager.instance.cheats.Plus1Hour();
                 Scene.Frame(300f);
             }
             Assert.Equal(Enumerable.Range(0, 6).Select(i => SaveFile("autosave" + i)), Directory.GetFiles(Path.Combine(root, "save")).OrderBy(f => f));
             Assert.Equal(1, SimManager.instance.sim.simData.lastAutosaveIndex);
-            Assert.True(File.GetLastWriteTimeUtc(SaveFile("autosave0")) > File.GetLastWriteTimeUtc(SaveFile("autosave5")));
+            Func<string, DateTime> saved = name =>
+            {
+                using (Stream s = File.OpenRead(SaveFile(name))) return ((SimData)new BinaryFormatter().Deserialize(s)).dateTime;
+            };
+            Assert.Equal(saved("autosave5").AddHours(1), saved("autosave0"));
         }
 
         [Fact]
@@ -324,7 +342,7 @@ namespace Brinetor.Tests
             Scene.settingsMenu.LanguageChanged();
             Assert.Equal("en", UnityEngine.Localization.Settings.LocalizationSettings.SelectedLocale.Identifier.Code);
 
-            // The controls tab; a key taken by another setting is refused, a free one is taken.
+            // The controls tab; a key taken by another setting is refused, a free one (P) is taken.
             Scene.settingsTabButtons[1].Click();
             Assert.True(Scene.settingsMenu.tabs[1].activeSelf);
             Assert.False(Scene.settingsMenu.tabs[0].activeSelf);
@@ -335,16 +353,16 @@ namespace Brinetor.Tests
             Input.heldKeys.Clear();
             Assert.Equal("Invalid key!", up.keySetting.keyText.text);
             Assert.Equal(KeyCode.W, Settings.instance.gameSettings.keyUp);
-            Input.heldKeys.Add(KeyCode.Tab);
+            Input.heldKeys.Add(KeyCode.P);
             Scene.Frame();
             Input.heldKeys.Clear();
-            Assert.Equal(KeyCode.Tab, Settings.instance.gameSettings.keyUp);
+            Assert.Equal(KeyCode.P, Settings.instance.gameSettings.keyUp);
             Assert.Null(KeySetting.waitingForInput);
 
             Scene.settingsMenu.Save();
             Assert.False(Scene.ui.settingsMenu.activeSelf);
             Settings.instance.Load();
-            Assert.Equal(KeyCode.Tab, Settings.instance.gameSettings.keyUp);
+            Assert.Equal(KeyCode.P, Settings.instance.gameSettings.keyUp);
             Assert.True(Settings.instance.gameSettings.invertZoom);
 
             // Defaults reset the controls; the file keeps the saved values until saved again.
@@ -354,7 +372,7 @@ namespace Brinetor.Tests
             Assert.False(Scene.SettingItem("invertZoom").checkbox.isChecked);
             Scene.settingsMenu.Close();
             Assert.False(Scene.ui.settingsMenu.activeSelf);
-            Assert.Contains("<keyUp>Tab</keyUp>", File.ReadAllText(Path.Combine(root, "Settings.cfg")));
+            Assert.Contains("<keyUp>P</keyUp>", File.ReadAllText(Path.Combine(root, "Settings.cfg")));
         }
     }
 }

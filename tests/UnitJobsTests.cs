@@ -252,6 +252,31 @@ namespace Brinetor.Tests
         }
 
         [Fact]
+        public void AfterEveryUnitIsKilledTheHordeStepsOnWithTheNextActiveArea()
+        {
+            Sim sim = Game.Landed();
+            // Recruits keep many areas active while bugs spawn around them; then every unit is
+            // killed (the cheat on all selected) and no area stays active.
+            for (int x = 44; x < 220; x += 16)
+            {
+                Spawn(Unit.Type.recruit, new Point(x, 44));
+                Spawn(Unit.Type.recruit, new Point(x, 60));
+            }
+            Scene.RunHours(0.01);
+            Select.instance.selectedUnits.AddRange(sim.simData.units.Values);
+            GameManager.instance.cheats.Kill();
+            Select.instance.selectedUnits.Clear();
+            Assert.True(Game.RunUntil(() => sim.areas.activeAreas.Count == 0, 0.1));
+
+            // A new unit's area is the only active one; the sim steps on.
+            Spawn(Unit.Type.recruit, MapMaker.City);
+            System.DateTime date = sim.simData.dateTime;
+            Scene.RunHours(0.05);
+            Assert.Single(sim.areas.activeAreas);
+            Assert.True(sim.simData.dateTime > date);
+        }
+
+        [Fact]
         public void HivesGrowFromTheNestsLeftAfterTheNearestIsDroppedAndSpawnBugs()
         {
             Sim sim = Game.Landed();
@@ -534,6 +559,8 @@ namespace Brinetor.Tests
             Point silo = new Point(radar.foundX, radar.foundY);
             output.WriteLine("silo at " + silo);
             Assert.NotEqual(0, radar.foundX);
+            // The search goes past the map's edge; the silo stands on the map.
+            Assert.InRange(silo.x, 0, Grid.mapWidth - 1);
             Assert.Equal(Building.Type.silo, BuildingManager.instance.GetBuilding(silo).type);
             // The nuke joins the sim at the step after the find.
             Assert.Contains(sim.simData.units.Values.Concat(sim.unitsToAdd), u => u.type == Unit.Type.nuke && u.point == silo);
@@ -541,8 +568,8 @@ namespace Brinetor.Tests
             Select.instance.buildingMenu.GotoSilo();
             Assert.Equal(GameManager.GameView.ground, GameManager.instance.gameView);
 
-            // A nuke (set down near by; the example's map is narrower than the radar's search, so
-            // the silo can lie past its edge), picked up by a truck and driven to a launch pad.
+            // A nuke (set down near by, the silo may lie across the map), picked up by a truck and
+            // driven to a launch pad.
             LaunchPadBuilding pad = Game.Instant(Building.Type.launchPad, site + new Point(0, 6)) as LaunchPadBuilding;
             Unit nuke = Spawn(Unit.Type.nuke, site + new Point(6, 6));
             Unit truck = Spawn(Unit.Type.truck, site + new Point(4, 2));
@@ -703,6 +730,45 @@ namespace Brinetor.Tests
             Assert.Equal(sat.vehicleSelectedMat, sat.units[c].meshRenderer.material);
             Assert.Equal(sat.soldierUnSelectedMat, sat.units[b].meshRenderer.material);
             NoNewErrors(errors);
+        }
+
+        /// <summary>Holds the sim's step in a unit's action until let go, as a long step would run on.</summary>
+        class Hold : Action
+        {
+            public readonly System.Threading.ManualResetEventSlim entered = new System.Threading.ManualResetEventSlim(), gate = new System.Threading.ManualResetEventSlim();
+
+            public override void Advance(float stepTime)
+            {
+                entered.Set();
+                gate.Wait(10000);
+                Complete();
+            }
+        }
+
+        [Fact]
+        public void TheOrbitalViewGoesOnOverItsBatchesOnlyWhileNoSimStepRuns()
+        {
+            Sim sim = Game.Landed();
+            // Bugs on many tiles: the sat view goes over them in batches, a frame each.
+            Scene.WaitForStep();
+            for (int x = 40; x < 220; x += 6) for (int y = 30; y < 100; y += 6) sim.horde.AddEnemy(new Point(x, y), Horde.EnemyType.crawler, 30);
+            Scene.RunHours(0.01);
+            SatViewPasses();
+            Hold hold = new Hold();
+            Free(sim, Unit.Type.housekeeper, 1)[0].actions.Insert(0, hold);
+            for (int i = 0; i < 100 && !hold.entered.IsSet; i++) Scene.Frame(0.25f);
+            Assert.True(hold.entered.IsSet);
+            // While the step runs, the pass begun stays where it is.
+            for (int i = 0; i < 60; i++) Scene.Frame(0.25f);
+            Assert.False(SatView.instance.allDone);
+            // Let go, it goes on to the pass's end.
+            hold.gate.Set();
+            for (int i = 0; i < 300 && !SatView.instance.allDone; i++)
+            {
+                Scene.Frame();
+                Scene.WaitForStep();
+            }
+            Assert.True(SatView.instance.allDone);
         }
 
         [Fact]
