@@ -88,12 +88,15 @@ namespace Example
         /// </summary>
         static int MakeIntro(string repo)
         {
-            // A scenario game (techs locked, as StartSim leaves them) with the first intro objective
-            // open, landed on the city.
+            // A scenario game landed on the city, then set up as the cheat panel's intro sets one
+            // (every tech but the intro's done, so its buildings can be built), with the first intro
+            // objective open.
             Scene.NewGame(Scene.scenarioButton, 1);
-            Scene.simManager.sim.simData.tech[(int)Tech.TechType.introGetToBase] = true;
             Scene.Land();
             Scene.RunHours(0.1);
+            GameManager.instance.cheats.intro.isOn = true;
+            GameManager.instance.cheats.Intro();
+            Scene.simManager.sim.simData.tech[(int)Tech.TechType.introGetToBase] = true;
             string path = Scene.Save("intro");
             string target = Path.Combine(repo, "data", "intro.sav");
             File.Copy(path, target, true);

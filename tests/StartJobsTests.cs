@@ -128,6 +128,8 @@ namespace Brinetor.Tests
             Assert.NotEmpty(SimManager.instance.sim.simData.units);
             Assert.False(Scene.startGameMenu.gameObject.activeSelf);
             Scene.RunHours(0.05);
+            // The intro's ages are behind it: the construction menu offers their buildings.
+            Assert.True(Scene.construction.subCategories[3].GetComponentsInChildren<ConstructItem>(true).Single(i => i.buildingType == Building.Type.lumberCamp).gameObject.activeSelf);
 
             // A first run: New game plays the intro straight away.
             GameManager.instance.SetView(1);
