@@ -4,15 +4,11 @@ using Brinetor;
 using Example;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Brinetor.Tests
 {
     public class CityJobsTests : JobTests
     {
-        readonly ITestOutputHelper output;
-        public CityJobsTests(ITestOutputHelper output) { this.output = output; }
-
         static readonly Point Hall = MapMaker.City + new Point(8, 0);
 
         [Fact]
@@ -32,7 +28,6 @@ namespace Brinetor.Tests
             Assert.True(Game.RunUntil(() => hall.workers.Count > 0, 0.5));
             Assert.True(Game.RunUntil(() => sim.simData.buildings.Values.Any(b => b.type == Building.Type.smallCamp), 3));
             Assert.True(Game.RunUntil(() => sim.simData.buildings.Values.Any(b => b.type == Building.Type.palisadeTower), 6));
-            foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
 
         [Fact]
@@ -56,7 +51,6 @@ namespace Brinetor.Tests
             Scene.RunHours(0.01);
             Assert.Equal(Unit.Type.housekeeper, sim.simData.units[house.inhabitants[0]].type);
             Assert.True(Game.RunUntil(() => unit.actions.OfType<ActionLiberate>().Any(a => a.destination != target), 0.2));
-            foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
 
         [Fact]
@@ -77,7 +71,6 @@ namespace Brinetor.Tests
             Scene.buildingManager.Demolish(camp.point);
             Assert.True(Game.RunUntil(() => !sim.simData.buildings.ContainsKey(tent.point), 2));
             Assert.True(Game.RunUntil(() => !sim.simData.units.Values.Any(u => u.isRefugee && u.Health() > 0), 2));
-            foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
 
         [Fact]
@@ -102,7 +95,6 @@ namespace Brinetor.Tests
             armory.storage.AddMats(Mats.Type.metalScrap, 10);
             armory.storage.AddMats(Mats.Type.electronicScrap, 2);
             Assert.True(Game.RunUntil(() => armory.storage.NumOfMats(Mats.Type.granadeLauncher) > 0, 1));
-            foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
 
         [Fact]
@@ -131,7 +123,6 @@ namespace Brinetor.Tests
             Scene.RunHours(0.5);
             Assert.Equal(20, from.storage.NumOfMats(Mats.Type.wood));
             Assert.Equal(40, to.storage.NumOfMats(Mats.Type.wood));
-            foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
     }
 }

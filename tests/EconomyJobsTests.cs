@@ -4,15 +4,11 @@ using Brinetor;
 using Example;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Brinetor.Tests
 {
     public class EconomyJobsTests : JobTests
     {
-        readonly ITestOutputHelper output;
-        public EconomyJobsTests(ITestOutputHelper output) { this.output = output; }
-
         static readonly Point Camp = MapMaker.City + new Point(8, 0);
         static readonly Point Woods = new Point(122, 52);
 
@@ -160,7 +156,6 @@ namespace Brinetor.Tests
             Step();
             GameManager.instance.cheats.instaBuild.isOn = false;
             Assert.Equal(Building.Status.open, well.status);
-            foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
 
         [Fact]
@@ -232,7 +227,6 @@ namespace Brinetor.Tests
             BuildingObject model = Ground.instance.buildingSpawner.GetBuildingObject(camp);
             Assert.NotEmpty(camp.workers);
             Assert.Equal(camp.workers.Count, model.tentPositions.Count(t => t.childCount == 1));
-            foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
 
         /// <summary>Selects the building and lets its panel show it (FixedUpdate).</summary>
@@ -332,7 +326,6 @@ namespace Brinetor.Tests
             to.DeleteAllRoutesOf(Mats.Type.wood);
             Assert.Empty(from.connections);
             Assert.Empty(to.inConnections);
-            foreach (string e in Debug.errors.Take(20)) output.WriteLine("ERR " + e);
         }
 
         [Fact]

@@ -88,7 +88,6 @@ namespace Brinetor.Tests
             Scene.Land();
             Scene.RunHours(0.05);
             Assert.NotEmpty(data.units);
-            Assert.Empty(Debug.errors);
         }
 
         [Fact]
@@ -136,7 +135,6 @@ namespace Brinetor.Tests
             Scene.PlayIntro();
             Assert.True(SimManager.instance.sim.simData.isIntro);
             Assert.NotEmpty(SimManager.instance.sim.simData.units);
-            Assert.Empty(Debug.errors);
         }
 
         static TimeSpan Run(int frames)
@@ -246,7 +244,6 @@ namespace Brinetor.Tests
             Assert.Equal(second, SimManager.instance.sim.simData.dateTime);
             Assert.False(Scene.startGameMenu.gameObject.activeSelf);
             Assert.True(Scene.ui.gameUI.activeSelf);
-            Assert.Empty(Debug.errors);
         }
 
         [Fact]

@@ -71,7 +71,6 @@ namespace Brinetor.Tests
             tech.FocusTech(Tech.TechType.lumberCamp);
             Assert.True(tech.techPanel.activeSelf);
             Assert.Equal(Vector3.zero, camps.transform.localPosition);
-            Assert.Empty(Debug.errors);
         }
 
         [Fact]

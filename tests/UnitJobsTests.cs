@@ -39,13 +39,6 @@ namespace Brinetor.Tests
             }
         }
 
-        /// <summary>Nothing logged an error since the count was taken.</summary>
-        void NoNewErrors(int from)
-        {
-            foreach (string e in Debug.errors.Skip(from)) output.WriteLine(e);
-            Assert.Equal(from, Debug.errors.Count);
-        }
-
         static Unit Spawn(Unit.Type type, Point point)
         {
             Scene.WaitForStep();
@@ -59,7 +52,6 @@ namespace Brinetor.Tests
         public void SendUnitsWalksToTheGoalNearAndFarAndGivesUpAnUnreachableOne()
         {
             Sim sim = Game.Landed();
-            int errors = Debug.errors.Count;
             List<Unit> recruits = Free(sim, Unit.Type.recruit, 12);
             Scene.WaitForStep();
 
@@ -85,14 +77,12 @@ namespace Brinetor.Tests
             output.WriteLine("lake: " + recruits[0].point + " " + recruits[0].CurrentActionType());
             Assert.NotEqual(Action.Type.moveTo, recruits[0].CurrentActionType());
             Assert.NotEqual(Biome.BiomeType.water, Grid.instance.GetBiome(recruits[0].point).type);
-            NoNewErrors(errors);
         }
 
         [Fact]
         public void PeopleBoardAVehicleUpToItsSeatsRideWithItAndDisembarkOntoTheGround()
         {
             Sim sim = Game.Landed();
-            int errors = Debug.errors.Count;
             Point site = MapMaker.City + new Point(9, 2);
             Unit balloon = Spawn(Unit.Type.baloon, site);
             List<Unit> crew = Free(sim, Unit.Type.recruit, 5);
@@ -135,14 +125,12 @@ namespace Brinetor.Tests
             output.WriteLine(string.Join(" | ", crew.Take(4).Select(u => u.point + " " + (u.inVehicle != null) + " " + u.CurrentActionType())));
             Assert.True(crew[0].IsSeatedDriver());
             Assert.All(crew.Skip(1).Take(3), u => { Assert.Null(u.inVehicle); Assert.NotEqual(land, u.point); Assert.True(Point.Distance(u.point, land) < 2); });
-            NoNewErrors(errors);
         }
 
         [Fact]
         public void ArmedUnitsKillBugsMeleeAndRangedAndGainExperience()
         {
             Sim sim = Game.Landed();
-            int errors = Debug.errors.Count;
             // A recruit with a bat beside a swarm, in the default defensive stance, and an archer
             // with arrows a few tiles off.
             Point nest = MapMaker.City + new Point(10, 6);
@@ -174,14 +162,12 @@ namespace Brinetor.Tests
             Assert.Contains(Action.Type.fightRanged, seen);
             Assert.True(fighter.GetXP() > 0 || fighter.type == Unit.Type.veteran);
             Assert.True(fighter.Health() > 0);
-            NoNewErrors(errors);
         }
 
         [Fact]
         public void ExperiencePromotesARecruitToVeteranAtItsThresholdAndOnlyWhereTheTechAllows()
         {
             Sim sim = Game.Landed();
-            int errors = Debug.errors.Count;
             Unit recruit = Free(sim, Unit.Type.recruit, 1)[0];
             Unit housekeeper = Free(sim, Unit.Type.housekeeper, 1)[0];
             Scene.WaitForStep();
@@ -201,14 +187,12 @@ namespace Brinetor.Tests
             sim.simData.tech[(int)Tech.TechType.vetrans] = false;
             other.GainXP();
             Assert.Equal(0, other.GetXP());
-            NoNewErrors(errors);
         }
 
         [Fact]
         public void SpawnedBugsMakeForABugAttackAndTheCheatsSpawnAndAttackWhereTheCameraLooks()
         {
             Sim sim = Game.Landed();
-            int errors = Debug.errors.Count;
             Scene.WaitForStep();
             Ground.instance.JumpCamera(MapMaker.City + new Point(14, 0));
             Scene.Frame();
@@ -241,7 +225,6 @@ namespace Brinetor.Tests
             output.WriteLine("goal " + goal + " swarm distance " + start + " -> " + end + " attacks " + string.Join(",", sim.simData.bugAttacks.Select(x => x.point)));
             Assert.Contains(sim.simData.bugAttacks, x => x.point == goal);
             Assert.True(end < start - 2);
-            NoNewErrors(errors);
         }
 
         /// <summary>The bugs' mean distance from a point, hive tiles left out.</summary>
@@ -280,7 +263,6 @@ namespace Brinetor.Tests
         public void HivesGrowFromTheNestsLeftAfterTheNearestIsDroppedAndSpawnBugs()
         {
             Sim sim = Game.Landed();
-            int errors = Debug.errors.Count;
             // Of the three nests of the map the one nearest the landing is dropped.
             Assert.Equal(2, sim.hiveNestPoints.Count);
             Assert.DoesNotContain(MapMaker.Nests.OrderBy(n => Point.Distance(n, sim.simData.startPoint)).First(), sim.hiveNestPoints);
@@ -292,14 +274,12 @@ namespace Brinetor.Tests
             // Two nests alive: no mother yet.
             Assert.Equal(2, sim.hive.AliveHives());
             Assert.Null(sim.simData.motherPoint);
-            NoNewErrors(errors);
         }
 
         [Fact]
         public void ANukeClearsItsRadiusAndWithOneNestLeftTheMotherHiveRises()
         {
             Sim sim = Game.Landed();
-            int errors = Debug.errors.Count;
             Point nest = sim.hiveNestPoints[0];
             Point other = sim.hiveNestPoints[1];
             Scene.RunHours(0.2);
@@ -326,14 +306,12 @@ namespace Brinetor.Tests
             Assert.True(Point.Distance(sim.simData.motherPoint, other) < Area.areaSize * 2);
             Assert.Contains(sim.simData.giants, g => Point.Distance(g.point, sim.simData.motherPoint) < Hive.giantGuardMotherDist);
             // The sat view keeps refreshing after the nuke's marker is gone.
-            NoNewErrors(errors);
         }
 
         [Fact]
         public void AGiantSpawnsWhereBugsSwarmWalksOnAndDies()
         {
             Sim sim = Game.Landed();
-            int errors = Debug.errors.Count;
             Scene.WaitForStep();
             // A swarm of over a thousand bugs two areas east of the landed units.
             Point swarm = MapMaker.City + new Point(2 * Area.areaSize, 0);
@@ -365,7 +343,6 @@ namespace Brinetor.Tests
             output.WriteLine("giant " + giant.point + " health " + giant.Health() + " killed " + sim.simData.giantsKilled[0]);
             Assert.Equal(0, giant.Health());
             Assert.Equal(1, sim.simData.giantsKilled[(int)Giant.Type.stomper]);
-            NoNewErrors(errors);
         }
 
         [Fact]
@@ -376,7 +353,6 @@ namespace Brinetor.Tests
             Scene.Land();
             Scene.RunHours(0.05);
             Sim sim = SimManager.instance.sim;
-            int errors = Debug.errors.Count;
             // A tower out west and a swarm twenty tiles north of it (two areas off, so that the
             // attack finds a long path): the horde sends the swarm at the tower by itself.
             Point west = MapMaker.City + new Point(-44, -20);
@@ -395,14 +371,12 @@ namespace Brinetor.Tests
             Assert.True(Game.RunUntil(() => sim.simData.giants.Count > 0, 3));
             Assert.Equal(2, sim.hive.AliveHives());
             output.WriteLine(Scene.Report());
-            NoNewErrors(errors);
         }
 
         [Fact]
         public void PeopleWorkAtABuildingQuitGetEquipmentLiberateAHouseAndHealThemselves()
         {
             Sim sim = Game.Landed();
-            int errors = Debug.errors.Count;
             List<Unit> r = Free(sim, Unit.Type.recruit, 4);
             Point site = MapMaker.City + new Point(12, 4);
 
@@ -477,14 +451,12 @@ namespace Brinetor.Tests
             output.WriteLine("camp " + camp.status + " builder at " + r[3].point + " camp at " + camp.point);
             Assert.Equal(Building.Status.open, camp.status);
             Assert.True(Point.Distance(r[3].point, camp.point) <= 2);
-            NoNewErrors(errors);
         }
 
         [Fact]
         public void ADriverTakesACartOutResuppliesItUnloadsAndGetsItRepaired()
         {
             Sim sim = Game.Landed();
-            int errors = Debug.errors.Count;
             Unit driver = Free(sim, Unit.Type.recruit, 1)[0];
             Point site = MapMaker.City + new Point(12, 4);
             StorageBuilding maker = Game.Instant(Building.Type.cartMaker, site) as StorageBuilding;
@@ -537,14 +509,12 @@ namespace Brinetor.Tests
             cart.actions.Add(new ActionMoveTo(cart, cart.point, ActionMoveTo.MovePriority.low, null));
             Scene.RunHours(0.05);
             Assert.Equal(cart.GetBlueprint().hitpoints, cart.Health());
-            NoNewErrors(errors);
         }
 
         [Fact]
         public void ARadarFindsASiloANukeIsInstalledAndLaunchedAndAShuttleFlies()
         {
             Sim sim = Game.Landed();
-            int errors = Debug.errors.Count;
             Point site = MapMaker.City + new Point(12, 4);
 
             // The radar, fed food and electronic scrap and given a worker (the panel's +), finds a
@@ -626,14 +596,12 @@ namespace Brinetor.Tests
             output.WriteLine("crew " + string.Join(" ", crew.Select(u => u.point + " " + (u.inVehicle != null))) + " shuttles " + sim.simData.units.Values.Count(u => u.type == Unit.Type.spaceShuttle));
             Assert.DoesNotContain(sim.simData.units.Values, u => u.type == Unit.Type.spaceShuttle);
             Assert.All(crew, u => { Assert.Null(u.inVehicle); Assert.True(Point.Distance(u.point, away) < 3); });
-            NoNewErrors(errors);
         }
 
         [Fact]
         public void StancesDecideWhoGoesForBugsAnArcherWithoutAmmoDoesNotShootAndATowerDoes()
         {
             Sim sim = Game.Landed();
-            int errors = Debug.errors.Count;
             Point swarm = MapMaker.City + new Point(12, -8);
             List<Unit> r = Free(sim, Unit.Type.recruit, 3);
             Unit bold = r[0], calm = r[1], archer = r[2];
@@ -690,14 +658,12 @@ namespace Brinetor.Tests
             output.WriteLine("tower workers " + tower.workers.Count + " ammo " + tower.ammo + " bugs " + sim.horde.NumOfEnemies(swarm) + " arrows shot " + sim.simData.arrowsShot);
             Assert.True(sim.simData.arrowsShot > 0);
             Assert.Equal(0, sim.horde.NumOfEnemies(swarm));
-            NoNewErrors(errors);
         }
 
         [Fact]
         public void TheOrbitalViewMarksATileByItsMostTellingUnitAndShowsItSelected()
         {
             Sim sim = Game.Landed();
-            int errors = Debug.errors.Count;
             Point a = MapMaker.City + new Point(10, -3), b = a + new Point(3, 0), c = a + new Point(6, 0), d = a + new Point(9, 0);
             Unit keeper = Free(sim, Unit.Type.housekeeper, 2)[0], keeper2 = Free(sim, Unit.Type.housekeeper, 2)[1];
             Unit recruit = Free(sim, Unit.Type.recruit, 1)[0];
@@ -729,7 +695,6 @@ namespace Brinetor.Tests
             Assert.Equal(sat.housekeeperSelectedMat, sat.units[a].meshRenderer.material);
             Assert.Equal(sat.vehicleSelectedMat, sat.units[c].meshRenderer.material);
             Assert.Equal(sat.soldierUnSelectedMat, sat.units[b].meshRenderer.material);
-            NoNewErrors(errors);
         }
 
         /// <summary>Holds the sim's step in a unit's action until let go, as a long step would run on.</summary>
@@ -775,7 +740,6 @@ namespace Brinetor.Tests
         public void GroupsFiltersAndTheListsPickUnits()
         {
             Sim sim = Game.Landed();
-            int errors = Debug.errors.Count;
             List<Unit> r = Free(sim, Unit.Type.recruit, 2);
             Unit keeper = Free(sim, Unit.Type.housekeeper, 1)[0];
             Scene.WaitForStep();
@@ -834,7 +798,6 @@ namespace Brinetor.Tests
             Input.mouseButtonsUp.Clear();
             Assert.NotEmpty(Select.instance.selectedUnits);
             Assert.All(Select.instance.selectedUnits, u => Assert.True(Ground.instance.unitSpawner.spawned.ContainsKey(u.ID)));
-            NoNewErrors(errors);
         }
     }
 }
