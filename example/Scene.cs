@@ -48,6 +48,8 @@ namespace Example
         {
             Engine.Reset();
             frames = 0;
+            // The host's mouse rests in the middle of the screen until a job moves it.
+            Input.mousePosition = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
 
             // The project's locales (Localization settings): English.
             var locales = UnityEngine.Localization.Settings.LocalizationSettings.AvailableLocales.Locales;

@@ -115,8 +115,9 @@ namespace Example
             {
                 if (type.IsAbstract) return null;
                 if (shared.TryGetValue(type, out Component s)) return s;
-                // A script on this object or above it stands for itself (and ends cycles of blanks).
-                for (Transform t = owner; t != null; t = t.parent)
+                // A script on this object or above it stands for itself (and ends cycles of blanks);
+                // a rect is a UI part of its own, like a GameObject field.
+                for (Transform t = owner; t != null && type != typeof(RectTransform); t = t.parent)
                 {
                     Component up = Scene.GetComponent(t.gameObject, type);
                     if (up != null) return up;

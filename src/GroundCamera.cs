@@ -377,8 +377,9 @@ namespace Brinetor
             // A sentinel far from any real target forces a recenter on the next Update.
             lastRecenter = new Vector3(0, -1000, 0);
             zoomLevel = zoomLevels.Length - 1;
-            // This will be the zoom point.
+            // This will be the zoom point, kept under the mouse as MouseZoom keeps it.
             zoomToWorldPos = transform.position;
+            zoomStartedSrceen = Input.mousePosition;
         }
         public Point ScreenCenter()
         {

@@ -243,6 +243,31 @@ namespace Brinetor.Tests
         }
 
         [Fact]
+        public void TheGroundViewStaysOnThePointItZoomedOnto()
+        {
+            Game.Landed();
+            ToGround(Woods);
+            for (int i = 0; i < 60; i++) Scene.Frame();
+            Point centre = Ground.instance.groundCam.ScreenCenter();
+            Assert.True(Point.Distance(centre, Woods) < 3, centre + " is the centre");
+        }
+
+        [Fact]
+        public void AWallsPanelLeavesTheGameUIShown()
+        {
+            Game.Landed();
+            Building wall = Game.Instant(Building.Type.palisade, Camp + new Point(0, 6));
+            Building lumber = Game.Instant(Building.Type.lumberCamp, Woods);
+            ToGround(Camp);
+            foreach (Building building in new[] { wall, lumber })
+            {
+                SelectBuilding(building);
+                Assert.True(UI.instance.gameUI.activeSelf);
+                Assert.True(Scene.buildingMenu.gameObject.activeInHierarchy);
+            }
+        }
+
+        [Fact]
         public void StorageLimitsAndEnabledMaterials()
         {
             Game.Landed();
