@@ -278,6 +278,7 @@ namespace Example
             objectives.startGame = startGamePanel;
             InfoBoxes infoBoxes = Add<InfoBoxes>("InfoBoxes", gameUI.transform);
             infoBoxes.pool = Pool("InfoBoxPool", infoBoxes.transform, InfoBoxPrefab());
+            infoBoxes.groundCamera = ground.groundCam.cam;
             CursorInfo cursorInfo = Add<CursorInfo>("CursorInfo", gameUI.transform);
             cursorInfo.matMaster = Go("Mats", cursorInfo.transform);
             cursorInfo.matPrefab = Go("Mat", cursorInfo.matMaster.transform);
@@ -402,9 +403,10 @@ namespace Example
             Text("Workers", line.imgPrefab.transform);
             line.selectedImg = Go("Selected", line.transform);
             line.popup = One<RectTransform>("Popup", line.transform);
+            // A building's anchor comes before it: the hall founds a well only near a marketplace.
             plans.plans = new[]
             {
-                Plan(plans, "plan_basic", Building.Type.smallCamp, Building.Type.lumberCamp, Building.Type.well, Building.Type.marketplace),
+                Plan(plans, "plan_basic", Building.Type.smallCamp, Building.Type.lumberCamp, Building.Type.marketplace, Building.Type.well),
                 Plan(plans, "plan_defence", Building.Type.smallCamp, Building.Type.palisadeTower, Building.Type.archery, Building.Type.fittingStation),
             };
         }

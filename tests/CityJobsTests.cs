@@ -31,6 +31,18 @@ namespace Brinetor.Tests
         }
 
         [Fact]
+        public void TheBasicPlansMayorFoundsTheMarketplaceAfterTheLumberCamp()
+        {
+            Sim sim = Game.Landed();
+            CityHallBuilding hall = (CityHallBuilding)Game.Instant(Building.Type.cityHall, Hall);
+            Select.instance.selectedBuilding = hall;
+            CityPlans.instance.plans[0].planLine.Click();
+            Scene.buildingMenu.MoreWorkers();
+            Assert.True(Game.RunUntil(() => sim.simData.buildings.Values.Any(b => b.type == Building.Type.marketplace), 3));
+            Assert.Contains(sim.simData.buildings.Values, b => b.type == Building.Type.lumberCamp);
+        }
+
+        [Fact]
         public void UnitsLiberateHousesOfTheCity()
         {
             Sim sim = Game.Landed();

@@ -253,6 +253,17 @@ namespace Brinetor.Tests
         }
 
         [Fact]
+        public void AnOpenDepotInViewShowsItsInfoBox()
+        {
+            Game.Landed();
+            Building depot = Game.Instant(Building.Type.depot, Woods);
+            ToGround(Woods);
+            RectTransformRearranger.redraw = true;
+            Scene.Frame();
+            Assert.True(Ground.instance.buildingSpawner.GetBuildingObject(depot).infoBox.showing);
+        }
+
+        [Fact]
         public void AWallsPanelLeavesTheGameUIShown()
         {
             Game.Landed();

@@ -730,7 +730,7 @@ namespace Brinetor.Tests
 
             // A bug attack far off screen, among many bugs, gets a skull at the screen's edge.
             Danger danger = UI.instance.groundMenu.GetComponentsInChildren<Danger>(true)[0];
-            Point far = MapMaker.City + new Point(40, 4);
+            Point far = MapMaker.City + new Point(48, 4);
             Scene.WaitForStep();
             for (int i = 0; i < 8; i++) sim.horde.AddEnemy(far + new Point(i, i % 2), Horde.EnemyType.crawler, 5);
             Seconds(2);

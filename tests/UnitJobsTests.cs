@@ -193,8 +193,13 @@ namespace Brinetor.Tests
         public void SpawnedBugsMakeForABugAttackAndTheCheatsSpawnAndAttackWhereTheCameraLooks()
         {
             Sim sim = Game.Landed();
+            // The player closes the tech panel that a new game opens; the landing's zoom ends in the ground view.
+            Tech.instance.techPanel.SetActive(false);
+            for (int i = 0; i < 600 && GameManager.instance.gameView != GameManager.GameView.ground; i++) Scene.Frame();
+            for (int i = 0; i < 60; i++) Scene.Frame();
             Scene.WaitForStep();
-            Ground.instance.JumpCamera(MapMaker.City + new Point(14, 0));
+            // East of the city, out of its units' reach.
+            Ground.instance.JumpCamera(MapMaker.City + new Point(25, 0));
             Scene.Frame();
             Scene.WaitForStep();
             Point centre = Ground.instance.groundCam.ScreenCenter();
