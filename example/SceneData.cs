@@ -156,6 +156,13 @@ namespace Example
                 bp.constructionCategory = Construction.ConstructionCategory.production;
                 buildingManager.blueprints[i] = bp;
                 Design(bp);
+                // A line building's model joins its neighbours: a star object toward each compass direction.
+                if (bp.constructInLine)
+                {
+                    BuildingObject model = bp.objectPool.prefabs[0].GetComponent<BuildingObject>();
+                    model.starObjects = Gos(8, "Star", model.transform);
+                    foreach (GameObject star in model.starObjects) star.AddComponent<MeshRenderer>();
+                }
             }
             buildingManager.orderOfStorages = Category(Construction.ConstructionCategory.storage);
             buildingManager.orderOfRoad = Category(Construction.ConstructionCategory.road);
@@ -280,7 +287,10 @@ namespace Example
                     // A wall drawn across a road leaves a gate in it; concrete takes over palisade.
                     if (bp.type == BT.palisade || bp.type == BT.concreteWall) bp.canReplace = new List<BT> { BT.road, BT.gravelRoad };
                     if (bp.type == BT.concreteWall) bp.canReplace.Add(BT.palisade);
-                    if (bp.type == BT.concreteGate) bp.canReplace = new List<BT> { BT.palisadeGate };
+                    // A gate takes the place of what Construction turns into one: a wall that a road crosses,
+                    // a road that a wall crosses, and a palisade or its gate under a concrete one.
+                    if (bp.type == BT.palisadeGate) bp.canReplace = new List<BT> { BT.palisade, BT.road, BT.gravelRoad };
+                    if (bp.type == BT.concreteGate) bp.canReplace = new List<BT> { BT.palisadeGate, BT.palisade, BT.concreteWall, BT.road, BT.gravelRoad };
                     C = Construction.ConstructionCategory.wall; break;
                 case BT.palisadeTower:
                 case BT.concreteTower:

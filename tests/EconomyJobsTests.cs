@@ -106,6 +106,22 @@ namespace Brinetor.Tests
         }
 
         [Fact]
+        public void AGravelRoadDrawnAcrossAPalisadeLeavesAGateAtTheCrossing()
+        {
+            Sim sim = Game.Landed();
+            Point wall = Camp + new Point(0, 6);
+            for (int y = -1; y <= 1; y++) Game.Instant(Building.Type.palisade, wall + new Point(0, y));
+            ToGround(wall);
+            MenuItem(Construction.ConstructionCategory.road, Building.Type.gravelRoad).Click();
+            Drag(wall + new Point(-3, 0), wall + new Point(3, 0));
+            Scene.construction.CancelConstruction();
+            Step();
+            Step();
+            Assert.Equal(Building.Type.palisadeGate, sim.simData.buildings[wall].type);
+            Assert.Equal(Building.Type.gravelRoad, sim.simData.buildings[wall + new Point(1, 0)].type);
+        }
+
+        [Fact]
         public void ConstructionPlacesBuildsAndDemolishes()
         {
             Sim sim = Game.Landed();
