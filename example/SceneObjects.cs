@@ -817,8 +817,7 @@ namespace Example
 
         static void Objective<T>(GameObject go, int intValue, float floatValue, Point point) where T : TechObjective
         {
-            T o = go.AddComponent<T>();
-            o.intValue = intValue;
+            T o = Objective<T>(go, intValue);
             o.floatValue = floatValue;
             o.pointX = point.x;
             o.pointZ = point.y;
