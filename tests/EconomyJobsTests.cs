@@ -24,20 +24,6 @@ namespace Brinetor.Tests
             Scene.WaitForStep();
         }
 
-        /// <summary>Zooms the globe in on the point until the ground view takes over.</summary>
-        static void ToGround(Point point)
-        {
-            // A new game opens the tech panel; the player closes it first.
-            Tech.instance.techPanel.SetActive(false);
-            GameManager.instance.orbitalCamera.ZoomOnPoint(point);
-            for (int i = 0; i < 600 && GameManager.instance.gameView != GameManager.GameView.ground; i++)
-            {
-                Scene.Frame();
-            }
-            Assert.Equal(GameManager.GameView.ground, GameManager.instance.gameView);
-            Scene.Frame();
-        }
-
         /// <summary>Points the mouse at the tile, through the ground camera (which may still be moving).</summary>
         static void Aim(Point point)
         {
@@ -91,7 +77,7 @@ namespace Brinetor.Tests
             Sim sim = Game.Landed();
             Point wall = Camp + new Point(0, 6);
             for (int x = 0; x < 3; x++) Game.Instant(Building.Type.palisade, wall + new Point(x, 0));
-            ToGround(wall);
+            Game.ToGround(wall);
             // A tent from the civic menu, a click on the ground.
             MenuItem(Construction.ConstructionCategory.civic, Building.Type.refugeeTent).Click();
             Click(Camp + new Point(0, -4));
@@ -111,7 +97,7 @@ namespace Brinetor.Tests
             Sim sim = Game.Landed();
             Point wall = Camp + new Point(0, 6);
             for (int y = -1; y <= 1; y++) Game.Instant(Building.Type.palisade, wall + new Point(0, y));
-            ToGround(wall);
+            Game.ToGround(wall);
             MenuItem(Construction.ConstructionCategory.road, Building.Type.gravelRoad).Click();
             Drag(wall + new Point(-3, 0), wall + new Point(3, 0));
             Scene.construction.CancelConstruction();
@@ -133,7 +119,7 @@ namespace Brinetor.Tests
 
             // The player opens the production category, reads the shop's popup, then picks the
             // lumber camp and places it by mouse: the trees in its reach are marked on the way.
-            ToGround(Woods);
+            Game.ToGround(Woods);
             Scene.construction.categories.GetComponent<ConstructionCategories>().Click((int)Construction.ConstructionCategory.production);
             Assert.Equal(new[] { false, false, false, true, false }, Scene.construction.subCategories.Select(c => c.activeSelf));
             ConstructItem[] items = Scene.construction.subCategories[3].GetComponentsInChildren<ConstructItem>();
@@ -232,7 +218,7 @@ namespace Brinetor.Tests
             Assert.True(Game.RunUntil(() => worker.HasEquipment(Mats.Type.backpack), 0.5));
 
             // Rally point: the button, then a click on the ground.
-            ToGround(Camp);
+            Game.ToGround(Camp);
             Select.instance.selectedBuilding = camp;
             Scene.buildingMenu.RallyPoint();
             Point rally = Camp + new Point(3, 3);
@@ -262,7 +248,7 @@ namespace Brinetor.Tests
         public void TheGroundViewStaysOnThePointItZoomedOnto()
         {
             Game.Landed();
-            ToGround(Woods);
+            Game.ToGround(Woods);
             for (int i = 0; i < 60; i++) Scene.Frame();
             Point centre = Ground.instance.groundCam.ScreenCenter();
             Assert.True(Point.Distance(centre, Woods) < 3, centre + " is the centre");
@@ -273,7 +259,7 @@ namespace Brinetor.Tests
         {
             Game.Landed();
             Building depot = Game.Instant(Building.Type.depot, Woods);
-            ToGround(Woods);
+            Game.ToGround(Woods);
             RectTransformRearranger.redraw = true;
             Scene.Frame();
             Assert.True(Ground.instance.buildingSpawner.GetBuildingObject(depot).infoBox.showing);
@@ -285,7 +271,7 @@ namespace Brinetor.Tests
             Game.Landed();
             Building wall = Game.Instant(Building.Type.palisade, Camp + new Point(0, 6));
             Building lumber = Game.Instant(Building.Type.lumberCamp, Woods);
-            ToGround(Camp);
+            Game.ToGround(Camp);
             foreach (Building building in new[] { wall, lumber })
             {
                 SelectBuilding(building);
@@ -302,7 +288,7 @@ namespace Brinetor.Tests
             StorageBuilding lumber = (StorageBuilding)Scene.Build(Building.Type.lumberCamp, Woods);
             Step();
             camp.storage.AddMats(Mats.Type.wood, 10);
-            ToGround(Camp);
+            Game.ToGround(Camp);
             SelectBuilding(camp);
             // The camp's model shows a box of the wood it holds.
             BuildingObject model = Ground.instance.buildingSpawner.GetBuildingObject(camp);
@@ -338,7 +324,7 @@ namespace Brinetor.Tests
             StorageBuilding camp = (StorageBuilding)Scene.Build(Building.Type.smallCamp, Camp);
             Step();
             // The player picks the depot in the construction menu and clicks the ground twice.
-            ToGround(Camp);
+            Game.ToGround(Camp);
             ConstructItem item = Scene.construction.subCategories[0].GetComponentsInChildren<ConstructItem>(true).Single(i => i.buildingType == Building.Type.depot);
             item.Click();
             Click(Camp + new Point(0, 4));

@@ -30,6 +30,20 @@ namespace Brinetor.Tests
             return SimManager.instance.sim;
         }
 
+        /// <summary>Zooms the globe in on the point until the ground view takes over.</summary>
+        public static void ToGround(Point point)
+        {
+            // A new game opens the tech panel; the player closes it first.
+            Tech.instance.techPanel.SetActive(false);
+            GameManager.instance.orbitalCamera.ZoomOnPoint(point);
+            for (int i = 0; i < 600 && GameManager.instance.gameView != GameManager.GameView.ground; i++)
+            {
+                Scene.Frame();
+            }
+            Assert.Equal(GameManager.GameView.ground, GameManager.instance.gameView);
+            Scene.Frame();
+        }
+
         /// <summary>Places a building with the cheat panel's instant build on: it stands at once.</summary>
         public static Building Instant(Building.Type type, Point point)
         {

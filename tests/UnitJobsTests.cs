@@ -193,9 +193,8 @@ namespace Brinetor.Tests
         public void SpawnedBugsMakeForABugAttackAndTheCheatsSpawnAndAttackWhereTheCameraLooks()
         {
             Sim sim = Game.Landed();
-            // The player closes the tech panel that a new game opens; the landing's zoom ends in the ground view.
-            Tech.instance.techPanel.SetActive(false);
-            for (int i = 0; i < 600 && GameManager.instance.gameView != GameManager.GameView.ground; i++) Scene.Frame();
+            // The ground view over the city, its zoom ended.
+            Game.ToGround(MapMaker.City);
             for (int i = 0; i < 60; i++) Scene.Frame();
             Scene.WaitForStep();
             // East of the city, out of its units' reach.
