@@ -472,6 +472,9 @@ namespace Example
             // Which worker icons and bags are shown, as the prefab is saved: all.
             box.activeWorkers = new[] { true, true, true, true, true, true, true, true };
             box.activeBags = new[] { true, true, true, true, true, true, true, true };
+            box.icon = One<Image>("Icon", go.transform);
+            // The box's images let the mouse through to the ground (MouseOverUI skips the tag).
+            foreach (Image image in go.GetComponentsInChildren<Image>(true)) image.gameObject.tag = "InfoBox";
             return go;
         }
 

@@ -266,6 +266,24 @@ namespace Brinetor.Tests
         }
 
         [Fact]
+        public void ABuildingIsPlacedWithAClickOnAShownInfoBox()
+        {
+            Sim sim = Game.Landed();
+            Point tent = Camp + new Point(1, -3);
+            Building camp = Game.Instant(Building.Type.smallCamp, Camp + new Point(0, -4));
+            Game.ToGround(camp.point);
+            RectTransformRearranger.redraw = true;
+            Scene.Frame();
+            InfoBox box = Ground.instance.buildingSpawner.GetBuildingObject(camp).infoBox;
+            Aim(tent);
+            Assert.True(box.showing && RectTransformUtility.RectangleContainsScreenPoint(box.icon.rectTransform, Input.mousePosition));
+            MenuItem(Construction.ConstructionCategory.civic, Building.Type.refugeeTent).Click();
+            Click(tent);
+            Step();
+            Assert.Equal(Building.Type.refugeeTent, sim.simData.buildings[tent].type);
+        }
+
+        [Fact]
         public void AWallsPanelLeavesTheGameUIShown()
         {
             Game.Landed();
