@@ -123,22 +123,9 @@ namespace Example
         /// <summary>One frame of the stand-in's loop.</summary>
         public static void Frame(float deltaTime = 1f / 60f)
         {
-            Sim sim = simManager != null ? simManager.sim : null;
-            float timer = simManager != null ? simManager.timer : 0;
-            int steps = sim != null ? sim.stepCount : 0;
             Engine.Frame(deltaTime);
             frames++;
-            // SimManager.Update starts a step by resetting its timer; the step runs on a task that
-            // sets the sim's running flag only once it begins, so WaitForStep waits for it to begin.
-            if (sim != null && sim == simManager.sim && simManager.timer == 0 && (timer != 0 || deltaTime > simManager.simStep) && sim.stepCount == steps)
-            {
-                startedSim = sim;
-                startedAt = steps;
-            }
         }
-
-        static Sim startedSim;
-        static int startedAt;
 
         // ---------------------------------------------------------------- helpers
 

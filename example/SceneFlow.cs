@@ -86,13 +86,6 @@ namespace Example
 
         public static void WaitForStep()
         {
-            // A step the last frame started may not have begun yet (see Frame).
-            System.Diagnostics.Stopwatch begun = System.Diagnostics.Stopwatch.StartNew();
-            while (startedSim != null && startedSim == simManager.sim && startedSim.stepCount == startedAt && begun.ElapsedMilliseconds < 1000)
-            {
-                System.Threading.Thread.Sleep(1);
-            }
-            startedSim = null;
             while (SimManager.instance.SimIsRunning())
             {
                 System.Threading.Thread.Sleep(1);

@@ -24,6 +24,10 @@ namespace Brinetor {
                 autoSaveTimes[Settings.instance.gameSettings.autosave])
                 return;
 
+            // A save that falls due while a step runs waits for the first frame after the step.
+            if (simManager.SimIsRunning())
+                return;
+
             simManager.sim.simData.timeSinceAutoSaved = 0f;
 
             simManager.loadSave.Save("autosave" + simManager.sim.simData.lastAutosaveIndex.ToString());

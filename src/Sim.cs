@@ -93,12 +93,11 @@ namespace Brinetor
 		/// </summary>
 		private async Task<SimData> RunStep(float stepTime, SimData data)
         {
+            // Set on the caller's thread before the task starts, and cleared after the await, so
+            // the flag is true from the moment Step returns until the result has been awaited.
+            _isRunning = true;
             SimData result = await Task.Run(() =>
             {
-                // Set inside the task but cleared after the await, so the flag stays true until
-                // the result has been awaited.
-                _isRunning = true;
-
                 stopwatch = new System.Diagnostics.Stopwatch();
                 stopwatch.Start();
 

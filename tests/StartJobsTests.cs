@@ -310,6 +310,57 @@ namespace Brinetor.Tests
         }
 
         [Fact]
+        public void ASimStepCountsAsRunningOnceStepReturns()
+        {
+            Game.Landed();
+            Scene.timeMenu.ClickTimeSpeed(0);
+            Scene.WaitForStep();
+            SimManager.instance.sim.Step(SimManager.instance.simStep);
+            Assert.True(SimManager.instance.SimIsRunning());
+        }
+
+        /// <summary>An action that holds the step it advances in until the test opens the gate.</summary>
+        [Serializable]
+        class HeldAction : Action
+        {
+            public static readonly System.Threading.ManualResetEventSlim gate = new System.Threading.ManualResetEventSlim(true);
+
+            public HeldAction()
+            {
+                type = Type.none;
+            }
+
+            public override void Advance(float stepTime)
+            {
+                gate.Wait();
+            }
+        }
+
+        [Fact]
+        public void AnAutosaveThatFallsDueWhileAStepRunsIsWrittenAfterTheStep()
+        {
+            Game.Landed();
+            Settings.instance.gameSettings.autosave = 1;
+            Scene.WaitForStep();
+            SimManager.instance.sim.simData.units.Values.First().actions.Insert(0, new HeldAction());
+            HeldAction.gate.Reset();
+            try
+            {
+                Scene.Frame(1f);
+                Scene.Frame(300f);
+                Assert.True(SimManager.instance.SimIsRunning());
+                Assert.False(File.Exists(SaveFile("autosave0")));
+            }
+            finally
+            {
+                HeldAction.gate.Set();
+            }
+            Scene.WaitForStep();
+            Scene.Frame();
+            Assert.True(File.Exists(SaveFile("autosave0")));
+        }
+
+        [Fact]
         public void SettingsChangeApplySaveAndDefaults()
         {
             Game.Boot();
