@@ -197,14 +197,15 @@ namespace Brinetor.Tests
             int cost = UnitManager.instance.HireCost();
             Scene.WaitForStep();
             camp.storage.AddMats(Mats.Type.wood, cost - 1);
-            int units = sim.simData.units.Count;
+            // Counted in the queue the sim takes new units from: a house may add one of its own.
+            int queued = sim.unitsToAdd.Count;
             Scene.buildingMenu.Hire();
-            Step();
-            Assert.Equal(units, sim.simData.units.Count);
+            Assert.Equal(queued, sim.unitsToAdd.Count);
             camp.storage.AddMats(Mats.Type.wood, 1);
             Scene.buildingMenu.Hire();
+            Unit hired = sim.unitsToAdd.Last();
             Step();
-            Assert.Equal(units + 1, sim.simData.units.Count);
+            Assert.Equal(Unit.Type.housekeeper, sim.simData.units[hired.ID].type);
             Assert.Equal(0, camp.storage.NumOfMats(Mats.Type.wood));
             Assert.True(sim.simData.workerHired);
 
