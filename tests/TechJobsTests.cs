@@ -438,11 +438,14 @@ namespace Brinetor.Tests
             cheats.BugAttackMoving();
             Assert.Equal(attacks, sim.simData.bugAttacks.Count);
 
-            int units = sim.simData.units.Count;
+            // Counted in the queue the sim takes new units from: a house may add one of its own.
+            int queued = sim.unitsToAdd.Count;
             cheats.slider.value = 5.7f;
             cheats.AddUnits();
+            Unit[] added = sim.unitsToAdd.Skip(queued).ToArray();
             Seconds(2);
-            Assert.Equal(units + 5, sim.simData.units.Count);
+            Assert.Equal(5, added.Length);
+            Assert.All(added, u => Assert.True(sim.simData.units.ContainsKey(u.ID)));
 
             Point center = Ground.instance.groundCam.ScreenCenter();
             float bugs = sim.horde.NumOfEnemies(center, Horde.EnemyType.crawler);
