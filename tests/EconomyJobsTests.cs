@@ -203,7 +203,7 @@ namespace Brinetor.Tests
             Assert.Equal(queued, sim.unitsToAdd.Count);
             camp.storage.AddMats(Mats.Type.wood, 1);
             Scene.buildingMenu.Hire();
-            Unit hired = sim.unitsToAdd.Last();
+            Unit hired = sim.unitsToAdd.Skip(queued).Single();
             Step();
             Assert.Equal(Unit.Type.housekeeper, sim.simData.units[hired.ID].type);
             Assert.Equal(0, camp.storage.NumOfMats(Mats.Type.wood));
