@@ -65,7 +65,7 @@ namespace Brinetor
 								// One rifle shot uses two bullets.
 								unit.bullets -= 2;
 								unit.Relaod();
-								aim = 1f - aim;
+								if (aim >= 1) aim = 1f - aim;
 								SimManager.instance.sim.horde.InflictDamage(giantTarget.point, unit.RangedDamage(true));							
 								SimManager.instance.sim.areas.GetAreaFromWorldPoint(unit.point).DrawBlood();
 								unit.GainXP();
@@ -75,7 +75,7 @@ namespace Brinetor
 							if (unit.HasEquipment(Mats.Type.bow) && unit.arrows > 0){
 								unit.arrows --;
 								unit.Relaod();
-								aim = 1f - aim;
+								if (aim >= 1) aim = 1f - aim;
 								SimManager.instance.sim.horde.InflictDamage(giantTarget.point, unit.RangedDamage(true));
 								SimManager.instance.sim.areas.GetAreaFromWorldPoint(unit.point).DrawBlood();
 								SimManager.instance.sim.simData.arrowsShot ++;
@@ -108,7 +108,7 @@ namespace Brinetor
 							if (unit.HasEquipment(Mats.Type.rifle) && unit.bullets > 0){
 								unit.bullets -= 2;
 								unit.Relaod();
-								aim = 1f - aim;
+								if (aim >= 1) aim = 1f - aim;
 								SimManager.instance.sim.horde.InflictDamage(rangedTarget, unit.RangedDamage(true));							
 								SimManager.instance.sim.areas.GetAreaFromWorldPoint(unit.point).DrawBlood();
 								unit.GainXP();
@@ -117,7 +117,7 @@ namespace Brinetor
 							if (unit.HasEquipment(Mats.Type.bow) && unit.arrows > 0){
 								unit.arrows --;
 								unit.Relaod();
-								aim = 1f - aim;
+								if (aim >= 1) aim = 1f - aim;
 								SimManager.instance.sim.horde.InflictDamage(rangedTarget, unit.RangedDamage(true));
 								SimManager.instance.sim.areas.GetAreaFromWorldPoint(unit.point).DrawBlood();
 								unit.GainXP();
