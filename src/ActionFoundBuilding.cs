@@ -53,7 +53,7 @@ namespace Brinetor
 					for(int y = point.y - 1; y < point.y + 2; y++)
 					{
 						Point p = new Point(x, y);
-						if(Grid.instance.GetBiome(p).type == Biome.BiomeType.grass)
+						if(Grid.instance.GetBiome(p) != null && Grid.instance.GetBiome(p).type == Biome.BiomeType.grass)
 						{
 							BuildingManager.instance.AddBuilding(p, Building.Type.field);
 						}
