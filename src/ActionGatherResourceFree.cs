@@ -137,11 +137,11 @@ namespace Brinetor
 					Complete();
 				}
 				
-				// Ends while one unit is still left to take. For example, amount 3 gives two
+				// Ends once the requested amount has been taken. For example, amount 3 gives three
 				// chops.
 				amount--;
 				
-				if(amount < 2)
+				if(amount < 1)
 				{
 					Complete();
 					return;
