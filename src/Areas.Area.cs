@@ -137,9 +137,9 @@ namespace Brinetor
         /// <returns> Area point at that position </returns>
         public static AreaPoint PointToArea(Point point)
         {
-            // Integer division truncates toward zero. With areaSize 16, (37, 5) maps to area (2,
-            // 0), and any coordinate from -15 to 15 maps to area index 0.
-            return new AreaPoint(point.x / areaSize, point.y / areaSize);
+            // Division rounds down. With areaSize 16, (37, 5) maps to area (2, 0), and any
+            // coordinate from -16 to -1 maps to area index -1.
+            return new AreaPoint(Mathf.FloorToInt((float)point.x / areaSize), Mathf.FloorToInt((float)point.y / areaSize));
         }
 
         /// <summary>
@@ -385,9 +385,9 @@ namespace Brinetor
             foreach (Giant giant in SimManager.instance.sim.simData.giants)
             {
                 // Only living giants count. The distance is taken to the area's corner point from
-                // AreaToPoint, and Point.SquareDist is compared directly with
+                // AreaToPoint, and Point.SquareDist is compared with the square of
                 // minGiantSpawnSeparation.
-                if (giant.Health() > 0 && Point.SquareDist(giant.point, areaPos) < minGiantSpawnSeparation)
+                if (giant.Health() > 0 && Point.SquareDist(giant.point, areaPos) < minGiantSpawnSeparation * minGiantSpawnSeparation)
                 {
                     return false;
                 }

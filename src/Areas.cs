@@ -645,8 +645,8 @@ namespace Brinetor
         /// </summary>
         public Area GetAreaFromWorldPoint(Point point)//point in world, not in matrix!
         {
-            int matrixX = point.x / Area.areaSize;
-            int matrixY = point.y / Area.areaSize;
+            int matrixX = Mathf.FloorToInt((float)point.x / Area.areaSize);
+            int matrixY = Mathf.FloorToInt((float)point.y / Area.areaSize);
             Area area = GetAreaByAreaPoint(new AreaPoint(matrixX, matrixY));
             return area;
         }
