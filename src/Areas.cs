@@ -621,9 +621,8 @@ namespace Brinetor
         {
             int xx = areaPoint.x;
             if (xx < 0) { xx = areasWidth + xx; }
-            // When x equals areasWidth it is not wrapped, so it runs into the next row (y+1, x=0),
-            // or past the end of the array on the last row.
-            if (xx > areasWidth) { xx -= areasWidth; }
+            // x at or past areasWidth wraps once back around the width.
+            if (xx >= areasWidth) { xx -= areasWidth; }
 
             // y is clamped to 0..areasHeight, not areasHeight-1. So y values at or past the bottom
             // fall off the end of the array and return null, while negative y snaps to row 0.
@@ -1601,7 +1600,7 @@ namespace Brinetor
                                     SimManager.instance.sim.simData.houses.Add(currPoint, new House(currPoint));
                                 }
                                 House house = BuildingManager.instance.GetHouse(currPoint);
-                                if (house.liberation < 100f)
+                                if (house.liberation < 100f && !SimManager.instance.sim.horde.EnemyPresentAround(house.point, 5))
                                 {
                                     houses.Enqueue(house, floodFinder.costSoFar[house.point]);
                                 }
@@ -2079,10 +2078,10 @@ namespace Brinetor
                                         {
                                             if (storageBuilding.storage.NumOfMats(matType, MatContainer.MatAmountParam.freeStorage) >= matAmount)
                                             {
-                                                // Compares squared distance to maxRange, so the real
-                                                // reach is about the square root of maxRange.
+                                                // Ranks by squared distance, while the reach check
+                                                // uses the straight distance.
                                                 int distance = Point.SquareDist(building.point, aroundPoint);
-                                                if (distance <= maxRange)
+                                                if (Point.Distance(building.point, aroundPoint) <= maxRange)
                                                 {
                                                     buildings.Enqueue(storageBuilding, distance);
                                                 }
@@ -3379,9 +3378,8 @@ namespace Brinetor
                                             {
                                                 if (!SimManager.instance.sim.horde.EnemyPresentAround(building.point, 5))
                                                 {
-                                                    // Compares squared distance to maxRange, which is
-                                                    // stricter than the flood fill's reach.
-                                                    if (Point.SquareDist(fromPoint, building.point) <= maxRange)
+                                                    // Compares straight distance to maxRange.
+                                                    if (Point.Distance(fromPoint, building.point) <= maxRange)
                                                     {
                                                         buildings.Enqueue(building, floodFinder.costSoFar[building.point]);
                                                     }
