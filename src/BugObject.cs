@@ -244,6 +244,7 @@ namespace Brinetor
             }
 
             Vector3 spitTarget = Vector3.zero;
+            visualEffect.SetInt(EnemyManager.enemyVFXnames[(int)Horde.EnemyType.spitter], SimManager.instance.sim.simData.enemies.TryGetValue(point, out float[] spitEnemies) ? Mathf.FloorToInt(spitEnemies[(int)Horde.EnemyType.spitter]) : 0);
             if (SimManager.instance.sim.simData.enemies.ContainsKey(point) && SimManager.instance.sim.simData.enemies[point][(int)Horde.EnemyType.spitter] > 1)
             {
                 visualEffect.SetInt(EnemyManager.enemyVFXnames[(int)Horde.EnemyType.spitter], Mathf.FloorToInt(SimManager.instance.sim.simData.enemies[point][(int)Horde.EnemyType.spitter]));
