@@ -51,8 +51,7 @@ namespace Brinetor
                 this.timeToAttack -= stepTime;
             }
 
-            // Once the timer runs out this check passes on every step, since it is never reset
-            // here.
+            // Once the timer runs out an attack is started and the timer is set again.
             if (this.timeToAttack <= 0)
             {
                 Point nmp = horde.FindAttackPoint(this.point, 64);
@@ -63,6 +62,7 @@ namespace Brinetor
                     horde.ClearBugAttacksAround(nmp, 64); // no attacks moving over it
                     horde.AttackStationary(nmp);
                     Debug.Log("attack");
+                    this.timeToAttack = SimRandom.Range(600f, 1000f);
                 }
             }
 
