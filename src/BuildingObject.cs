@@ -30,6 +30,7 @@ namespace Brinetor
         /// assumes starObjects holds at most eight entries, one per compass direction.
         /// </summary>
         private bool[] activeStarObjects = new bool[8];
+        private MaterialPropertyBlock constrMatBlock;
         public InfoBox infoBox;
         public Building building;
         public GameObject[] starObjects;
@@ -106,6 +107,7 @@ namespace Brinetor
             if (building != null && building.GetBlueprint() != null)
             {
                 meshRenderer.material = building.GetBlueprint().buildingMat;
+                meshRenderer.SetPropertyBlock(null);
                 for (int i = 0; i < starObjects.Length; i++)
                 {
                     starObjects[i].GetComponent<MeshRenderer>().material = building.GetBlueprint().buildingMat;
@@ -223,6 +225,7 @@ namespace Brinetor
                     BuildingManager.instance.constrSitePool.Return(constructionSiteObject.gameObject);
                     constructionSiteObject = null;
                     meshRenderer.material = blueprint.buildingMat;
+                    meshRenderer.SetPropertyBlock(null);
                     for (int i = 0; i < starObjects.Length; i++)
                     {
                         starObjects[i].GetComponent<MeshRenderer>().material = blueprint.buildingMat;
@@ -276,9 +279,9 @@ namespace Brinetor
                         {
                             t = constrMatMaster.GetChild(index);
                         }
-                        // The icon comes from blueprints[index], the box count, not from the
-                        // material slot i.
-                        t.GetChild(1).GetComponent<SpriteRenderer>().sprite = MatManager.instance.blueprints[index].icon;
+                        // The icon comes from blueprints[i], the material slot, not from the
+                        // box count index.
+                        t.GetChild(1).GetComponent<SpriteRenderer>().sprite = MatManager.instance.blueprints[i].icon;
                         t.localPosition = new Vector3(index * 0.1f, 0, 0);
                         index++;
                     }
@@ -306,16 +309,18 @@ namespace Brinetor
                 float percentage = Mathf.Clamp(building.constructionSite.DeliveredPercentage(), 0.1f, 1.0f);
                 constructionSiteObject.SetProgress(percentage);
 
-                meshRenderer.material = blueprint.constrMat;
-                // Reading meshRenderer.material gives this renderer its own material instance, so
-                // setting the condition does not change other buildings sharing constrMat.
-                meshRenderer.material.SetFloat(BuildingManager.constrMatPropertyID, condition);
+                meshRenderer.sharedMaterial = blueprint.constrMat;
+                // A property block on this renderer carries the condition, so setting it does not
+                // change other buildings sharing constrMat.
+                if (constrMatBlock == null) { constrMatBlock = new MaterialPropertyBlock(); }
+                constrMatBlock.SetFloat(BuildingManager.constrMatPropertyID, condition);
+                meshRenderer.SetPropertyBlock(constrMatBlock);
 
                 //Star objects use the construction material
                 for (int i = 0; i < starObjects.Length; i++)
                 {
                     starObjects[i].GetComponent<MeshRenderer>().material = blueprint.constrMat;
-                    meshRenderer.material.SetFloat(BuildingManager.constrMatPropertyID, condition);
+                    meshRenderer.SetPropertyBlock(constrMatBlock);
                 }
             }
 

@@ -144,7 +144,11 @@ namespace UnityEngine {
         public void SetBuffer(string name, ComputeBuffer value) { properties[Shader.PropertyToID(name)] = value; }
     }
 
-    public class MaterialPropertyBlock { }
+    public class MaterialPropertyBlock {
+        readonly Dictionary<int, object> properties = new Dictionary<int, object>();
+
+        public void SetFloat(int nameID, float value) { properties[nameID] = value; }
+    }
 
     public class Renderer : Component {
         Material[] materialArray;
@@ -159,6 +163,16 @@ namespace UnityEngine {
             get { return MakeOwnMaterials()[0]; }
             set { MakeOwnMaterials()[0] = value; }
         }
+
+        /// <summary>The first material as assigned, shared with other renderers.</summary>
+        public Material sharedMaterial {
+            get { return materialArray == null || materialArray.Length == 0 ? null : materialArray[0]; }
+            set { materialArray = new Material[] { value }; instancedBy = null; }
+        }
+
+        // Per-renderer property overrides; null clears them.
+        MaterialPropertyBlock propertyBlock;
+        public void SetPropertyBlock(MaterialPropertyBlock properties) { propertyBlock = properties; }
 
         public Material[] materials {
             get { return MakeOwnMaterials(); }
