@@ -124,18 +124,24 @@ namespace Brinetor
 
             //Find the buildings that are not within bounds
             outsiders.Clear();
-            foreach (BuildingObject bo in spawned.Values)
+            List<Point> outsiderPoints = new List<Point>();
+            foreach (KeyValuePair<Point, BuildingObject> kv in spawned)
             {
+                BuildingObject bo = kv.Value;
                 if (bo.building == null || patch.OutOfBounds(bo.building.point))
                 {
                     outsiders.Add(bo);
+                    outsiderPoints.Add(kv.Key);
                 }
             }
             // Removal is done after the scan because a dictionary cannot be changed while it is
             // being enumerated.
+            foreach (Point p in outsiderPoints)
+            {
+                spawned.Remove(p);
+            }
             foreach (BuildingObject bo in outsiders)
             {
-                spawned.Remove(bo.building.point);
                 bo.objectPool.Return(bo.gameObject);
             }
 
