@@ -19,7 +19,7 @@ namespace Brinetor
         {
             // The machine gun burst runs in real time, one round every 0.05 seconds, and the
             // spread grows as fewer rounds remain.
-            if (fireCount > 0)
+            if (fireCount > 0 && buildingObject.building != null)
             {
                 fireDelay -= Time.deltaTime;
                 if (fireDelay <= 0.0f)
