@@ -456,7 +456,7 @@ namespace Brinetor
                                     Point[] around8 = Grid.Around8Points(p);
                                     int numOfGrassTiles = 0;
                                     for(int j = 0; j < around8.Length; j++)
-                                        if(BuildingManager.instance.GetBuilding(around8[j]) == null && Grid.instance.GetBiome(around8[j]).type == Biome.BiomeType.grass)
+                                        if(BuildingManager.instance.GetBuilding(around8[j]) == null && Grid.instance.GetBiome(around8[j]) != null && Grid.instance.GetBiome(around8[j]).type == Biome.BiomeType.grass)
                                             numOfGrassTiles++;
                                     if (numOfGrassTiles > 3)
                                         return p;
