@@ -20,8 +20,8 @@ namespace Brinetor
         public Mats.Type matType;
 
         /// <summary>
-        /// Mixes source point, target point and material; different links can collide and then
-        /// SameConnections reports them equal.
+        /// Mixes source point, target point and material; different links can collide, so
+        /// SameConnections compares the fields themselves.
         /// </summary>
         public override int GetHashCode()
         {
@@ -42,7 +42,7 @@ namespace Brinetor
 
         public static bool SameConnections(Connection a, Connection b)
         {
-            if (a.GetHashCode() == b.GetHashCode())
+            if (object.Equals(a.building.point, b.building.point) && object.Equals(a.toPoint, b.toPoint) && a.matType == b.matType)
                 return true;
 
             return false;
