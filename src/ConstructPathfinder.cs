@@ -82,6 +82,7 @@ namespace Brinetor
                     Point backSearch = new Point(goal.x, goal.y);
 
                     float stepCost = 0f;
+                    stepCosts.TryGetValue(goal, out stepCost);
 
                     totalCosts = 0f;
 

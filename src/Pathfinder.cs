@@ -111,6 +111,7 @@ namespace Brinetor {
 				if (current.Equals(goal)) { //if at goal then colculate path
 					Point point = new Point(goal.x, goal.y);
 					float cost = 0f;
+					stepCosts.TryGetValue(goal, out cost);
 					totalCosts = 0f;
 					while (point != start) {
 						path.Add(point);
