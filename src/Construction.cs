@@ -582,7 +582,7 @@ namespace Brinetor
 					Building.Type placed = _constructType;
 
 					// Clear trees unless the building leaves them standing
-					if (Grid.instance.GetBiome(mp).type == Biome.BiomeType.tree && !blueprint.leaveTreeStanding)
+					if (biome != null && biome.type == Biome.BiomeType.tree && !blueprint.leaveTreeStanding)
 					{
 						Diffs.Diff(mp, Biome.BiomeType.arid, 0);
 						Ground.instance.environs.DiffChanged(mp);
