@@ -313,9 +313,8 @@ namespace Brinetor
                 {
                     outsiders.Add(pair.Value);
                 }
-                // Not an else branch: a bug that is both out of bounds and absent is added twice,
-                // and Remove on the second pass just finds no key.
-                if (!simManager.sim.horde.EnemyPresent(pair.Value.point))
+                // An else branch, so a bug that is both out of bounds and absent is added once.
+                else if (!simManager.sim.horde.EnemyPresent(pair.Value.point))
                 {
                     outsiders.Add(pair.Value);
                 }
@@ -333,7 +332,7 @@ namespace Brinetor
                 {
                     hiveOut.Add(pair.Value);
                 }
-                if (simManager.sim.hive.HiveValue(pair.Value.point) <= 0)
+                else if (simManager.sim.hive.HiveValue(pair.Value.point) <= 0)
                 {
                     hiveOut.Add(pair.Value);
                 }
@@ -557,12 +556,12 @@ namespace Brinetor
                         }
                     }
 
-                    // Unused slots are reset to identity, since the instance count in the args
-                    // buffer covers the whole capacity.
+                    // Unused slots are zeroed so they collapse to nothing, since the instance
+                    // count in the args buffer covers the whole capacity.
                     for (int j = size; j < count[i]; j++)
                     {
-                        instances[i][j].Matrix = Matrix4x4.identity;
-                        instances[i][j].MatrixInverse = Matrix4x4.identity;
+                        instances[i][j].Matrix = Matrix4x4.zero;
+                        instances[i][j].MatrixInverse = Matrix4x4.zero;
                     }
                     instancesBuffer[i].SetData(instances[i]);
                     material[i].SetBuffer("_PerInstanceData", instancesBuffer[i]);

@@ -400,6 +400,7 @@ namespace UnityEngine {
         internal System.Numerics.Matrix4x4 m;
 
         public static Matrix4x4 identity => new Matrix4x4 { m = System.Numerics.Matrix4x4.Identity };
+        public static Matrix4x4 zero => new Matrix4x4();
 
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) {
             return new Matrix4x4 {
