@@ -118,6 +118,9 @@ namespace Brinetor
         bool OffScreen(Point point)
         {
             Point camPoint = Grid.Vec3ToPoint(Ground.instance.groundCam.camTarget.position);
+            camPoint = new Point(
+                Mathf.FloorToInt((float)camPoint.x / EnvironPatch.patchSize) * EnvironPatch.patchSize,
+                Mathf.FloorToInt((float)camPoint.y / EnvironPatch.patchSize) * EnvironPatch.patchSize);
             if (point.x < camPoint.x - patchesLeft * EnvironPatch.patchSize)
             {
                 return true;
