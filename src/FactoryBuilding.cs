@@ -34,6 +34,8 @@ namespace Brinetor
             // the tech tree, or an input is both disabled and short in storage.
             if (!ProductionIndexValid())
             {
+                // A started batch waits while its output has no room, rather than losing its inputs.
+                if (production > 0f && blueprint.production[lastProductionIndex].output.Any(item => storage.NumOfMats(item.matType, MatContainer.MatAmountParam.freeStorage) < item.amount)) return;
                 production = 0f;
                 // Find next index
                 var safeIndex = 0;
