@@ -178,9 +178,9 @@ namespace Brinetor {
                     int r = SimRandom.Range(0, opList.Count);
                     Area a = SimManager.instance.sim.areas.GetAreaByAreaPoint(opList[r]);
                     opList.RemoveAt(r);
-                    // Unlike ground giants, areas without a ground meeting point are not skipped
+                    // As for ground giants, areas without a ground meeting point are skipped
                     // here.
-                    if (a == null)
+                    if (a == null || a.groundMeeting == null)
                     {
                         continue;
                     }
