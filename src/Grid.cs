@@ -129,9 +129,10 @@ namespace Brinetor
                     return;
                 }
                 
-                // This runs as a coroutine. The noise and filter calls below start before it has
-                // finished filling tiles.
+                // This runs as a coroutine, which applies the white noise itself once tiles are
+                // filled.
                 StartCoroutine(ReloadTileData(earthMap,earthFileName));
+                return;
             }
             else
             {
@@ -313,6 +314,7 @@ namespace Brinetor
             {
                 print("Unknown color in data map " + a);
             }
+            if(makeWhiteNoise) gridTools.MakeWhiteNoise();
             print("Finished data map reload");
         }
 
@@ -374,7 +376,7 @@ namespace Brinetor
             amount = 0;
             // Unlike the overload above, this one does not check point or sim for null before
             // reading diffs.
-            if (SimManager.instance.sim.simData.diffs.TryGetValue(point, out var diff))
+            if (SimManager.instance.sim.simData.diffs != null && SimManager.instance.sim.simData.diffs.TryGetValue(point, out var diff))
             {
                 amount = diff.value;
                 return biomes[(int)diff.type];
