@@ -329,9 +329,9 @@ namespace Brinetor
                 {
                     for (int z = 5; z < Grid.mapHeight - 5; z++)
                     {
-                        // The pixel is cleared before the check, so magenta written by an earlier
-                        // neighbour at this position is overwritten when the loop reaches it.
-                        fixedSingleHills.SetPixel(x, z, transpa);
+                        // The pixel is cleared before the check unless an earlier neighbour has
+                        // already written magenta at this position.
+                        if (fixedSingleHills.GetPixel(x, z) != Color.magenta) fixedSingleHills.SetPixel(x, z, transpa);
 
                         batch++;
                         if (batch >= batchCount)
