@@ -209,11 +209,11 @@ namespace Brinetor {
         /// <summary>
         /// Plain lines carry no icon. Arrows and overlays cycle through matList, one type per
         /// segment; the index moves forward before it is read, so the first segment shows entry 1
-        /// when the list has more than one entry. matList must not be null or empty for these
-        /// styles.
+        /// when the list has more than one entry. A null matList sets no icon; matList must not be
+        /// empty for these styles.
         /// </summary>
         void ShowArrowIcon(GameObject arrow, List<Mats.Type> matList, Connection connection, MarkLineStyle lineStyle) {
-            if(lineStyle == MarkLineStyle.line) return;
+            if(lineStyle == MarkLineStyle.line || matList == null) return;
             
             iconIndx++;
             if(iconIndx >= matList.Count) iconIndx = 0;
