@@ -313,6 +313,7 @@ namespace Brinetor
             // starting smoke.
             if(lastHealth == -1)
             {
+                lastHealth = flagPos;
                 return;
             }
             //Start smoking each time a house has lost liberation
