@@ -35,6 +35,7 @@ namespace Brinetor
 					this.cleaned.Enqueue(areaPoint);
 				}
 			}
+			this.changes.Clear();
 			while (this.cleaned.Count > 0 && num < num2)
 			{
 				num++;
