@@ -152,6 +152,10 @@ namespace Brinetor
                 {
                     ShowContainer(building as StorageBuilding);
                 }
+                else
+                {
+                    HideMats();
+                }
 
                 if (buildingBlueprint.functionCannon)
                 {
