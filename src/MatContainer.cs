@@ -76,7 +76,7 @@ namespace Brinetor
 					storedCopy[i] = stored[i];
 				}
 				stored = new int[num];
-				for(int i = 0; i < oldCount; i++)
+				for(int i = 0; i < oldCount && i < num; i++)
 				{
 					stored[i] = storedCopy[i];
 				}
@@ -85,7 +85,7 @@ namespace Brinetor
 					storedCopy[i] = limits[i];
 				}
 				limits = new int[num];
-				for(int i = 0; i < oldCount; i++)
+				for(int i = 0; i < oldCount && i < num; i++)
 				{
 					limits[i] = storedCopy[i];
 				}
@@ -100,7 +100,7 @@ namespace Brinetor
 				{
 					enabled[i] = true;
 				}
-				for(int i = 0; i < oldCount; i++)
+				for(int i = 0; i < oldCount && i < num; i++)
 				{
 					enabled[i] = enabledCopy[i];
 				}
