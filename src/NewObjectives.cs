@@ -7,12 +7,12 @@ namespace Brinetor
     public TechObjective[] objectives;
 
     /// <summary>
-    /// Advances at most one objective per call, only on exact 1 progress; peeks have no side
+    /// Advances at most one objective per call, only once progress reaches 1; peeks have no side
     /// effects.
     /// </summary>
     public void Evaluate()
     {
-      if ((double) this.objectives[SimManager.instance.sim.simData.currentObjective].Evaluate(true) == 1.0)
+      if ((double) this.objectives[SimManager.instance.sim.simData.currentObjective].Evaluate(true) >= 1.0)
         ++SimManager.instance.sim.simData.currentObjective;
       print((object) SimManager.instance.sim.simData.currentObjective);
     }
