@@ -224,13 +224,13 @@ namespace Brinetor
 
                 plane = new Plane(orbitalCamera.camTarget.up, orbitalCamera.camTarget.position);
                 Vector3 closestPoint = plane.ClosestPointOnPlane(orbitalCamera.sunInDistance.position);
-                var angle = Vector3.Angle(closestPoint, dirAxisY);
+                var angle = Vector3.Angle(closestPoint - orbitalCamera.camTarget.position, dirAxisY);
 
                 // Between dawnEnd and dawnStart the intensity ramps between full day and the moon
                 // level.
                 if (dot > dawnEnd)
                 {
-                    groundSun.intensity = -1 - (dot * 1 / (-dawnEnd + dawnStart)) + moonIntensity;
+                    groundSun.intensity = Mathf.Lerp(1f, moonIntensity, (dot - dawnEnd) / (dawnStart - dawnEnd));
                 }
                 else
                 {

@@ -305,6 +305,8 @@ namespace UnityEngine {
             else if (value > max) value = max;
             return value;
         }
+
+        public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp(t, 0f, 1f); }
     }
 
     public struct Color {
