@@ -263,7 +263,7 @@ namespace Brinetor {
 			if (iE) { //fix x cordinates if outside boundry
 				for (int i = 0; i < path.Count; i++) {
 					// Coordinates beyond the map width are wrapped back into range.
-					if (path[i].x > Grid.mapWidth) {
+					if (path[i].x >= Grid.mapWidth) {
 						path[i].x -= Grid.mapWidth;
 					}
 				}
