@@ -27,7 +27,7 @@ namespace Brinetor
 			// Every request tilts by -90 on X; OnReturn resets the rotation so the tilt does not
 			// accumulate.
 			if (rotationVariation > 0)
-				transform.Rotate(-90, UnityEngine.Random.value * 360, 0);
+				transform.Rotate(-90, UnityEngine.Random.value * rotationVariation, 0);
 			else
 				transform.Rotate(-90, 0, 0);
 			// Scale is randomised only when scaleMinVariation is above zero; scaleOnlyHeight
