@@ -513,8 +513,8 @@ namespace Brinetor
             }
 
             // The end building is connected from the first path storage, not the last, whatever
-            // the direction.
-            fromStorage = allStorages[0];
+            // the direction; with no path storage it is connected from the source storage.
+            fromStorage = allStorages.Count > 0 ? allStorages[0] : storage;
 
             if (endStorageBuilding != null)
             {
@@ -546,7 +546,7 @@ namespace Brinetor
             }
 
             // Inbound routes also link the last path depot back into the source storage.
-            if (!routeOut)
+            if (!routeOut && allStorages.Count > 0)
             {
                 for (int k = 0; k < matTypes.Count; k++)
                 {
