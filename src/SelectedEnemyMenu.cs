@@ -164,6 +164,7 @@ namespace Brinetor
                     }
                     else if (SimManager.instance.gameSpeed == 0)
                     {
+                        iconsBugs[i].SetActive(true);
                         countsBugs[i].text = Mathf.FloorToInt(enemies[i]).ToString();
                     }
                     else
