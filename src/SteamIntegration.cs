@@ -97,6 +97,7 @@ namespace Brinetor
             {
                 Steamworks.Data.Stat bugStat = new Steamworks.Data.Stat("stat_bugskilled");
                 bugStat.Add(Mathf.FloorToInt(bugskilledAdd));
+                SteamUserStats.StoreStats();
             }
 
             SteamClient.Shutdown();

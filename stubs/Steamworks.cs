@@ -18,6 +18,11 @@ namespace Steamworks
         public static void RunCallbacks() { }
         public static void Shutdown() { }
     }
+
+    public static class SteamUserStats
+    {
+        public static bool StoreStats() { return false; }
+    }
 }
 
 namespace Steamworks.Data
