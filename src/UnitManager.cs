@@ -386,8 +386,8 @@ namespace Brinetor {
                             FindAll(x => x.CanBoardVehicle(vehicle)).FindAll(x => x.type != Unit.Type.nuke).OrderBy(x => Point.SquareDist(vehicle.point, x.point)).ToList().
                             OrderBy(x => x.GetBlueprint().jobApplicationWeight).ToList();
                         // The option is offered when there is a seat for a driver the vehicle
-                        // lacks, or when passengers could board.
-                        if ((!vehicle.HasDriver() && drivers.Count > 0) || passengers.Count > 0) {
+                        // lacks, or, once it has a driver, when passengers could board.
+                        if ((!vehicle.HasDriver() && drivers.Count > 0) || (vehicle.HasDriver() && passengers.Count > 0)) {
                             multiOptions++;
                             if (multiOptions == multiOptionsSelected) {
                                 // A single free slot is worded as driving and more slots as
@@ -507,7 +507,7 @@ namespace Brinetor {
                         List<Unit> passengers = selUnits.FindAll(x => vehicle.GetBlueprint().passangerTypes.Contains(x.type)).
                             FindAll(x => x.CanBoardVehicle(vehicle)).FindAll(x => x.type != Unit.Type.nuke).OrderBy(x => Point.SquareDist(vehicle.point, x.point)).ToList().
                             OrderByDescending(x => vehicle.GetBlueprint().gimmeSpace).ToList();
-                        if ((!vehicle.HasDriver() && drivers.Count > 0) || passengers.Count > 0) {
+                        if ((!vehicle.HasDriver() && drivers.Count > 0) || (vehicle.HasDriver() && passengers.Count > 0)) {
                             multiOptions++;
                             if (multiOptions == multiOptionsSelected) {
                                 if (crewSlots == 1) {
