@@ -279,16 +279,16 @@ namespace Brinetor
             {
                 if (weaponRanged == null)
                 {
-                    // The ranged weapon is parented to the right hand too, the same as the melee
+                    // The ranged weapon is parented to the left hand, apart from the melee
                     // weapon.
-                    weaponRanged = EquipmentManager.instance.GetBlueprint(ranged).pool.Request(rightHand).GetComponent<EquipmentObject>();
+                    weaponRanged = EquipmentManager.instance.GetBlueprint(ranged).pool.Request(leftHand).GetComponent<EquipmentObject>();
                     weaponRanged.transform.localRotation = Quaternion.identity;
                     weaponRanged.transform.localPosition = Vector3.zero;
                 }
                 if (weaponRanged.type != ranged)
                 {
                     weaponRanged.objectPool.Return(weaponRanged.gameObject);
-                    weaponRanged = EquipmentManager.instance.GetBlueprint(ranged).pool.Request(rightHand).GetComponent<EquipmentObject>();
+                    weaponRanged = EquipmentManager.instance.GetBlueprint(ranged).pool.Request(leftHand).GetComponent<EquipmentObject>();
                     weaponRanged.transform.localRotation = Quaternion.identity;
                     weaponRanged.transform.localPosition = Vector3.zero;
                 }
