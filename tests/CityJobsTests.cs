@@ -97,6 +97,26 @@ namespace Brinetor.Tests
             Assert.True(Game.RunUntil(() => shop.storage.NumOfMats(Mats.Type.woodenBat) > 0, 1));
             // The recipes take turns: a backpack next, from wood its workers bring in.
             Assert.True(Game.RunUntil(() => shop.storage.NumOfMats(Mats.Type.backpack) > 0, 1));
+            // A batch that has taken its wood waits while its output's store is full, and ends once
+            // there is room.
+            for (int i = 0; i < 400 && shop.production <= 0f; i++)
+            {
+                Scene.Frame(0.25f);
+                Scene.WaitForStep();
+            }
+            int recipe = shop.lastProductionIndex;
+            Mats.Type made = shop.GetBlueprint().production[recipe].output[0].matType;
+            int full = shop.storage.GetLimit(made);
+            shop.storage.AddMats(made, full - shop.storage.NumOfMats(made));
+            for (int i = 0; i < 20; i++)
+            {
+                Scene.Frame(0.25f);
+                Scene.WaitForStep();
+            }
+            Assert.True(shop.production > 0f);
+            Assert.Equal(recipe, shop.lastProductionIndex);
+            shop.storage.RemoveMats(made, full);
+            Assert.True(Game.RunUntil(() => shop.storage.NumOfMats(made) > 0, 1));
             // An advanced armory with a worker makes its armour, rifle and baton in turn, then a
             // grenade launcher of metal scrap.
             FactoryBuilding armory = (FactoryBuilding)Game.Instant(Building.Type.advancedArmory, Hall + new Point(0, 4));

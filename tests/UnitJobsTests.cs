@@ -492,7 +492,11 @@ namespace Brinetor.Tests
             output.WriteLine("cart at " + cart.point + " bandages " + carried + " camp " + camp.storage.NumOfMats(Mats.Type.bandage, MatContainer.MatAmountParam.stored));
             Assert.True(carried > 0);
 
-            // In the ground view, a click on the bandages in its hold unloads them back into the camp.
+            // Six tiles on, in the ground view, a click on the bandages in its hold unloads them back
+            // into the camp.
+            UnitManager.instance.SendUnits(site + new Point(10, 0), new List<Unit> { cart });
+            Scene.RunHours(0.05);
+            Assert.Equal(site + new Point(10, 0), cart.point);
             Ground.instance.JumpCamera(cart.point);
             SelectUnits(cart);
             Scene.Frame();
