@@ -172,6 +172,23 @@ namespace Brinetor.Tests
         }
 
         [Fact]
+        public void AUnitSentToGatherWoodChopsTheAmountItWasAskedFor()
+        {
+            Sim sim = Game.Landed();
+            Scene.WaitForStep();
+            Unit unit = sim.simData.units.Values.First(u => u.GetBlueprint().isPerson && u.GetWorkplace() == null);
+            Point tree = sim.areas.FindNearestResource(Woods, Mats.Type.wood, MatManager.resourceSearchDistance);
+            unit.ClearActions();
+            unit.actions.Add(new ActionGatherResourceFree(unit, Mats.Type.wood, tree, 3));
+            for (int i = 0; i < 20000 && unit.actions.OfType<ActionGatherResourceFree>().Any(); i++)
+            {
+                Scene.Frame(0.25f);
+                Scene.WaitForStep();
+            }
+            Assert.Equal(3, unit.mats.NumOfMats(Mats.Type.wood));
+        }
+
+        [Fact]
         public void StaffingHiringAndRallyPoint()
         {
             Sim sim = Game.Landed();
