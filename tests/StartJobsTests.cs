@@ -100,6 +100,17 @@ namespace Brinetor.Tests
         }
 
         [Fact]
+        public void TheAreasWrapAroundTheMapEastAndWest()
+        {
+            Sim sim = Game.Landed();
+            // Past the last column of areas comes the first of the same row, and a point just west
+            // of x 0 lies in the last column, with the points just west of the map's width.
+            Assert.Equal(new AreaPoint(0, 2), sim.areas.GetAreaByAreaPoint(new AreaPoint(Areas.areasWidth, 2)).areaPoint);
+            Assert.Same(sim.areas.GetAreaFromWorldPoint(new Point(Grid.mapWidth - 3, 40)), sim.areas.GetAreaFromWorldPoint(new Point(-3, 40)));
+            Assert.Equal(new AreaPoint(-1, 2), Area.PointToArea(new Point(-3, 40)));
+        }
+
+        [Fact]
         public void ANewSimsAreasFindTheCitysHousesBeforeSimManagerHoldsTheSim()
         {
             Game.Boot();
