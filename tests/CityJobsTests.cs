@@ -66,6 +66,18 @@ namespace Brinetor.Tests
         }
 
         [Fact]
+        public void NoWorkerIsSentToRepairAHouseWithBugsNearIt()
+        {
+            Sim sim = Game.Landed();
+            Scene.WaitForStep();
+            // The search a liberator's workplace makes for the next ruined house.
+            House nearest = sim.areas.FindRuinedHouse(Hall, 10, null);
+            Assert.NotNull(nearest);
+            sim.horde.AddEnemy(nearest.point, Horde.EnemyType.crawler, 5);
+            Assert.NotEqual(nearest.point, sim.areas.FindRuinedHouse(Hall, 10, null)?.point);
+        }
+
+        [Fact]
         public void RefugeeTentsHouseRefugeesNearTheirCamp()
         {
             Sim sim = Game.Landed();
