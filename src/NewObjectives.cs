@@ -12,7 +12,7 @@ namespace Brinetor
     /// </summary>
     public void Evaluate()
     {
-      if ((double) this.objectives[SimManager.instance.sim.simData.currentObjective].Evaluate(true) >= 1.0)
+      if (this.objectives[SimManager.instance.sim.simData.currentObjective].Evaluate(true) >= 1f)
         ++SimManager.instance.sim.simData.currentObjective;
       print((object) SimManager.instance.sim.simData.currentObjective);
     }

@@ -16,11 +16,11 @@ namespace Brinetor
       this.viewPointX = SimManager.instance.sim.simData.motherPoint.x;
       this.viewPointZ = SimManager.instance.sim.simData.motherPoint.y;
       float num = SimManager.instance.sim.hive.HiveValue(SimManager.instance.sim.simData.motherPoint);
-      if ((double) num < 5.0)
+      if (num < 5f)
         return 1f;
       float f = num / Hive.motherHealth;
       // Example: 40% health against floatValue 0.25 gives 0.6.
-      return (double) f <= (double) this.floatValue ? 1f : 1f - f;
+      return f <= this.floatValue ? 1f : 1f - f;
     }
   }
 }

@@ -9,7 +9,7 @@ namespace Brinetor
     {
       foreach (Giant giant in SimManager.instance.sim.simData.giants)
       {
-        if ((double) giant.Health() > 0.0)
+        if (giant.Health() > 0f)
         {
           this.viewPointX = giant.point.x;
           this.viewPointZ = giant.point.y;

@@ -14,7 +14,7 @@ namespace Brinetor
         for (int z = this.pointZ - this.intValue; z < this.pointZ + this.intValue; ++z)
         {
           Point b = new Point(x, z);
-          if ((double) Point.Distance(a, b) <= (double) this.intValue && SimManager.instance.sim.horde.EnemyPresent(b))
+          if (Point.Distance(a, b) <= this.intValue && SimManager.instance.sim.horde.EnemyPresent(b))
             return 1f;
         }
       }

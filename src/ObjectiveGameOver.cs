@@ -11,7 +11,7 @@ namespace Brinetor
       for (int index = SimManager.instance.sim.safeListUnits.Count - 1; index >= 0; --index)
       {
         Unit safeListUnit = SimManager.instance.sim.safeListUnits[index];
-        if (safeListUnit.GetBlueprint().isPerson && (double) safeListUnit.Health() > 0.0)
+        if (safeListUnit.GetBlueprint().isPerson && safeListUnit.Health() > 0f)
           ++num;
         if (num > this.intValue)
           return 0.0f;

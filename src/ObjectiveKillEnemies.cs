@@ -17,11 +17,11 @@ namespace Brinetor
           if (area != null && area.enemies != null)
             num1 += (float) area.EnemyTotalCount();
           // Exits early once the limit is exceeded.
-          if ((double) num1 > (double) this.floatValue)
+          if (num1 > this.floatValue)
             return 0.0f;
         }
       }
-      return (double) num1 <= (double) this.floatValue ? 1f : 0.0f;
+      return num1 <= this.floatValue ? 1f : 0.0f;
     }
   }
 }

@@ -10,7 +10,7 @@ namespace Brinetor
       int num = 0;
       foreach (House house in SimManager.instance.sim.simData.houses.Values)
       {
-        if ((double) house.liberation >= 100.0)
+        if (house.liberation >= 100f)
           ++num;
       }
       return (float) num / (float) this.intValue;

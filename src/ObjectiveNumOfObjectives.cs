@@ -10,7 +10,7 @@ namespace Brinetor
       float num = 0.0f;
       for (int index = 0; index < Tech.instance.techItems.Length; ++index)
       {
-        if ((double) Tech.TechProgress((Tech.TechType) index) >= 1.0)
+        if (Tech.TechProgress((Tech.TechType) index) >= 1f)
           ++num;
       }
       return num / this.intValue;

@@ -10,7 +10,7 @@ namespace Brinetor
       int num = 0;
       for (int index = SimManager.instance.sim.safeListUnits.Count - 1; index >= 0; --index)
       {
-        if ((double) Point.Distance(SimManager.instance.sim.safeListUnits[index].point, new Point(this.pointX, this.pointZ)) < (double) this.floatValue)
+        if (Point.Distance(SimManager.instance.sim.safeListUnits[index].point, new Point(this.pointX, this.pointZ)) < this.floatValue)
           ++num;
       }
       return (float) num / (float) this.intValue;

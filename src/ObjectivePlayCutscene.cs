@@ -14,7 +14,7 @@ namespace Brinetor
       if (onlyPeek)
         return 0.0f;
       this.delay += SimManager.instance.gameSpeeds[(int) SimManager.instance.gameSpeed];
-      if ((double) this.delay < (double) this.floatValue)
+      if (this.delay < this.floatValue)
         return 0.0f;
       Cutscenes.instance.PlayCutscene("cutscene" + this.intValue.ToString());
       return 1f;

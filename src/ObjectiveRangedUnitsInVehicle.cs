@@ -16,7 +16,7 @@ namespace Brinetor
           // Starts at 1, skipping the first crew slot.
           for (int i = 1; i < safeListUnit.crew.Count; ++i)
           {
-            if ((double) safeListUnit.crew[i].RangedDamage(false) > 0.0)
+            if (safeListUnit.crew[i].RangedDamage(false) > 0f)
               return 1f;
           }
         }

@@ -16,13 +16,13 @@ namespace Brinetor
         {
           foreach (Point house in activeArea.Value.houses)
           {
-            if ((double) BuildingManager.instance.Liberation(house) > -1.0)
+            if (BuildingManager.instance.Liberation(house) > -1f)
             {
               float num2 = Point.Distance(SimManager.instance.sim.simData.startPoint, house);
               // Any house at floatValue or beyond completes at once.
-              if ((double) num2 >= (double) this.floatValue)
+              if (num2 >= this.floatValue)
                 return 1f;
-              if ((double) num2 > (double) num1)
+              if (num2 > num1)
                 num1 = num2;
             }
           }

@@ -37,7 +37,7 @@ namespace Brinetor
     /// </summary>
     public void PlaySoundEffect(Sound.SoundType soundType, Vector3 vec)
     {
-      if (SimManager.instance.gameSpeed == SimManager.GameSpeed.pause || !Ground.instance.groundCam.OnScreen(vec) || (double) Settings.instance.gameSettings.masterVolume == -30.0 || (double) Settings.instance.gameSettings.soundEffectVolume == -30.0)
+      if (SimManager.instance.gameSpeed == SimManager.GameSpeed.pause || !Ground.instance.groundCam.OnScreen(vec) || Settings.instance.gameSettings.masterVolume == -30 || Settings.instance.gameSettings.soundEffectVolume == -30)
         return;
       // The enum value is used as an index, so soundEffects must be ordered exactly like
       // SoundType.
@@ -50,7 +50,7 @@ namespace Brinetor
     /// </summary>
     public void PlaySoundEffect(Sound.SoundType soundType)
     {
-      if (SimManager.instance.gameSpeed == SimManager.GameSpeed.pause || (double) Settings.instance.gameSettings.masterVolume == -30.0 || (double) Settings.instance.gameSettings.soundEffectVolume == -30.0)
+      if (SimManager.instance.gameSpeed == SimManager.GameSpeed.pause || Settings.instance.gameSettings.masterVolume == -30 || Settings.instance.gameSettings.soundEffectVolume == -30)
         return;
       this.soundEffects[(int) soundType].Play(this.ActiveCamPosition());
     }
@@ -241,7 +241,7 @@ namespace Brinetor
     /// </summary>
     public void PlayInterface(int index)
     {
-      if ((double) Settings.instance.gameSettings.masterVolume == -30.0 || (double) Settings.instance.gameSettings.soundEffectVolume == -30.0)
+      if (Settings.instance.gameSettings.masterVolume == -30 || Settings.instance.gameSettings.soundEffectVolume == -30)
         return;
       this.interfaceSounds[index].Play();
     }
@@ -251,7 +251,7 @@ namespace Brinetor
     /// </summary>
     public void PlayInterfaceDontInterrupt(int index)
     {
-      if ((double) Settings.instance.gameSettings.masterVolume == -30.0 || (double) Settings.instance.gameSettings.soundEffectVolume == -30.0 || this.interfaceSounds[index].isPlaying)
+      if (Settings.instance.gameSettings.masterVolume == -30 || Settings.instance.gameSettings.soundEffectVolume == -30 || this.interfaceSounds[index].isPlaying)
         return;
       this.interfaceSounds[index].Play();
     }
