@@ -14,7 +14,7 @@ namespace Brinetor
     {
       if (this.objectives[SimManager.instance.sim.simData.currentObjective].Evaluate(true) >= 1f)
         ++SimManager.instance.sim.simData.currentObjective;
-      print((object) SimManager.instance.sim.simData.currentObjective);
+      print(SimManager.instance.sim.simData.currentObjective);
     }
   }
 }

@@ -11,7 +11,7 @@ namespace Brinetor
     /// </summary>
     public override float Evaluate(bool onlyPeek)
     {
-      return (float) BuildingManager.instance.NumOfBuildings(this.buildingType, this.statuses) / (float) this.intValue;
+      return (float) BuildingManager.instance.NumOfBuildings(this.buildingType, this.statuses) / this.intValue;
     }
   }
 }

@@ -15,7 +15,7 @@ namespace Brinetor
       int num = 0;
       for (int index = 0; index < this.buildingTypes.Count; ++index)
         num += BuildingManager.instance.NumOfBuildings(this.buildingTypes[index], this.statuses);
-      return (float) num / (float) this.intValue;
+      return (float) num / this.intValue;
     }
   }
 }

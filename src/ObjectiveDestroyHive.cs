@@ -24,7 +24,7 @@ namespace Brinetor
           this.viewPointZ = points[this.count].y;
         }
       }
-      return (float) index / (float) this.intValue;
+      return (float) index / this.intValue;
     }
   }
 }

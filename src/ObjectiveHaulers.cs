@@ -13,7 +13,7 @@ namespace Brinetor
         if (SimManager.instance.sim.safeListUnits[index].HasEquipment(this.matType) && SimManager.instance.sim.safeListUnits[index].GetWorkplace() != null)
           ++num;
       }
-      return (float) num / (float) this.intValue;
+      return (float) num / this.intValue;
     }
   }
 }

@@ -13,7 +13,7 @@ namespace Brinetor
         if (house.liberation >= 100f)
           ++num;
       }
-      return (float) num / (float) this.intValue;
+      return (float) num / this.intValue;
     }
   }
 }

@@ -7,7 +7,7 @@ namespace Brinetor
     /// </summary>
     public override float Evaluate(bool onlyPeek)
     {
-      return (float) Sim.militaryStrength / (float) this.intValue;
+      return (float) Sim.militaryStrength / this.intValue;
     }
   }
 }

@@ -23,7 +23,7 @@ namespace Brinetor
           }
         }
       }
-      return (float) num / (float) this.intValue;
+      return (float) num / this.intValue;
     }
   }
 }

@@ -13,7 +13,7 @@ namespace Brinetor
         if (SimManager.instance.sim.safeListUnits[index].type == this.unitType && SimManager.instance.sim.safeListUnits[index].HasEquipment(this.matType))
           ++num;
       }
-      return (float) num / (float) this.intValue;
+      return (float) num / this.intValue;
     }
   }
 }

@@ -15,7 +15,7 @@ namespace Brinetor
         if (safeListBuilding.GetBlueprint().functionDepot && safeListBuilding is StorageBuilding)
           num += (safeListBuilding as StorageBuilding).NumOfLongRoutes();
       }
-      return (float) num / (float) this.intValue;
+      return (float) num / this.intValue;
     }
   }
 }

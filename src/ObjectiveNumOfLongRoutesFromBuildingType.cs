@@ -14,7 +14,7 @@ namespace Brinetor
         if (safeListBuilding.type == this.buildingType && safeListBuilding is StorageBuilding)
           num += (safeListBuilding as StorageBuilding).NumOfLongRoutes();
       }
-      return (float) num / (float) this.intValue;
+      return (float) num / this.intValue;
     }
   }
 }

@@ -24,7 +24,7 @@ namespace Brinetor
         if (safeListBuilding is StorageBuilding)
           num += (safeListBuilding as StorageBuilding).storage.NumOfMats(this.matType, MatContainer.MatAmountParam.stored);
       }
-      return (float) num / (float) this.intValue;
+      return (float) num / this.intValue;
     }
   }
 }

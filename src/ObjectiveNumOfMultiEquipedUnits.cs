@@ -24,7 +24,7 @@ namespace Brinetor
         if (flag)
           ++num;
       }
-      return (float) num / (float) this.intValue;
+      return (float) num / this.intValue;
     }
   }
 }

@@ -8,7 +8,7 @@ namespace Brinetor
     public override float Evaluate(bool onlyPeek)
     {
       int num = 0;
-      return (float) num / (float) this.intValue;
+      return (float) num / this.intValue;
     }
   }
 }

@@ -7,7 +7,7 @@ namespace Brinetor
     /// </summary>
     public override float Evaluate(bool onlyPeek)
     {
-      return (float) SimManager.instance.sim.simData.units.Count / (float) this.intValue;
+      return (float) SimManager.instance.sim.simData.units.Count / this.intValue;
     }
   }
 }

@@ -13,7 +13,7 @@ namespace Brinetor
         if (Point.Distance(SimManager.instance.sim.safeListUnits[index].point, new Point(this.pointX, this.pointZ)) < this.floatValue)
           ++num;
       }
-      return (float) num / (float) this.intValue;
+      return (float) num / this.intValue;
     }
   }
 }

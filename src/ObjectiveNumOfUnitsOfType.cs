@@ -13,7 +13,7 @@ namespace Brinetor
         if (SimManager.instance.sim.safeListUnits[index].type == this.unitType)
           ++num;
       }
-      return (float) num / (float) this.intValue;
+      return (float) num / this.intValue;
     }
   }
 }

@@ -14,7 +14,7 @@ namespace Brinetor
         if (safeListUnit.type == this.unitType && safeListUnit.HasDriver())
           ++num;
       }
-      return (float) num / (float) this.intValue;
+      return (float) num / this.intValue;
     }
   }
 }

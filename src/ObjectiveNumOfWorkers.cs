@@ -13,7 +13,7 @@ namespace Brinetor
         Building safeListBuilding = SimManager.instance.sim.safeListBuildings[index];
         num += safeListBuilding.workers.Count;
       }
-      return (float) num / (float) this.intValue;
+      return (float) num / this.intValue;
     }
   }
 }

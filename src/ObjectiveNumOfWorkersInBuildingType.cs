@@ -14,7 +14,7 @@ namespace Brinetor
         if (safeListBuilding.type == this.buildingType)
           num += safeListBuilding.workers.Count;
       }
-      return (float) num / (float) this.intValue;
+      return (float) num / this.intValue;
     }
   }
 }

@@ -31,7 +31,7 @@ namespace Brinetor
         if (num1 >= this.intValue)
           return 1f;
       }
-      return (float) num1 / (float) this.intValue;
+      return (float) num1 / this.intValue;
     }
   }
 }
