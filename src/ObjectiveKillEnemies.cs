@@ -7,7 +7,7 @@ namespace Brinetor
     /// </summary>
     public override float Evaluate(bool onlyPeek)
     {
-      float num1 = 0.0f;
+      float enemies = 0.0f;
       // Steps by area size with one extra area of margin on each side so border areas are covered.
       for (int x = this.pointX - this.intValue - Area.areaSize; x <= this.pointX + this.intValue + Area.areaSize; x += Area.areaSize)
       {
@@ -15,13 +15,13 @@ namespace Brinetor
         {
           Area area = SimManager.instance.sim.areas.GetAreaFromWorldPoint(new Point(x, z));
           if (area != null && area.enemies != null)
-            num1 += (float) area.EnemyTotalCount();
+            enemies += (float) area.EnemyTotalCount();
           // Exits early once the limit is exceeded.
-          if (num1 > this.floatValue)
+          if (enemies > this.floatValue)
             return 0.0f;
         }
       }
-      return num1 <= this.floatValue ? 1f : 0.0f;
+      return enemies <= this.floatValue ? 1f : 0.0f;
     }
   }
 }

@@ -12,16 +12,16 @@ namespace Brinetor
       int num = 0;
       for (int index = SimManager.instance.sim.safeListUnits.Count - 1; index >= 0; --index)
       {
-        bool flag = true;
+        bool hasAll = true;
         foreach (Mats.Type type in this.equipment)
         {
           if (!SimManager.instance.sim.safeListUnits[index].HasEquipment(type))
           {
-            flag = false;
+            hasAll = false;
             break;
           }
         }
-        if (flag)
+        if (hasAll)
           ++num;
       }
       return (float) num / this.intValue;

@@ -7,31 +7,31 @@ namespace Brinetor
     /// </summary>
     public override float Evaluate(bool onlyPeek)
     {
-      int num1 = 0;
+      int longest = 0;
       for (int index = SimManager.instance.sim.safeListBuildings.Count - 1; index >= 0; --index)
       {
-        int num2 = 0;
+        int length = 0;
         Building building = SimManager.instance.sim.safeListBuildings[index];
-        int num3 = 0;
+        int steps = 0;
         while (building.point != building.rallyPoint)
         {
-          ++num2;
-          ++num3;
-          Building building1 = BuildingManager.instance.GetBuilding(building.rallyPoint, false);
+          ++length;
+          ++steps;
+          Building next = BuildingManager.instance.GetBuilding(building.rallyPoint, false);
           // The chain ends at a rally point that is not a building.
-          if (building1 == null)
+          if (next == null)
             break;
-          building = building1;
+          building = next;
           // Bounds the walk so a cycle of rally points cannot loop forever.
-          if (num3 > 100)
+          if (steps > 100)
             break;
         }
-        if (num2 > num1)
-          num1 = num2;
-        if (num1 >= this.intValue)
+        if (length > longest)
+          longest = length;
+        if (longest >= this.intValue)
           return 1f;
       }
-      return (float) num1 / this.intValue;
+      return (float) longest / this.intValue;
     }
   }
 }

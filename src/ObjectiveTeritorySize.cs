@@ -9,7 +9,7 @@ namespace Brinetor
     /// </summary>
     public override float Evaluate(bool onlyPeek)
     {
-      float num1 = 0.0f;
+      float farthest = 0.0f;
       foreach (KeyValuePair<AreaPoint, Area> activeArea in SimManager.instance.sim.areas.activeAreas)
       {
         if (activeArea.Value.houses != null)
@@ -18,17 +18,17 @@ namespace Brinetor
           {
             if (BuildingManager.instance.Liberation(house) > -1f)
             {
-              float num2 = Point.Distance(SimManager.instance.sim.simData.startPoint, house);
+              float distance = Point.Distance(SimManager.instance.sim.simData.startPoint, house);
               // Any house at floatValue or beyond completes at once.
-              if (num2 >= this.floatValue)
+              if (distance >= this.floatValue)
                 return 1f;
-              if (num2 > num1)
-                num1 = num2;
+              if (distance > farthest)
+                farthest = distance;
             }
           }
         }
       }
-      return num1 / this.floatValue;
+      return farthest / this.floatValue;
     }
   }
 }
