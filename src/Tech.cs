@@ -182,8 +182,7 @@ namespace Brinetor
 			}
 			techOrigin.parent.parent.localPosition = Vector3.zero;
 			techOrigin.parent.GetComponent<Mask>().enabled = true;
-			TechItem[] array = techItems;
-			foreach (TechItem techItem in array)
+			foreach (TechItem techItem in techItems)
 			{
 				if (techItem != null)
 				{
@@ -192,12 +191,11 @@ namespace Brinetor
 					techItem.Init();
 				}
 			}
-			TechItem[] array2 = techItems;
-			foreach (TechItem techItem2 in array2)
+			foreach (TechItem techItem in techItems)
 			{
-				if (techItem2 != null)
+				if (techItem != null)
 				{
-					techItem2.DrawLines();
+					techItem.DrawLines();
 				}
 			}
 			techOrigin.localScale = new Vector3(0.4f, 0.4f, 0.4f);
@@ -207,8 +205,7 @@ namespace Brinetor
 		}
 		public void Show()
 		{
-			TechItem[] array = techItems;
-			foreach (TechItem techItem in array)
+			foreach (TechItem techItem in techItems)
 			{
 				if (techItem != null)
 				{
@@ -408,16 +405,15 @@ namespace Brinetor
 		}
 		public int UnlockedTechs()
 		{
-			int num = 0;
-			bool[] tech = SimManager.instance.sim.simData.tech;
-			foreach (bool flag in tech)
+			int count = 0;
+			foreach (bool unlocked in SimManager.instance.sim.simData.tech)
 			{
-				if (flag)
+				if (unlocked)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 		public bool TechIsUnlocked(Tech.TechType techType)
 		{
@@ -448,8 +444,7 @@ namespace Brinetor
 		{
 			// Reuses one list, so a caller's earlier result is overwritten by the next call.
 			activeObjectives.Clear();
-			TechItem[] array = techItems;
-			foreach (TechItem techItem in array)
+			foreach (TechItem techItem in techItems)
 			{
 				if (techItem != null && TechUnlocked(techItem.type) && TechProgress(techItem.type) < 1f && (includeHidden || !techItem.hidden) && (!simManager.sim.simData.isIntro || techItem.isIntro) && (simManager.sim.simData.isIntro || !techItem.isIntro))
 				{
@@ -461,8 +456,7 @@ namespace Brinetor
 		public int NumOfActiveObjectives()
 		{
 			int num = 0;
-			TechItem[] array = techItems;
-			foreach (TechItem techItem in array)
+			foreach (TechItem techItem in techItems)
 			{
 				// Intro items are never counted here, so during the intro this always returns 0.
 				if (techItem != null && (!simManager.sim.simData.isIntro || techItem.isIntro) && (simManager.sim.simData.isIntro || !techItem.isIntro) && TechUnlocked(techItem.type) && TechProgress(techItem.type) < 1f && !techItem.isIntro && !techItem.hidden)
@@ -475,8 +469,7 @@ namespace Brinetor
 		public int NumOfUnlockableObjectives()
 		{
 			int num = 0;
-			TechItem[] array = techItems;
-			foreach (TechItem techItem in array)
+			foreach (TechItem techItem in techItems)
 			{
 				if (techItem != null && techItem.CanUnlock() && !techItem.isIntro && !techItem.hidden && techItem.type != Tech.TechType.demoCompleted)
 				{
@@ -492,8 +485,7 @@ namespace Brinetor
 			// Moves every item so the focused one sits at the origin, e.g. a target at (200, -50)
 			// moves to (0, 0). Throws if that type has no item.
 			Vector3 localPosition = GetTech(techType).transform.localPosition;
-			TechItem[] array = techItems;
-			foreach (TechItem techItem in array)
+			foreach (TechItem techItem in techItems)
 			{
 				if (techItem != null)
 				{
@@ -507,8 +499,7 @@ namespace Brinetor
 		}
 		public TechItem GetTech(Tech.TechType techType)
 		{
-			TechItem[] array = techItems;
-			foreach (TechItem techItem in array)
+			foreach (TechItem techItem in techItems)
 			{
 				if (techItem != null && techItem.type == techType)
 				{
@@ -519,8 +510,7 @@ namespace Brinetor
 		}
 		public void Clear()
 		{
-			TechItem[] array = techItems;
-			foreach (TechItem techItem in array)
+			foreach (TechItem techItem in techItems)
 			{
 				// Resets wait timers, since the timer lives on the component and not in the sim
 				// data.
