@@ -291,17 +291,15 @@ namespace Brinetor
 		/// </summary>
 		public void DrawLine(Vector3 start, Vector3 end, RectTransform rectTransform, float shorten = 0f)
 		{
-			Vector3 vector = (start + end) / 2f;
-			rectTransform.position = vector;
-			Vector3 vector2 = end - start;
-			// 57.29578 converts radians to degrees.
-			float z = Mathf.Atan2(vector2.y, vector2.x) * 57.29578f;
+			rectTransform.position = (start + end) / 2f;
+			Vector3 span = end - start;
+			float z = Mathf.Atan2(span.y, span.x) * Mathf.Rad2Deg;
 			rectTransform.rotation = Quaternion.Euler(0f, 0f, z);
-			float num = UI.instance.uiCanvas.scaleFactor;
+			float scale = UI.instance.uiCanvas.scaleFactor;
 			// World distance is divided by canvas scale and board zoom to get local width; e.g.
 			// 200 units at scale 2 and zoom 0.5 give 200.
-			float num2 = vector2.magnitude / num / Tech.instance.techBoard.origin.localScale.x;
-			rectTransform.sizeDelta = new Vector2(num2 - shorten, rectTransform.sizeDelta.y);
+			float width = span.magnitude / scale / Tech.instance.techBoard.origin.localScale.x;
+			rectTransform.sizeDelta = new Vector2(width - shorten, rectTransform.sizeDelta.y);
 		}
 
 		/// <summary>
@@ -375,9 +373,9 @@ namespace Brinetor
 				return;
 			}
 			// Locked entries stay shown only while VisibleInTree finds a path to them.
-			bool flag = Tech.TechUnlocked(this.type);
-			bool flag2 = this.VisibleInTree();
-			if (!flag && !flag2)
+			bool unlocked = Tech.TechUnlocked(this.type);
+			bool visible = this.VisibleInTree();
+			if (!unlocked && !visible)
 			{
 				if (this._gameObjectActive)
 				{
@@ -386,25 +384,25 @@ namespace Brinetor
 				}
 				return;
 			}
-			bool flag3 = this.CanUnlock();
+			bool canUnlock = this.CanUnlock();
 			if (!this._gameObjectActive)
 			{
 				this._gameObjectActive = true;
 				base.gameObject.SetActive(true);
 			}
-			this.nameText.text = Localize.Translate("tech_" + this.type.ToString() + "_TechName", Array.Empty<object>());
-			this.descText.text = Localize.Translate("tech_" + this.type.ToString() + "_Description", Array.Empty<object>());
-			if (flag)
+			this.nameText.text = Localize.Translate("tech_" + this.type.ToString() + "_TechName");
+			this.descText.text = Localize.Translate("tech_" + this.type.ToString() + "_Description");
+			if (unlocked)
 			{
 				this.unlockButton.SetActive(false);
 			}
 			else
 			{
-				this.unlockButton.SetActive(flag3);
+				this.unlockButton.SetActive(canUnlock);
 			}
 			// Objective text only shows when there is an objective and the entry is unlocked or
 			// unlockable.
-			if (this.objective == null || (!flag && !flag3))
+			if (this.objective == null || (!unlocked && !canUnlock))
 			{
 				this.objSeparator.SetActive(false);
 				this.objText1.gameObject.SetActive(false);
@@ -415,20 +413,20 @@ namespace Brinetor
 				this.objSeparator.SetActive(true);
 				this.objText1.gameObject.SetActive(true);
 				this.objText2.gameObject.SetActive(true);
-				float num = Tech.TechProgress(this.type);
+				float shownProgress = Tech.TechProgress(this.type);
 				if (this.objective.intValue == 1 || this.objective.hidePercentage)
 				{
-					this.objText1.text = Localize.Translate("tech_" + this.type.ToString() + "_ObjectiveShort", Array.Empty<object>());
+					this.objText1.text = Localize.Translate("tech_" + this.type.ToString() + "_ObjectiveShort");
 				}
 				else
 				{
 					// Progress is floored, so 0.999 reads 99%.
-					this.objText1.text = string.Format("{0} - {1}%", Localize.Translate("tech_" + this.type.ToString() + "_ObjectiveShort", Array.Empty<object>()), Mathf.FloorToInt(num * 100f));
+					this.objText1.text = string.Format("{0} - {1}%", Localize.Translate("tech_" + this.type.ToString() + "_ObjectiveShort"), Mathf.FloorToInt(shownProgress * 100f));
 				}
-				this.objText2.text = Localize.Translate("tech_" + this.type.ToString() + "_ObjectiveLong", Array.Empty<object>());
+				this.objText2.text = Localize.Translate("tech_" + this.type.ToString() + "_ObjectiveLong");
 			}
-			float num2 = Tech.TechProgress(this.type);
-			if (num2 >= 1f)
+			float progress = Tech.TechProgress(this.type);
+			if (progress >= 1f)
 			{
 				this.checkmark.sprite = this.checkMarkOn;
 			}
@@ -436,7 +434,7 @@ namespace Brinetor
 			{
 				this.checkmark.sprite = this.checkMarkOff;
 			}
-			if (!flag)
+			if (!unlocked)
 			{
 				this.panelImg.color = TechItem.grayedOut;
 				this.checkmark.color = TechItem.grayedOut;
@@ -460,7 +458,7 @@ namespace Brinetor
 				this.panelImg.color = Color.white;
 				this.checkmark.color = Color.white;
 				// Unlocked with zero progress returns early, so the progress bar below is skipped.
-				if (num2 == 0f)
+				if (progress == 0f)
 				{
 					foreach (Image image2 in this.plugImgs1)
 					{
@@ -477,7 +475,7 @@ namespace Brinetor
 					}
 					return;
 				}
-				if (num2 < 1f)
+				if (progress < 1f)
 				{
 					foreach (Image image4 in this.plugImgs1)
 					{
@@ -511,9 +509,9 @@ namespace Brinetor
 				}
 			}
 			// Partial overlays are drawn only strictly between 0 and 1.
-			if (num2 > 0f && num2 < 1f)
+			if (progress > 0f && progress < 1f)
 			{
-				this.ProgressBar(num2);
+				this.ProgressBar(progress);
 			}
 		}
 
@@ -551,9 +549,9 @@ namespace Brinetor
 			if (this.objective.intValue != 1 && !this.objective.hidePercentage)
 			{
 				// Progress is clamped to 0..1 here, so the text never exceeds 100%.
-				return string.Format("{0} - {1}%", Localize.Translate("tech_" + this.type.ToString() + "_ObjectiveShort", Array.Empty<object>()), Mathf.FloorToInt(Mathf.Clamp(Tech.TechProgress(this.type), 0f, 1f) * 100f));
+				return string.Format("{0} - {1}%", Localize.Translate("tech_" + this.type.ToString() + "_ObjectiveShort"), Mathf.FloorToInt(Mathf.Clamp(Tech.TechProgress(this.type), 0f, 1f) * 100f));
 			}
-			return Localize.Translate("tech_" + this.type.ToString() + "_ObjectiveShort", Array.Empty<object>());
+			return Localize.Translate("tech_" + this.type.ToString() + "_ObjectiveShort");
 		}
 
 		public Vector3 PlugAnchor(int index)
