@@ -12,51 +12,51 @@ namespace Brinetor
 	{
 		private void Update()
 		{
-			int num = 0;
-			int num2;
+			int processed = 0;
+			int maxPerFrame;
 			// An immediate change lifts the per-frame cap of 10 so the whole queue is processed at
 			// once.
 			if (this.immediateChange)
 			{
-				num2 = 1000000;
+				maxPerFrame = 1000000;
 			}
 			else
 			{
-				num2 = 10;
+				maxPerFrame = 10;
 			}
 			this.immediateChange = false;
-			int num3 = Orbital.instance.orbitalCamera.zoomLevel + 1;
+			int blockSize = Orbital.instance.orbitalCamera.zoomLevel + 1;
 			// A change is queued unless its block's corner point is already in the queue.
 			foreach (AreaPoint areaPoint in this.changes)
 			{
-				AreaPoint item = this.Agregated(areaPoint, num3);
+				AreaPoint item = this.Agregated(areaPoint, blockSize);
 				if (!this.cleaned.Contains(item))
 				{
 					this.cleaned.Enqueue(areaPoint);
 				}
 			}
 			this.changes.Clear();
-			while (this.cleaned.Count > 0 && num < num2)
+			while (this.cleaned.Count > 0 && processed < maxPerFrame)
 			{
-				num++;
+				processed++;
 				AreaPoint point = this.cleaned.Dequeue();
-				point = this.Agregated(point, num3);
+				point = this.Agregated(point, blockSize);
 				// Gathers the block's areas; e.g. zoom 1 gives size 2 and four areas starting at
 				// the block corner.
-				Area[] array = new Area[num3 * num3];
-				for (int i = 0; i < num3; i++)
+				Area[] blockAreas = new Area[blockSize * blockSize];
+				for (int i = 0; i < blockSize; i++)
 				{
-					for (int j = 0; j < num3; j++)
+					for (int j = 0; j < blockSize; j++)
 					{
-						array[i * num3 + j] = SimManager.instance.sim.areas.GetAreaByAreaPoint(new AreaPoint(point.x + i, point.y + j));
+						blockAreas[i * blockSize + j] = SimManager.instance.sim.areas.GetAreaByAreaPoint(new AreaPoint(point.x + i, point.y + j));
 					}
 				}
-				bool flag = true;
-				foreach (Area area in array)
+				bool noIndicator = true;
+				foreach (Area area in blockAreas)
 				{
 					if (!area.NoIndicator())
 					{
-						flag = false;
+						noIndicator = false;
 						break;
 					}
 				}
@@ -65,44 +65,44 @@ namespace Brinetor
 				{
 					// A block with only no-indicator areas shrinks its marker away; the dictionary
 					// entry goes now and the pool return comes later.
-					if (flag)
+					if (noIndicator)
 					{
 						indicator.shrink.ShrinkInit();
 						this.indicators.Remove(point);
 					}
 					else
 					{
-						this.Texturize(indicator, array);
+						this.Texturize(indicator, blockAreas);
 					}
 				}
-				else if (!flag)
+				else if (!noIndicator)
 				{
 					indicator = this.poolUnits.Request(this.masterUnits).GetComponent<Indicator>();
 					indicator.areaPoint = point;
 					indicator.transform.position = Orbital.instance.orbitalCamera.PointToSurfaceVec(Area.AreaToPoint(point), 0);
 					indicator.transform.LookAt(Vector3.zero, Vector3.up);
-					this.Texturize(indicator, array);
+					this.Texturize(indicator, blockAreas);
 					indicator.grow.GrowFromZero();
 					this.indicators.Add(point, indicator);
 				}
 			}
 			this.toRemove.Clear();
 			// Target size grows with zoom; e.g. zoom 2 gives 120.
-			float num4 = 40f * (Orbital.instance.orbitalCamera.zoomLevel + 1);
+			float targetSize = 40f * (Orbital.instance.orbitalCamera.zoomLevel + 1);
 			foreach (KeyValuePair<AreaPoint, Indicator> keyValuePair in this.indicators)
 			{
-				AreaPoint x = this.Agregated(keyValuePair.Value.areaPoint, num3);
+				AreaPoint corner = this.Agregated(keyValuePair.Value.areaPoint, blockSize);
 				// Markers whose point is no longer a block corner after a zoom change are shrunk;
 				// they are removed after the loop because the dictionary cannot change during
 				// enumeration.
-				if (keyValuePair.Value.areaPoint != x)
+				if (keyValuePair.Value.areaPoint != corner)
 				{
 					keyValuePair.Value.shrink.ShrinkInit();
 					this.toRemove.Add(keyValuePair.Value.areaPoint);
 				}
 				else
 				{
-					keyValuePair.Value.grow.GrowTo(num4);
+					keyValuePair.Value.grow.GrowTo(targetSize);
 				}
 			}
 			foreach (AreaPoint key in this.toRemove)
@@ -121,71 +121,71 @@ namespace Brinetor
 
 		public void Texturize(Indicator indicator, Area[] areas)
 		{
-			bool flag = false;
-			bool flag2 = false;
-			bool flag3 = false;
-			int num = 0;
+			bool hasBuildings = false;
+			bool hasSelectedUnit = false;
+			bool hasEnemies = false;
+			int units = 0;
 			foreach (Area area in areas)
 			{
 				if (area.buildings != null && area.buildings.Count > 0)
 				{
-					flag = true;
+					hasBuildings = true;
 				}
 				if (area.HasSelectedUnit())
 				{
-					flag2 = true;
+					hasSelectedUnit = true;
 				}
 				if (area.enemies != null && area.enemies.Count > 0)
 				{
-					flag3 = true;
+					hasEnemies = true;
 				}
 				if (area.units != null)
 				{
-					num += area.units.Count;
+					units += area.units.Count;
 				}
 			}
 			// Picks the material set by buildings, selected unit and enemy presence, then the
 			// variant by unit count.
-			if (flag)
+			if (hasBuildings)
 			{
-				if (flag2)
+				if (hasSelectedUnit)
 				{
-					if (flag3)
+					if (hasEnemies)
 					{
-						indicator.meshRenderer.material = this.U03_H0_S1_E1[this.UnitTexture(num)];
+						indicator.meshRenderer.material = this.U03_H0_S1_E1[this.UnitTexture(units)];
 						return;
 					}
-					indicator.meshRenderer.material = this.U03_H0_S1[this.UnitTexture(num)];
+					indicator.meshRenderer.material = this.U03_H0_S1[this.UnitTexture(units)];
 					return;
 				}
 				else
 				{
-					if (flag3)
+					if (hasEnemies)
 					{
-						indicator.meshRenderer.material = this.U03_H0_S0_E1[this.UnitTexture(num)];
+						indicator.meshRenderer.material = this.U03_H0_S0_E1[this.UnitTexture(units)];
 						return;
 					}
-					indicator.meshRenderer.material = this.U03_H0_S0[this.UnitTexture(num)];
+					indicator.meshRenderer.material = this.U03_H0_S0[this.UnitTexture(units)];
 				}
 			}
-			else if (flag2)
+			else if (hasSelectedUnit)
 			{
-				if (flag3)
+				if (hasEnemies)
 				{
-					indicator.meshRenderer.material = this.U03_H1_S1_E1[this.UnitTexture(num)];
+					indicator.meshRenderer.material = this.U03_H1_S1_E1[this.UnitTexture(units)];
 					return;
 				}
-				indicator.meshRenderer.material = this.U03_H1_S1[this.UnitTexture(num)];
+				indicator.meshRenderer.material = this.U03_H1_S1[this.UnitTexture(units)];
 				return;
 			}
 			else
 			{
-				if (flag3)
+				if (hasEnemies)
 				{
-					indicator.meshRenderer.material = this.U03_H1_S0_E1[this.UnitTexture(num)];
+					indicator.meshRenderer.material = this.U03_H1_S0_E1[this.UnitTexture(units)];
 					return;
 				}
-				indicator.meshRenderer.material = this.U03_H1_S0[this.UnitTexture(num)];
+				indicator.meshRenderer.material = this.U03_H1_S0[this.UnitTexture(units)];
 			}
 		}
 
