@@ -35,31 +35,31 @@ namespace Brinetor
 			// Updated every frame even outside the rect, so a drag that starts later does not jump
 			// by a stale offset.
 			lastMouse = Input.mousePosition;
-			Vector3 vector = Vector3.zero;
+			Vector3 direction = Vector3.zero;
 			if (Input.GetKey(Settings.instance.gameSettings.keyUp))
 			{
-				vector += moveDirs[0];
+				direction += moveDirs[0];
 			}
 			if (Input.GetKey(Settings.instance.gameSettings.keyDown))
 			{
-				vector += moveDirs[1];
+				direction += moveDirs[1];
 			}
 			if (Input.GetKey(Settings.instance.gameSettings.keyLeft))
 			{
-				vector += moveDirs[2];
+				direction += moveDirs[2];
 			}
 			if (Input.GetKey(Settings.instance.gameSettings.keyRight))
 			{
-				vector += moveDirs[3];
+				direction += moveDirs[3];
 			}
-			if (vector != Vector3.zero)
+			if (direction != Vector3.zero)
 			{
 				// Key panning is scaled by frame time, so speed per second matches moveDirs at any
 				// frame rate.
-				Vector3 vector2 = vector * Time.deltaTime;
+				Vector3 step = direction * Time.deltaTime;
 				for (int j = 0; j < origin.childCount; j++)
 				{
-					origin.GetChild(j).Translate(vector2);
+					origin.GetChild(j).Translate(step);
 				}
 			}
 		}
