@@ -79,7 +79,7 @@ namespace Brinetor
 				if (unit.granades == 0) {
 					if (storage.storage.NumOfMats(Mats.Type.explosives, MatContainer.MatAmountParam.available) > 0) {
 						storage.storage.RemoveMats(Mats.Type.explosives, 1);
-						unit.granades = MatManager.instance.blueprints[22].ammo;
+						unit.granades = MatManager.instance.blueprints[(int)Mats.Type.explosives].ammo;
 					}
 				}
 				// A unit without a workplace also carries one spare of each ammunition type, but
@@ -92,7 +92,7 @@ namespace Brinetor
 				if (unit.bullets == 0) {
 					if (storage.storage.NumOfMats(Mats.Type.ammoBox, MatContainer.MatAmountParam.available) > 0) {
 						storage.storage.RemoveMats(Mats.Type.ammoBox, 1);
-						unit.bullets = MatManager.instance.blueprints[17].ammo;
+						unit.bullets = MatManager.instance.blueprints[(int)Mats.Type.ammoBox].ammo;
 					}
 				}
 				if (unit.GetWorkplace() == null && unit.mats.TotalFreeCapacity() > 1 && unit.mats.NumOfMats(Mats.Type.ammoBox, MatContainer.MatAmountParam.stored) == 0)
@@ -103,7 +103,7 @@ namespace Brinetor
 				if (unit.arrows == 0) {
 					if (storage.storage.NumOfMats(Mats.Type.quiver, MatContainer.MatAmountParam.available) > 0) {
 						storage.storage.RemoveMats(Mats.Type.quiver, 1);
-						unit.arrows = MatManager.instance.blueprints[7].ammo;
+						unit.arrows = MatManager.instance.blueprints[(int)Mats.Type.quiver].ammo;
 					}
 				}
 				if (unit.GetWorkplace() == null && unit.mats.TotalFreeCapacity() > 1  && unit.mats.NumOfMats(Mats.Type.quiver, MatContainer.MatAmountParam.stored) == 0)

@@ -588,7 +588,7 @@ namespace Brinetor
             }
             // Blueprint index 9 is (int)Type.constructionCamp, so this uses the camp's service
             // reach.
-            if (ConstrWarning() && BuildingManager.instance.FindBuildingsInRange(point, BuildingManager.instance.blueprints[9].serviceReach, Building.Type.constructionCamp, Building.Status.open).Length == 0)
+            if (ConstrWarning() && BuildingManager.instance.FindBuildingsInRange(point, BuildingManager.instance.blueprints[(int)Building.Type.constructionCamp].serviceReach, Building.Type.constructionCamp, Building.Status.open).Length == 0)
             {
                 warn.AppendLine("\n" + Localize.Translate("No construction camp in range!"));
             }

@@ -556,9 +556,9 @@ namespace Brinetor
 
             if (endStorageBuilding != null) allStorages.Add(endStorageBuilding);
 
-            // Blueprint index 19 sets how many worker passes are made; each pass tries to give
-            // every storage one more worker.
-            for (int q = 0; q < BuildingManager.instance.blueprints[19].workerCapacity; q++)
+            // The depot blueprint's worker capacity sets how many worker passes are made; each pass
+            // tries to give every storage one more worker.
+            for (int q = 0; q < BuildingManager.instance.blueprints[(int)Building.Type.depot].workerCapacity; q++)
             {
                 for (int w = 0; w < allStorages.Count; w++)
                 {

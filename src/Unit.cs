@@ -1535,7 +1535,7 @@ namespace Brinetor
                     {
                         if (missingMats[i] == Mats.Type.rags && Tech.TechUnlocked(Tech.TechType.rags))
                         {
-                            House ragHouse = SimManager.instance.sim.areas.FindHouseWithRag(factory.point, BuildingManager.instance.blueprints[7].serviceReach, this);
+                            House ragHouse = SimManager.instance.sim.areas.FindHouseWithRag(factory.point, BuildingManager.instance.blueprints[(int)Building.Type.marketplace].serviceReach, this);
                             if (ragHouse != null)
                             {
                                 actions.Add(new ActionCollectRag(this, ragHouse));

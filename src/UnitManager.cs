@@ -1151,8 +1151,8 @@ namespace Brinetor {
                     // passenger is added, so the last one can take the total above
                     // passengerCapacity.
                     if (launchPad.OcupiedSpace() < LaunchPadBuilding.passangerCapacity) {
-                        // The allowed passenger types come from blueprint entry 14.
-                        List<Unit.Type> ptypes = blueprints[14].passangerTypes;
+                        // The allowed passenger types come from the space shuttle's blueprint.
+                        List<Unit.Type> ptypes = blueprints[(int)Unit.Type.spaceShuttle].passangerTypes;
                         List<Unit> passangers = selUnits.Where(x => ptypes.Contains(x.type)).Where(x => x.NukeInCargo() == null).
                             OrderBy(x => Point.SquareDist(building.point, x.point)).ToList();
                         if (passangers.Count > 0) {
