@@ -244,10 +244,9 @@ namespace Brinetor
             }
 
             Vector3 spitTarget = Vector3.zero;
-            visualEffect.SetInt(EnemyManager.enemyVFXnames[(int)Horde.EnemyType.spitter], SimManager.instance.sim.simData.enemies.TryGetValue(point, out float[] spitEnemies) ? Mathf.FloorToInt(spitEnemies[(int)Horde.EnemyType.spitter]) : 0);
+            visualEffect.SetInt(EnemyManager.enemyVFXnames[(int)Horde.EnemyType.spitter], enemies != null ? Mathf.FloorToInt(enemies[(int)Horde.EnemyType.spitter]) : 0);
             if (SimManager.instance.sim.simData.enemies.ContainsKey(point) && SimManager.instance.sim.simData.enemies[point][(int)Horde.EnemyType.spitter] > 1)
             {
-                visualEffect.SetInt(EnemyManager.enemyVFXnames[(int)Horde.EnemyType.spitter], Mathf.FloorToInt(SimManager.instance.sim.simData.enemies[point][(int)Horde.EnemyType.spitter]));
                 int range = Mathf.FloorToInt(EnemyManager.instance.blueprints[(int)Horde.EnemyType.spitter].fireRange);
                 Point[] targets = SimManager.instance.sim.areas.FindTargetsInRange(point, range);
                 if (targets.Length > 0)
