@@ -639,15 +639,12 @@ namespace Brinetor
         }
 
         /// <summary>
-        /// Integer division truncates toward zero, so tiles -1 through -(areaSize-1) map to cell 0
-        /// rather than -1.
+        /// Goes through Area.PointToArea, which rounds down, so tiles -1 through -areaSize map to
+        /// cell -1, and GetAreaByAreaPoint wraps that to the last column.
         /// </summary>
         public Area GetAreaFromWorldPoint(Point point)//point in world, not in matrix!
         {
-            int matrixX = Mathf.FloorToInt((float)point.x / Area.areaSize);
-            int matrixY = Mathf.FloorToInt((float)point.y / Area.areaSize);
-            Area area = GetAreaByAreaPoint(new AreaPoint(matrixX, matrixY));
-            return area;
+            return GetAreaByAreaPoint(Area.PointToArea(point));
         }
 
         /// <summary>
