@@ -18,7 +18,7 @@ namespace Brinetor
         public Patch patch;
         public Dictionary<Point, BuildingObject> spawned = new Dictionary<Point, BuildingObject>();
         public List<BuildingObject> demolitions = new List<BuildingObject>();
-        List<BuildingObject> outsiders = new List<BuildingObject>();
+        List<Point> outsiders = new List<Point>();
         private int lastRefresh;
 
         /// <summary>
@@ -124,25 +124,20 @@ namespace Brinetor
 
             //Find the buildings that are not within bounds
             outsiders.Clear();
-            List<Point> outsiderPoints = new List<Point>();
             foreach (KeyValuePair<Point, BuildingObject> kv in spawned)
             {
                 BuildingObject bo = kv.Value;
                 if (bo.building == null || patch.OutOfBounds(bo.building.point))
                 {
-                    outsiders.Add(bo);
-                    outsiderPoints.Add(kv.Key);
+                    outsiders.Add(kv.Key);
                 }
             }
             // Removal is done after the scan because a dictionary cannot be changed while it is
-            // being enumerated.
-            foreach (Point p in outsiderPoints)
+            // being enumerated. The key is kept, as an outsider's building may be gone.
+            foreach (Point p in outsiders)
             {
+                spawned[p].objectPool.Return(spawned[p].gameObject);
                 spawned.Remove(p);
-            }
-            foreach (BuildingObject bo in outsiders)
-            {
-                bo.objectPool.Return(bo.gameObject);
             }
 
             //Create the buildings that are new
