@@ -320,7 +320,6 @@ namespace Brinetor
                 for (int i = 0; i < starObjects.Length; i++)
                 {
                     starObjects[i].GetComponent<MeshRenderer>().material = blueprint.constrMat;
-                    meshRenderer.SetPropertyBlock(constrMatBlock);
                 }
             }
 
