@@ -164,9 +164,8 @@ namespace UnityEngine {
             set { MakeOwnMaterials()[0] = value; }
         }
 
-        /// <summary>The first material as assigned, shared with other renderers.</summary>
+        /// <summary>Assigns the first material shared, without a copy of this renderer's own.</summary>
         public Material sharedMaterial {
-            get { return materialArray == null || materialArray.Length == 0 ? null : materialArray[0]; }
             set { materialArray = new Material[] { value }; instancedBy = null; }
         }
 
