@@ -111,20 +111,12 @@ namespace Brinetor.Tests
             Assert.True(Game.RunUntil(() => shop.storage.NumOfMats(Mats.Type.backpack) > 0, 1));
             // A batch that has taken its wood waits while its output's store is full, and ends once
             // there is room.
-            for (int i = 0; i < 400 && shop.production <= 0f; i++)
-            {
-                Scene.Frame(0.25f);
-                Scene.WaitForStep();
-            }
+            for (int i = 0; i < 400 && shop.production <= 0f; i++) Game.Seconds(0.25f);
             int recipe = shop.lastProductionIndex;
             Mats.Type made = shop.GetBlueprint().production[recipe].output[0].matType;
             int full = shop.storage.GetLimit(made);
             shop.storage.AddMats(made, full - shop.storage.NumOfMats(made));
-            for (int i = 0; i < 20; i++)
-            {
-                Scene.Frame(0.25f);
-                Scene.WaitForStep();
-            }
+            Game.Seconds(5);
             Assert.True(shop.production > 0f);
             Assert.Equal(recipe, shop.lastProductionIndex);
             shop.storage.RemoveMats(made, full);

@@ -180,11 +180,7 @@ namespace Brinetor.Tests
             Point tree = sim.areas.FindNearestResource(Woods, Mats.Type.wood, MatManager.resourceSearchDistance);
             unit.ClearActions();
             unit.actions.Add(new ActionGatherResourceFree(unit, Mats.Type.wood, tree, 3));
-            for (int i = 0; i < 20000 && unit.actions.OfType<ActionGatherResourceFree>().Any(); i++)
-            {
-                Scene.Frame(0.25f);
-                Scene.WaitForStep();
-            }
+            for (int i = 0; i < 20000 && unit.actions.OfType<ActionGatherResourceFree>().Any(); i++) Game.Seconds(0.25f);
             Assert.Equal(3, unit.mats.NumOfMats(Mats.Type.wood));
         }
 

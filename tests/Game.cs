@@ -54,6 +54,17 @@ namespace Brinetor.Tests
             return b;
         }
 
+        /// <summary>Frames of a quarter second for the given real seconds, each after the sim's step.</summary>
+        public static void Seconds(float seconds)
+        {
+            for (int i = 0; i < seconds * 4; i++)
+            {
+                Scene.WaitForStep();
+                Scene.Frame(0.25f);
+            }
+            Scene.WaitForStep();
+        }
+
         /// <summary>Runs the sim until the condition holds or the hours are up.</summary>
         public static bool RunUntil(Func<bool> done, double hours)
         {

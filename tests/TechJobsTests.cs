@@ -25,17 +25,6 @@ namespace Brinetor.Tests
             return SimManager.instance.sim;
         }
 
-        /// <summary>Frames of a quarter second for the given real seconds, each after the sim's step.</summary>
-        static void Seconds(float seconds)
-        {
-            for (int i = 0; i < seconds * 4; i++)
-            {
-                Scene.WaitForStep();
-                Scene.Frame(0.25f);
-            }
-            Scene.WaitForStep();
-        }
-
         static float Progress(Tech.TechType t) { return SimManager.instance.sim.simData.techProgress[(int)t]; }
         static bool Unlocked(Tech.TechType t) { return SimManager.instance.sim.simData.tech[(int)t]; }
 
@@ -43,7 +32,7 @@ namespace Brinetor.Tests
         public void UnlockingAnObjectiveFromTheTreeOpensItAndClosesThePanel()
         {
             Scenario();
-            Seconds(2);
+            Game.Seconds(2);
             // The landed people already make the population objective: it unlocked itself when peeked.
             Assert.True(Unlocked(Tech.TechType.population20));
             Assert.True(Progress(Tech.TechType.population20) >= 1f);
@@ -80,7 +69,7 @@ namespace Brinetor.Tests
             Tech tech = Tech.instance;
             tech.GetTech(Tech.TechType.lumberCamp).Unlock();
             Assert.NotNull(Scene.Build(Building.Type.lumberCamp, new Point(122, 52)));
-            Seconds(2);
+            Game.Seconds(2);
             Assert.Equal(0.5f, Progress(Tech.TechType.lumberCamp));
             // The objective list on the main screen shows it with its progress.
             ObjectivesList list = UI.instance.gameUI.GetComponentsInChildren<ObjectivesList>(true)[0];
@@ -92,7 +81,7 @@ namespace Brinetor.Tests
             Assert.False(tech.GetTech(Tech.TechType.hireWorker).CanUnlock());
 
             Assert.NotNull(Scene.Build(Building.Type.lumberCamp, new Point(122, 58)));
-            Seconds(2);
+            Game.Seconds(2);
             Assert.Equal(1f, Progress(Tech.TechType.lumberCamp));
             // The hidden follow-up unlocked itself and spawned its giant; the visible one waits to be picked.
             Assert.True(Unlocked(Tech.TechType.spawnStomper));
@@ -104,7 +93,7 @@ namespace Brinetor.Tests
             Assert.True(tech.GetTech(Tech.TechType.hireWorker).CanUnlock());
             Assert.Empty(tech.ActiveObjectives());
             // The finished line fades out, then the list offers to pick the next objective.
-            Seconds(3);
+            Game.Seconds(3);
             Assert.Equal("Select new objective from technology tree", list.lines[0].line.text);
             Assert.Equal(Tech.TechType.none, list.lines[0].techType);
         }
@@ -135,7 +124,7 @@ namespace Brinetor.Tests
             Assert.Contains(tech.GetTech(Tech.TechType.destroyHive), before);
             Assert.Contains(tech.GetTech(Tech.TechType.spaceAge), before);
             mother.Unlock();
-            Seconds(2);
+            Game.Seconds(2);
             // The mother's objective is the open one; no mother has risen yet.
             Assert.Equal(new[] { mother }, tech.ActiveObjectives());
             Assert.Equal(0f, Progress(Tech.TechType.killMother));
@@ -148,7 +137,7 @@ namespace Brinetor.Tests
             Scene.WaitForStep();
             Scene.timeMenu.ClickTimeSpeed(0);
             foreach (Tech.TechType t in techs) SimManager.instance.sim.simData.techProgress[(int)t] = 0;
-            Seconds(1.5f);
+            Game.Seconds(1.5f);
         }
 
         /// <summary>A vehicle with its crew aboard, each to take a seat.</summary>
@@ -296,11 +285,11 @@ namespace Brinetor.Tests
             // A recruit goes to the base point (a right click on the ground).
             Point basePoint = MapMaker.City + new Point(16, 0);
             Unit recruit = sim.simData.units.Values.First(u => u.type == Unit.Type.recruit);
-            Seconds(2);
+            Game.Seconds(2);
             recruit.MoveTo(basePoint, ActionMoveTo.MovePriority.high);
             for (int i = 0; i < 40 && Progress(Tech.TechType.introGetToBase) < 1f; i++) Scene.RunHours(0.02);
             Assert.Equal(1f, Progress(Tech.TechType.introGetToBase));
-            Seconds(2);
+            Game.Seconds(2);
             // In the intro every follow-up unlocks by itself: the attack, then the wait.
             Assert.Equal(1f, Progress(Tech.TechType.introAttackCrawlers1));
             Assert.Equal(attacks + 1, sim.simData.bugAttacks.Count);
@@ -313,7 +302,7 @@ namespace Brinetor.Tests
 
             // The wait runs out (sooner at the fast speed); the giant and the ambush come.
             Scene.timeMenu.ClickTimeSpeed(3);
-            for (int i = 0; i < 80 && Progress(Tech.TechType.introAmbushOnRoad) < 1f; i++) Seconds(1);
+            for (int i = 0; i < 80 && Progress(Tech.TechType.introAmbushOnRoad) < 1f; i++) Game.Seconds(1);
             Scene.timeMenu.ClickTimeSpeed(1);
             Assert.Equal(1f, Progress(Tech.TechType.introSpawnGiant));
             Giant giant = Assert.Single(sim.simData.giants);
@@ -324,14 +313,14 @@ namespace Brinetor.Tests
             // The giant falls: the win cutscene plays and pauses the game, then the start screen.
             Scene.WaitForStep();
             giant.Hurt(giant.Health() + 1f);
-            Seconds(3);
+            Game.Seconds(3);
             Assert.Equal(1f, Progress(Tech.TechType.introWin));
             Assert.True(Scene.cutscenes.enabled);
             Assert.True(Scene.cutscenes.panel.activeSelf);
             Assert.Equal(SimManager.GameSpeed.pause, SimManager.instance.gameSpeed);
             Assert.True(Sound.instance.audioClipSource.isPlaying);
             Assert.False(Music.instance.audioSource.isPlaying);
-            Seconds(7);
+            Game.Seconds(7);
             Assert.False(Scene.cutscenes.enabled);
             Assert.False(Sound.instance.audioClipSource.isPlaying);
             Assert.Null(SimManager.instance.sim);
@@ -348,7 +337,7 @@ namespace Brinetor.Tests
             Sim sim = SimManager.instance.sim;
             GameManager.instance.enableCheats = true;
             OpenCheats();
-            Seconds(2);
+            Game.Seconds(2);
             Assert.False(Unlocked(Tech.TechType.introDefeat));
 
             // Everyone dies (the cheat on all people selected): the defeat, next in line, unlocks
@@ -358,10 +347,10 @@ namespace Brinetor.Tests
             Cheats.instance.Kill();
             Select.instance.selectedUnits.Clear();
             UI.instance.cheats.SetActive(false);
-            for (int i = 0; i < 20 && !Scene.cutscenes.enabled; i++) Seconds(1);
+            for (int i = 0; i < 20 && !Scene.cutscenes.enabled; i++) Game.Seconds(1);
             Assert.Equal(1f, Progress(Tech.TechType.introDefeat));
             Assert.True(Scene.cutscenes.enabled);
-            Seconds(7);
+            Game.Seconds(7);
             Assert.False(Scene.cutscenes.enabled);
             Assert.Null(SimManager.instance.sim);
             Assert.Equal(GameManager.GameView.menu, GameManager.instance.gameView);
@@ -377,11 +366,11 @@ namespace Brinetor.Tests
             Cutscenes.instance.PlayCutscene("cutscene4");
             Assert.Equal(SimManager.GameSpeed.pause, SimManager.instance.gameSpeed);
             Assert.False(Music.instance.audioSource.isPlaying);
-            Seconds(7);
+            Game.Seconds(7);
             Assert.True(Scene.cutscenes.enabled);
             Assert.Equal("cutscene3_text0", Scene.cutscenes.text.text);
             Assert.False(Scene.cutscenes.gameFinished.activeSelf);
-            Seconds(7);
+            Game.Seconds(7);
             // The music comes back a little after the cutscene.
             Assert.True(Music.instance.audioSource.isPlaying);
             Assert.False(Scene.cutscenes.enabled);
@@ -443,7 +432,7 @@ namespace Brinetor.Tests
             cheats.slider.value = 5.7f;
             cheats.AddUnits();
             Unit[] added = sim.unitsToAdd.Skip(queued).ToArray();
-            Seconds(2);
+            Game.Seconds(2);
             Assert.Equal(5, added.Length);
             Assert.All(added, u => Assert.True(sim.simData.units.ContainsKey(u.ID)));
 
@@ -453,7 +442,7 @@ namespace Brinetor.Tests
             cheats.SpawnBugs();
             // And bugs in the city, for a moving attack to start from one of its houses.
             sim.horde.AddEnemy(MapMaker.City, Horde.EnemyType.crawler, 30);
-            Seconds(2);
+            Game.Seconds(2);
             Assert.True(sim.horde.NumOfEnemies(center, Horde.EnemyType.crawler) > bugs);
 
             attacks = sim.simData.bugAttacks.Count;
@@ -682,7 +671,7 @@ namespace Brinetor.Tests
                 grid.earthMap = map;
                 grid.reloadMapData = true;
                 grid.Init();
-                Seconds(2);
+                Game.Seconds(2);
                 Assert.Equal(File.ReadAllBytes("data/Earth.bytes"), File.ReadAllBytes(Path.Combine(dir, "data", "Earth.bytes")));
                 // The grid reads the rebuilt map with every tile in its place.
                 Assert.Equal(tiles, Enumerable.Range(0, tiles.Length).Select(i => grid.GetTileByte(i % MapMaker.Width, i / MapMaker.Width)));
@@ -695,7 +684,7 @@ namespace Brinetor.Tests
                 File.Delete(Path.Combine(dir, "data", "Earth.bytes"));
                 map.SetPixel(3, 3, new Color(0.3f, 0.7f, 0.1f));
                 grid.Init();
-                Seconds(2);
+                Game.Seconds(2);
                 Assert.False(File.Exists(Path.Combine(dir, "data", "Earth.bytes")));
                 Assert.True(File.Exists(Path.Combine(dir, "TestImages", "Earth.bytesmaskWater.png")));
             }
@@ -719,7 +708,7 @@ namespace Brinetor.Tests
         {
             Sim sim = Game.Landed();
             Ground.instance.JumpCamera(MapMaker.City);
-            Seconds(3);
+            Game.Seconds(3);
             Assert.Equal(GameManager.GameView.ground, GameManager.instance.gameView);
 
             // Control hints: the ground's, then those for one selected unit.
@@ -727,7 +716,7 @@ namespace Brinetor.Tests
             Assert.True(hints.content.activeSelf);
             Assert.Equal(hints.grounds, hints.all.Where(h => h.activeSelf));
             Select.instance.selectedUnits.Add(sim.simData.units.Values.First());
-            Seconds(1);
+            Game.Seconds(1);
             Assert.Equal(hints.groundsSelected, hints.all.Where(h => h.activeSelf));
             Select.instance.selectedUnits.Clear();
 
@@ -736,10 +725,10 @@ namespace Brinetor.Tests
             Point far = MapMaker.City + new Point(48, 4);
             Scene.WaitForStep();
             for (int i = 0; i < 8; i++) sim.horde.AddEnemy(far + new Point(i, i % 2), Horde.EnemyType.crawler, 5);
-            Seconds(2);
+            Game.Seconds(2);
             sim.horde.AttackStationary(far);
             int index = sim.simData.bugAttacks.Count - 1;
-            Seconds(1);
+            Game.Seconds(1);
             // The skulls move only in a frame in which the sim is idle.
             for (int i = 0; i < 10 && !danger.skulls[index].gameObject.activeSelf; i++)
             {
@@ -753,7 +742,7 @@ namespace Brinetor.Tests
             GroundCamera cam = Ground.instance.groundCam;
             Vector3 view = cam.camTarget.position - cam.transform.position;
             danger.ClickSkull(index);
-            Seconds(1);
+            Game.Seconds(1);
             Assert.Equal(Grid.PointToVec3(sim.simData.bugAttacks[index].point), cam.transform.position);
             Assert.True(Vector3.Distance(view, cam.camTarget.position - cam.transform.position) < 0.01f);
 
@@ -775,7 +764,7 @@ namespace Brinetor.Tests
             // Debug info: O shows it, with the frame rate and the sim's step time.
             Press(KeyCode.O);
             Assert.True(UI.instance.debugInfo.activeSelf);
-            Seconds(1.5f);
+            Game.Seconds(1.5f);
             Assert.StartsWith("FPS:", DebugInfo.instance.textFPS.text);
         }
 
@@ -785,7 +774,7 @@ namespace Brinetor.Tests
             Sim sim = Game.Landed();
             Tech.instance.techPanel.SetActive(false);
             Ground.instance.JumpCamera(MapMaker.City);
-            Seconds(1);
+            Game.Seconds(1);
             // The unit panel takes Escape: it lets its units go, and the game menu stays shut.
             Select.instance.SelectOneUnit(sim.simData.units.Values.First());
             Press(KeyCode.Escape);
