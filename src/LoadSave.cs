@@ -34,6 +34,31 @@ namespace Brinetor
     {
         public SimManager simManager;
 
+        /// <summary>
+        /// A save may name only the game's and the engine's own types, and the primitives and
+        /// generic collections that hold them; any other type in the file stops the load.
+        /// </summary>
+        class SaveBinder : SerializationBinder
+        {
+            public override System.Type BindToType(string assemblyName, string typeName)
+            {
+                System.Type type = System.Type.GetType(typeName + ", " + assemblyName, true);
+                if (!Allowed(type))
+                    throw new SerializationException("A save may not hold " + type);
+                return type;
+            }
+
+            static bool Allowed(System.Type type)
+            {
+                if (type.IsArray)
+                    return Allowed(type.GetElementType());
+                if (type.IsGenericType && !type.GetGenericArguments().All(Allowed))
+                    return false;
+                return type.Assembly == typeof(SimData).Assembly || type.Assembly == typeof(Vector3).Assembly || type.IsPrimitive || type == typeof(string)
+                    || (type.Assembly == typeof(object).Assembly && type.Namespace == "System.Collections.Generic");
+            }
+        }
+
         public void Save(string toFile)
         {
             if (simManager.sim == null)
@@ -70,6 +95,7 @@ namespace Brinetor
             using (Stream stream = File.Open(fromFile, FileMode.Open))
             {
                 IFormatter bin1 = new BinaryFormatter();
+                bin1.Binder = new SaveBinder();
                 simManager.sim.simData = (SimData)bin1.Deserialize(stream);
             }
 
