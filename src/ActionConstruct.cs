@@ -44,6 +44,8 @@ namespace Brinetor
 		public override void Advance (float stepTime)
 		{
 			base.Advance(stepTime);
+			// The base completes the action when the site is gone, and then nothing is left to build.
+			if (!IsStillValid ()) return;
 			playingSound = false;
 			BuildingBlueprint blueprint = BuildingManager.instance.blueprints [(int) building.type];
 			bool blankSite = true;			
