@@ -212,7 +212,7 @@ namespace Brinetor
 
             // Counts below capacity pass. The same limit is checked again in HasFreeJob together
             // with desiredWorkers.
-            if (_workers.Count > BuildingManager.instance.blueprints[(int)type].workerCapacity)
+            if (_workers.Count >= BuildingManager.instance.blueprints[(int)type].workerCapacity)
             {
                 return false;
             }

@@ -422,13 +422,13 @@ namespace Brinetor
                 }
                 return;
             }
-            // A unit already hired here, or a building over capacity, is left unchanged. The old
+            // A unit already hired here, or a building at capacity, is left unchanged. The old
             // workplace is only released once the new one is accepted.
             if (newWorkplace.workers.Contains(this))
             {
                 return;
             }
-            if (newWorkplace.workers.Count > newWorkplace.GetBlueprint().workerCapacity)
+            if (newWorkplace.workers.Count >= newWorkplace.GetBlueprint().workerCapacity)
             {
                 return;
             }
@@ -594,11 +594,13 @@ namespace Brinetor
             newCrew.inVehicle = this;
             if (newCrew.GetWorkplace() != null)
             {
-                if (newCrew.GetWorkplace().GetBlueprint().functionStorage && GetBlueprint().canWorkInStorage)
-                {
-                    SetWorkplace(newCrew.GetWorkplace());
-                }
+                // The crew member leaves the job first, so a full building has room for the vehicle.
+                Building workplace = newCrew.GetWorkplace();
                 newCrew.SetWorkplace(null);
+                if (workplace.GetBlueprint().functionStorage && GetBlueprint().canWorkInStorage)
+                {
+                    SetWorkplace(workplace);
+                }
             }
         }
         

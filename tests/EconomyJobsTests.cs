@@ -196,6 +196,12 @@ namespace Brinetor.Tests
             for (int i = 0; i < 5; i++) Scene.buildingMenu.MoreWorkers();
             Assert.Equal(camp.GetBlueprint().workerCapacity, camp.desiredWorkers);
             Assert.True(Game.RunUntil(() => camp.workers.Count == 4, 0.5));
+            // A full camp takes no one more.
+            Scene.WaitForStep();
+            Unit outsider = sim.simData.units.Values.First(u => u.GetBlueprint().isPerson && u.GetWorkplace() == null);
+            outsider.SetWorkplace(camp);
+            Assert.Equal(4, camp.workers.Count);
+            Assert.Null(outsider.GetWorkplace());
             Scene.buildingMenu.LessWorkers();
             Assert.True(Game.RunUntil(() => camp.workers.Count == 3, 0.2));
             for (int i = 0; i < 5; i++) Scene.buildingMenu.LessWorkers();
