@@ -422,9 +422,9 @@ namespace Brinetor {
 
                             if (units.Length > 0 || buildings.Length > 0 || houses.Length > 0) {
                                 attackedSomething = true;
-                                // Each ranged type's damage is divided over every unit, building
-                                // and house within its floored fire range.
-                                float damage = values[i] * EnemyManager.instance.blueprints[i].DamageRanged() / (units.Length + buildings.Length + houses.Length);
+                                // Each ranged type's damage over the step is divided over every
+                                // unit, building and house within its floored fire range.
+                                float damage = values[i] * EnemyManager.instance.blueprints[i].DamageRanged() * stepTime / (units.Length + buildings.Length + houses.Length);
 
                                 foreach (var unit in units) {
                                     unit.Hurt(damage);

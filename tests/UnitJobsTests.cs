@@ -231,6 +231,28 @@ namespace Brinetor.Tests
             Assert.True(end < start - 2);
         }
 
+        [Fact]
+        public void SpittersWearDownAWallInRangeByTheTimeEachStepRan()
+        {
+            Sim sim = Game.Landed();
+            // Ten spitters three tiles from a lone palisade, on a machine slow enough for half steps.
+            Point at = MapMaker.City + new Point(-30, 20);
+            Building wall = Game.Instant(Building.Type.palisade, at);
+            Scene.WaitForStep();
+            sim.horde.AddEnemy(at + new Point(3, 0), Horde.EnemyType.spitter, 10);
+            for (int i = 0; i < 3; i++)
+            {
+                Scene.WaitForStep();
+                SimManager.instance.simStep = 0.5f;
+                float before = wall.Health();
+                int steps = sim.stepCount;
+                while (sim.stepCount == steps) Scene.Frame(0.05f);
+                Scene.WaitForStep();
+                float damage = Scene.enemyManager.blueprints[(int)Horde.EnemyType.spitter].DamageRanged();
+                Assert.Equal(10 * damage * 0.5f, before - wall.Health(), 3);
+            }
+        }
+
         /// <summary>The bugs' mean distance from a point, hive tiles left out.</summary>
         static float Swarm(Sim sim, Point goal)
         {
