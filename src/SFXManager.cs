@@ -28,13 +28,9 @@ public class SFXManager : MonoBehaviour
 		explosions.Request (Ground.instance.explosionMaster, new Vector3 (vec.x, vec.y + 0.3f, vec.z));
 	}
 	public void FireProjectile(Vector3 from, Vector3 to, Point target, Mats.Type type, bool playSound, Sound.SoundType sound) {
-		// Arrow-based types only call FireArrow when playSound is true; otherwise the pooled
-		// object is requested but never launched.
 		if (type == Mats.Type.quiver) {
 			Arrow arrow = arrows.Request (Ground.instance.arrowMaster).GetComponent<Arrow> ();
-			if (playSound) {
-				arrow.FireArrow (from, to, type, playSound, sound);
-			}
+			arrow.FireArrow (from, to, type, playSound, sound);
 		}
 		if (type == Mats.Type.ammoBox) {
 			Bullet bullet = bullets.Request (Ground.instance.bulletMaster).GetComponent<Bullet> ();
@@ -42,15 +38,11 @@ public class SFXManager : MonoBehaviour
 		}
 		if (type == Mats.Type.explosives) {
 			Arrow arrow = arrows.Request (Ground.instance.arrowMaster).GetComponent<Arrow> ();
-			if (playSound) {
-				arrow.FireArrow (from, to, type, playSound, sound);
-			}
+			arrow.FireArrow (from, to, type, playSound, sound);
 		}
 		if (type == Mats.Type.stone) {
 			Arrow arrow = arrows.Request (Ground.instance.arrowMaster).GetComponent<Arrow> ();
-			if (playSound) {
-				arrow.FireArrow (from, to, type, playSound, sound);
-			}
+			arrow.FireArrow (from, to, type, playSound, sound);
 		}
 	}
 }
