@@ -77,7 +77,7 @@ namespace Brinetor
         public void RemoveConnection (Connection connection)
         {
             connection.to.inConnections.Remove(connection);
-            connection.to.connections.Remove(connection);
+            connection.building.connections.Remove(connection);
             inConnections.Remove(connection);
             connections.Remove(connection);
         }
@@ -126,6 +126,8 @@ namespace Brinetor
             }
             foreach (Connection connection in connections)
             {
+                // Neither end is serialized: this building is the source.
+                connection.building = this;
                 if (connection.to == null)
                 {
                     connection.to = BuildingManager.instance.GetBuilding(connection.toPoint, false) as StorageBuilding;
@@ -168,9 +170,8 @@ namespace Brinetor
             {
                 if (inConnections[i].matType == mat)
                 {
-                    // Removes the incoming route from the source building's own list too, since
-                    // RemoveConnection called here clears only this building and the route's
-                    // target.
+                    // Removes the incoming route from the source building's own list too; a second
+                    // remove in RemoveConnection then does nothing.
                     inConnections[i].building.connections.Remove(inConnections[i]);
                     RemoveConnection(inConnections[i]);
                 }

@@ -402,6 +402,14 @@ namespace Brinetor.Tests
             to.DeleteAllRoutesOf(Mats.Type.wood);
             Assert.Empty(from.connections);
             Assert.Empty(to.inConnections);
+
+            // A depot that is demolished leaves no route to it in its source's list.
+            camp.AddConnection(to, Mats.Type.wood);
+            Assert.Single(camp.connections);
+            Step();
+            Scene.buildingManager.Demolish(to.point);
+            Step();
+            Assert.Empty(camp.connections);
         }
 
         [Fact]
