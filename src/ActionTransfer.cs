@@ -42,14 +42,14 @@ namespace Brinetor
             if (_ship.FreeCrewSlots() == 0) {
                 return;
             }
-            unit.BoardVehicle(_ship);
-            unit.actions.Insert(0, new ActionDrive(unit, _ship));
-            (unit.CurrentAction ()as ActionDrive).isSeated = true;
             Building deliverBuilding = BuildingManager.instance.GetBuilding(building.rallyPoint, false);
             if (deliverBuilding == null) {
                 Complete();
                 return;
             }
+            unit.BoardVehicle(_ship);
+            unit.actions.Insert(0, new ActionDrive(unit, _ship));
+            (unit.CurrentAction ()as ActionDrive).isSeated = true;
             StorageBuilding storageBuilding = building as StorageBuilding;
             Mats.Type matToDeliver = Mats.Type.none;
             int moveAmount = 0;
