@@ -157,6 +157,9 @@ namespace Brinetor
 			// BUILDINGS
 			for (int i = SimManager.instance.sim.safeListBuildings.Count - 1; i >= 0; i--)
 			{
+				// The building list can shrink during the yields below, so stale indices are skipped.
+				if (i >= SimManager.instance.sim.safeListBuildings.Count)
+					continue;
 				Building building = SimManager.instance.sim.safeListBuildings[i];
 
 				{

@@ -764,6 +764,30 @@ namespace Brinetor.Tests
                 Scene.WaitForStep();
             }
             Assert.True(SatView.instance.allDone);
+
+            // Over three hundred walls: a pass stops within them, they are demolished meanwhile,
+            // and it goes on to its end over the shorter list.
+            Scene.WaitForStep();
+            GameManager.instance.cheats.instaBuild.isOn = true;
+            List<Building> walls = new List<Building>();
+            for (int x = 0; x < 20; x++) for (int y = 0; y < 16; y++) walls.Add(Scene.buildingManager.AddBuilding(MapMaker.City + new Point(x - 60, y + 10), Building.Type.palisade));
+            Scene.RunHours(0.01);
+            GameManager.instance.cheats.instaBuild.isOn = false;
+            Assert.True(walls.Count(w => w != null) > 300);
+            for (int i = 0; i < 300 && !SatView.instance.allDone; i++) Scene.Frame();
+            Assert.True(SatView.instance.allDone);
+            Scene.Frame();
+            Assert.False(SatView.instance.allDone);
+            Scene.WaitForStep();
+            foreach (Building wall in walls) if (wall != null) Scene.buildingManager.Demolish(wall.point);
+            // A long frame: the sim steps at once, before the pass goes on.
+            Scene.Frame(1f);
+            for (int i = 0; i < 300 && !SatView.instance.allDone; i++)
+            {
+                Scene.Frame();
+                Scene.WaitForStep();
+            }
+            Assert.True(SatView.instance.allDone);
         }
 
         [Fact]
