@@ -96,7 +96,10 @@ namespace Brinetor
             // Set on the caller's thread before the task starts, and cleared after the await, so
             // the flag is true from the moment Step returns until the result has been awaited.
             _isRunning = true;
-            SimData result = await Task.Run(() =>
+            SimData result;
+            try
+            {
+            result = await Task.Run(() =>
             {
                 stopwatch = new System.Diagnostics.Stopwatch();
                 stopwatch.Start();
@@ -326,8 +329,12 @@ namespace Brinetor
 
                 return data;
             });
-
-            _isRunning = false;
+            }
+            finally
+            {
+                // Cleared even when the step throws, so the sim can step again.
+                _isRunning = false;
+            }
             return result;
         }
 

@@ -740,6 +740,36 @@ namespace Brinetor.Tests
             }
         }
 
+        /// <summary>A step's fault: throws the first time it is advanced, and is done the next.</summary>
+        class Fault : Action
+        {
+            bool thrown;
+
+            public override void Advance(float stepTime)
+            {
+                if (!thrown)
+                {
+                    thrown = true;
+                    throw new System.InvalidOperationException("a fault in the step");
+                }
+                Complete();
+            }
+        }
+
+        [Fact]
+        public void AStepThatThrowsIsLoggedAndTheSimStepsOn()
+        {
+            Sim sim = Game.Landed();
+            expectedErrors.Add("a fault in the step");
+            Free(sim, Unit.Type.housekeeper, 1)[0].actions.Insert(0, new Fault());
+            for (int i = 0; i < 100 && !Debug.errors.Any(e => e.Contains(expectedErrors[0])); i++) Scene.Frame(0.25f);
+            Assert.Contains(Debug.errors, e => e.Contains(expectedErrors[0]));
+            for (int i = 0; i < 2000 && SimManager.instance.SimIsRunning(); i++) System.Threading.Thread.Sleep(1);
+            Assert.False(SimManager.instance.SimIsRunning());
+            int steps = sim.stepCount;
+            Assert.True(Game.RunUntil(() => sim.stepCount > steps + 2, 0.5));
+        }
+
         [Fact]
         public void TheOrbitalViewGoesOnOverItsBatchesOnlyWhileNoSimStepRuns()
         {
