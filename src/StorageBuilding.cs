@@ -228,7 +228,7 @@ namespace Brinetor
             }
             foreach (Connection connection in inConnections)
             {
-                if (connection.to.GetBlueprint().functionDepot)
+                if (connection.building.GetBlueprint().functionDepot)
                     num++;
             }
             return num;

@@ -198,6 +198,7 @@ namespace Brinetor.Tests
             Game.Instant(Building.Type.concreteTower, camp + new Point(3, 8));
             StorageBuilding port = (StorageBuilding)Game.Instant(Building.Type.port, camp + new Point(-6, 0));
             port.AddConnection((StorageBuilding)Game.Instant(Building.Type.port, camp + new Point(-6, 8)), Mats.Type.wood);
+            ((StorageBuilding)Game.Instant(Building.Type.lumberCamp, camp + new Point(-10, 0))).AddConnection(port, Mats.Type.wood);
             Building farm = Game.Instant(Building.Type.farm, camp + new Point(6, -6));
             Select.instance.selectedBuilding = farm;
             Scene.buildingMenu.MoreWorkers();
@@ -211,7 +212,7 @@ namespace Brinetor.Tests
             Score(Tech.TechType.concreteWalls, Tech.TechType.navalRoutes, Tech.TechType.agriculture, Tech.TechType.employmentOffice, Tech.TechType.rallyPoint,
                 Tech.TechType.fittingStation, Tech.TechType.chainRallyPoint, Tech.TechType.expand, Tech.TechType.ironAge);
             Assert.Equal(3 / 20f, Progress(Tech.TechType.concreteWalls), 4);
-            // A route between two ports counts at both ends.
+            // A route between two ports counts at both ends; one from a lumber camp, at neither.
             Assert.Equal(2f, Progress(Tech.TechType.navalRoutes));
             Assert.Equal(0.5f, Progress(Tech.TechType.agriculture), 4);
             Assert.Equal(sim.simData.buildings.Values.Sum(b => b.workers.Count) / 40f, Progress(Tech.TechType.employmentOffice), 4);
