@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 
@@ -582,7 +583,7 @@ namespace Brinetor
         }
         /// <summary>
         /// Adds up pending deliveries to this building, both from its own workers and from workers
-        /// of buildings with routes into it.
+        /// of buildings with routes into it, each such building once.
         /// </summary>
         public int IncomingMats(Mats.Type mat)
         {
@@ -607,9 +608,9 @@ namespace Brinetor
                     }
                 }
             }
-            foreach (Connection connection in inConnections)
+            foreach (StorageBuilding source in inConnections.Select(c => c.building).Distinct())
             {
-                foreach (Unit unit in connection.building.workers)
+                foreach (Unit unit in source.workers)
                 {
                     for (int j = 0; j < unit.actions.Count; j++)
                     {

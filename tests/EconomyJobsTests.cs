@@ -391,6 +391,11 @@ namespace Brinetor.Tests
             RoutePlanner.instance.PlotRoute(to);
             Assert.False(RoutePlanner.instance.enabled);
             Assert.Equal(2, from.connections.Count);
+            // A delivery on its way from a depot with two routes in is counted once.
+            Scene.WaitForStep();
+            Unit hauler = from.workers.First();
+            hauler.actions.Add(new ActionDeliverMats(hauler, to, ActionDeliverMats.DeliverDirection.toBuilding, Mats.Type.wood, 3));
+            Assert.Equal(3, to.IncomingMats(Mats.Type.wood));
 
             // The route's arrow deletes its material; the panel deletes all routes of one.
             // (The arrows show in the orbital view; one from their pool, as LongArrows sets it.)
