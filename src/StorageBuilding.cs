@@ -504,14 +504,14 @@ namespace Brinetor
                     {
                         if (num > 1)
                         {
-                            // A tank is offered explosives equal to its whole free capacity, but
-                            // only when more than one slot is free and the depot holds more than
-                            // one.
-                            transferable[(int)Mats.Type.explosives] = forUnit.mats.TotalFreeCapacity();
+                            // A tank is offered explosives up to its whole free capacity, as many
+                            // as the depot holds, but only when more than one slot is free and the
+                            // depot holds more than one.
+                            transferable[(int)Mats.Type.explosives] = System.Math.Min(num, forUnit.mats.TotalFreeCapacity());
                         }
                     }
                 }
-                int capacityTo = forUnit.mats.TotalFreeCapacity();
+                int capacityTo = forUnit.mats.TotalFreeCapacity() - transferable[(int)Mats.Type.explosives];
                 if (capacityTo <= 0)
                     return transferable;
 

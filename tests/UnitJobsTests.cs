@@ -504,6 +504,11 @@ namespace Brinetor.Tests
             Building station = Game.Instant(Building.Type.repairStation, site + new Point(0, 4));
             Scene.WaitForStep();
             camp.storage.AddMats(Mats.Type.bandage, 5);
+            // A tank with room for more is offered only the three explosives the camp holds.
+            Unit tank = Spawn(Unit.Type.tank, site + new Point(4, 2));
+            camp.storage.AddMats(Mats.Type.explosives, 3);
+            Assert.True(tank.mats.TotalFreeCapacity() > 3);
+            Assert.Equal(3, camp.ReadySupplyMats(tank)[(int)Mats.Type.explosives]);
 
             // The unit panel's Resupply: the cart fetches bandages from the camp.
             SelectUnits(cart);
