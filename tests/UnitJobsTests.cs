@@ -480,6 +480,28 @@ namespace Brinetor.Tests
         }
 
         [Fact]
+        public void APortWorkerStaysAshoreWhileNoBuildingStandsAtThePortsRallyPoint()
+        {
+            Sim sim = Game.Landed();
+            // A port on the lake north-west of the city, a raft of its staff docked, a worker sent
+            // across with a rally point on open ground.
+            StorageBuilding port = (StorageBuilding)Game.Instant(Building.Type.port, new Point(105, 84));
+            Scene.WaitForStep();
+            Unit raft = UnitManager.instance.AddUnit(Unit.Type.raft, port.point);
+            Unit keeper = UnitManager.instance.AddUnit(Unit.Type.housekeeper, port.point);
+            Scene.Frame(0.25f);
+            Scene.WaitForStep();
+            raft.SetWorkplace(port);
+            port.rallyPoint = port.point + new Point(0, 3);
+            keeper.ClearActions();
+            keeper.actions.Add(new ActionTransfer(keeper, port));
+            Assert.Equal(raft, port.ShipOnSite());
+            for (int i = 0; i < 4; i++) Game.Seconds(0.25f);
+            Assert.Null(keeper.inVehicle);
+            Assert.Empty(keeper.actions);
+        }
+
+        [Fact]
         public void ADriverTakesACartOutResuppliesItUnloadsAndGetsItRepaired()
         {
             Sim sim = Game.Landed();
