@@ -171,9 +171,6 @@ namespace Brinetor
             {
                 if (inConnections[i].matType == mat)
                 {
-                    // Removes the incoming route from the source building's own list too; a second
-                    // remove in RemoveConnection then does nothing.
-                    inConnections[i].building.connections.Remove(inConnections[i]);
                     RemoveConnection(inConnections[i]);
                 }
             }
