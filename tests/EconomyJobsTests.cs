@@ -12,18 +12,6 @@ namespace Brinetor.Tests
         static readonly Point Camp = MapMaker.City + new Point(8, 0);
         static readonly Point Woods = new Point(122, 52);
 
-        /// <summary>Runs frames until the sim has made one more step, and waits for it.</summary>
-        static void Step()
-        {
-            Scene.WaitForStep();
-            int steps = SimManager.instance.sim.stepCount;
-            for (int i = 0; i < 100 && SimManager.instance.sim.stepCount == steps; i++)
-            {
-                Scene.Frame(0.25f);
-            }
-            Scene.WaitForStep();
-        }
-
         /// <summary>Points the mouse at the tile, through the ground camera (which may still be moving).</summary>
         static void Aim(Point point)
         {
@@ -85,8 +73,8 @@ namespace Brinetor.Tests
             MenuItem(Construction.ConstructionCategory.wall, Building.Type.concreteWall).Click();
             Drag(wall + new Point(-1, 0), wall + new Point(3, 0));
             Scene.construction.CancelConstruction();
-            Step();
-            Step();
+            Game.Step();
+            Game.Step();
             Assert.Equal(Building.Type.refugeeTent, sim.simData.buildings[Camp + new Point(0, -4)].type);
             for (int x = -1; x <= 3; x++) Assert.Equal(Building.Type.concreteWall, sim.simData.buildings[wall + new Point(x, 0)].type);
         }
@@ -101,8 +89,8 @@ namespace Brinetor.Tests
             MenuItem(Construction.ConstructionCategory.road, Building.Type.gravelRoad).Click();
             Drag(wall + new Point(-3, 0), wall + new Point(3, 0));
             Scene.construction.CancelConstruction();
-            Step();
-            Step();
+            Game.Step();
+            Game.Step();
             Assert.Equal(Building.Type.palisadeGate, sim.simData.buildings[wall].type);
             Assert.Equal(Building.Type.gravelRoad, sim.simData.buildings[wall + new Point(1, 0)].type);
         }
@@ -112,7 +100,7 @@ namespace Brinetor.Tests
         {
             Sim sim = Game.Landed();
             Building camp = Scene.Build(Building.Type.smallCamp, Camp);
-            Step();
+            Game.Step();
             Assert.Same(camp, sim.simData.buildings[Camp]);
             // A tile that holds a building takes no other.
             Assert.Null(Scene.buildingManager.AddBuilding(Camp, Building.Type.well));
@@ -132,7 +120,7 @@ namespace Brinetor.Tests
             Scene.Frame();
             Assert.True(GroundMarks.instance.markMaster.childCount > 0);
             Click(Woods);
-            Step();
+            Game.Step();
             Assert.Equal(Building.Type.lumberCamp, sim.simData.buildings[Woods].type);
             Scene.construction.CancelConstruction();
 
@@ -149,13 +137,13 @@ namespace Brinetor.Tests
             Scene.Frame();
             Scene.buildingMenu.Demolish();
             Assert.Null(Select.instance.selectedBuilding);
-            Step();
+            Game.Step();
             Assert.False(sim.simData.buildings.ContainsKey(shop.point));
 
             // Instant build.
             GameManager.instance.cheats.instaBuild.isOn = true;
             Building well = Scene.Build(Building.Type.well, Camp + new Point(0, -3));
-            Step();
+            Game.Step();
             GameManager.instance.cheats.instaBuild.isOn = false;
             Assert.Equal(Building.Status.open, well.status);
         }
@@ -223,7 +211,7 @@ namespace Brinetor.Tests
             camp.storage.AddMats(Mats.Type.wood, 1);
             Scene.buildingMenu.Hire();
             Unit hired = sim.unitsToAdd.Skip(queued).Single();
-            Step();
+            Game.Step();
             Assert.Equal(Unit.Type.housekeeper, sim.simData.units[hired.ID].type);
             Assert.Equal(0, camp.storage.NumOfMats(Mats.Type.wood));
             Assert.True(sim.simData.workerHired);
@@ -299,7 +287,7 @@ namespace Brinetor.Tests
             Assert.True(box.showing && RectTransformUtility.RectangleContainsScreenPoint(box.icon.rectTransform, Input.mousePosition));
             MenuItem(Construction.ConstructionCategory.civic, Building.Type.refugeeTent).Click();
             Click(tent);
-            Step();
+            Game.Step();
             Assert.Equal(Building.Type.refugeeTent, sim.simData.buildings[tent].type);
         }
 
@@ -324,7 +312,7 @@ namespace Brinetor.Tests
             Game.Landed();
             StorageBuilding camp = (StorageBuilding)Scene.Build(Building.Type.smallCamp, Camp);
             StorageBuilding lumber = (StorageBuilding)Scene.Build(Building.Type.lumberCamp, Woods);
-            Step();
+            Game.Step();
             camp.storage.AddMats(Mats.Type.wood, 10);
             Game.ToGround(Camp);
             SelectBuilding(camp);
@@ -360,7 +348,7 @@ namespace Brinetor.Tests
         {
             Sim sim = Game.Landed();
             StorageBuilding camp = (StorageBuilding)Scene.Build(Building.Type.smallCamp, Camp);
-            Step();
+            Game.Step();
             // The player picks the depot in the construction menu and clicks the ground twice.
             Game.ToGround(Camp);
             ConstructItem item = Scene.construction.subCategories[0].GetComponentsInChildren<ConstructItem>(true).Single(i => i.buildingType == Building.Type.depot);
@@ -411,9 +399,9 @@ namespace Brinetor.Tests
             // A depot that is demolished leaves no route to it in its source's list.
             camp.AddConnection(to, Mats.Type.wood);
             Assert.Single(camp.connections);
-            Step();
+            Game.Step();
             Scene.buildingManager.Demolish(to.point);
-            Step();
+            Game.Step();
             Assert.Empty(camp.connections);
         }
 
@@ -430,7 +418,7 @@ namespace Brinetor.Tests
             int kept = 0, dropped = 0;
             for (int i = 0; i < 150 && shop.status == Building.Status.construction; i++)
             {
-                Step();
+                Game.Step();
                 foreach (Unit unit in sim.simData.units.Values)
                 {
                     if (unit.actions.Any(a => a is ActionConstruct c && c.buildingPoint == shop.point))

@@ -54,6 +54,18 @@ namespace Brinetor.Tests
             return b;
         }
 
+        /// <summary>Runs frames until the sim has made one more step, and waits for it.</summary>
+        public static void Step()
+        {
+            Scene.WaitForStep();
+            int steps = SimManager.instance.sim.stepCount;
+            for (int i = 0; i < 100 && SimManager.instance.sim.stepCount == steps; i++)
+            {
+                Scene.Frame(0.25f);
+            }
+            Scene.WaitForStep();
+        }
+
         /// <summary>Frames of a quarter second for the given real seconds, each after the sim's step.</summary>
         public static void Seconds(float seconds)
         {

@@ -245,9 +245,7 @@ namespace Brinetor.Tests
                 Scene.WaitForStep();
                 SimManager.instance.simStep = 0.5f;
                 float before = wall.Health();
-                int steps = sim.stepCount;
-                while (sim.stepCount == steps) Scene.Frame(0.05f);
-                Scene.WaitForStep();
+                Game.Step();
                 float damage = Scene.enemyManager.blueprints[(int)Horde.EnemyType.spitter].DamageRanged();
                 Assert.Equal(10 * damage * 0.5f, before - wall.Health(), 3);
             }
